@@ -1,0 +1,46 @@
+using PC;
+using PC.Drones;
+using PC.GameEvents;
+using PC.Modding;
+using PC.PCServices;
+using PC.PCAbilities;
+using PC.Scenarios;
+using PC.WorldBuildings;
+using PC.WorldQuests;
+using PC.WorldResources;
+using PC.WorldWater;
+using MVVM.CMD;
+using MVVM.UI;
+using MVVM.UI.Views;
+using VM;
+using PC.ViewModels.ContextMenu;
+using TMPro;
+using UnityEngine;
+
+namespace PC.UI
+{
+    /// <summary>
+    /// A header that shows a radio station title together with an in-progress animation.
+    /// </summary>
+    public class PCUIRadioStationHeaderView : PCUIView
+    {
+        [SerializeField] private TextMeshProUGUI Header = default;
+        [SerializeField] private PCUIInProgressAnimation InProgressAnimation = default;
+
+        public void SetHeader(string text)
+        {
+            // The second argument asks TextMesh Pro to rebuild the text geometry right away.
+            Header.SetText(text, true);
+        }
+
+        public void StartAnimation()
+        {
+            InProgressAnimation.StartAnimation();
+        }
+
+        public void StopAnimation()
+        {
+            InProgressAnimation.StopAnimation();
+        }
+    }
+}

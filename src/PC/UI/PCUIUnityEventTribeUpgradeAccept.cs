@@ -1,0 +1,13 @@
+using PC.Citizens;
+using UnityEngine;
+using UnityEngine.Events;
+using IXRANEX;
+
+namespace PC.UI
+{
+    /// <summary>
+    /// Serializable so the inspector can show and store handlers for this event.
+    /// </summary>
+    [System.Serializable]
+    public class PCUIUnityEventTribeUpgradeAccept : UnityEvent<PCCitizenSkillAsset> { }
+}
