@@ -1,0 +1,146 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Zenject;
+
+namespace PC.Host
+{
+    /// <summary>
+    /// Plays Unity's part: loads data/, builds the scene, runs the scene context, starts a new game
+    /// and runs frames, driven by one command a line.
+    /// </summary>
+    public class GameHost
+    {
+        public const float FrameTime = 1f / 60f;
+
+        private readonly TextWriter Output;
+
+        public AssetLibrary Assets { get; private set; }
+        public SceneContext Context { get; private set; }
+        public PCGameManager GameManager { get; private set; }
+        public PCTimeManager TimeManager { get; private set; }
+        public EventSystem EventSystem { get; private set; }
+
+        private GameHost(TextWriter output)
+        {
+            Output = output;
+        }
+
+        /// <summary>
+        /// Starts the program: the scene built and injected, its scripts awake and started, a new game set up.
+        /// </summary>
+        public static GameHost Boot(TextWriter output)
+        {
+            EngineLoop.ResetScene();
+            var host = new GameHost(output) { Assets = AssetLibrary.Load(AssetLibrary.FindDataFolder()) };
+            host.BuildScene();
+            host.RunFrames(1);
+            host.GameManager.StartNewGame();
+            return host;
+        }
+
+        private void BuildScene()
+        {
+            var scene = new SceneBuilder(Assets);
+            var installers = GameTypes.All.Where(t => typeof(MonoInstaller).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
+            var contextObject = scene.AddRoot("SceneContext", new[] { typeof(SceneContext) }.Concat(installers).ToArray());
+            scene.AddRoot("GameController", typeof(PCGameController));
+            scene.AddRoot("TimeManager", typeof(PCTimeManager));
+            scene.AddRoot("EventSystem", typeof(EventSystem));
+            scene.FillFields();
+            Context = contextObject.GetComponent<SceneContext>();
+            Context.Installers.AddRange(contextObject.GetComponents<MonoInstaller>());
+            Context.Run();
+            scene.Activate();
+            GameManager = Context.Container.Resolve<PCGameManager>();
+            TimeManager = Context.Container.Resolve<PCTimeManager>();
+            EventSystem = Context.GetComponentInChildren<EventSystem>() ?? UnityEngine.Object.FindObjectOfType<EventSystem>();
+        }
+
+        public void RunFrames(int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                EngineLoop.RunFrame(FrameTime);
+                Input.ReleaseAll();
+            }
+        }
+
+        public static GameObject Find(string path) => GameObject.Find(path.StartsWith("/") ? path : "/" + path) ?? FindInactive(path);
+
+        private static GameObject FindInactive(string path)
+        {
+            var parts = path.Trim('/').Split('/', 2);
+            var root = UnityEngine.Object.FindObjectsOfType<Transform>(true).FirstOrDefault(t => t.parent == null && t.name == parts[0]);
+            return parts.Length == 1 ? root?.gameObject : root?.Find(parts[1])?.gameObject;
+        }
+
+        /// <summary>
+        /// Runs one command; false once the program should end.
+        /// </summary>
+        public bool Execute(string line)
+        {
+            var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#"))
+            {
+                return true;
+            }
+            switch (words[0])
+            {
+                case "frames":
+                    RunFrames(int.Parse(words[1]));
+                    break;
+                case "click":
+                    EventSystem.Click(Require(words[1]));
+                    RunFrames(1);
+                    break;
+                case "hover":
+                    EventSystem.Hover(Require(words[1]));
+                    RunFrames(1);
+                    break;
+                case "key":
+                    Input.Press(Enum.Parse<KeyCode>(words[1], true));
+                    RunFrames(1);
+                    break;
+                case "mouse":
+                    Input.mousePosition = new Vector3(Number(words[1]), Number(words[2]), 0f);
+                    RunFrames(1);
+                    break;
+                case "world":
+                    var camera = Camera.main;
+                    Input.mousePosition = camera.WorldToScreenPoint(new Vector3(Number(words[1]), 0f, Number(words[2])));
+                    RunFrames(1);
+                    break;
+                case "type":
+                    var input = Require(words[1]).GetComponent<TMPro.TMP_InputField>();
+                    input.text = words.Length > 2 ? words[2] : string.Empty;
+                    input.onEndEdit.Invoke(input.text);
+                    RunFrames(1);
+                    break;
+                case "dump":
+                    Output.Write(Dump(words.Length > 1 ? words[1] : null));
+                    break;
+                case "quit":
+                    return false;
+                default:
+                    Output.WriteLine($"unknown command: {words[0]}");
+                    break;
+            }
+            return !Application.IsQuitting;
+        }
+
+        private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+        private static GameObject Require(string path) => Find(path) ?? throw new ArgumentException($"no object at {path}");
+
+        public string Dump(string path = null)
+        {
+            var header = $"frame {Time.frameCount} | time {Time.time:F2}s | game tick {TimeManager.GameCurrentTick} | game time {TimeManager.GetCurrentTime():F2}s"
+                         + $" | ready {GameManager.IsGameReadyToPlay()}{Environment.NewLine}";
+            return header + SceneDump.Write(path == null ? null : Require(path));
+        }
+    }
+}

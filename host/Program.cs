@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace PC.Host
+{
+    /// <summary>
+    /// dotnet run --project host -- [script]: commands from the script file or standard input;
+    /// with none, a few frames and a dump of the scene.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var commands = args.Length > 0 ? File.ReadAllLines(args[0]).ToList()
+                : Console.IsInputRedirected ? ReadAll(Console.In) : new List<string>();
+            var host = GameHost.Boot(Console.Out);
+            if (commands.Count == 0)
+            {
+                commands.Add("frames 10");
+                commands.Add("dump");
+            }
+            foreach (var command in commands)
+            {
+                if (!host.Execute(command))
+                {
+                    break;
+                }
+            }
+            UnityEngine.EngineLoop.Quit();
+            return 0;
+        }
+
+        private static List<string> ReadAll(TextReader reader)
+        {
+            var lines = new List<string>();
+            for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+            {
+                lines.Add(line);
+            }
+            return lines;
+        }
+    }
+}

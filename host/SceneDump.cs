@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace PC.Host
+{
+    /// <summary>
+    /// The stand-in screen: each active object, indented under its parent, with what it shows.
+    /// </summary>
+    public static class SceneDump
+    {
+        public static string Write(GameObject root)
+        {
+            var text = new StringBuilder();
+            var roots = root != null ? new[] { root } : Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject);
+            foreach (var gameObject in roots)
+            {
+                Write(gameObject, 0, text);
+            }
+            return text.ToString();
+        }
+
+        private static void Write(GameObject gameObject, int depth, StringBuilder text)
+        {
+            if (!gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            text.Append(' ', depth * 2).Append(gameObject.name);
+            foreach (var detail in Details(gameObject))
+            {
+                text.Append(" | ").Append(detail);
+            }
+            text.AppendLine();
+            foreach (Transform child in gameObject.transform)
+            {
+                Write(child.gameObject, depth + 1, text);
+            }
+        }
+
+        private static IEnumerable<string> Details(GameObject gameObject)
+        {
+            foreach (var component in gameObject.GetComponents<Component>())
+            {
+                switch (component)
+                {
+                    case TMP_Text label when label.enabled:
+                        yield return $"text \"{label.text}\"";
+                        break;
+                    case Image image when image.enabled:
+                        yield return image.fillAmount < 1f ? $"image {SpriteName(image.sprite)} fill {image.fillAmount:0.##}" : $"image {SpriteName(image.sprite)}";
+                        break;
+                    case Toggle toggle:
+                        yield return $"toggle {(toggle.isOn ? "on" : "off")}";
+                        break;
+                    case Slider slider:
+                        yield return $"slider {slider.value:0.##}";
+                        break;
+                    case CanvasGroup group when group.alpha < 1f:
+                        yield return $"alpha {group.alpha:0.##}";
+                        break;
+                }
+                if (component is Selectable selectable && !selectable.interactable)
+                {
+                    yield return "not interactable";
+                }
+            }
+        }
+
+        private static string SpriteName(Sprite sprite) => sprite ? sprite.name : "none";
+    }
+}

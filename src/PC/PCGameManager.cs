@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using PC.SaveLoad;
+using UnityEngine;
+using Zenject;
+
+namespace PC
+{
+    /// <summary>
+    /// Sets up a game, new or from a save, raises the game's life-cycle events in order
+    /// (starting, loaded, ready to play) and saves, loads and leaves it.
+    /// </summary>
+    public class PCGameManager : IGameManager
+    {
+        [Inject] private PCTimeManager TimeManager;
+
+        private readonly HashSet<UnityEngine.Object> SaveBlockingElements = new HashSet<UnityEngine.Object>();
+        private bool Initialized;
+        private bool Started;
+        private bool ReadyToPlay;
+        private bool LoadingFromSave;
+        private bool Disposing;
+
+        public event Action EventGameStarting;
+        public event Action EventGameLoaded;
+        public event Action EventGameReadyToPlay;
+        public event Action EventGameOver;
+        public event Action EventBeforeGameSaved;
+        public event Action EventAfterGameSaveCompleted;
+
+        public string GetQuickSaveID => "QuickSave";
+
+        public bool IsGameInitialized() => Initialized;
+        public bool IsGameStarted() => Started;
+        public bool IsGameReadyToPlay() => ReadyToPlay;
+        public bool IsGameLoadingFromSave() => LoadingFromSave;
+        public bool IsGameDisposing() => Disposing;
+        public bool HasActiveLoadingScreen() => LoadingFromSave;
+        public bool CanSave() => ReadyToPlay && !Disposing && SaveBlockingElements.Count == 0;
+
+        public void RemoveOnGameReadyToPlayListenerIfWasInvoked(Action listener)
+        {
+            if (ReadyToPlay)
+            {
+                EventGameReadyToPlay -= listener;
+            }
+        }
+
+        public void StartBlockSaveByElement(UnityEngine.Object element) => SaveBlockingElements.Add(element);
+
+        public void StopBlockSaveByElement(UnityEngine.Object element) => SaveBlockingElements.Remove(element);
+
+        /// <summary>
+        /// Sets up a new game and raises its events up to <see cref="EventGameReadyToPlay"/>.
+        /// </summary>
+        public void StartNewGame() => SetUpGame(new PCGameSaveData());
+
+        /// <summary>
+        /// Writes the game under the given id, between <see cref="EventBeforeGameSaved"/> and
+        /// <see cref="EventAfterGameSaveCompleted"/>; false when saving is not allowed now.
+        /// </summary>
+        public bool Save(string saveId)
+        {
+            if (!CanSave())
+            {
+                return false;
+            }
+            EventBeforeGameSaved?.Invoke();
+            var state = TimeManager.GetState();
+            new PCGameSaveData { CurrentTick = state.CurrentTick, CurrentTime = state.CurrentTime }.Write(saveId);
+            EventAfterGameSaveCompleted?.Invoke();
+            return true;
+        }
+
+        /// <summary>
+        /// Leaves the running game and sets up the one saved under the given id.
+        /// </summary>
+        public void Load(string saveId)
+        {
+            var saveData = PCGameSaveData.Read(saveId);
+            EndGame();
+            LoadingFromSave = true;
+            SetUpGame(saveData);
+        }
+
+        public void LoadMainMenu() => EndGame();
+
+        public void ExitGame()
+        {
+            PCGameController.wasApplicationQuit = true;
+            EndGame();
+            Application.Quit();
+        }
+
+        private void SetUpGame(PCGameSaveData saveData)
+        {
+            PCGameController.gameReloadingOrQuitting = false;
+            PCGameController.isDuringGame = true;
+            TimeManager.StartTime(saveData.CurrentTick, saveData.CurrentTime);
+            Initialized = true;
+            Started = true;
+            EventGameStarting?.Invoke();
+            if (LoadingFromSave)
+            {
+                EventGameLoaded?.Invoke();
+            }
+            ReadyToPlay = true;
+            EventGameReadyToPlay?.Invoke();
+            LoadingFromSave = false;
+        }
+
+        private void EndGame()
+        {
+            Disposing = true;
+            PCGameController.gameReloadingOrQuitting = true;
+            TimeManager.StopTime();
+            Initialized = Started = ReadyToPlay = false;
+            SaveBlockingElements.Clear();
+            PCGameController.isDuringGame = false;
+            Disposing = false;
+        }
+    }
+}
