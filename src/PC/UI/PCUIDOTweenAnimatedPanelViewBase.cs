@@ -5,8 +5,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-namespace PC.UI
-{
     /// <summary>
     /// setup to run dotween animations
     /// </summary>
@@ -25,4 +23,3 @@ namespace PC.UI
         public virtual void BeginPanelHideAnimation() { }
 
     }
-}

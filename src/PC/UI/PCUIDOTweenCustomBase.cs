@@ -5,8 +5,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-namespace PC.UI
-{
     /// <summary>
     /// setup to run dotween animations
     /// </summary>
@@ -92,4 +90,3 @@ namespace PC.UI
 
         #endregion
     }
-}
