@@ -85,11 +85,11 @@ namespace PC.UI
 			IUIController.EWindowTypeToNotHide eWindowTypeToHide = default(IUIController.EWindowTypeToNotHide);
 			if (this is PCUIHyperlinkExecutorTechTree)
 			{
-				eWindowTypeToHide = IUIController.EWindowTypeToNotHide.PC_TechTreeView;
+				eWindowTypeToHide = IUIController.EWindowTypeToNotHide.Technologies;
 			}
 			else if (this is PCUIHyperlinkExecutorLawTree)
 			{
-				eWindowTypeToHide = IUIController.EWindowTypeToNotHide.PC_LawTreeView;
+				eWindowTypeToHide = IUIController.EWindowTypeToNotHide.Laws;
 			}
 			if (UIController.AnyWindowActive())
 			{
