@@ -20,7 +20,12 @@ namespace DG.Tweening
 
         internal float Delay;
         internal float Duration;
+
+        /// <summary>
+        /// How many times the tween plays; -1 without end.
+        /// </summary>
         internal int Loops = 1;
+
         internal Ease EaseType;
         internal bool IsIndependentUpdate;
         internal bool IsSpeedBased;

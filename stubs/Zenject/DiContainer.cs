@@ -271,6 +271,19 @@ namespace Zenject
         }
 
         /// <summary>
+        /// Fills in the [Inject] members of an object; the extra arguments go to members of matching
+        /// types before the bindings are asked.
+        /// </summary>
+        public void Inject(object injectable, IEnumerable<object> extraArgs)
+        {
+            if (injectable == null)
+            {
+                throw new ZenjectException("Inject was given null.");
+            }
+            InjectNow(injectable, extraArgs.Where(a => a != null).Select(a => (a.GetType(), a)).ToList());
+        }
+
+        /// <summary>
         /// Has the object injected when the scene context injects the scene, or earlier if it is
         /// resolved before then; once the scene is injected, at once.
         /// </summary>

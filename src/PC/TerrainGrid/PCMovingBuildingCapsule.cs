@@ -68,8 +68,8 @@ namespace PC.TerrainGrid
                     SelectionController.GetCurrentSelectedTile().GetLogisticPosition())
                 {
                     SelectionController.SetSelectedTransform(transform);
-                    TerrainGridController.Get_Main_RTS_Camera.SetTarget(transform, isFogsManagerTarget: false,
-                        returnToDefaultPosIfNoTarget: false, instantJumpWithoutAnim: true);
+                    TerrainGridController.Get_Main_RTS_Camera.SetTarget(transform, lockInput: false,
+                        canBeOverwrite: false, instantJumpWithoutAnim: true);
                 }
             }
 

@@ -1,13 +1,10 @@
-using SaveLoadSerialization;
 using Junkhive.Audio;
 using PC.Citizens;
 using PC.UI;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using System;
-using Rewired.UI;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Zenject;

@@ -283,7 +283,7 @@ namespace PC.TerrainGrid
 
             // With a joystick outside KBM mode, this block runs every frame, not only when the
             // hovered transform changes.
-            if (CurrentHighlightedTransform != currentHighlightedTransform || InputManager.IsJoystick && InputManager.InputMode != PCInput.EInputMode.KBM)
+            if (CurrentHighlightedTransform != currentHighlightedTransform || InputManager.IsJoystick && InputManager.InputMode != PCInput.EInputMode.KeyboardMouse)
             {
                 TryHideTooltipForBuilding();
                 // The highlight emission is not cleared when its renderers are shared with the
@@ -324,7 +324,7 @@ namespace PC.TerrainGrid
                         chvb = CurrentHighlightedViewBase.transform;
                     }
                     CurrentHighlightedRenderers.AddRange(chvb.GetComponentsInChildren<Renderer>());
-                    if (InputManager.IsJoystick && InputManager.InputMode == PCInput.EInputMode.KBM)
+                    if (InputManager.IsJoystick && InputManager.InputMode == PCInput.EInputMode.KeyboardMouse)
                     {
                         if (!UIController.StructureDetailsView4K.IsShown) UIController.StructureDetailsView4K?.Setup(CurrentHighlightedViewBase);
                         if (CurrentHighlightedViewBase is PCWorldViewStructure v)

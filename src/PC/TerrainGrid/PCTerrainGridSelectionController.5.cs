@@ -728,7 +728,7 @@ namespace PC.TerrainGrid
 			}
 			RTS_Camera main_RTS_Camera = Get_Main_RTS_Camera;
 			// With a joystick, billboards can only be used while the input mode is Keyboard.
-			return (!InputManager.IsPointerOverGameObject || PCUIBillboard.CurrentHoveredBillboard) && !this.IsBillboardHighlightOrSelectionBlocked() && !main_RTS_Camera.IsDuringMouseMove && !main_RTS_Camera.IsDuringMouseRotation && (!InputManager.IsJoystick || InputManager.InputMode == PCInput.EInputMode.Keyboard);
+			return (!InputManager.IsPointerOverGameObject || PCUIBillboard.CurrentHoveredBillboard) && !this.IsBillboardHighlightOrSelectionBlocked() && !main_RTS_Camera.IsDuringMouseMove && !main_RTS_Camera.IsDuringMouseRotation && (!InputManager.IsJoystick || InputManager.InputMode == PCInput.EInputMode.KeyboardMouse);
 		}
 
 		private bool CanInteractNow()

@@ -5,7 +5,6 @@ using PC.Conditions;
 using PC.Cooldowns;
 using PC.Extensions;
 using PC.Laws;
-using PC.Localization;
 using PC.Logistics;
 using PC.WorldView;
 using DG.Tweening;

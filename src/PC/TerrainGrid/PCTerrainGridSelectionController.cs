@@ -7,7 +7,6 @@ using PC.Citizens;
 using PC.Climate;
 using PC.Citizens.Needs;
 using PC.Climate.Weather;
-using PC.Input;
 using PC.Laws;
 using PC.Logistics;
 using PC.Onboarding;

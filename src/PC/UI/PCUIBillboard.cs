@@ -2,7 +2,6 @@ using System;
 using I2.Loc;
 using Junkhive.Audio;
 using PC.Cursor;
-using PC.Input;
 using PC.PCInput;
 using PC.UI.BillboardGroups;
 using PC.WorldView;

@@ -13,7 +13,6 @@ using PC.Citizens.Mood;
 using PC.Plugins.HighlightPlus;
 using PC.TerrainGrid;
 using PC.WorldView;
-using Rewired.Integration.UnityUI;
 using Sirenix.OdinInspector;
 using TMPro;
 using UI;

@@ -5,7 +5,6 @@ using NewUI;
 using Pathfinding;
 using PC.Citizens;
 using PC.Citizens.Needs;
-using Plugins.I2.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
 using VM;

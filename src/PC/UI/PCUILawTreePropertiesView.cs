@@ -1,6 +1,5 @@
 using PC.Citizens;
 using PC.Laws;
-using PC.Localization;
 using PC.ViewModels;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Linq;
 using Sirenix.OdinInspector;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 using VM;

@@ -131,7 +131,7 @@ namespace PC.UI
                     CurrentlyAimedToolbar = PreviouslyAimedToolbar;
                 }
 
-                if (RegionNavigationController.CurrentRegion != CurrentlyAimedToolbar && InputManager.InputMode != EInputMode.keyboard)
+                if (RegionNavigationController.CurrentRegion != CurrentlyAimedToolbar && InputManager.InputMode != EInputMode.KeyboardMouse)
                 {
                     CurrentlyAimedToolbar.EnterRegionInFirstView();
                 }

@@ -3,7 +3,6 @@ using PC.Citizens.Needs;
 using PC.TerrainGrid;
 
 using UnityEngine;
-using UnityEngine.Assertions;
 
 using UVC.WorldMapping;
 

@@ -4,7 +4,6 @@ using PC.Logistics;
 
 using TMPro;
 
-using UVC.Localization;
 
 using UnityEngine;
 using UnityEngine.UI;

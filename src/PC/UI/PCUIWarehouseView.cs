@@ -6,7 +6,6 @@ using PC.Logistics;
 
 using Sirenix.Utilities;
 
-using UVC.Localization;
 
 using UnityEngine;
 

@@ -12,6 +12,9 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
+        public float orthographicSize = 5f;
+
+        public RenderTexture targetTexture { get; set; }
 
         /// <summary>
         /// The first enabled camera tagged MainCamera.
@@ -52,6 +55,8 @@ namespace UnityEngine
             var local = new Vector3((position.x * 2f - 1f) * halfHeight * aspect, (position.y * 2f - 1f) * halfHeight, position.z);
             return transform.position + transform.rotation * local;
         }
+
+        public Ray ViewportPointToRay(Vector3 position) => ScreenPointToRay(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
 
         public Ray ScreenPointToRay(Vector3 position)
         {

@@ -23,6 +23,10 @@ namespace UnityEngine
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
+            if (original is Material material)
+            {
+                return new Material(material) { name = material.name + "(Clone)" };
+            }
             if (original is ScriptableObject asset)
             {
                 var copy = (ScriptableObject)Activator.CreateInstance(asset.GetType(), true);

@@ -44,6 +44,8 @@ namespace UnityEngine
 
         public bool isStatic { get; set; }
 
+        public SceneManagement.Scene scene => SceneManagement.Scene.Open;
+
         public bool activeSelf => ActiveSelf;
 
         public bool activeInHierarchy => !IsDestroyed && ActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);

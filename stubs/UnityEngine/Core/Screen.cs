@@ -78,6 +78,7 @@ namespace UnityEngine
         LeftArrow = 276,
         F1 = 282,
         LeftShift = 304,
+        RightControl = 305,
         LeftControl = 306,
         Mouse0 = 323,
         Mouse1 = 324,
