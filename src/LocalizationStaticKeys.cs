@@ -1,0 +1,85 @@
+/// <summary>
+/// The localization keys (I2 terms) that the code names; the texts are in
+/// data/Localization/&lt;Language&gt;.json.
+/// </summary>
+public static class LocalizationStaticKeys
+{
+    public const string BUILDINGPANEL_Building_CancelConstruction_Button = "BUILDINGPANEL_Building_CancelConstruction_Button";
+    public const string BUILDINGPANEL_Building_CancelDeconstruction_Button = "BUILDINGPANEL_Building_CancelDeconstruction_Button";
+    public const string BUILDINGPANEL_Building_CancelDowngrade_Button = "BUILDINGPANEL_Building_CancelDowngrade_Button";
+    public const string BUILDINGPANEL_Building_CancelUpgrade_Button = "BUILDINGPANEL_Building_CancelUpgrade_Button";
+    public const string BUILDINGPANEL_Building_EmergencyShiftOn = "BUILDINGPANEL_Building_EmergencyShiftOn";
+    public const string BUILDINGPANEL_Building_SlotTypeWorkers = "BUILDINGPANEL_Building_SlotTypeWorkers";
+    public const string BUILDINGPANEL_Derelict_ScavengingInProgress = "BUILDINGPANEL_Derelict_ScavengingInProgress";
+    public const string BUILDINGPANEL_Road_Deconstruction = "BUILDINGPANEL_Road_Deconstruction";
+    public const string BUILDINGPANEL_ShowStorageTaskListButtonLabel = "BUILDINGPANEL_ShowStorageTaskListButtonLabel";
+    public const string BUILDINGPANEL_Warning_StorageWorkersAreResting = "BUILDINGPANEL_Warning_StorageWorkersAreResting";
+    public const string CLUSTERSVIEW_ActiveDistrictLabel = "CLUSTERSVIEW_ActiveDistrictLabel";
+    public const string CLUSTERSVIEW_DistrictLabel = "CLUSTERSVIEW_DistrictLabel";
+    public const string CLUSTERSVIEW_InactiveDistrictLabel = "CLUSTERSVIEW_InactiveDistrictLabel";
+    public const string CLUSTERSVIEW_InactiveDistrictNoStorageLabel = "CLUSTERSVIEW_InactiveDistrictNoStorageLabel";
+    public const string CLUSTERSVIEW_NewDistrictLabel = "CLUSTERSVIEW_NewDistrictLabel";
+    public const string DISTRICTNAMES_Default = "DISTRICTNAMES_Default";
+    public const string ISSUESVIEW_IssuesModule = "ISSUESVIEW_IssuesModule";
+    public const string ISSUESVIEW_TribesModule = "ISSUESVIEW_TribesModule";
+    public const string ISSUESVIEW_WindowTitle = "ISSUESVIEW_WindowTitle";
+    public const string LAW_InfluencePointsLabel = "LAW_InfluencePointsLabel";
+    public const string LAW_LawWindowTitle = "LAW_LawWindowTitle";
+    public const string NOTIFICATIONS_AreaInaccessible_Notification = "NOTIFICATIONS_AreaInaccessible_Notification";
+    public const string NOTIFICATIONS_DivideDistrictHowToOpenInfo = "NOTIFICATIONS_DivideDistrictHowToOpenInfo";
+    public const string NOTIFICATIONS_DivideDistrictInfo = "NOTIFICATIONS_DivideDistrictInfo";
+    public const string NOTIFICATIONS_ScavengeExploreApproachLimitReached = "NOTIFICATIONS_ScavengeExploreApproachLimitReached";
+    public const string NOTIFICATIONS_ScreenInfo_BlockedByWater = "NOTIFICATIONS_ScreenInfo_BlockedByWater";
+    public const string NOTIFICATIONS_ScreenInfo_CrossingDistrictsBorders = "NOTIFICATIONS_ScreenInfo_CrossingDistrictsBorders";
+    public const string NOTIFICATIONS_ScreenInfo_DistrictMerge = "NOTIFICATIONS_ScreenInfo_DistrictMerge";
+    public const string NOTIFICATIONS_ScreenInfo_ExploreOutsideRange = "NOTIFICATIONS_ScreenInfo_ExploreOutsideRange";
+    public const string NOTIFICATIONS_ScreenInfo_ExploreUnavailableTerrain = "NOTIFICATIONS_ScreenInfo_ExploreUnavailableTerrain";
+    public const string NOTIFICATIONS_ScreenInfo_NoHouseInRange = "NOTIFICATIONS_ScreenInfo_NoHouseInRange";
+    public const string NOTIFICATIONS_ScreenInfo_ScavengeOutsideRange = "NOTIFICATIONS_ScreenInfo_ScavengeOutsideRange";
+    public const string NOTIFICATIONS_ScreenInfo_ScavengeWithNoWorkers = "NOTIFICATIONS_ScreenInfo_ScavengeWithNoWorkers";
+    public const string PAUSEMENUVIEW_AutoSavingIndicator = "PAUSEMENUVIEW_AutoSavingIndicator";
+    public const string PAUSEMENUVIEW_Mods_IncompatibleSaveDescription = "PAUSEMENUVIEW_Mods_IncompatibleSaveDescription";
+    public const string PAUSEMENUVIEW_SavingIndicator = "PAUSEMENUVIEW_SavingIndicator";
+    public const string PAUSEMENUVIEW_Settings_DisplayModeExcFulscreen = "PAUSEMENUVIEW_Settings_DisplayModeExcFulscreen";
+    public const string PAUSEMENUVIEW_Settings_DisplayModeFullscreen = "PAUSEMENUVIEW_Settings_DisplayModeFullscreen";
+    public const string PAUSEMENUVIEW_Settings_DisplayModeWindowed = "PAUSEMENUVIEW_Settings_DisplayModeWindowed";
+    public const string PAUSEMENUVIEW_Settings_None = "PAUSEMENUVIEW_Settings_None";
+    public const string QUESTSOBJECTIVES_Objective_Quest_DerelictEvent_Condition1 = "QUESTSOBJECTIVES_Objective_Quest_DerelictEvent_Condition1";
+    public const string QUESTSOBJECTIVES_Objective_Quest_DerelictEvent_Condition2 = "QUESTSOBJECTIVES_Objective_Quest_DerelictEvent_Condition2";
+    public const string TIMEMANAGEMENT_Minute_Abbreviation = "TIMEMANAGEMENT_Minute_Abbreviation";
+    public const string TOOLTIPDESCRIPTIONS_BillboardTooltip_EventDescription = "TOOLTIPDESCRIPTIONS_BillboardTooltip_EventDescription";
+    public const string TOOLTIPDESCRIPTIONS_BillboardTooltip_EventName = "TOOLTIPDESCRIPTIONS_BillboardTooltip_EventName";
+    public const string TOOLTIPDESCRIPTIONS_BillboardTooltip_QuestBuildingDescription = "TOOLTIPDESCRIPTIONS_BillboardTooltip_QuestBuildingDescription";
+    public const string TOOLTIPDESCRIPTIONS_BillboardTooltip_QuestBuildingName = "TOOLTIPDESCRIPTIONS_BillboardTooltip_QuestBuildingName";
+    public const string TOOLTIPDESCRIPTIONS_BillboardTooltip_QuestClusterDescription = "TOOLTIPDESCRIPTIONS_BillboardTooltip_QuestClusterDescription";
+    public const string TOOLTIPDESCRIPTIONS_BlueprintsWarningDescription = "TOOLTIPDESCRIPTIONS_BlueprintsWarningDescription";
+    public const string TOOLTIPDESCRIPTIONS_BlueprintsWarningHeader = "TOOLTIPDESCRIPTIONS_BlueprintsWarningHeader";
+    public const string TOOLTIPDESCRIPTIONS_CommunityInfoViewHeader = "TOOLTIPDESCRIPTIONS_CommunityInfoViewHeader";
+    public const string TOOLTIPDESCRIPTIONS_ExplorationDescription = "TOOLTIPDESCRIPTIONS_ExplorationDescription";
+    public const string TOOLTIPDESCRIPTIONS_ExplorationHeader = "TOOLTIPDESCRIPTIONS_ExplorationHeader";
+    public const string TOOLTIPDESCRIPTIONS_ExplorationInstruction = "TOOLTIPDESCRIPTIONS_ExplorationInstruction";
+    public const string TOOLTIPDESCRIPTIONS_FinishMovingScavengeOrExplorationFlag = "TOOLTIPDESCRIPTIONS_FinishMovingScavengeOrExplorationFlag";
+    public const string TOOLTIPDESCRIPTIONS_HyperlinkGeneratedDescription = "TOOLTIPDESCRIPTIONS_HyperlinkGeneratedDescription";
+    public const string TOOLTIPDESCRIPTIONS_HyperlinkGeneratedTarget_BuildingMenu = "TOOLTIPDESCRIPTIONS_HyperlinkGeneratedTarget_BuildingMenu";
+    public const string TOOLTIPDESCRIPTIONS_HyperlinkGeneratedWarning = "TOOLTIPDESCRIPTIONS_HyperlinkGeneratedWarning";
+    public const string TOOLTIPDESCRIPTIONS_RoadButtonDescription = "TOOLTIPDESCRIPTIONS_RoadButtonDescription";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeFlagHeader = "TOOLTIPDESCRIPTIONS_ScavengeFlagHeader";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeNoWorkersAvailableDescription = "TOOLTIPDESCRIPTIONS_ScavengeNoWorkersAvailableDescription";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeNoWorkersAvailableHeader = "TOOLTIPDESCRIPTIONS_ScavengeNoWorkersAvailableHeader";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaIsEmpty = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaIsEmpty";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaIsEmptyDescription = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaIsEmptyDescription";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOccupied = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOccupied";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOccupiedDescription = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOccupiedDescription";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOutOfRange = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOutOfRange";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOutOfRangeDescription = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaOutOfRangeDescription";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaTooSmall = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaTooSmall";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_AreaTooSmallDescription = "TOOLTIPDESCRIPTIONS_ScavengeTool_AreaTooSmallDescription";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_TerrainInfo = "TOOLTIPDESCRIPTIONS_ScavengeTool_TerrainInfo";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_UnexploredResource_Gatherable = "TOOLTIPDESCRIPTIONS_ScavengeTool_UnexploredResource_Gatherable";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_UnknownTerrain = "TOOLTIPDESCRIPTIONS_ScavengeTool_UnknownTerrain";
+    public const string TOOLTIPDESCRIPTIONS_ScavengeTool_UnknownTerrainDescription = "TOOLTIPDESCRIPTIONS_ScavengeTool_UnknownTerrainDescription";
+    public const string TOOLTIPDESCRIPTIONS_StartMovingScavengeOrExplorationFlag = "TOOLTIPDESCRIPTIONS_StartMovingScavengeOrExplorationFlag";
+    public const string TOOLTIPDESCRIPTIONS_TechTreeViewHeader = "TOOLTIPDESCRIPTIONS_TechTreeViewHeader";
+    public const string TRIBEPANEL_ChangeLeader_Button = "TRIBEPANEL_ChangeLeader_Button";
+    public const string TRIBEWINDOWVIEW_ClanSummary_Header = "TRIBEWINDOWVIEW_ClanSummary_Header";
+}
