@@ -35,7 +35,9 @@ namespace PC.Host
         public static GameHost Boot(TextWriter output)
         {
             EngineLoop.ResetScene();
-            var host = new GameHost(output) { Assets = AssetLibrary.Load(AssetLibrary.FindDataFolder()) };
+            var dataFolder = AssetLibrary.FindDataFolder();
+            I2.Loc.LocalizationManager.LoadTerms(Path.Combine(dataFolder, "Localization"));
+            var host = new GameHost(output) { Assets = AssetLibrary.Load(dataFolder) };
             host.BuildScene();
             host.RunFrames(1);
             host.GameManager.StartNewGame();
