@@ -49,6 +49,7 @@ namespace PC.Host
             var scene = new SceneBuilder(Assets);
             var installers = GameTypes.All.Where(t => typeof(MonoInstaller).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
             var contextObject = scene.AddRoot("SceneContext", new[] { typeof(SceneContext) }.Concat(installers).ToArray());
+            scene.AddRoot("InputManager", typeof(PC.PCInput.PCInputManager));
             scene.AddRoot("GameController", typeof(PCGameController));
             scene.AddRoot("TimeManager", typeof(PCTimeManager));
             scene.AddRoot("EventSystem", typeof(EventSystem));
@@ -104,7 +105,14 @@ namespace PC.Host
                     RunFrames(1);
                     break;
                 case "key":
-                    Input.Press(Enum.Parse<KeyCode>(words[1], true));
+                    if (Enum.TryParse<KeyCode>(words[1], true, out var key))
+                    {
+                        Input.Press(key);
+                    }
+                    else
+                    {
+                        Rewired.ReInput.PressAction(words[1]);
+                    }
                     RunFrames(1);
                     break;
                 case "mouse":

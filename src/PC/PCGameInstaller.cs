@@ -15,6 +15,7 @@ namespace PC
             Container.BindInterfacesAndSelfTo<PCGameManager>().AsSingle();
             Container.BindInterfacesAndSelfTo<PCTimeManager>().FromComponentInHierarchy().AsSingle();
             Container.Bind<PCGameController>().FromComponentInHierarchy().AsSingle();
+            Container.BindInterfacesAndSelfTo<PCInput.PCInputManager>().FromComponentInHierarchy().AsSingle();
         }
     }
 }

@@ -33,8 +33,9 @@ namespace Rewired
     }
 
     /// <summary>
-    /// The mouse's buttons and position, sampled whenever it is read: a button is up in the frame
-    /// after the last frame it was seen held, the position delta is against the last frame's.
+    /// The mouse's buttons and position, sampled whenever it or its player is read: a button is up
+    /// in the frame after the last frame it was seen held, the position delta is against the last
+    /// frame's.
     /// </summary>
     public sealed class Mouse : Controller
     {
@@ -57,7 +58,7 @@ namespace Rewired
 
         public bool GetButtonUp(int index) => Sample().Buttons[index].Up;
 
-        private Mouse Sample()
+        internal Mouse Sample()
         {
             ReInput.Seen();
             Vector2 position = Input.mousePosition;

@@ -9,6 +9,7 @@ namespace Rewired
     /// A player's actions, read for the current frame: held when the host pressed them for this
     /// frame or a key bound to them in an enabled map is down. The maps enabled when the frame is
     /// first read count for the whole frame, so a map switched on during a frame reads from the next.
+    /// Each read also samples the mouse, so that a player read every frame sees its every frame.
     /// </summary>
     public class Player
     {
@@ -82,7 +83,7 @@ namespace Rewired
 
         private void Sample()
         {
-            ReInput.Seen();
+            controllers.Mouse.Sample();
             if (FrameMapsFrame != Time.frameCount)
             {
                 FrameMaps = Maps.Where(m => m.enabled).ToList();

@@ -13,8 +13,6 @@ namespace Rewired
         private static Player MainPlayer;
         private static int LastFrame;
 
-        public static bool isReady => true;
-
         public static PlayerHelper players { get; } = new PlayerHelper();
 
         internal static Player Current
