@@ -45,6 +45,7 @@ namespace PC.Host
                 var asset = ScriptableObject.CreateInstance(file.Type);
                 asset.name = Path.GetFileNameWithoutExtension(file.Path);
                 library.ByName[asset.name] = asset;
+                Resources.Register(asset.name, asset);
             }
             var serializer = JsonSerializer.Create(new JsonSerializerSettings
             {

@@ -1,7 +1,7 @@
 using PC.UI;
 using UnityEngine;
 using UnityEngine.UI;
-using IXRANEX;
+using VM;
 
 
 /// <summary>

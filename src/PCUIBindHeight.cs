@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using IXRANEX;
+using VM;
 
 
 /// <summary>

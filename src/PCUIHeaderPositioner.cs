@@ -1,5 +1,5 @@
 using UnityEngine;
-using IXRANEX;
+using VM;
 
 
 /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Rewired;
 using UnityEngine;
 using UnityEngine.UI;
-using IXRANEX;
+using VM;
 using Zenject;
 
 

@@ -8,9 +8,8 @@ using PC.WorldView;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;
-using IXRANEX;
-using IXRANEX.Colors;
-using IXRANEX.VMSerializableScriptableObject;
+using VM;
+using static VM.VMSerializableScriptableObject;
 using Zenject;
 
 namespace PC

@@ -6,7 +6,7 @@ using PC.UI.WorldGUIs;
 using PC.UserWorldSettings;
 using PC.WorldView;
 using UnityEngine;
-using IXRANEX;
+using VM;
 
 namespace PC.TerrainGrid
 {

@@ -12,7 +12,6 @@ using I2.Loc;
 using Rewired;
 using Sirenix.Utilities;
 using UnityEngine;
-using VM.UI.Binding.Settings;
 using Zenject;
 using Object = UnityEngine.Object;
 

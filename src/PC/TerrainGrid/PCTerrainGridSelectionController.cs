@@ -12,12 +12,10 @@ using PC.Logistics;
 using PC.Onboarding;
 using PC.TechTree;
 using PC.UI;
-using PC.VMUI;
 using PC.WorldView;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using VM;
-using VM.Structs;
 using Zenject;
 using Debug = UnityEngine.Debug;
 

@@ -1,4 +1,4 @@
-using IXRANEX;
+using VM;
 using TMPro;
 using System.Collections.Generic;
 using UnityEngine;

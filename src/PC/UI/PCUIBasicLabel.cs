@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using IXRANEX;
+using VM;
 
 namespace PC.UI
 {

@@ -21,7 +21,7 @@ namespace PC.UI
         public LazyInject<PCUIBillboardsView> UIBillboardsView;
         [Inject] private LazyInject<PCTerrainGridManager> TerrainGridManager;
         [Inject] public PCBillboardDefaultsAsset BillboardDefaults;
-        [Inject] protected IXRANEX.GenericMonoFactory Factory;
+        [Inject] protected VM.GenericMonoFactory Factory;
         [Inject] private IUIController UIController;
         [Inject(Id = EViewType.Default)] public LazyInject<IView> DefaultView;
 

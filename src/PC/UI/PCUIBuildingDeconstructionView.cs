@@ -1,6 +1,5 @@
 using PC;
 using PC.Citizens;
-using PC.Citizens.Jobs;
 using VM.MVVM;
 using PC.ViewModels;
 using PC.Conditions;

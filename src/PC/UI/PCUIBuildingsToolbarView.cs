@@ -7,6 +7,7 @@ using PC.TechTree;
 using PC.TerrainGrid;
 using PC.WorldView;
 using Sirenix.Utilities;
+using VM;
 
 namespace PC.UI
 {

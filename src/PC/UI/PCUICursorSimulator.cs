@@ -5,7 +5,7 @@ using PC.PCInput;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using IXRANEX;
+using VM;
 using Zenject;
 
 namespace PC.UI

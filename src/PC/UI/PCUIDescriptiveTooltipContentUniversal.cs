@@ -42,7 +42,7 @@ namespace PC.UI
         public void SetHyperlink(PCHyperlinkAsset hyperlinkAsset)
         {
             ActivateObjectWithDecor(HyperlinkContainer);
-            Hyperlink.SetupHyperlink(hyperlinkAsset);
+            Hyperlink.SetupHyperlink(hyperlinkAsset, (string)null);
         }
 
         public void SetContextHyperlink(KeyValuePair<PCHyperlinkAsset, string> contextHyperlink)

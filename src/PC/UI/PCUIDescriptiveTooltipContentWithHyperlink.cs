@@ -23,7 +23,7 @@ namespace PC.UI
         
         public void SetHyperlink(PCHyperlinkAsset hyperlinkAsset)
         {
-            Hyperlink.SetupHyperlink(hyperlinkAsset);
+            Hyperlink.SetupHyperlink(hyperlinkAsset, (string)null);
         }
 
         public void SetContextHyperlink(KeyValuePair<PCHyperlinkAsset, string> contextHyperlink)

@@ -1,7 +1,7 @@
 using PC.Citizens;
 using UnityEngine;
 using UnityEngine.Events;
-using IXRANEX;
+using VM;
 
 namespace PC.UI
 {

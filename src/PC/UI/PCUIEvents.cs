@@ -13,7 +13,7 @@ using PC.TechTree;
 using PC.Zoning;
 using UnityEngine;
 using UnityEngine.Events;
-using IXRANEX;
+using VM;
 using Zenject;
 
 namespace PC.UI

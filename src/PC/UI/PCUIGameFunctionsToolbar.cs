@@ -1,4 +1,3 @@
-using MVVM;
 using PC.Citizens;
 using PC.ContentLock;
 using PC.Logistics;

@@ -6,7 +6,7 @@ using PC.Extensions;
 using PC.Settings;
 using PC.SaveLoad;
 using I2.Loc;
-using IXRANEX;
+using VM;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;

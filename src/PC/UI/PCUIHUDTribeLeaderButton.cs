@@ -3,6 +3,7 @@ using PC.Citizens;
 using PC.ViewModels;
 using UnityEngine;
 using UnityEngine.UI;
+using VM;
 using VM.MVVM;
 using VM.UI;
 using Zenject;

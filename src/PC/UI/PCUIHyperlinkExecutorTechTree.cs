@@ -27,7 +27,7 @@ namespace PC.UI
 			// read, and the array must not be empty.
 			if (destination == EChildDestination.PC_Perk)
 			{
-				PCTechTreeNode perkById = TechTreeManager.GetPerkById(childTargets[0]);
+				PCTechTreePerk perkById = TechTreeManager.GetPerkById(childTargets[0]);
 				UITechTreeManager.ShowTechTreeWithPerkFocus(perkById);
 			}
 		}

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using PC.ViewModels;
 using UnityEngine;
 using VM.MVVM;
-using VM.VMCore.VMExtensions;
 using Zenject;
 
 namespace PC.UI

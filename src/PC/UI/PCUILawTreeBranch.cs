@@ -1,5 +1,4 @@
 using PC.Laws;
-using VMColors;
 using UnityEngine.Events;
 
 namespace PC.UI

@@ -1,5 +1,5 @@
 using PC.WorldView;
-using IXRANEX;
+using VM;
 using UnityEngine;
 using UnityEngine.UI;
 

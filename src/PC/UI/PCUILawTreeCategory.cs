@@ -2,7 +2,7 @@ using PC.Extensions;
 using PC.Laws;
 using PC.ViewModels;
 using UnityEngine;
-using IXRANEX.MVVM;
+using VM.MVVM;
 
 namespace PC.UI
 {

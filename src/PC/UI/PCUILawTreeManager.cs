@@ -16,7 +16,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using VM.UI;
-using VM.Values;
 using Zenject;
 
 namespace PC.UI

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IXRANEX;
+using VM;
 using Sirenix.OdinInspector;
 using Rewired;
 using UnityEngine;

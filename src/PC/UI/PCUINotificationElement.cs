@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using IXRANEX;
+using VM;
 using PC.ViewModels;
 using System.Linq;
 using PC.Citizens;

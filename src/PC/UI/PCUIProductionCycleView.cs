@@ -4,7 +4,6 @@ using I2.Loc;
 using PC.Citizens;
 using TMPro;
 using VM;
-using VMColors;
 using Zenject;
 using System.Collections.Generic;
 using System;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using VM;
 using VM.MVVM;
-using VMColors;
 using Zenject;
 using System.Collections.Generic;
 using System.Linq;

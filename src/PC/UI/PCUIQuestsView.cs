@@ -26,8 +26,8 @@ namespace PC.UI
 
         #region Inspector Fields
 
-        [SerializeField] private IXRANEX.VMEventVoid EventQuestWindowClosed;
-        [SerializeField] private IXRANEX.VMEventVoid EventQuestWindowOpened;
+        [SerializeField] private VM.VMEventVoid EventQuestWindowClosed;
+        [SerializeField] private VM.VMEventVoid EventQuestWindowOpened;
 
         #endregion
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;
 using Zenject.Internal;
-using IXRANEX;
+using VM;
 using UnityEngine.UI;
 
 namespace PC.UI

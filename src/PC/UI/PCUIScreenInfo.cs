@@ -1,7 +1,7 @@
 using PC.TerrainGrid;
 using TMPro;
 using UnityEngine;
-using IXRANEX;
+using VM;
 
 namespace PC.UI;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Zenject;
-using IXRANEX;
+using VM;
 
 namespace PC.UI
 {

@@ -5,7 +5,6 @@ using PC.PCInput;
 using PC.TechTree;
 using PC.UI;
 using VM;
-using VM.Location;
 using Zenject;
 
 namespace PC.UI

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Zenject;
-using IXRANEX;
+using VM;
 using System.Diagnostics;
 
 namespace PC.UI

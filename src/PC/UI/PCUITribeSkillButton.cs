@@ -5,7 +5,6 @@ using VM.UI;
 using VM;
 using PC.Citizens;
 using VM.MVVM;
-using VM.UI.BasicElements;
 
 namespace PC.UI
 {

@@ -4,6 +4,7 @@ using PC.Citizens;
 using PC.ViewModels;
 using UnityEngine;
 using UnityEngine.UI;
+using VM;
 using VM.MVVM;
 
 namespace PC.UI

@@ -4,11 +4,9 @@ using PC.Extensions;
 using PC.UI.Telemetry;
 using System;
 using UnityEngine;
-using VM.Extensions;
 using Zenject;
 using UnityEngine.EventSystems;
 using VM;
-using VM.Values;
 using UnityEngine.UI;
 
 namespace PC.UI

@@ -2,7 +2,7 @@ using PC.Buildings;
 using PC.Common;
 using PC.Core;
 using PC.Logistics;
-using PC.PCStructureStateData;
+using static PC.PCStructureStateData;
 using PC.PCInput;
 using PC.TerrainGrid;
 using PC.UI;

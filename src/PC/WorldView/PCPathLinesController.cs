@@ -9,7 +9,7 @@ using PC.TerrainGrid;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using UnityEngine;
-using IXRANEX;
+using VM;
 using Zenject;
 using Object = UnityEngine.Object;
 

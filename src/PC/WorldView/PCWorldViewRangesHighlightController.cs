@@ -9,7 +9,7 @@ using VM;
 using Zenject;
 using PCDataNames;
 using PC.ViewModels.ResourcesAndWarehouses;
-using PCDataBuildingsModesTuple;
+using static PCDataBuildingsModesTuple;
 
 namespace PC.WorldView
 {

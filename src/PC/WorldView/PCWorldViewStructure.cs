@@ -887,13 +887,13 @@ namespace PC.WorldView
             
             switch (Structure.GetStructureType())
             {
-                case EStructureType.building:
+                case EStructureType.Building:
                 case EStructureType.repairCompanion:
                 case EStructureType.spaceship:
                     SetLayer(10);
                     return;
 
-                case EStructureType.road:
+                case EStructureType.Road:
                 case EStructureType.logisticHubContainer:
                     SetLayer(12);
                     return;
@@ -1661,7 +1661,7 @@ namespace PC.WorldView
             RemoveAllEffects(true);
 
             if (structureInstance && structureInstance.CenterTile != null &&
-                structureInstance.IsOrWillBeRoad() && structureInstance.StructureType == EStructureType.road)
+                structureInstance.IsOrWillBeRoad() && structureInstance.StructureType == EStructureType.Road)
             {
                 OnRoadDisposed((PCLogisticRoadInstance)structureInstance.GetStructureContent());
             }                
@@ -2571,7 +2571,7 @@ namespace PC.WorldView
             return (structureType == EStructureType.spaceship ||
                     structureType == EStructureType.repairCompanion ||
                     structureType == EStructureType.logisticHubContainer ||
-                    (structureType == EStructureType.road && ((PCLogisticRoadInstance)content).IsBridge()) ||
+                    (structureType == EStructureType.Road && ((PCLogisticRoadInstance)content).IsBridge()) ||
                     (Structure.HasResourceDepositInstance() == false || building.Asset.Data.UseGroupForDepositProduction)) &&
                    (buildingInstance && !(buildingInstance.ActiveFunction is PCBuildingFunctionScavenge));
         }

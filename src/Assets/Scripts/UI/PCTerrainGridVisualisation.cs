@@ -7,7 +7,7 @@ using PC.TerrainGrid;
 using PC.UI;
 using PC.WorldView;
 using PC.WorldViewConstructorData;
-using PCDataBuildingsModesTuple;
+using static PCDataBuildingsModesTuple;
 using Sirenix.OdinInspector;
 using System;
 using System.Collections.Generic;
