@@ -4,7 +4,6 @@ using PC.Notifications;
 using PC.TerrainGrid;
 using PC.UI;
 using PC.ViewModels;
-using UI.UI_Controllers.UIControllers;
 using UnityEngine;
 using UnityEngine.UI;
 using VM.MVVM;

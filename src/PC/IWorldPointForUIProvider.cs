@@ -1,4 +1,3 @@
-using PC.UI.POIs;
 using UnityEngine;
 
 namespace PC

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PC.ServiceInterfaces;
 using PCUI.Raycasts;
 using Sirenix.OdinInspector;
 using UnityEngine;

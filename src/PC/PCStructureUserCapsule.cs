@@ -10,7 +10,6 @@ using PC.Logistics;
 using PC.Positions;
 using PC.TerrainGrid;
 using PC.UI;
-using PC.UI.ViewModels.BuildingMenu;
 using PC.WorldView;
 using Sirenix.Utilities;
 using UnityEngine;

@@ -23,6 +23,12 @@ namespace PC
         private float TickAccumulator;
         private bool IsRunning;
 
+        /// <summary>
+        /// The tick until which time runs at the top speed (a skipped or fast-forwarded phase), or -1.
+        /// </summary>
+        private int MaxForwardUntilTick = -1;
+        private bool IsSkipping;
+
         public int GetPauseTimeScale => 0;
         public int GetPlayTimeScale => 1;
         public int GetFastForwardLevel1Scale => 2;
@@ -47,6 +53,28 @@ namespace PC
 
         public float GetCurrentTime() => GetState().CurrentTime;
 
+        public int GetTicksPerDay() => Defaults.Data.Phases.Sum(phase => phase.Item2);
+
+        public int GetCurrentDay() => GameCurrentTick / Mathf.Max(1, GetTicksPerDay());
+
+        /// <summary>
+        /// The tick at which the day's current phase ends.
+        /// </summary>
+        private int GetPhaseEndTick()
+        {
+            int tickInDay = GameCurrentTick % Mathf.Max(1, GetTicksPerDay());
+            int phaseEnd = 0;
+            foreach (var phase in Defaults.Data.Phases)
+            {
+                phaseEnd += phase.Item2;
+                if (tickInDay < phaseEnd)
+                {
+                    break;
+                }
+            }
+            return GameCurrentTick - tickInDay + phaseEnd;
+        }
+
         /// <summary>
         /// Sets the clock to the given tick and time and lets it run from the next frame.
         /// </summary>
@@ -54,7 +82,12 @@ namespace PC
         {
             GetState().CurrentTick = tick;
             GetState().CurrentTime = time;
+            GetState().TimeMilestone.TicksPerMilestone = Defaults.Data.BaseTicksPerMilestone;
+            GetState().TimeMilestone.Milestone = tick / Mathf.Max(1, Defaults.Data.BaseTicksPerMilestone);
+            GetState().TimeMilestone.Progress = tick % Mathf.Max(1, Defaults.Data.BaseTicksPerMilestone);
             TickAccumulator = 0f;
+            MaxForwardUntilTick = -1;
+            IsSkipping = false;
             IsRunning = true;
         }
 
@@ -87,6 +120,21 @@ namespace PC
         /// Returns to the speed held before the last pause.
         /// </summary>
         public void SetBeforePauseTime() => SetTimeScale(GetState().BeforePauseTimeScaleIndex, true);
+
+        /// <summary>
+        /// Runs the rest of the current phase at the top speed, with the skip effect shown.
+        /// </summary>
+        public void SkipPhase()
+        {
+            MaxForwardUntilTick = GetPhaseEndTick();
+            IsSkipping = true;
+            GetState().RaiseSkipEnabled();
+        }
+
+        /// <summary>
+        /// Runs the rest of the current (leisure) phase at the top speed.
+        /// </summary>
+        public void SetLeisurePhaseMaxForward() => MaxForwardUntilTick = GetPhaseEndTick();
 
         private void SetTimeScale(int timeScaleIndex, bool notify)
         {
@@ -128,7 +176,8 @@ namespace PC
                 return;
             }
             var state = GetState();
-            TickDeltaTime = Time.deltaTime * TimeScaleMultipliers[state.TimeScaleIndex];
+            float multiplier = TimeScaleMultipliers[state.TimeScaleIndex];
+            TickDeltaTime = Time.deltaTime * (MaxForwardUntilTick >= 0 && multiplier > 0f ? TimeScaleMultipliers.Max() : multiplier);
             state.CurrentTime += TickDeltaTime;
             TickAccumulator += TickDeltaTime;
             while (TickAccumulator >= Defaults.BaseTickFrequency)
@@ -136,6 +185,16 @@ namespace PC
                 TickAccumulator -= Defaults.BaseTickFrequency;
                 state.CurrentTick++;
                 WasTickAtCurrentFrame = true;
+                AdvanceMilestone(state);
+                if (state.CurrentTick >= MaxForwardUntilTick && MaxForwardUntilTick >= 0)
+                {
+                    MaxForwardUntilTick = -1;
+                    if (IsSkipping)
+                    {
+                        IsSkipping = false;
+                        state.RaiseSkipDisabled();
+                    }
+                }
                 foreach (var client in Clients.ToList())
                 {
                     if (state.CurrentTick % client.Value == 0 && Clients.ContainsKey(client.Key))
@@ -143,6 +202,21 @@ namespace PC
                         client.Key.OnTick(client.Value);
                     }
                 }
+            }
+        }
+
+        private static void AdvanceMilestone(PCTimeManagerState state)
+        {
+            var milestone = state.TimeMilestone;
+            milestone.Progress = state.CurrentTick % Mathf.Max(1, milestone.TicksPerMilestone);
+            if (milestone.Progress == 0)
+            {
+                milestone.Milestone++;
+                state.RaiseMilestoneUpdated(milestone.Milestone);
+            }
+            else
+            {
+                state.RaiseMilestoneProgressUpdated(milestone.Progress);
             }
         }
     }

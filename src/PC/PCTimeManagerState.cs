@@ -13,6 +13,7 @@ namespace PC
         public float CurrentTime;
         public int TimeScaleIndex;
         public int BeforePauseTimeScaleIndex;
+        public PCTimeMilestone TimeMilestone = new PCTimeMilestone();
 
         /// <summary>
         /// Raised with the new and the old speed index.
@@ -20,11 +21,31 @@ namespace PC
         public event Action<int, int> EventTimeChanged;
         public event Action EventTimeStarted;
         public event Action EventTimeStopped;
+        public event Action EventSkipEnabled;
+        public event Action EventSkipDisabled;
+
+        /// <summary>
+        /// Raised each tick with the ticks done in the current milestone.
+        /// </summary>
+        public event Action<int> StateTimeMilestoneProgressUpdated;
+
+        /// <summary>
+        /// Raised with the new milestone's number when one ends.
+        /// </summary>
+        public event Action<int> StateTimeMilestoneUpdated;
 
         public void RaiseTimeChanged(int timeScaleIndex, int oldTimeScaleIndex) => EventTimeChanged?.Invoke(timeScaleIndex, oldTimeScaleIndex);
 
         public void RaiseTimeStarted() => EventTimeStarted?.Invoke();
 
         public void RaiseTimeStopped() => EventTimeStopped?.Invoke();
+
+        public void RaiseSkipEnabled() => EventSkipEnabled?.Invoke();
+
+        public void RaiseSkipDisabled() => EventSkipDisabled?.Invoke();
+
+        public void RaiseMilestoneProgressUpdated(int progress) => StateTimeMilestoneProgressUpdated?.Invoke(progress);
+
+        public void RaiseMilestoneUpdated(int milestone) => StateTimeMilestoneUpdated?.Invoke(milestone);
     }
 }

@@ -5,8 +5,6 @@ using TMPro;
 using DG.Tweening;
 using VM;
 using PC;
-using ExtensionMethodsOpenSource;
-using PC.Tooltip.UI;
 using Steamworks;
 
 namespace PC.StoryChapters

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using PC.Logistics;
 using PC.Positions;
 using PC.UI;
-using PC.UI.WorldGUIs;
-using PC.UserWorldSettings;
 using PC.WorldView;
 using UnityEngine;
 using VM;

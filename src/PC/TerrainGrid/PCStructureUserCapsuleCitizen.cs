@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Zenject;
-using FloodlandModToolkit;
 
 namespace PC.TerrainGrid
 {

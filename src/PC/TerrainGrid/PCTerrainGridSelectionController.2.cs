@@ -1,22 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JunkHive.Audio;
 using PC.Buildings;
 using PC.Citizens;
-using PC.Coop;
-using PC.Decorators;
 using PC.UI;
 using PC.WorldView;
 using VM;
 using Random = UnityEngine.Random;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
-using PC.PCProcessing;
 using PC.Settings;
-using Player;
-using Player.Exploration;
-using RichText;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

@@ -8,31 +8,16 @@ using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
-using PC.ExternalContentLoader.JsonLoader;
 using PC;
-using PC.Footsteps;
-using PC.Pathfinding;
-using TerrainGrid;
 using PC.WorldView;
-using PC.FogOfWar;
 using PC.TerrainGrid;
-using PC.ExternalContentLoader.ExternalGameObjectLoader;
-using PC.Events;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
-using PC.LightingSystem;
-using PC.UI.Data;
 using VM.Pathfinding;
-using PC.Data;
-using PC.ExplorationPointData;
 using VM;
-using PC.Deposits;
 using PC.Logistics;
 using PC.Citizens;
-using PC.Util;
 using PC.UI;
-using ExtensionMethods;
-using Map.Deposits;
 
 namespace PC.TerrainGrid
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PC.Conditions;
-using PC.Cooldowns;
 using PC.Extensions;
 using PC.Laws;
 using PC.Logistics;

@@ -1,4 +1,3 @@
-using PC.Conditions;
 using PC.GameEvents;
 using PC.Notifications;
 using PC.Quests;

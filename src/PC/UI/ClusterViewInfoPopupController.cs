@@ -1,5 +1,3 @@
-using PC.Conditions;
-using PC.Events;
 using PC.Extensions;
 using PC.PCInput;
 using PC.TerrainGrid;

@@ -1,11 +1,8 @@
 using System;
 using I2.Loc;
 using Junkhive.Audio;
-using PC.Cursor;
 using PC.PCInput;
-using PC.UI.BillboardGroups;
 using PC.WorldView;
-using Plugins.DamageNumbersPro;
 using Sirenix.OdinInspector;
 using Sirenix.Utilities;
 using TMPro;

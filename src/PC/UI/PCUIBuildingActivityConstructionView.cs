@@ -1,5 +1,4 @@
 using System;
-using PC.Conditions;
 using PC.Extensions;
 using PC.Logistics;
 using Zenject;

@@ -2,7 +2,6 @@ using PC;
 using PC.Citizens;
 using VM.MVVM;
 using PC.ViewModels;
-using PC.Conditions;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;

@@ -1,4 +1,3 @@
-using PC.UI.BindingComponents;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

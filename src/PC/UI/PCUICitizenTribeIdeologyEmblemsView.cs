@@ -1,4 +1,3 @@
-using PC.Conditions;
 using PC.Citizens;
 using PC.Extensions;
 using System;

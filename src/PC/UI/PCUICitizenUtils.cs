@@ -1,6 +1,5 @@
 using Sirenix.OdinInspector;
 using PC;
-using PC.Agents;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using PC.Trajectory;
 using PC.Traits;
 using PC.ViewModels;
 using Sirenix.OdinInspector;
@@ -12,7 +11,6 @@ using PC.Citizens;
 using PC.Citizens.Needs;
 using PC.Positions;
 using PC.TerrainGrid;
-using PC.Common;
 
 namespace PC.UI
 {

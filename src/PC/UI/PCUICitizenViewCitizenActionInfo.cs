@@ -6,7 +6,6 @@ using PC.Citizens;
 using PC.Citizens.Needs;
 using PC.Positions;
 using PC.TerrainGrid;
-using PC.Common;
 
 namespace PC.UI
 {

@@ -3,7 +3,6 @@ using UnityEngine;
 using Zenject;
 using PC.Laws;
 using PC.Logistics;
-using PC.Trajectory;
 using PC.Citizens;
 using PC.ViewModels;
 using VM;

@@ -1,4 +1,3 @@
-using PC.Conditions;
 using PC.Extensions;
 using System.Collections.Generic;
 using System.Linq;

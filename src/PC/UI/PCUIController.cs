@@ -1,35 +1,18 @@
 using System;
 using DG.Tweening;
 using FMODUnity;
-using HighlightPlus;
-using IxlaTix.UI;
-using MyBox;
-using NewUI;
-using NewUI.Tooltips;
-using NewUI.Tribes;
-using NewUI.VisualNotification;
 using PC.Citizens;
-using PC.Plugins.HighlightPlus;
 using PC.TerrainGrid;
 using PC.WorldView;
 using Sirenix.OdinInspector;
 using TMPro;
 using UI;
-using UI.OnboardingWindow;
-using UI.PauseMenu;
-using UI.Quest;
-using UI.QuestsAndEvents.Quest;
-using UI.SavazeRaid;
-using UI.SceneManagement;
-using UI.Settings;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using VM;
 using Zenject;
-using UI.WelcomeToSettlement;
-using PC.WorldView.Path;
 using EventType = PC.EventType;
 
 namespace PC.UI

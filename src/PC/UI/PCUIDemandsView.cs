@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NewUI;
-using Pathfinding;
 using PC.Citizens;
 using PC.Citizens.Needs;
 using UnityEngine;

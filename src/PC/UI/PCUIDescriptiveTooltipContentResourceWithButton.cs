@@ -10,7 +10,6 @@ using DG.Tweening;
 using PC.Traits;
 using Zenject;
 using PC.TechTree;
-using PC.Windows;
 using PC.Hyperlinks;
 
 namespace PC.UI

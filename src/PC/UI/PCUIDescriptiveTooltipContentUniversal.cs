@@ -10,9 +10,7 @@ using DG.Tweening;
 using PC.Traits;
 using Zenject;
 using PC.TechTree;
-using PC.Windows;
 using PC.PCInput;
-using PC.Resources;
 using PC.Citizens;
 using PC.Hyperlinks;
 

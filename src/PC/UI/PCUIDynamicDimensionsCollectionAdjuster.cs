@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using PC.Serialization;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using I2.Loc;
 using VM.MVVM;
-using PC.UI.BindingComponents;
 using PC.WorldView;
 using Sirenix.Utilities;
 using TMPro;

@@ -1,16 +1,9 @@
 using I2.Loc;
-using PC.Characters;
 using PC.Citizens;
 using PC.Citizens.Needs;
-using PC.Diagnostics.Logging;
-using PC.Effects;
-using PC.Effects.InstallationEvent;
 using PC.GameEvents;
 using PC.Quests;
-using PC.Save;
-using PC.Stats;
 using PC.TechTree;
-using PC.Zoning;
 using UnityEngine;
 using UnityEngine.Events;
 using VM;

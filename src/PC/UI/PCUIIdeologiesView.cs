@@ -1,5 +1,4 @@
 using PC.Citizens;
-using PC.DataModels;
 using System.Collections.Generic;
 using PC.ViewModels;
 using UnityEngine;

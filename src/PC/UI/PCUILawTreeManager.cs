@@ -1,10 +1,7 @@
 using Junkhive.Audio;
 using PC.Citizens;
-using PC.Conditions;
 using PC.Extensions;
 using PC.Laws;
-using PC.Serialization;
-using PC.UI.Telemetry;
 using PC.ViewModels;
 using Sirenix.OdinInspector;
 using System;

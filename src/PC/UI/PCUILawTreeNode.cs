@@ -1,7 +1,5 @@
 using Junkhive.Audio;
 using PC.Citizens;
-using PC.Conditions;
-using PC.Data;
 using PC.Laws;
 using PC.ViewModels;
 using Sirenix.OdinInspector;

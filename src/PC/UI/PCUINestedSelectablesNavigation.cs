@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PC.Diagnostics.Logging;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

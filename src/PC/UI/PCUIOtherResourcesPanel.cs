@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using PC.UI.BindingComponents;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -9,7 +9,6 @@ using PC.PCInput;
 using PC.GameEvents;
 using PC.Scenarios;
 using PC.TerrainGrid;
-using PC.Modding;
 using PC.WorldView;
 using UI;
 

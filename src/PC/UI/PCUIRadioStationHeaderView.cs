@@ -1,16 +1,7 @@
 using PC;
-using PC.Drones;
 using PC.GameEvents;
-using PC.Modding;
-using PC.PCServices;
-using PC.PCAbilities;
 using PC.Scenarios;
-using PC.WorldBuildings;
-using PC.WorldQuests;
-using PC.WorldResources;
-using PC.WorldWater;
 using VM;
-using PC.ViewModels.ContextMenu;
 using TMPro;
 using UnityEngine;
 

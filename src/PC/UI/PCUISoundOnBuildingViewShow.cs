@@ -1,6 +1,3 @@
-using PC.PCDynamicWorld.StructureDefinition;
-using PC.PCDynamicWorld.StructureManagement;
-using PC.PCDynamicWorld.StructureParts;
 using PC.WorldView;
 using UnityEngine;
 using VM;

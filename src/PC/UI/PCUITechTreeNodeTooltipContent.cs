@@ -10,7 +10,6 @@ using PC.Traits;
 using Zenject;
 using System.Linq;
 using PC.TechTree;
-using PC.Windows;
 
 namespace PC.UI
 {

@@ -1,4 +1,3 @@
-using PC.CentralHub;
 using PC.Citizens;
 using PC.GameEvents;
 using PC.Hyperlinks;

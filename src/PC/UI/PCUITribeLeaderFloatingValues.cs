@@ -1,5 +1,4 @@
 using DG.Tweening;
-using SimulatorHelper;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

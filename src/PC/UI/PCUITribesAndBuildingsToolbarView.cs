@@ -1,13 +1,9 @@
 using Junkhive.Audio;
 using PC.Citizens;
-using PC.Data;
 using PC.Logistics;
-using PC.Resolve;
 using PC.TechTree;
 using PC.TerrainGrid;
 using PC.UI;
-using PC.UI.Items;
-using PC.UI.Quests;
 using PC.ViewModels;
 using PC.WorldView;
 using Rewired;

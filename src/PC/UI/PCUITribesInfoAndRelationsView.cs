@@ -5,7 +5,6 @@ using UnityEngine;
 using TMPro;
 using VM;
 using Zenject;
-using Utilities.Extensions;
 using JetBrains.Annotations;
 using PC.Citizens;
 using PC.Extensions;

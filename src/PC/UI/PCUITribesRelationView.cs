@@ -1,7 +1,5 @@
-using PC.Callbacks;
 using PC.Citizens;
 using PC.Extensions;
-using PC.UI.Telemetry;
 using System;
 using UnityEngine;
 using Zenject;

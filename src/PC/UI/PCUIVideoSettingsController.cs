@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using ModestTree;
 using PC.Extensions;
-using PC.Video;
 using PC.WorldView;
 using TMPro;
 using UnityEngine;

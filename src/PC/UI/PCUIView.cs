@@ -297,7 +297,7 @@ namespace PC.UI
             {
                 if (!telemetryManager.HostIsInitialized) return;
                 // CurrentTick falls back to 0 when no time manager is passed.
-                System.Tuple<decimal, string, bool, int> eventLog = new System.Tuple<decimal, string, bool, int>(telemetryManager.Telemetry_Daytime, panelName, toggleOn, timeManager ? timeManager.CurrentTick: 0);
+                System.Tuple<decimal, string, bool, int> eventLog = new System.Tuple<decimal, string, bool, int>(telemetryManager.Telemetry_Daytime, panelName, toggleOn, timeManager ? timeManager.GameCurrentTick: 0);
                 telemetryManager.TrySetEvent("panel_toggled", eventLog);
             }
         }

@@ -323,7 +323,7 @@ namespace PC.UI
             timeManager = TimeManager;
             // Unlike the base version, this always uses the injected managers and ignores the
             // passed arguments.
-            System.Tuple<decimal, string, bool, int> eventLog = new System.Tuple<decimal, string, bool, int>(telemetryManager.Telemetry_Daytime, panelName, toggleOn, timeManager.CurrentTick);
+            System.Tuple<decimal, string, bool, int> eventLog = new System.Tuple<decimal, string, bool, int>(telemetryManager.Telemetry_Daytime, panelName, toggleOn, timeManager.GameCurrentTick);
             telemetryManager.TrySetEvent("panel_toggled", eventLog);
         }
     }

@@ -4,7 +4,6 @@ using PC.TerrainGrid;
 
 using UnityEngine;
 
-using UVC.WorldMapping;
 
 using VM;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
-using PC.Events;
 using PC.PCInput;
 using PC.WorldView;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using FloodlandModToolkit.Input;
 using PC.Extensions;
 using PC.PCInput;
 using Rewired;

@@ -1,6 +1,4 @@
 using PC.Buildings;
-using PC.Common;
-using PC.Core;
 using PC.Logistics;
 using static PC.PCStructureStateData;
 using PC.PCInput;

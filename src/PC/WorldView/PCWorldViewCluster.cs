@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Zenject;
 using VM;
-using ExtensionMethodsOpenSource;
-using PC.Tooltip.UI;
 using TMPro;
 using System.Linq;
 using PC.Quests;

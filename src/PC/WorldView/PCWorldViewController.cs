@@ -5,7 +5,6 @@ using System.Text;
 using DG.Tweening;
 using PC.Buildings;
 using PC.Citizens;
-using PC.Citizens.JobPositions;
 using PC.Citizens.Needs;
 using PC.Extensions;
 using PC.Logistics;
@@ -980,7 +979,7 @@ namespace PC.WorldView
                     && structure != null
                     && structure.IsResourceDepositBuilding()
                     && !structure.IsDerelict()
-                    && (!onlyRevealed || structure.Visibility != PCWorldObject.EVisibility.Unseen);
+                    && (!onlyRevealed || structure.Visibility != PCTerrainGridTileVisibilityController.Visibility.Hidden);
             }).ToList();
         }
 
@@ -992,7 +991,7 @@ namespace PC.WorldView
                 return v != null
                     && structure != null
                     && structure.IsDerelict()
-                    && (!onlyRevealed || structure.Visibility != PCWorldObject.EVisibility.Unseen);
+                    && (!onlyRevealed || structure.Visibility != PCTerrainGridTileVisibilityController.Visibility.Hidden);
             }).ToList();
         }
 

@@ -7,8 +7,6 @@ using PC.TerrainGrid;
 using UnityEngine;
 using VM;
 using Zenject;
-using PCDataNames;
-using PC.ViewModels.ResourcesAndWarehouses;
 using static PCDataBuildingsModesTuple;
 
 namespace PC.WorldView

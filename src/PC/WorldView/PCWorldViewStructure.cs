@@ -10,7 +10,6 @@ using Object = UnityEngine.Object;
 using System.Linq;
 using PC.Buildings;
 using PC.Citizens;
-using PC.Conditions;
 using PC.Extensions;
 using PC.Logistics;
 using Sirenix.Utilities;
@@ -911,7 +910,7 @@ namespace PC.WorldView
             if (ExistStructureInstance && !Structure.WasDisposed())
             {
                 
-                if (HighlightedByRange.HasValue && HighlightedByRange.Value == PCBuildingRange.RangeType.Service)
+                if (HighlightedByRange.HasValue && HighlightedByRange.Value == PCBuildingRange.RangeType.ActiveRange)
                 {
                     buildingState = PCWorldViewController.EBuildingState.HighlightedByRange;
                 }
@@ -1561,9 +1560,9 @@ namespace PC.WorldView
             {
                 if (prevWasSet)
                 {
-                    // Only the Service range recolours the mesh, so clearing any other range type
+                    // Only the active range recolours the mesh, so clearing any other range type
                     // leaves the mesh colour untouched.
-                    var wasService = HighlightedByRange.Value == PCBuildingRange.RangeType.Service;
+                    var wasService = HighlightedByRange.Value == PCBuildingRange.RangeType.ActiveRange;
                     HighlightedByRange = null;
                     if (wasService)
                         SetInteractionMeshColor(PCWorldViewController.EInteractionState.Default);
@@ -1578,7 +1577,7 @@ namespace PC.WorldView
 
                 HighlightedByRange = rangeType;
                 
-                if (rangeType == PCBuildingRange.RangeType.Service)
+                if (rangeType == PCBuildingRange.RangeType.ActiveRange)
                 {
                     SetInteractionMeshColor(interactionState);
                 }
@@ -1602,13 +1601,13 @@ namespace PC.WorldView
                 Color color = Color.black;
                 switch (HighlightedByRange.Value)
                 {
-                    case PCBuildingRange.RangeType.Service:
-                        // delta scales the highlight brightness. For delta 0.5, the Full colour
+                    case PCBuildingRange.RangeType.ActiveRange:
+                        // delta scales the highlight brightness. For delta 0.5, the full range colour
                         // 0.2 grey becomes 0.1. Alpha is then forced to 1 so the scaling never
                         // makes it transparent.
                         color = delta * HighlightActiveRangeColor;
                         break;
-                    case PCBuildingRange.RangeType.Full:
+                    case PCBuildingRange.RangeType.FullRange:
                     default:
                         color = delta * HighlightFullRangeColor;
                         break;

@@ -6,7 +6,6 @@ using PC.TechTree;
 using PC.TerrainGrid;
 using PC.UI;
 using PC.WorldView;
-using PC.WorldViewConstructorData;
 using static PCDataBuildingsModesTuple;
 using Sirenix.OdinInspector;
 using System;

@@ -4,7 +4,6 @@ using JetBrains.Annotations;
 using ModsToolkit;
 using PC.Audio;
 using PC.TerrainGrid;
-using PC.UI.HUD;
 using PC.WorldView;
 using UnityEngine;
 using Junkhive.Audio;

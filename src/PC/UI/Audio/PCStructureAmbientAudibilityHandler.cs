@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PC.Audio;
-using PC.PCDynamicWorld;
 using PC.Utils;
 using PC.WorldView;
 using UnityEngine;

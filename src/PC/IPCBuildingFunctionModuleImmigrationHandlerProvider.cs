@@ -1,0 +1,10 @@
+namespace PC
+{
+    /// <summary>
+    /// A function searching for newcomers.
+    /// </summary>
+    public interface IPCBuildingFunctionModuleImmigrationHandlerProvider
+    {
+        PCBuildingFunctionModuleImmigrationHandler GetImmigrationHandlerModule();
+    }
+}

@@ -1,0 +1,10 @@
+namespace PC
+{
+    /// <summary>
+    /// What the game also updates late each frame, after every update.
+    /// </summary>
+    public interface IUpdatableWithLateUpdate : IUpdatable
+    {
+        void PCLateUpdate();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using UnityEngine.Events;
+
+namespace PC.Laws
+{
+    [Serializable]
+    public class UnityEventLawParameter : UnityEvent<PCLaw>
+    {
+    }
+}

@@ -1,0 +1,224 @@
+using System.Collections.Generic;
+using System.Linq;
+using PC.TechTree;
+using PC.TerrainGrid;
+using UnityEngine;
+using Zenject;
+
+namespace PC.Logistics
+{
+    /// <summary>
+    /// Logistics, read from data/: the roads the player can lay and the default one, the path
+    /// finding, how many logistic actions may run at once and the texts of carriers' work (the
+    /// reach of explorations and the pace of carriers come from the game's defaults). It keeps the road chosen to build,
+    /// the road demolition mode, the road tiles ordered, the ladders of platforms and the paths,
+    /// worked out again when roads change.
+    /// </summary>
+    public class PCLogisticManager : PCManagerWithState<PCLogisticManagerState>
+    {
+        public List<PCLogisticRoad> Roads = new List<PCLogisticRoad>();
+        public PCLogisticRoad DefaultLogisticRoad;
+        public PCPathFinding PathFinding;
+        public PCResourceManager ResourceManager;
+        public PCBuildingManager BuildingManager;
+        public PCDefaults Defaults;
+        public bool CreateWallsAroundPlatforms = true;
+        public int MaxLogisticActions = 5;
+        public int DefaultPriority = 1;
+        public int MaxPriority = 3;
+
+        /// <summary>
+        /// The text key describing a carrier's work, by the kind of request.
+        /// </summary>
+        public Dictionary<string, string> RequestDescriptionKeys = new Dictionary<string, string>();
+
+        [InjectOptional] private PCTechTreeManager InjectedTechTreeManager;
+
+        private readonly HashSet<PCStructureInstance> PlatformsToRefreshLadders = new HashSet<PCStructureInstance>();
+        private int RecalculatePathsLocks;
+        private bool PathsToRecalculate;
+
+        public PCTechTreeManager TechTreeManager => InjectedTechTreeManager;
+
+        /// <summary>
+        /// How far (in tiles) an exploration clears the fog.
+        /// </summary>
+        public int ExplorationRange => Defaults.Data.ExplorationRange;
+
+        /// <summary>
+        /// The logistic distance a carrier walks in one logistic tick.
+        /// </summary>
+        public int LogisticPointsPerTick => Mathf.Max(1, Mathf.RoundToInt(Defaults.LogisticPointsPerLogisticTick));
+
+        /// <summary>
+        /// The game ticks of one logistic tick.
+        /// </summary>
+        public int TicksPerLogisticTick => Mathf.Max(1, Mathf.RoundToInt(Defaults.BaseTicksPerLogisticTick));
+
+        public PCLogisticRoad ChosenLogisticRoadToBuild { get; private set; }
+        public bool IsRoadDeconstructionModeEnabled { get; private set; }
+
+        /// <summary>
+        /// Sets up a new game: the roads, no logistic action under way, and the watch over
+        /// constructions to count road tiles and refresh ladders and paths.
+        /// </summary>
+        public void SetUpNewGame()
+        {
+            ResetState();
+            GetState().MaxLogisticActions = MaxLogisticActions;
+            ChosenLogisticRoadToBuild = null;
+            IsRoadDeconstructionModeEnabled = false;
+            PlatformsToRefreshLadders.Clear();
+            foreach (var road in Roads.Where(r => r))
+            {
+                road.Initialize(this);
+            }
+            if (BuildingManager)
+            {
+                BuildingManager.GetState().EventConstructionCommandCreated -= OnConstructionCommandCreated;
+                BuildingManager.GetState().EventConstructionCommandCreated += OnConstructionCommandCreated;
+                BuildingManager.GetState().EventConstructionCommandDisposed -= OnRoadsChanged;
+                BuildingManager.GetState().EventConstructionCommandDisposed += OnRoadsChanged;
+            }
+            if (TechTreeManager)
+            {
+                TechTreeManager.GetState().EventPerkUnlocked -= OnPerkUnlocked;
+                TechTreeManager.GetState().EventPerkUnlocked += OnPerkUnlocked;
+            }
+        }
+
+        #region Roads
+
+        public Dictionary<string, PCLogisticRoad> GetAllRoads() => Roads.Where(r => r && r.Asset).ToDictionary(r => r.GetAssetID());
+
+        public bool TryGetLogisticRoad(string id, out PCLogisticRoad road)
+        {
+            road = string.IsNullOrEmpty(id) ? null : Roads.FirstOrDefault(r => r && r.Asset && r.GetAssetID() == id);
+            return road;
+        }
+
+        /// <summary>
+        /// Chooses the road to lay (null: none); construction mode turns on or off with it.
+        /// </summary>
+        public void ChooseRoadToBuild(PCLogisticRoad road)
+        {
+            bool wasChosen = ChosenLogisticRoadToBuild;
+            ChosenLogisticRoadToBuild = road;
+            if (road)
+            {
+                GetState().NotifyConstructionModeOn(road);
+            }
+            else if (wasChosen)
+            {
+                GetState().NotifyConstructionModeOff();
+            }
+        }
+
+        /// <summary>
+        /// Turns road demolition on or off; with <paramref name="leaveConstructionMode"/> turning it
+        /// on drops the road chosen to build.
+        /// </summary>
+        public void SetRoadDeconstructionMode(bool enabled, bool leaveConstructionMode)
+        {
+            IsRoadDeconstructionModeEnabled = enabled;
+            if (enabled && leaveConstructionMode && ChosenLogisticRoadToBuild)
+            {
+                ChooseRoadToBuild(null);
+            }
+        }
+
+        private void OnConstructionCommandCreated(PCConstructionCommand command)
+        {
+            if (command && command.GetBuildableArchetype() is PCLogisticRoad road)
+            {
+                GetState().AddToRoadPriceCounter(road, 1);
+            }
+        }
+
+        private void OnRoadsChanged(PCConstructionCommand command)
+        {
+            if (command && command.GetBuildableArchetype() is PCLogisticRoad road)
+            {
+                if (road.IsPlatform() && command.GetStructureInstance())
+                {
+                    PlatformsToRefreshLadders.Add(command.GetStructureInstance());
+                }
+                RecalculatePaths();
+            }
+        }
+
+        private void OnPerkUnlocked(PCTechTreePerk perk)
+        {
+            foreach (var road in Roads.Where(r => r))
+            {
+                road.RefreshPerkLock();
+            }
+        }
+
+        #endregion
+
+        #region Paths
+
+        public void LockRecalculatePahts() => RecalculatePathsLocks++;
+
+        /// <summary>
+        /// Ends a lock; with the last one gone the paths wait for are worked out again.
+        /// </summary>
+        public void UnlockRecalculatePahts()
+        {
+            RecalculatePathsLocks = Mathf.Max(0, RecalculatePathsLocks - 1);
+            if (RecalculatePathsLocks == 0 && PathsToRecalculate)
+            {
+                RecalculatePaths();
+            }
+        }
+
+        /// <summary>
+        /// Works every path out again, or later while locked.
+        /// </summary>
+        public void RecalculatePaths()
+        {
+            if (RecalculatePathsLocks > 0)
+            {
+                PathsToRecalculate = true;
+                return;
+            }
+            PathsToRecalculate = false;
+            var paths = GetState().Paths;
+            paths.RemoveAll(p => !p);
+            foreach (var path in paths.ToList())
+            {
+                path.Calculate(null, true);
+            }
+        }
+
+        /// <summary>
+        /// Finds the ladders of the platforms built or demolished since the last call: the edge
+        /// tiles of a platform next to ground too far below or above to walk; then paths are
+        /// worked out again.
+        /// </summary>
+        public void RefreshPlatformStructuresToRefreshLadders()
+        {
+            if (PlatformsToRefreshLadders.Count == 0)
+            {
+                return;
+            }
+            var ladders = GetState().LadderTiles;
+            foreach (var platform in PlatformsToRefreshLadders.Where(p => p))
+            {
+                foreach (var tile in platform.OccupiedTiles)
+                {
+                    ladders.Remove(tile);
+                    if (tile.IsPlatformTile() && tile.GetHorizontalAndVerticalNeighborTiles().Any(n => PCTerrainGridTile.IsLadderBetweenTiles(tile, n)))
+                    {
+                        ladders.Add(tile);
+                    }
+                }
+            }
+            PlatformsToRefreshLadders.Clear();
+            RecalculatePaths();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace PC
+{
+    /// <summary>
+    /// The expedition slots of a building sending expeditions out.
+    /// </summary>
+    public class PCBuildingFunctionModuleExpeditionHandler : PCBuildingFunctionModuleAbstract
+    {
+        public List<PCBuildingFunctionModuleExpeditionHandlerExpeditionSlot> ExpeditionSlots { get; } = new List<PCBuildingFunctionModuleExpeditionHandlerExpeditionSlot>();
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace PC.Scenarios
+{
+    /// <summary>
+    /// The scenario the running game was started with.
+    /// </summary>
+    public class PCScenarioManagerState : ScriptableObject
+    {
+        public PCScenarioAsset ScenarioToRun;
+    }
+}

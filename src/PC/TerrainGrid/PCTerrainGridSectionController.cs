@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using PC.WorldView;
+using UnityEngine;
+
+namespace PC.TerrainGrid
+{
+    /// <summary>
+    /// A square section of the grid in the scene: the tiles whose overlay pixel was set for a
+    /// selection or for ranges, the count of overlay changes, its water and the rebuild of its
+    /// ground when tile heights change.
+    /// </summary>
+    public class PCTerrainGridSectionController : MonoBehaviour
+    {
+        /// <summary>
+        /// While set, sections keep the pixels of their tiles when asked to clear them.
+        /// </summary>
+        public static bool DebugTextureClearLock;
+
+        public Material WaterUnderTerrainMaterial;
+
+        /// <summary>
+        /// Where the section's water meets its shores, made with its water.
+        /// </summary>
+        public Texture2D WaterShorelineTexture { get; private set; }
+        public float HeightmapPixelError = 5f;
+
+        private PCTerrainGridController Controller;
+        private bool GroundChanged;
+        private GameObject Water;
+
+        public Vector2Int SectionIndex { get; private set; }
+
+        /// <summary>
+        /// The tiles whose overlay pixel was set since the section was last cleared.
+        /// </summary>
+        public HashSet<PCTerrainGridTile> InteractionTexturePixelsForSelection { get; } = new HashSet<PCTerrainGridTile>();
+
+        /// <summary>
+        /// The tiles whose overlay pixel shows a range.
+        /// </summary>
+        public HashSet<PCTerrainGridTile> InteractionTexturePixelsForRanges { get; } = new HashSet<PCTerrainGridTile>();
+
+        /// <summary>
+        /// Set when the selection pixels may be cleared at the next clear.
+        /// </summary>
+        public bool InteractionTextureForSelectionReadyToClear { get; set; }
+
+        /// <summary>
+        /// Set while the range pixels wait to be drawn again.
+        /// </summary>
+        public bool DoRefreshRangesOnInteractionTexture { get; set; }
+
+        /// <summary>
+        /// Counts the changes of the section's overlay texture.
+        /// </summary>
+        public int InteractionTextureVersion { get; private set; }
+
+        public bool IsInteractionTextureChanging { get; private set; }
+
+        /// <summary>
+        /// Counts the rebuilds of the section's ground.
+        /// </summary>
+        public int GroundVersion { get; private set; }
+
+        public void Initialize(PCTerrainGridController controller, Vector2Int sectionIndex)
+        {
+            Controller = controller;
+            SectionIndex = sectionIndex;
+        }
+
+        public PCTerrainGridTile GetTileAtGlobalPos(float x, float z)
+        {
+            var tile = Controller.GetTileAtPos(new Vector3(x, 0f, z));
+            return tile != null && tile.ParentSection == this ? tile : null;
+        }
+
+        public void OnInteractionTextureWillBeChanged() => IsInteractionTextureChanging = true;
+
+        public void OnInteractionTextureChanged()
+        {
+            IsInteractionTextureChanging = false;
+            InteractionTextureVersion++;
+        }
+
+        /// <summary>
+        /// Clears the overlay pixels set for a selection, unless the debug lock holds them.
+        /// </summary>
+        public void ClearInteractionPixelsForSelection()
+        {
+            if (DebugTextureClearLock)
+            {
+                return;
+            }
+            foreach (var tile in new List<PCTerrainGridTile>(InteractionTexturePixelsForSelection))
+            {
+                tile.TryClearInteractionPixel();
+            }
+            InteractionTexturePixelsForSelection.Clear();
+            InteractionTextureForSelectionReadyToClear = true;
+        }
+
+        /// <summary>
+        /// Clears the overlay pixels of the ranges, unless the debug lock holds them.
+        /// </summary>
+        public void ClearInteractionPixelsForRanges()
+        {
+            if (DebugTextureClearLock)
+            {
+                return;
+            }
+            foreach (var tile in InteractionTexturePixelsForRanges)
+            {
+                tile.TryClearInteractionPixel();
+            }
+            InteractionTexturePixelsForRanges.Clear();
+        }
+
+        public void MarkGroundChanged() => GroundChanged = true;
+
+        /// <summary>
+        /// Rebuilds the ground after tile heights changed; tells whether it did.
+        /// </summary>
+        public void OnLateUpdate(ref bool doCreateGround)
+        {
+            if (!GroundChanged)
+            {
+                return;
+            }
+            GroundChanged = false;
+            GroundVersion++;
+            doCreateGround = true;
+        }
+
+        /// <summary>
+        /// Creates the water under the section's terrain, once; returns whether it was created now.
+        /// </summary>
+        public bool CreateWater()
+        {
+            if (Water)
+            {
+                return false;
+            }
+            Water = new GameObject("Water");
+            Water.transform.SetParent(transform, false);
+            Water.AddComponent<PCWaterObject>();
+            WaterShorelineTexture = new Texture2D(Controller ? Controller.SectionSize : 1, Controller ? Controller.SectionSize : 1);
+            if (!WaterUnderTerrainMaterial && Controller && Controller.WaterManager && Controller.WaterManager.DefaultWaterMaterial)
+            {
+                WaterUnderTerrainMaterial = new Material(Controller.WaterManager.DefaultWaterMaterial);
+            }
+            return true;
+        }
+
+        public void SetDefaultTerrainHeightmapPixelError(float pixelError) => HeightmapPixelError = pixelError;
+    }
+}

@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using PC.Citizens.Needs;
+using PC.Citizens;
+using PC.Logistics;
+using PC.Positions;
+using PC.TerrainGrid;
+using PC.WorldView;
+using UnityEngine;
+using Zenject;
+
+namespace PC.UI
+{
+    /// <summary>
+    /// Spawns the capsules that show moves in the world (a citizen walking, a moving building, a
+    /// pier transport) from their prefabs when the moves start, keeps them by what they show, and
+    /// gives them the game's managers and views.
+    /// </summary>
+    public class CapsuleSpawner : MonoBehaviour
+    {
+        [SerializeField] private PCCitizenAstarCapsule CitizenCapsulePrefab;
+        [SerializeField] private PCMovingBuildingCapsule MovingBuildingCapsulePrefab;
+        [SerializeField] private PCPierTransportCapsule PierTransportCapsulePrefab;
+
+        [Inject] public PCDefaults Defaults { get; private set; }
+        [Inject] public IGameManager GameManager { get; private set; }
+        [Inject] public PCTimeManager TimeManager { get; private set; }
+        [Inject] public PCInput.IInputManager InputManager { get; private set; }
+        [Inject] public PCCitizenManager CitizenManager { get; private set; }
+        [Inject] public PCCitizenNeedsDataManager NeedsDataManager { get; private set; }
+        [Inject] public PCCitizensViewController CitizensViewController { get; private set; }
+        [Inject] public PCTerrainGridController TerrainGridController { get; private set; }
+        [Inject] public PCTerrainGridManager TerrainGridManager { get; private set; }
+        [Inject] public PCTerrainGridSelectionController TerrainGridSelectionController { get; private set; }
+        [Inject] public PCPathLinesController PathLinesController { get; private set; }
+        [Inject] public PCBillboardDefaultsAsset BillboardDefaults { get; private set; }
+        [Inject] public PCWorldViewController WorldViewController { get; private set; }
+        [Inject] public PCWorldViewConstructor WorldViewConstructor { get; private set; }
+        [Inject] public PCExecutorsManager ExecutorsManager { get; private set; }
+        [Inject(Id = EViewType.Default)] public LazyInject<IView> DefaultView { get; private set; }
+
+        private readonly Dictionary<PCCitizen, PCCitizenAstarCapsule> CitizenCapsules = new Dictionary<PCCitizen, PCCitizenAstarCapsule>();
+        private readonly Dictionary<PCMovingBuildingInstance, PCMovingBuildingCapsule> MovingBuildingCapsules = new Dictionary<PCMovingBuildingInstance, PCMovingBuildingCapsule>();
+        private readonly List<PCBaseCapsule> SpawnedCapsules = new List<PCBaseCapsule>();
+
+        public PCCitizenScheduleManager ScheduleManager => CitizenManager.ScheduleManager;
+
+        private void OnEnable()
+        {
+            if (CitizenManager)
+            {
+                CitizenManager.GetState().EventCitizenPositionChangeStarted -= OnCitizenPositionChangeStarted;
+                CitizenManager.GetState().EventCitizenPositionChangeStarted += OnCitizenPositionChangeStarted;
+            }
+        }
+
+        private void OnDisable()
+        {
+            if (CitizenManager)
+            {
+                CitizenManager.GetState().EventCitizenPositionChangeStarted -= OnCitizenPositionChangeStarted;
+            }
+        }
+
+        /// <summary>
+        /// Spawns the capsule for the move from the prefab of its kind, unless one shows it already.
+        /// </summary>
+        public AStarCapsule SpawnCapsule(PCAbstractPositionChangeCommand command)
+        {
+            switch (command)
+            {
+                case PCMovingBuildingPositionChangeCommand when command.PositionManager is PCMovingBuildingPositionManager buildingPositionManager:
+                    var building = buildingPositionManager.MovingBuildingInstance;
+                    if (GetMovingBuildingCapsule(building) || !MovingBuildingCapsulePrefab)
+                    {
+                        return GetMovingBuildingCapsule(building);
+                    }
+                    var buildingCapsule = Spawn(MovingBuildingCapsulePrefab, command);
+                    MovingBuildingCapsules[building] = buildingCapsule;
+                    return buildingCapsule;
+                case PCCitizenPositionChangeCommand when command.Order is PCCitizenPositionChangeOrder citizenOrder && citizenOrder.Citizen:
+                    if (CitizenCapsules.TryGetValue(citizenOrder.Citizen, out var existing) && existing)
+                    {
+                        return existing;
+                    }
+                    if (!CitizenCapsulePrefab)
+                    {
+                        return null;
+                    }
+                    var citizenCapsule = Spawn(CitizenCapsulePrefab, command);
+                    CitizenCapsules[citizenOrder.Citizen] = citizenCapsule;
+                    return citizenCapsule;
+                case PCAbstractPositionChangeCommand when command.Order is PCPierTransportPositionChangeOrder && PierTransportCapsulePrefab:
+                    return Spawn(PierTransportCapsulePrefab, command);
+                default:
+                    return null;
+            }
+        }
+
+        public Transform GetCitizenCapsuleTransform(PCCitizen citizen) =>
+            citizen && CitizenCapsules.TryGetValue(citizen, out var capsule) && capsule ? capsule.transform : null;
+
+        public PCMovingBuildingCapsule GetMovingBuildingCapsule(PCMovingBuildingInstance movingBuildingInstance)
+        {
+            PCMovingBuildingCapsule capsule = null;
+            if (movingBuildingInstance != null)
+            {
+                MovingBuildingCapsules.TryGetValue(movingBuildingInstance, out capsule);
+            }
+            return capsule ? capsule : null;
+        }
+
+        public Transform GetMovingBuildingCapsuleWorldTransform(PCMovingBuildingInstance movingBuildingInstance)
+        {
+            var capsule = GetMovingBuildingCapsule(movingBuildingInstance);
+            return capsule ? capsule.transform : null;
+        }
+
+        /// <summary>
+        /// Forgets a capsule that is destroyed.
+        /// </summary>
+        public void RemoveCapsule(PCBaseCapsule capsule)
+        {
+            SpawnedCapsules.Remove(capsule);
+            foreach (var pair in new List<KeyValuePair<PCCitizen, PCCitizenAstarCapsule>>(CitizenCapsules))
+            {
+                if (pair.Value == capsule)
+                {
+                    CitizenCapsules.Remove(pair.Key);
+                }
+            }
+            foreach (var pair in new List<KeyValuePair<PCMovingBuildingInstance, PCMovingBuildingCapsule>>(MovingBuildingCapsules))
+            {
+                if (pair.Value == capsule)
+                {
+                    MovingBuildingCapsules.Remove(pair.Key);
+                }
+            }
+        }
+
+        private T Spawn<T>(T prefab, PCAbstractPositionChangeCommand command) where T : AStarCapsule
+        {
+            var capsule = Instantiate(prefab, transform);
+            capsule.gameObject.SetActive(true);
+            SpawnedCapsules.Add(capsule);
+            capsule.Initialize(this, command);
+            return capsule;
+        }
+
+        private void OnCitizenPositionChangeStarted(PCCitizen citizen, PCAbstractPositionChangeCommand command) => SpawnCapsule(command);
+    }
+}

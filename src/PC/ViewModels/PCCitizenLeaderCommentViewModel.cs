@@ -1,0 +1,11 @@
+using VM.MVVM;
+
+namespace PC.ViewModels
+{
+    /// <summary>
+    /// View model of the leader comment shown on the bottom toolbar.
+    /// </summary>
+    public class PCCitizenLeaderCommentViewModel : MVVMGenericDefaultViewModel<PCCitizenLeaderCommentModel>
+    {
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+/// <summary>
+/// The data of a status category: its id, texts and how it shows in the needs views.
+/// </summary>
+[Serializable]
+public class PCDataCitizenStatusesCategoriesTuple
+{
+    /// <summary>
+    /// Current: what a citizen suffers now; Other: other conditions; Need: a need not met.
+    /// </summary>
+    public enum EType
+    {
+        Current,
+        Other,
+        Need
+    }
+
+    public string ID;
+    public string NameKey;
+    public string DescriptionKey;
+    public string DemandDescripionKey;
+    public EType Type;
+    public bool ShowBillboardOnBuildings;
+}

@@ -1,0 +1,29 @@
+/// <summary>
+/// Where a hyperlink leads: the window (destination) and the place inside it (child destination).
+/// </summary>
+public class PCDataHyperlinksTuple
+{
+    public enum EDestination
+    {
+        PC_TechTreeView,
+        PC_LawTreeView,
+        PC_BuildingMenuView,
+        PC_StorageTaskView,
+        PC_TribeView,
+        TribeTable,
+        ActionPanel,
+        CitizenNeed,
+        Task,
+        Law
+    }
+
+    public enum EChildDestination
+    {
+        Self,
+        Category,
+        Index,
+        PC_Perk,
+        PC_Tribe,
+        PC_TribeIndex
+    }
+}
