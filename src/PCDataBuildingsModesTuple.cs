@@ -103,6 +103,10 @@ public class PCDataBuildingsModesTuple
     public bool IsHealthCare;
     public bool RequireResourceDeposit;
     public bool IsResourceDeposit;
+    /// <summary>
+    /// A deposit whose resources are taken without a building placed over it.
+    /// </summary>
+    public bool IsAutoCollectableDeposit;
     public bool IsHighNeedsCategory;
     public string NeedsFilterType;
     public bool HiddenInFog;

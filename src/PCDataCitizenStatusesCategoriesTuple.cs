@@ -22,4 +22,9 @@ public class PCDataCitizenStatusesCategoriesTuple
     public string DemandDescripionKey;
     public EType Type;
     public bool ShowBillboardOnBuildings;
+
+    /// <summary>
+    /// Whether the statuses of this category are listed in a building's tooltip.
+    /// </summary>
+    public bool ShowsOnBuildingTooltip;
 }

@@ -17,7 +17,8 @@ public class PCDataTraitsTuple
         AffectingCitizensGlobally,
         ModifyTribeFeature,
         ModifyConstructionCost,
-        GenerateResource
+        GenerateResource,
+        ModifyBuildingServiceCapacity
     }
 
     public string ID;

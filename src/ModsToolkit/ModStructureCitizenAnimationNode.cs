@@ -40,7 +40,7 @@ namespace ModsToolkit
         /// The waypoint after <paramref name="currentWaypoint"/> (the first one after none or the
         /// last), a random one when <paramref name="random"/> is set, or the node itself without waypoints.
         /// </summary>
-        public Transform GetNextWaypoint(Transform currentWaypoint, bool random)
+        public Transform GetNextWaypoint(Transform currentWaypoint, bool random = false)
         {
             if (!HasMovementWaypoints())
             {

@@ -1,7 +1,6 @@
 using System;
 using PC.Citizens;
 using PC.UI;
-using PC.ViewModels;
 using UnityEngine;
 
 namespace PC
@@ -27,8 +26,6 @@ namespace PC
         event Action EventUiRevealedOnStart;
 
         PCUIBuildingDetailsView StructureDetailsView4K { get; }
-        PCUIScavengeView ScavengeView { get; }
-        PCScavengeViewModel ScavengeViewModel { get; }
         bool IsUiHidden { get; set; }
         bool AnimationForBlockPauseMenuActive { get; set; }
         bool WasAnyWindowActiveThisFrame { get; set; }

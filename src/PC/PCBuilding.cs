@@ -79,6 +79,8 @@ namespace PC
         /// </summary>
         public bool ResourceDeposit => Asset.Data.IsResourceDeposit;
 
+        public bool IsAutoCollectableDepositBuilding => Asset.Data.IsAutoCollectableDeposit;
+
         /// <summary>
         /// The needs status view that shows it (homes, workplaces...).
         /// </summary>

@@ -162,7 +162,7 @@ namespace PC
                 .SelectMany(c => c.StatusManager.Statuses).GroupBy(s => s).ToDictionary(g => g.Key, g => g.Count());
 
         public IReadOnlyDictionary<PCCitizenStatusCategoryAsset, int> GetCurrentStatusDataCountsByCategory(IReadOnlyList<PCCitizenTribe> tribes) =>
-            GetStructureInstance().GetCurrentStatusDataCountsByCategoryOnlyInside(tribes);
+            GetStructureInstance().GetCurrentStatusDataCountsByCategoryOnlyInside(tribes).ToDictionary(kv => kv.Key, kv => kv.Value.Values.Sum());
 
         #endregion
 

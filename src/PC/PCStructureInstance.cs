@@ -280,10 +280,14 @@ namespace PC
         /// </summary>
         public IEnumerable<PCCitizen> GetCitizensInside() => BuildingInstance ? BuildingInstance.GetCitizensInside() : Enumerable.Empty<PCCitizen>();
 
-        public Dictionary<PCCitizenStatusCategoryAsset, int> GetCurrentStatusDataCountsByCategoryOnlyInside(IReadOnlyList<PCCitizenTribe> tribes) =>
+        /// <summary>
+        /// The statuses of the citizens inside (of the tribes given, or all), counted per status
+        /// within each category.
+        /// </summary>
+        public Dictionary<PCCitizenStatusCategoryAsset, Dictionary<PCCitizenStatusAsset, int>> GetCurrentStatusDataCountsByCategoryOnlyInside(IReadOnlyList<PCCitizenTribe> tribes) =>
             GetCitizensInside().Where(c => c.IsAlive() && (tribes == null || tribes.Count == 0 || tribes.Contains(c.Tribe)))
                 .SelectMany(c => c.StatusManager.Statuses).Where(s => s.CategoryAsset)
-                .GroupBy(s => s.CategoryAsset).ToDictionary(g => g.Key, g => g.Count());
+                .GroupBy(s => s.CategoryAsset).ToDictionary(g => g.Key, g => g.GroupBy(s => s.Asset).ToDictionary(s => s.Key, s => s.Count()));
 
         /// <summary>
         /// Whether the statuses of the citizens inside show the causes of every death noted here.

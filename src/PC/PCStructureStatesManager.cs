@@ -127,9 +127,10 @@ namespace PC
         #endregion
 
         /// <summary>
-        /// The receiver of the nearest storage whose requests the constraint allows.
+        /// The receiver of the nearest storage that meets the constraint, workers or not with
+        /// <paramref name="ignoreWorkers"/>.
         /// </summary>
-        public PCLogisticRequestReceiver GetClosestLogisticRequestReceiver(ERequestConstrain constrain, PCLogisticPoint from)
+        public PCLogisticRequestReceiver GetClosestLogisticRequestReceiver(ERequestConstrain constrain, PCLogisticPoint from, bool ignoreWorkers = false)
         {
             var building = Owner ? Owner.BuildingInstance ?? Owner.GetStructureContent() as PCBuildingInstance : null;
             var manager = building ? building.Building.Manager : null;
@@ -141,7 +142,7 @@ namespace PC
                 .Where(s => s.GetStructureInstance() && s.GetFunctionInstanceByType<IPCBuildingFunctionModuleRequestHandlerProvider>() != null)
                 .OrderBy(s => UnityEngine.Vector3.Distance(s.VisualPosition, Owner.VisualPosition))
                 .Select(s => s.GetFunctionInstanceByType<IPCBuildingFunctionModuleRequestHandlerProvider>().RequestHandler.GetLogisticRequestReceiver())
-                .FirstOrDefault(r => r != null);
+                .FirstOrDefault(r => r != null && (ignoreWorkers || r.MeetsConstrain(constrain)));
         }
     }
 }

@@ -1275,7 +1275,7 @@ namespace PC
             // A different time multiplier for x and z keeps the two offsets from matching.
             UnityEngine.Random.InitState(id + seed + (int)(t * 3000));
             randomStructureTilePos.z += UnityEngine.Random.Range(-randomRange, randomRange);
-            randomStructureTilePos = AdjustYPosition(randomStructureTilePos);
+            randomStructureTilePos = AdjustYPosition(randomStructureTilePos, null);
 
             return randomStructureTilePos;
         }
@@ -1310,7 +1310,7 @@ namespace PC
                     }
                 }
             }
-            return AdjustYPosition(nearestAvailableTile.CenterPosition);
+            return AdjustYPosition(nearestAvailableTile.CenterPosition, null);
         }
 
         /// <summary>
@@ -1358,7 +1358,7 @@ namespace PC
             {
                 if (fixHeight)
                 {
-                    SetTransformPosition(AdjustYPosition(position));
+                    SetTransformPosition(AdjustYPosition(position, null));
                 }
                 else
                 {
@@ -1508,7 +1508,7 @@ namespace PC
                 shouldInitiateStateChange = true;
             }
 
-            var altitude = AdjustYPosition(finalPosition);
+            var altitude = AdjustYPosition(finalPosition, null);
 
             var up = (transform.position - altitude).normalized.y;
 
@@ -2050,7 +2050,7 @@ namespace PC
             if (ExternalResourceDepositInstance
                 && !animationStateName.IsNullOrEmpty())
             {
-                CitizenVisualInstance.ChangeAnimationAssociatedPropsActivity(animationStateName);
+                CitizenVisualInstance.ChangeAnimationAssociatedPropsActivity(animationStateName, true);
             }
         }
     }

@@ -44,7 +44,10 @@ namespace PC
         public static readonly UserPrefsKeys<int> VideoGroupWaterReflectionsResolution = new UserPrefsKeys<int>(nameof(VideoGroupWaterReflectionsResolution));
         public static readonly UserPrefsKeys<float> VideoGroupWeatherQuality = new UserPrefsKeys<float>(nameof(VideoGroupWeatherQuality));
         public static readonly UserPrefsKeys<bool> VideoLockCursor = new UserPrefsKeys<bool>(nameof(VideoLockCursor));
+        public static readonly UserPrefsKeys<int> VideoResolutionHeight = new UserPrefsKeys<int>(nameof(VideoResolutionHeight));
+        public static readonly UserPrefsKeys<int> VideoResolutionWidth = new UserPrefsKeys<int>(nameof(VideoResolutionWidth));
         public static readonly UserPrefsKeys<bool> VideoSettingsSetWhile1stRun = new UserPrefsKeys<bool>(nameof(VideoSettingsSetWhile1stRun));
+        public static readonly UserPrefsKeys<int> VideoWindowMode = new UserPrefsKeys<int>(nameof(VideoWindowMode));
 
         #endregion
     }

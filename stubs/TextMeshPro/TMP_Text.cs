@@ -36,7 +36,8 @@ namespace TMPro
         private FontStyles FontStyle;
 
         /// <summary>
-        /// The source text, rich-text tags included. A new text asks for a layout rebuild.
+        /// The source text, rich-text tags included. A new text asks for a layout rebuild and raises
+        /// <see cref="TMPro_EventManager.TEXT_CHANGED_EVENT"/>.
         /// </summary>
         public virtual string text
         {
@@ -50,6 +51,7 @@ namespace TMPro
                 }
                 Text = value;
                 SetLayoutDirty();
+                TMPro_EventManager.ON_TEXT_CHANGED(this);
             }
         }
 

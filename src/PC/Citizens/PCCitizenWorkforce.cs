@@ -29,6 +29,11 @@ namespace PC.Citizens
         public PCCitizenTribe PreferredTribe { get; private set; }
         public bool IsEmergencyShiftActive => EmergencyShiftTicksLeft > 0;
 
+        /// <summary>
+        /// Whether the workers have this as their workplace, not only as where they work for now.
+        /// </summary>
+        public bool IsMainCitizenWorkplaceAssigment => WorkingCitizens.All(c => c.Workplace == this);
+
         public event Action<PCCitizenWorkforce, PCCitizen> EventCitizenAdded;
         public event Action<PCCitizenWorkforce, PCCitizen> EventCitizenRemoved;
         public event Action<PCCitizenWorkforce> EventWorkforceValueChanged;

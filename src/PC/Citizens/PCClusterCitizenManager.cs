@@ -42,7 +42,11 @@ namespace PC.Citizens
         /// </summary>
         public List<PCCitizenTribe> Tribes => Citizens.Select(c => c.Tribe).Distinct().ToList();
 
-        public int GetCitizenCount() => Citizens.Count;
+        /// <summary>
+        /// The citizens here, less those prepared to leave if asked.
+        /// </summary>
+        public int GetCitizenCount(bool withTransferSimulation) =>
+            Citizens.Count - (withTransferSimulation ? TransferCache.Values.Sum() : 0);
 
         public int GetTotalSickCitizens() => Citizens.Count(c => c.CitizenDiseaseManager.IsSick());
 

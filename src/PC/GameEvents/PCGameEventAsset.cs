@@ -37,6 +37,16 @@ namespace PC.GameEvents
             public int TimeoutTicks;
             public int TileX = -1;
             public int TileY = -1;
+
+            /// <summary>
+            /// The event unlocks electricity: its window shows the electricity icon.
+            /// </summary>
+            public bool IsUnlockElectricity;
+
+            /// <summary>
+            /// The event brings a new clan: its window shows the clan's people.
+            /// </summary>
+            public bool IsNewClanEvent;
         }
 
         public DataTuple Data = new DataTuple();

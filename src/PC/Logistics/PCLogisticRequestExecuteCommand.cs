@@ -38,6 +38,11 @@ namespace PC.Logistics
         public PCLogisticRequest GetRequest() => Request;
 
         /// <summary>
+        /// The resource the request of this trip is about; null when it is about none.
+        /// </summary>
+        public PCResource ResourceFromOriginalRequest => (Request as PCLogisticRequestResource)?.Resource;
+
+        /// <summary>
         /// Walks the given distance; returns true when the carrier arrives at the provider this
         /// step.
         /// </summary>

@@ -6,10 +6,12 @@ namespace PC.Positions
     public class PCMovingBuildingPositionManager : PCAbstractPositionManager
     {
         public PCMovingBuildingInstance MovingBuildingInstance { get; }
+        public PCMovingBuildingPositionModifiers Modifiers { get; }
 
         public PCMovingBuildingPositionManager(PCMovingBuildingInstance movingBuildingInstance)
         {
             MovingBuildingInstance = movingBuildingInstance;
+            Modifiers = new PCMovingBuildingPositionModifiers(movingBuildingInstance);
         }
 
         /// <summary>

@@ -23,6 +23,7 @@ namespace PC.TechTree
         [SerializeField] private PCTechTreePerkAsset SonarPerkAsset;
         [SerializeField] private PCTechTreePerkAsset ScavengerSwimmingPerkAsset;
         [SerializeField] private PCTechTreePerkAsset ScavengerCampWaterPerkAsset;
+        [SerializeField] private PCTechTreePerkAsset ScavengerCampClimbingPerkAsset;
 
         [SerializeField] private int StartingResearchPoints;
 
@@ -59,6 +60,7 @@ namespace PC.TechTree
             state.Sonar = FindPerk(SonarPerkAsset);
             state.ScavengerSwimmingPerk = FindPerk(ScavengerSwimmingPerkAsset);
             state.ScavnegerCampWaterPerk = FindPerk(ScavengerCampWaterPerkAsset);
+            state.ScavengerCampClimbingPerk = FindPerk(ScavengerCampClimbingPerkAsset);
             state.ResearchPoints = StartingResearchPoints;
             TimeManager.RegisterClient(this, ResearchGainIntervalTicks);
         }

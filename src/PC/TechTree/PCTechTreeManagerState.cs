@@ -17,6 +17,7 @@ namespace PC.TechTree
         public PCTechTreePerk Sonar;
         public PCTechTreePerk ScavengerSwimmingPerk;
         public PCTechTreePerk ScavnegerCampWaterPerk;
+        public PCTechTreePerk ScavengerCampClimbingPerk;
 
         public event Action<PCTechTreePerk> EventPerkUnlocked;
 

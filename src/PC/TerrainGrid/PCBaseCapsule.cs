@@ -194,6 +194,63 @@ namespace PC.TerrainGrid
 
 		#region Common methods
 
+		/// <summary>
+		/// Takes the default visualization as the current one and collects its renderers.
+		/// </summary>
+		protected virtual void InitializeVisuals()
+		{
+			CurrentVisualization = DefaultVisualization;
+			if(DefaultVisualization)
+			{
+				RefreshRenderers(DefaultVisualization);
+			}
+		}
+
+		/// <summary>
+		/// Moves the capsule for this frame; true when it moved. A capsule that does not travel stays.
+		/// </summary>
+		protected virtual bool UpdatePosition()
+		{
+			return false;
+		}
+
+		protected virtual void SetPosition(Vector3 position, bool fixHeight = true, bool allowFreeFalling = true)
+		{
+			if(allowFreeFalling)
+			{
+				SetPositionByFalling(position, fixHeight);
+			}
+			else
+			{
+				SetTransformPosition(fixHeight ? AdjustYPosition(position, null) : position);
+			}
+		}
+
+		/// <summary>
+		/// Plays the state on the capsule's animator; false when it has none.
+		/// </summary>
+		protected virtual bool SetAnimatorState(string newState, bool isItWalkingState = false)
+		{
+			if(!HasSkinnedMeshAnimator)
+			{
+				return false;
+			}
+
+			SkinnedMeshAnimator.Play(newState);
+			return true;
+		}
+
+		/// <summary>
+		/// Shows the current visualization while the capsule is in use.
+		/// </summary>
+		protected virtual void RefreshVisibility()
+		{
+			if(CurrentVisualization)
+			{
+				SetGameObjectVisibility(CurrentVisualization, !WasDisposed);
+			}
+		}
+
 		protected void SetPositionByFalling(Vector3 posWithOffset, bool fixHeight, bool forceWaterLevel = false, float maxFixedHeight = -1)
 		{
 			Vector3 finalPos = posWithOffset;

@@ -111,10 +111,10 @@ namespace PC.TerrainGrid
 
             IncreaseOffset = Citizen.PositionManager.IncreaseOffsetForGroup;
 
-            // With any heatmap view other than Default, need markers take priority over the
+            // With any heatmap view other than None, need markers take priority over the
             // selected-structure resource marker.
             if (CapsuleSpawner.WorldViewController.HeatmapController.CurrentHeatmapViewType !=
-                PCHeatmapController.EHeatmapViewType.Default)
+                PCHeatmapController.EHeatmapViewType.None)
             {
                 RefreshIssuesBillboards();
             }
@@ -364,7 +364,7 @@ namespace PC.TerrainGrid
             // In a heatmap view the markers belong to the overlay, so deselecting a structure must
             // not clear them.
             if (CapsuleSpawner.WorldViewController.HeatmapController.CurrentHeatmapViewType !=
-                PCHeatmapController.EHeatmapViewType.Default)
+                PCHeatmapController.EHeatmapViewType.None)
             {
                 return;
             }
@@ -398,20 +398,20 @@ namespace PC.TerrainGrid
                 resourceRequest.ExecutingAmount > 0)
             {
                 Billboards.AddOrRefreshBillboard(
-                    billboardType: EBillboardType.Information,
-                    content: resourceRequest.ExecutingAmount.ToString(),
-                    sprite: resourceRequest.Resource.Icon,
-                    bgSpriteColor: new Color(0f, 0f, 0f, 0.6f),
-                    additionalHorizontalOffset: 1f,
-                    editorWarning: true,
-                    isBestFit: false,
-                    isWorldSpaceObstacle: false,
-                    position: null,
-                    text: "",
-                    clickable: false,
-                    backgroundStyle: EBillboardBackgroundStyle.SquareBgEnabled,
-                    rootBillboardFillerStyle: ERootBillboardFillerStyle.NoFiller,
-                    textColor: null
+                    type: EBillboardType.Information,
+                    text: resourceRequest.ExecutingAmount.ToString(),
+                    icon: resourceRequest.Resource.Icon,
+                    color: new Color(0f, 0f, 0f, 0.6f),
+                    overrideAlpha: 1f,
+                    isDepositBillboard: true,
+                    isWarningBillboard: false,
+                    activeRotator: false,
+                    referenceObject: null,
+                    bottomText: "",
+                    forceOverrideIconColor: false,
+                    bgStyle: EBillboardBackgroundStyle.SquareBgEnabled,
+                    fillerStyle: ERootBillboardFillerStyle.NoFiller,
+                    miniIconColor: null
                 ).AdditionalVerticalOffset = 1.7f;
             }
         }
@@ -443,7 +443,7 @@ namespace PC.TerrainGrid
             RemoveBillboards();
 
             if (CapsuleSpawner.WorldViewController.HeatmapController.CurrentHeatmapViewType ==
-                PCHeatmapController.EHeatmapViewType.Default)
+                PCHeatmapController.EHeatmapViewType.None)
             {
                 CheckCurrentlySelectedStructureAndAddBillboard();
                 return;
@@ -478,22 +478,22 @@ namespace PC.TerrainGrid
                     }
 
                     Billboards.AddOrRefreshBillboard(
-                        billboardType: EBillboardType.Information,
-                        content: "",
-                        sprite: status.Asset.GetIcon,
-                        bgSpriteColor: Color.white,
-                        additionalHorizontalOffset: 1f,
-                        editorWarning: true,
-                        isBestFit: false,
-                        isWorldSpaceObstacle: false,
-                        position: null,
+                        type: EBillboardType.Information,
                         text: "",
-                        clickable: false,
-                        backgroundStyle: EBillboardBackgroundStyle.DefaultBgEnabled,
-                        rootBillboardFillerStyle: ERootBillboardFillerStyle.NoFiller,
-                        bgColor: PCBillboards.NeedIconBackgroundColor,
-                        bgScale: 1f,
-                        textColor: CapsuleSpawner.NeedsDataManager.StatusAssetSet.GetProblemTierColor(status.Asset)
+                        icon: status.Asset.GetIcon,
+                        color: Color.white,
+                        overrideAlpha: 1f,
+                        isDepositBillboard: true,
+                        isWarningBillboard: false,
+                        activeRotator: false,
+                        referenceObject: null,
+                        bottomText: "",
+                        forceOverrideIconColor: false,
+                        bgStyle: EBillboardBackgroundStyle.DefaultBgEnabled,
+                        fillerStyle: ERootBillboardFillerStyle.NoFiller,
+                        backgroundColor: PCBillboards.NeedIconBackgroundColor,
+                        overrideIconScale: 1f,
+                        miniIconColor: CapsuleSpawner.NeedsDataManager.StatusAssetSet.GetProblemTierColor(status.Asset)
                     ).AdditionalVerticalOffset = 1.7f;
                 }
             }

@@ -93,7 +93,7 @@ namespace PC.TerrainGrid
             RemoveBillboards();
 
             if (CapsuleSpawner.WorldViewController.HeatmapController.CurrentHeatmapViewType ==
-                PCHeatmapController.EHeatmapViewType.Default)
+                PCHeatmapController.EHeatmapViewType.None)
             {
                 ShowRationsWarningBillboard();
             }
@@ -181,22 +181,22 @@ namespace PC.TerrainGrid
                 var count = kvp.Value;
 
                 Billboards.AddOrRefreshBillboard(
-                    billboardType: EBillboardType.Information,
-                    content: count.ToString(),
-                    sprite: status.Asset.GetIcon,
-                    bgSpriteColor: Color.white,
-                    additionalHorizontalOffset: 1f,
-                    editorWarning: true,
-                    isBestFit: false,
-                    isWorldSpaceObstacle: false,
-                    position: null,
-                    text: "",
-                    clickable: false,
-                    backgroundStyle: EBillboardBackgroundStyle.DefaultBgEnabled,
-                    rootBillboardFillerStyle: ERootBillboardFillerStyle.NoFiller,
-                    bgColor: PCBillboards.NeedIconBackgroundColor,
-                    bgScale: 1f,
-                    textColor: CapsuleSpawner.NeedsDataManager.StatusAssetSet.GetProblemTierColor(status.Asset)
+                    type: EBillboardType.Information,
+                    text: count.ToString(),
+                    icon: status.Asset.GetIcon,
+                    color: Color.white,
+                    overrideAlpha: 1f,
+                    isDepositBillboard: true,
+                    isWarningBillboard: false,
+                    activeRotator: false,
+                    referenceObject: null,
+                    bottomText: "",
+                    forceOverrideIconColor: false,
+                    bgStyle: EBillboardBackgroundStyle.DefaultBgEnabled,
+                    fillerStyle: ERootBillboardFillerStyle.NoFiller,
+                    backgroundColor: PCBillboards.NeedIconBackgroundColor,
+                    overrideIconScale: 1f,
+                    miniIconColor: CapsuleSpawner.NeedsDataManager.StatusAssetSet.GetProblemTierColor(status.Asset)
                 ).AdditionalVerticalOffset = 1.7f;
             }
         }

@@ -266,9 +266,9 @@ namespace PC.TerrainGrid
         /// </summary>
         public static bool ShouldSwapSlotSizeForObjectBecauseOfRotationIndex(int rotationIndex) => Mathf.Abs(rotationIndex) % 2 == 1;
 
-        public Vector2Int GetSlotsSizeForObject(IBuildableArchetype archetype, bool shouldSwapSlotSize, int scaleBonus)
+        public Vector2Int GetSlotsSizeForObject(IVisibleArchetype archetype, bool shouldSwapSlotSize, int scaleBonus)
         {
-            var size = (archetype is IVisibleArchetype visible ? visible.GetSize() : Vector2Int.one) + Vector2Int.one * scaleBonus;
+            var size = (archetype != null ? archetype.GetSize() : Vector2Int.one) + Vector2Int.one * scaleBonus;
             return shouldSwapSlotSize ? new Vector2Int(size.y, size.x) : size;
         }
 
@@ -276,7 +276,7 @@ namespace PC.TerrainGrid
         /// The tiles an object of the archetype takes with its centre at the position, from the
         /// bottom left one to the top right one; tiles off the grid are left out.
         /// </summary>
-        public List<PCTerrainGridTile> GetTileListForNewObject(IBuildableArchetype archetype, Vector3 position, bool shouldSwapSlotSize, int scaleBonus, int rotationIndex)
+        public List<PCTerrainGridTile> GetTileListForNewObject(IVisibleArchetype archetype, Vector3 position, bool shouldSwapSlotSize, int scaleBonus, int rotationIndex)
         {
             var size = GetSlotsSizeForObject(archetype, shouldSwapSlotSize, scaleBonus);
             var tiles = new List<PCTerrainGridTile>();

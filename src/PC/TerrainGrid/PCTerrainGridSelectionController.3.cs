@@ -186,7 +186,7 @@ namespace PC.TerrainGrid
 								}
 							}
 							anyStructureCreated = true;
-							RefreshBuildingPriorityViewElements(null, enableHighlight: true);
+							RefreshBuildingPriorityViewElements(null, add: true);
 						}
 					}
 					if (anyStructureCreated)
@@ -428,7 +428,7 @@ namespace PC.TerrainGrid
 				}
 				// The queue is cleared before visual modifiers are refreshed, so the refresh runs
 				// on the final set of structures.
-				ClearObjectToBuildList(forget: false);
+				ClearObjectToBuildList(forceAll: false);
 				foreach (PCStructureContent createdStructure in createdStructures)
 				{
 					createdStructure.GetStructureInstance().UpdateAllVisualModificators();
@@ -442,7 +442,7 @@ namespace PC.TerrainGrid
 					{
 						SelectStructure(movedBuildingInstance.GetStructureInstance());
 					}
-					CancelChoosedBuilding(closeInfo: false);
+					CancelChoosedBuilding(notify: false);
 					BuildingToMove = null;
 				}
 				if (createdStructures.Count > 0)

@@ -20,16 +20,16 @@ namespace PC.TerrainGrid
 	{
 		#region BUILDING_PHASE
 		/// <summary>
-		/// Rebuilds the placement preview from scratch each frame; every BuildingPhaseData field
+		/// Rebuilds the placement preview from scratch each frame; every SelectionState field
 		/// starts fresh so nothing leaks between frames.
 		/// </summary>
 		void BuildingPhaseUpdate()
 		{
-			var buildingPhase = new BuildingPhaseData();
+			var buildingPhase = new SelectionState();
 			buildingPhase.shouldShowDistrictMergeWarning = false;
 			// Forces a range-highlight refresh every frame while building, since the previewed
 			// footprint can move with the cursor.
-			WorldViewController.RangesHighlightController.RequestRefresh(false, forced: true);
+			WorldViewController.RangesHighlightController.RequestRefresh(false, refreshRangeAreaHighlight: true);
 			buildingPhase.unitsPerTileScale = TerrainGridController.UnitsPerTile;
 			buildingPhase.halfUnitsPerTileScale = buildingPhase.unitsPerTileScale * .5f;
 			buildingPhase.chosenArchetypeToBuild = GetChosenArchetypeToBuild();
@@ -93,13 +93,13 @@ namespace PC.TerrainGrid
 			buildingPhase.minValueX = buildingPhase.worldOffsetByX / 2f;
 			buildingPhase.minValueY = buildingPhase.worldOffsetByY / 2f;
 			buildingPhase.distCurToStartVec = Vector2.zero;
-			// Starts as a single copy; UpdateObjectToBuildPosition may widen the counts when a
+			// Starts as a single copy; UpdateObjectToBuildCount may widen the counts when a
 			// line or rectangle is dragged.
 			buildingPhase.xCount = 1;
 			buildingPhase.yCount = 1;
-			UpdateObjectToBuildPosition(ref buildingPhase);
+			UpdateObjectToBuildCount(ref buildingPhase);
 
-			UpdateObjectToBuildStatus(StatusCollection, ref buildingPhase);
+			UpdateObjectsToBuild(StatusCollection, ref buildingPhase);
 
 
 			// A district-merge warning takes the place of the status-collection messages for this
@@ -563,7 +563,7 @@ namespace PC.TerrainGrid
 			EventMovingBuildingInstanceDeselected?.Invoke();
 			EventPierTransportInstanceDeselected?.Invoke();
 			ReadyToDeselectSelectedTransform = false;
-			WorldViewController.RangesHighlightController.RequestRefresh(true, forced: true);
+			WorldViewController.RangesHighlightController.RequestRefresh(true, refreshRangeAreaHighlight: true);
 		}
 
 		/// <summary>

@@ -743,7 +743,7 @@ namespace PC.TerrainGrid
 				{
 					tiles = this.SelectedTile.Content.TileStructure.OccupiedTiles;
 				}
-				this.UpdateTileObjectRendererHelpersEmission(tiles, isActive, color);
+				UpdateTileObjectRendererHelpersEmission(tiles, isActive, color);
 			}
 		}
 
@@ -764,7 +764,7 @@ namespace PC.TerrainGrid
 				{
 					tiles = this.CurrentHighlightedViewBase.TerrainGridTile.Content.TileStructure.OccupiedTiles;
 				}
-				this.UpdateTileObjectRendererHelpersEmission(tiles, isActive, color);
+				UpdateTileObjectRendererHelpersEmission(tiles, isActive, color);
 			}
 		}
     }

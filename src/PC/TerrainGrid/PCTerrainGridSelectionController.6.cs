@@ -18,9 +18,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.Rendering.HighDefinition;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using ManagerSetting = PC.ManagerSetting;
-using MinMaxUtilities = PC.ToolHelpers.MinMaxUtilities;
-using PCEvents = PC.Events.Events;
 
 namespace PC.TerrainGrid
 {

@@ -12,7 +12,7 @@ namespace PC.TerrainGrid
         /// If the ray hits a child of a tagged object, the tagged parent becomes the target. Only
         /// one parent level is checked, and any other untagged hit counts as no hit.
         /// </summary>
-        private void ResolveRaycastedTarget(ref mc raycastData)
+        private void ResolveRaycastedTarget(ref RaycastState raycastData)
         {
             if (raycastData.isSomethingRaycasted && !raycastData.raycastedTransform.CompareTag(targetsTag))
             {
@@ -34,7 +34,7 @@ namespace PC.TerrainGrid
             }
         }
 
-        private void UpdateObjectToBuildCount(ref me selection)
+        private void UpdateObjectToBuildCount(ref SelectionState selection)
         {
             if (StructureBuildingStartTile != null)
             {
@@ -136,9 +136,9 @@ namespace PC.TerrainGrid
             }
         }
 
-        private void UpdateObjectsToBuild(PCTerrainGridSelectionStatusCollection selectionStatusCollection, ref me selection)
+        private void UpdateObjectsToBuild(PCTerrainGridSelectionStatusCollection selectionStatusCollection, ref SelectionState selection)
         {
-            mf listData = default;
+            ObjectListState listData = default;
             listData.selectionStatusCollection = selectionStatusCollection;
             listData.objectToBuildListCount = ObjectToBuildList.Count;
             if (listData.objectToBuildListCount > 0)
@@ -154,7 +154,7 @@ namespace PC.TerrainGrid
                     }
                 }
 
-                mg buildData = default;
+                BuildCountersState buildData = default;
                 buildData.overallRoadTilesToBuild = 0;
                 buildData.availableRoadTilesToBuild = 0;
 
@@ -181,7 +181,7 @@ namespace PC.TerrainGrid
                     ObjectToBuildList[i].HaveMaterials = true;
                 }
                 
-                mh indexData = default;
+                IndexState indexData = default;
                 // Pieces are placed in list order because CalculateObjectToBuildPosition steps
                 // from the previous piece's position. prevObjectToBuildData is only set from index
                 // 1, which is also the only case where it gets read.
@@ -192,14 +192,14 @@ namespace PC.TerrainGrid
                         buildData.prevObjectToBuildData = ObjectToBuildList[indexData.i - 1];
                     }
                     
-                    mi objectData = default;
+                    ObjectToBuildState objectData = default;
                     objectData.objectToBuildData = ObjectToBuildList[indexData.i];
                     UpdateObjectToBuild(ref selection, ref listData, ref buildData, ref indexData, ref objectData);
                 }
                 
                 // Validation runs only after every piece has been placed and its tiles marked, so
                 // each check sees the final layout of the whole drag.
-                mk validationData = default;
+                ObjectPositionState validationData = default;
                 for (var i = 0; i < listData.objectToBuildListCount; i++)
                 {
                     validationData.objectToBuildData = ObjectToBuildList[i];
@@ -217,16 +217,16 @@ namespace PC.TerrainGrid
                     CollectPlatformsWithGroundOrPlatformNeighbor(ref selection, ref listData, ref platformData);
                     platformData.objectsToBuildConnectedToGroundOrPlatformNeighbor = new HashSet<ObjectToBuildData>();
                     CollectPlatformsConnectedToGroundOrPlatformNeighbor(ref platformData);
-                    vd(ref selection, ref buildData, ref platformData);
-                    ve(ref selection, ref platformData);
-                    vi(ref selection, ref listData, ref buildData, ref platformData);
+                    DisableObjectsNotConnectedToGroundOrPlatform(ref selection, ref buildData, ref platformData);
+                    CheckDistrictMergeWarning(ref selection, ref platformData);
+                    UpdateMaterialsForObjectsToBuild(ref selection, ref listData, ref buildData, ref platformData);
                 }
                 
-                vm(ref selection, ref listData, ref buildData);
+                UpdateObjectsToBuildRotationAndBridges(ref selection, ref listData, ref buildData);
             }
         }
 
-        private void UpdateObjectToBuild(ref me selection, ref mf listData, ref mg buildData, ref mh indexData, ref mi objectData)
+        private void UpdateObjectToBuild(ref SelectionState selection, ref ObjectListState listData, ref BuildCountersState buildData, ref IndexState indexData, ref ObjectToBuildState objectData)
         {
             // The order matters: the position is computed, the archetype is picked from the tile
             // there, the position is then snapped and its height set, and only after that are the
@@ -234,7 +234,7 @@ namespace PC.TerrainGrid
             UpdateObjectToBuildScale(objectData.objectToBuildData);
             CalculateObjectToBuildPosition(ref selection, ref buildData, ref indexData);
             UpdateObjectToBuildArchetype(ref selection, ref listData, ref objectData);
-            mj placementData = default;
+            PlacementState placementData = default;
             placementData.currentObjectToBuildArchetype = objectData.objectToBuildData.BuildingArchetype;
             placementData.preferredShouldSwapSlotSize = selection.shouldSwapSlotSize;
             placementData.rotationIndex = 0;
@@ -263,7 +263,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void CalculateObjectToBuildPosition(ref me selection, ref mg buildData, ref mh indexData)
+        private void CalculateObjectToBuildPosition(ref SelectionState selection, ref BuildCountersState buildData, ref IndexState indexData)
         {
             if (StructureBuildingStartTile != null)
             {
@@ -382,7 +382,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void UpdateObjectToBuildArchetype(ref me selection, ref mf listData, ref mi objectData)
+        private void UpdateObjectToBuildArchetype(ref SelectionState selection, ref ObjectListState listData, ref ObjectToBuildState objectData)
         {
             var setActive = true;
 
@@ -421,7 +421,7 @@ namespace PC.TerrainGrid
             objectData.objectToBuildData.ObjectTransform.gameObject.TrySetActive(setActive);
         }
         
-        private void FindNearBestTileForObjectToBuild(ref me selection, ref mh indexData, ref mj placementData)
+        private void FindNearBestTileForObjectToBuild(ref SelectionState selection, ref IndexState indexData, ref PlacementState placementData)
         {
             // Only the first piece can snap to a nearby tile, and only when Control is not held
             // and the drag has not started, or the mouse sits on the start tile without being
@@ -453,7 +453,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void ApplyPreferredRotationFromNearBestTile(ref me selection, ref mj placementData)
+        private void ApplyPreferredRotationFromNearBestTile(ref SelectionState selection, ref PlacementState placementData)
         {
             if (placementData.newNearBestTileForObjectToBuild != null)
             {
@@ -469,7 +469,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void SetNearBestTileForObjectToBuild(ref me selection, ref mj placementData)
+        private void SetNearBestTileForObjectToBuild(ref SelectionState selection, ref PlacementState placementData)
         {
             // The hover UI is only refreshed when the snapped tile changes.
             if (NearBestTileForObjectToBuild != placementData.newNearBestTileForObjectToBuild)
@@ -479,7 +479,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void SnapObjectToBuildPosition(ref me selection, ref mj placementData)
+        private void SnapObjectToBuildPosition(ref SelectionState selection, ref PlacementState placementData)
         {
             if (NearBestTileForObjectToBuild != null)
             {
@@ -539,7 +539,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void UpdateObjectToBuildHeight(ref me selection, ref mj placementData)
+        private void UpdateObjectToBuildHeight(ref SelectionState selection, ref PlacementState placementData)
         {
             // When the tile already holds a structure of the same type, the piece takes that
             // structure's height so the two line up.
@@ -562,7 +562,7 @@ namespace PC.TerrainGrid
         /// start tile, or around the tile under the piece when no drag has started. It is never
         /// lowered.
         /// </summary>
-        private void AdjustBridgeOrPlatformHeight(ref me selection, ref mj placementData)
+        private void AdjustBridgeOrPlatformHeight(ref SelectionState selection, ref PlacementState placementData)
         {
             if (selection.chosenArchetypeToBuild is PCLogisticRoad { } platform)
             {
@@ -667,7 +667,7 @@ namespace PC.TerrainGrid
 
         }
         
-        private void ApplyObjectToBuildPosition(ref me selection, ref mh indexData, ref mi objectData, ref mj placementData)
+        private void ApplyObjectToBuildPosition(ref SelectionState selection, ref IndexState indexData, ref ObjectToBuildState objectData, ref PlacementState placementData)
         {
             // Range highlights are refreshed only on horizontal movement, since a change in height
             // alone does not move them.
@@ -693,7 +693,7 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void ApplyObjectToBuildRotation(ref me selection, ref mg buildData, ref mh indexData, ref mi objectData, ref mj placementData)
+        private void ApplyObjectToBuildRotation(ref SelectionState selection, ref BuildCountersState buildData, ref IndexState indexData, ref ObjectToBuildState objectData, ref PlacementState placementData)
         {
             // Square roads and connectors after the first piece get a random quarter-turn. The
             // seed comes from the position, so the same tile always gets the same rotation.
@@ -727,7 +727,7 @@ namespace PC.TerrainGrid
             objectData.objectToBuildData.ObjectTransform.localRotation = Quaternion.Euler(rot.x, defaultRot, rot.z);
         }
         
-        private void UpdateStructureBuildingStartTile(ref me selection, ref mj placementData)
+        private void UpdateStructureBuildingStartTile(ref SelectionState selection, ref PlacementState placementData)
         {
             // The drag start is fixed once the mouse passes the interaction threshold. It prefers
             // the last tile, then the snapped tile, then the tile under the position.
@@ -786,8 +786,8 @@ namespace PC.TerrainGrid
             }
         }
         
-        private void ValidateObjectToBuild(PCTerrainGridSelectionStatusCollection selectionStatusCollection, ref me selection,
-            ref mf listData, ref mg buildData, ref mk validationData)
+        private void ValidateObjectToBuild(PCTerrainGridSelectionStatusCollection selectionStatusCollection, ref SelectionState selection,
+            ref ObjectListState listData, ref BuildCountersState buildData, ref ObjectPositionState validationData)
         {
             // A piece that is ignored keeps the CanBuild value from the reset, and its tile marks
             // are not updated.
@@ -797,7 +797,7 @@ namespace PC.TerrainGrid
                 return;
             }
             
-            var resourcesCost = vj(validationData.objectToBuildData, ref selection, ref listData, ref buildData);
+            var resourcesCost = UpdateHaveMaterialsForObjectToBuild(validationData.objectToBuildData, ref selection, ref listData, ref buildData);
 
             var canBuild = CanBuildObjectAtPosition(out var tilesToCheck, validationData.objectToBuildData.BuildingArchetype, validationData.currentObjectPosition, ObjectToBuildScaleBonus, 
                 true, validationData.objectToBuildData.HaveMaterials, false, true, selectionStatusCollection);
@@ -808,7 +808,7 @@ namespace PC.TerrainGrid
                 if (CanBuildObject(validationData.objectToBuildData.BuildingArchetype) ||
                     (BuildingToMove != null && validationData.objectToBuildData.BuildingArchetype is PCBuilding { IsMovable: true }))
                 {
-                    vk(validationData.objectToBuildData, resourcesCost, ref selection, ref buildData);
+                    AddObjectToBuildToCounters(validationData.objectToBuildData, resourcesCost, ref selection, ref buildData);
                 }
                 else
                 {
@@ -833,7 +833,7 @@ namespace PC.TerrainGrid
             }
         }
 
-        private void CollectPlatformsWithGroundOrPlatformNeighbor(ref me selection, ref mf listData, ref ml platformData)
+        private void CollectPlatformsWithGroundOrPlatformNeighbor(ref SelectionState selection, ref ObjectListState listData, ref ml platformData)
         {
             for (var i = 0; i < listData.objectToBuildListCount; i++)
             {
@@ -856,13 +856,13 @@ namespace PC.TerrainGrid
         }
 
         /// <summary>
-        /// Each seeded piece is expanded through vc to collect the pieces connected to it.
+        /// Each seeded piece is expanded through CollectConnectedObjectsToBuild to collect the pieces connected to it.
         /// </summary>
         private static void CollectPlatformsConnectedToGroundOrPlatformNeighbor(ref ml platformData)
         {
             foreach (var objectToBuildData in platformData.objectsToBuildWithGroundOrPlatformNeighbor)
             {
-                vc(objectToBuildData, ref platformData);
+                CollectConnectedObjectsToBuild(objectToBuildData, ref platformData);
             }
         }
     }

@@ -123,7 +123,7 @@ namespace PC.TerrainGrid
                     new ValueTuple<int, int>(1, 0),
                     new ValueTuple<int, int>(0, -1),
                     new ValueTuple<int, int>(0, 1)
-                });
+                }).ToList();
                 foreach (PCTerrainGridTile neighbor in neighborTiles)
                 {
                     // Skips missing tiles, tiles of the same piece and tiles with no planned

@@ -285,6 +285,19 @@ namespace PC.TerrainGrid
             MarkedInBuildingPhaseAtFrame = Time.frameCount;
         }
 
+        /// <summary>
+        /// The neighbours that a platform proposed on the tile would reach by a ladder: ground
+        /// tiles higher or lower than a walk allows.
+        /// </summary>
+        public List<PCTerrainGridTile> ProposedConnectionsToNeighborTilesAtDifferentHeight { get; } = new List<PCTerrainGridTile>();
+
+        public void RefreshProposedConnectionsToNeighborTilesAtDifferentHeight()
+        {
+            ProposedConnectionsToNeighborTilesAtDifferentHeight.Clear();
+            ProposedConnectionsToNeighborTilesAtDifferentHeight.AddRange(GetHorizontalAndVerticalNeighborTiles().Where(t => !t.IsWater()
+                && Mathf.Abs(t.GameplayHeight - GameplayHeight) > Controller.TerrainGridManager.MaxHeightDifferenceAllowingWorkersWalk));
+        }
+
         #endregion
 
         #region Regions and fog

@@ -384,7 +384,6 @@ namespace PC.UI
             switch (data.BillboardType)
             {
                 default:
-                case EBillboardType.None:
                     return null;
 
                 case EBillboardType.Root:

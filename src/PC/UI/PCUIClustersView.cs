@@ -88,7 +88,7 @@ namespace PC.UI
 			}
 
 			WindowStateModel.ActiveCategoryMode = PCClustersWindowModel.EClustersWindowMode.Statuses;
-			NeedsFilterViewPanel.SetFiltersAndShow();
+			NeedsFilterViewPanel.SetFiltersAndShow(null);
 		}
 		/// <summary>
 		/// Each handler is removed before it is added, so calling Initialize more than once never

@@ -13,7 +13,6 @@ using UnityEngine.Serialization;
 using UnityEngine.UI;
 using VM;
 using Zenject;
-using EventType = PC.EventType;
 
 namespace PC.UI
 {
@@ -47,7 +46,7 @@ namespace PC.UI
 		[SerializeField] private PCUIViewExpanded ScavengerCampSetupPanel;
 		[SerializeField] private PCUIExpeditionReturnView ExpeditionReturnView;
 
-		[SerializeField] public PCUIBuildingDetailsView StructureDetailsView4K { get; private set; }
+		[field: SerializeField] public PCUIBuildingDetailsView StructureDetailsView4K { get; private set; }
 		public bool IsDuringBuilding => TerrainGridSelectionController.Value.IsInBuildingMode(); 
 		public bool WasAnyWindowActiveThisFrame { get; set; }
 		public bool WasAnySettingsWindowActiveThisFrame { get; set; }
@@ -72,14 +71,14 @@ namespace PC.UI
 
 		[SerializeField] public PCUIPierTransportInstanceView PierTransportInstanceView;
 
-		[SerializeField] public PCUIDebugTribeDynamicTableView DebugTribeDynamicTableView { get; private set; }
+		[field: SerializeField] public PCUIDebugTribeDynamicTableView DebugTribeDynamicTableView { get; private set; }
 
 
 		[SerializeField] public PCUIGameOverView GameOverView;
 
 		[SerializeField] public PCUIQuestsView QuestsView;
 
-		[SerializeField] public UI.PCUIOnboardingWindowController OnboardingWindow;
+		[SerializeField] public global::UI.PCUIOnboardingWindowController OnboardingWindow;
 
 		[SerializeField] public PCUIChapterView ChapterView;
 

@@ -62,7 +62,7 @@ namespace PC.UI {
                 content: "",
                 description: "",
                 title: TechTreeModeOptionName.text,
-                descriptiveText: ""
+                header: ""
             );
             IsInitialized = true;
         }

@@ -62,7 +62,7 @@ namespace PC.UI
                     }
                 }
             }
-            else if (state == EVisualState.Hide)
+            else if (state == EVisualState.Available)
             {
                 if (ChildNodeEstablished)
                 {

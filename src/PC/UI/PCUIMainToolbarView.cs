@@ -352,10 +352,10 @@ namespace PC.UI
                 SelectionController.ForceClearMaterialsForBuilds();
                 LogisticManager.ChooseRoadToBuild(road);
                 SelectionController.SetObjectToBuild(
-                    modelObject: road.Asset!.Prefab,
-                    buildingWidth: road.GetWidth(),
-                    buildingLength: road.GetLength(),
-                    primitiveColor: road.Asset!.PrimitiveColor, isStructureOrRoad: true
+                    prefabOrObjectToInstantiate: road.Asset!.Prefab,
+                    width: road.GetWidth(),
+                    length: road.GetLength(),
+                    primitiveColor: road.Asset!.PrimitiveColor, overrideMaterial: true
                 );
                 ShowRoadDetailsView(road);
                 WorldViewController.RangesHighlightController.RequestRefresh(true, true);

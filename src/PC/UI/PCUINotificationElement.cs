@@ -177,7 +177,7 @@ namespace PC.UI
 
         private void ShowFilter()
         {
-            BottomLeftToolbar.SetAndShowNeedsFilterView(StatusInstance.CategoryAsset);
+            BottomLeftToolbar.SetAndShowNeedsFilterView(StatusInstance.CategoryAsset, null);
         }
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace PC.UI
     public class PCUITechTreeIntersection : PCUITreeIntersection
     {
         /// <summary>
-        /// Only Disabled and Active are recomputed per child branch; every other state is passed to
+        /// Only Available and Active are recomputed per child branch; every other state is passed to
         /// each branch unchanged.
         /// </summary>
         public override void Set(PCUITreeBranch.EVisualState state)
@@ -18,7 +18,7 @@ namespace PC.UI
             foreach (var b in Branches)
             {
                 var resultState = state;
-                if (state == PCUITreeBranch.EVisualState.Disabled || state == PCUITreeBranch.EVisualState.Active)
+                if (state == PCUITreeBranch.EVisualState.Available || state == PCUITreeBranch.EVisualState.Active)
                 {
                     // A child that is not a PCUITechTreeNode, or is null, falls through to
                     // Available.

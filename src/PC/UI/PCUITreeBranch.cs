@@ -110,7 +110,7 @@ namespace PC.UI
         /// times the parent's width out along the parent-to-child direction, end sits the same
         /// fraction of the child's width back from the child.
         /// </summary>
-        public (Vector3, Vector3) GetInitialStartEndPositions()
+        public (Vector3 start, Vector3 end) GetInitialStartEndPositions()
         {
             PCUITreeNode visualParentNode = ParentNode;
             if (Intersection)

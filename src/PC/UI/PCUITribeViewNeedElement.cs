@@ -81,7 +81,7 @@ namespace PC.UI
             {
                 MainIcon.sprite = Tribe.GetNeedsDataManager.NeedAssetSet.GetCategory(elementID).GetIcon;
                 if (StatusIcons.Count > 0)
-                    Deactivate(StatusIcons);
+                    Deactivate(StatusIcons, 0);
             }
             else
             {

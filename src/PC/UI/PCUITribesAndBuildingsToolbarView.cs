@@ -377,7 +377,7 @@ namespace PC.UI
             {
                 SelectionController.ForceClearMaterialsForBuilds();
                 LogisticManager.ChooseRoadToBuild(road);
-                SelectionController.SetObjectToBuild(road.Asset.Prefab, road.GetWidth(), road.GetLength(), road.Asset.PrimitiveColor);
+                SelectionController.SetObjectToBuild(road.Asset.Prefab, road.GetWidth(), road.GetLength(), road.Asset.PrimitiveColor, true);
                 ShowRoadDetailsView(road);
                 WorldViewController.RangesHighlightController.RequestRefresh();
             }
@@ -423,7 +423,7 @@ namespace PC.UI
             if (structure && structure.GetPrefab() && SelectionController)
             {
                 BuildingManager.ChooseBuildingToBuild(structure);
-                SelectionController.SetObjectToBuild(structure.GetPrefab(), structure.GetWidth(), structure.GetLength(), structure.GetPrimitiveColor());
+                SelectionController.SetObjectToBuild(structure.GetPrefab(), structure.GetWidth(), structure.GetLength(), structure.GetPrimitiveColor(), true);
                 RefreshStructureDetailsView(structure);
                 WorldViewController.RangesHighlightController.RequestRefresh();
             }

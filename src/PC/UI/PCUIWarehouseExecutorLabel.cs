@@ -54,7 +54,7 @@ namespace PC.UI
                         UnsubscribeRequestProgress(executor.RequestExecuteCommand);
                 };
 
-                SetValue("Working", isLocalizedKey: false);
+                SetValue("Working");
                 ProgressSlider.gameObject.SetActive(true);
                 // Example: 30 traveled of a 120 distance shows the slider one quarter full.
                 SetSlider(executor.GetExecutedRequestTraveledDistance(), executor.GetExecutedRequestDistance());
@@ -96,7 +96,7 @@ namespace PC.UI
 
         private void OnRequestCompleted()
         {
-            SetValue("Idle", isLocalizedKey:false);
+            SetValue("Idle");
             ProgressSlider.gameObject.SetActive(false);
             StateText.gameObject.SetActive(false);
             QueueText.gameObject.SetActive(false);

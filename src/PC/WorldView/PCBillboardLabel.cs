@@ -224,7 +224,7 @@ namespace PC.WorldView
 
             //SubBillboards
             SubBillboards = new PCBillboards();
-            SubBillboards.Initialize(WorldViewController, transform);
+            SubBillboards.Initialize(WorldViewController, transform, 1f);
 
             InputManager.UISubmitButtonDown += OnUISubmitButtonDown;
 

@@ -253,7 +253,8 @@ namespace PC.WorldView
                     (rootBillboardData as PCRootBillboardData).Initialize(TargetTransform, Color.white, text,
                         default, forceOverrideIconColor ? color : Color.white, icon, bottomText,
                         color2,
-                        activeRotator ? color : new Color(0, 0, 0, 0), !activeRotator ? color : new Color(0, 0, 0, 0));
+                        activeRotator ? color : new Color(0, 0, 0, 0), !activeRotator ? color : new Color(0, 0, 0, 0),
+                        0f, null, Color.red, 0f, null, Color.red, 0.5f, null);
                     (billboardData as PCRootBillboardData).IsFromDeposit = isDepositBillboard;
                     // These properties are set after Initialize, presumably so Initialize does not
                     // overwrite them.

@@ -437,11 +437,11 @@ namespace PC.WorldView
                         {
                             localVariableBlock.structureView.Billboards.AddOrRefreshBillboard(
                                 EBillboardType.Information,
-                                stateValue: statusDataCount.ToString(),
+                                text: statusDataCount.ToString(),
                                 icon: variableBlock.currentCategory.GetIcon,
                                 color: Color.white,
-                                size: 1f,
-                                animate: true);
+                                overrideIconScale: 1f,
+                                activeRotator: true);
 
                             variableBlock.activeCategoriesInStructureView.Add(variableBlock.currentCategory);
                         }
@@ -460,11 +460,11 @@ namespace PC.WorldView
                                 {
                                     localVariableBlock.structureView.Billboards.AddOrRefreshBillboard(
                                         EBillboardType.Information,
-                                        stateValue: kvp.Value.ToString(),
+                                        text: kvp.Value.ToString(),
                                         icon: kvp.Key.GetIcon,
                                         color: Color.white,
-                                        size: 1f,
-                                        animate: true,
+                                        overrideIconScale: 1f,
+                                        activeRotator: true,
                                         backgroundColor: NeedsDataManager.StatusAssetSet.GetProblemTierColor(kvp.Key));
 
                                     statusDummyShown = true;
@@ -531,10 +531,11 @@ namespace PC.WorldView
 
                                 var billboard = localVariableBlock.structureView.Billboards.AddOrRefreshBillboard(
                                         EBillboardType.Information,
+                                        text: "",
                                         icon: icon,
                                         color: Color.white,
-                                        size: 1f,
-                                        animate: animate);
+                                        overrideIconScale: 1f,
+                                        activeRotator: animate);
 
                                 if(mortalityNotificationCount > 0)
                                 {

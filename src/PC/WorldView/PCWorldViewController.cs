@@ -835,7 +835,7 @@ namespace PC.WorldView
                 return;
             }
 
-            objData.ImmediateUpdateRenderersEmission();
+            objData.ImmediateUpdateRenderersEmission(false, Color.black, 0f);
 
             if (withDeactivate)
             {
@@ -1001,7 +1001,7 @@ namespace PC.WorldView
         /// <returns></returns>
         public List<PCWorldViewStructure> GetBuildingTypeStructures()
         {
-            return GetBuildingStructureInstances().Where(instance => instance && instance.IsBuildingTypeConstruction()).ToList();
+            return GetBuildingStructureInstances().Where(instance => instance && instance.IsBuildingTypeConstruction(false)).ToList();
         }
 
         /// <summary>

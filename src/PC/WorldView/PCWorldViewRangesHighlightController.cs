@@ -111,7 +111,7 @@ namespace PC.WorldView
           var structure = createdWorldViews[i];
 
           bool hadHighlight = structure.HighlightedByRange.HasValue;
-          structure.SetHighlightByRange(null, selectionState: PCWorldViewController.EInteractionState.Selected);
+          structure.SetHighlightByRange(null, interactionState: PCWorldViewController.EInteractionState.Selected);
 
           // Deposit amount billboards are removed only from structures that had a range highlight,
           // and only after a pass that added some. This keeps the cost of the pass low when no
@@ -241,7 +241,7 @@ namespace PC.WorldView
           GridSelectionManager.NotifyCoordinatesSelected(SelectedObjectCoords_Temp);
         }
       }
-      else if(TerrainGridSelectionController.GetCurrentSelection())
+      else if(TerrainGridSelectionController.GetCurrentSelection(true))
       {
         var tileContent = TerrainGridSelectionController.GetCurrentSelectedTile().Content;
         selectedArchetype = tileContent.GetContentVisibleArchetype();
@@ -295,7 +295,7 @@ namespace PC.WorldView
             existingStructureInstances = BuildingManager.GetBuiltOrUnderConstructionStructureInstances();
           }
 
-          if (TerrainGridSelectionController.GetCurrentSelection())
+          if (TerrainGridSelectionController.GetCurrentSelection(true))
           {
             var tileContent = TerrainGridSelectionController.GetCurrentSelectedTile().Content;
             if (tileContent.IsSomeStructure())
@@ -414,7 +414,7 @@ namespace PC.WorldView
         if (!viewStructure)
           return;
 
-        viewStructure.SetHighlightByRange(rangeType, selectionState: state);
+        viewStructure.SetHighlightByRange(rangeType, interactionState: state);
 
         ShowDepositBillboards(viewStructure, products, state == PCWorldViewController.EInteractionState.Highlighted || state == PCWorldViewController.EInteractionState.Selected, false);
       }
@@ -522,7 +522,7 @@ namespace PC.WorldView
         if (!viewStructure)
           return;
 
-        viewStructure.SetHighlightByRange(rangeType, selectionState: state);
+        viewStructure.SetHighlightByRange(rangeType, interactionState: state);
 
         anyHighlighted = true;
       }
@@ -936,7 +936,7 @@ namespace PC.WorldView
 
         var viewStructure = WorldViewConstructor.GetViewForStructure(instanceToHighlight);
         if (viewStructure)
-          viewStructure.SetHighlightByRange(highlightType, selectionState: PCWorldViewController.EInteractionState.Selected);
+          viewStructure.SetHighlightByRange(highlightType, interactionState: PCWorldViewController.EInteractionState.Selected);
       }
     }
 
@@ -956,7 +956,7 @@ namespace PC.WorldView
         var viewStructure = WorldViewConstructor.GetViewForStructure(instanceToHighlight);
 
         if (viewStructure)
-          viewStructure.SetHighlightByRange(rangeType, selectionState: PCWorldViewController.EInteractionState.Selected);
+          viewStructure.SetHighlightByRange(rangeType, interactionState: PCWorldViewController.EInteractionState.Selected);
         else
           Debug.LogWarning("There is no viewStructure for " + instanceToHighlight);
 

@@ -101,6 +101,8 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => SetSwitch(name, value);
 
+        public void SetBool(int id, bool value) => SetSwitch(HashedNames.TryGetValue(id, out var name) ? name : id.ToString(), value);
+
         private void SetSwitch(string name, bool value)
         {
             Advance(0f);

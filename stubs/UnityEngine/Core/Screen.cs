@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// The size of the game's window.
+    /// The size and mode of the game's window, and the sizes the display offers.
     /// </summary>
     public static class Screen
     {
@@ -14,6 +14,30 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
 
         public static float dpi => 96f;
+
+        /// <summary>
+        /// The sizes the display offers, smallest first.
+        /// </summary>
+        public static Resolution[] resolutions { get; set; } =
+        {
+            new Resolution { width = 1280, height = 720 },
+            new Resolution { width = 1600, height = 900 },
+            new Resolution { width = 1920, height = 1080 }
+        };
+
+        /// <summary>
+        /// The display's own size, its largest.
+        /// </summary>
+        public static Resolution currentResolution => resolutions[resolutions.Length - 1];
+
+        public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
+
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreenMode = fullscreenMode;
+        }
     }
 
     /// <summary>

@@ -21,4 +21,11 @@ namespace UnityEngine.Rendering.HighDefinition
     public sealed class ChromaticAberration : VolumeComponent
     {
     }
+
+    /// <summary>
+    /// Blurs what lies off the focus distance.
+    /// </summary>
+    public sealed class DepthOfField : VolumeComponent
+    {
+    }
 }

@@ -13,5 +13,11 @@ namespace UnityEngine
         /// Frames are shown every this many screen refreshes; 0 doesn't wait for them.
         /// </summary>
         public static int vSyncCount { get; set; } = 1;
+
+        /// <summary>
+        /// Scales the distances at which every LOD group changes level: above 1 objects keep their
+        /// detail farther away.
+        /// </summary>
+        public static float lodBias { get; set; } = 1f;
     }
 }

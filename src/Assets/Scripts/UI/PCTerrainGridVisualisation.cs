@@ -796,7 +796,7 @@ namespace Assets.Scripts.UI
                         }
 
                         Vector3 lineStartVector = highlightedArea;
-                        if (TerrainGridSelectionController.TargetSelectionMode == EUISelectionType.EXPLORATION_FLAG)
+                        if (TerrainGridSelectionController.ExplorationFlagMode)
                         {
                             lineStartVector = currentTile.CenterPosition;
                         }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Shader (Unity engine), written for this project's stand-in engine: its
-// property ids.
+// property ids and the global values set on them.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,6 +10,7 @@ namespace UnityEngine
     public class Shader : Object
     {
         private static readonly Dictionary<string, int> Ids = new Dictionary<string, int>();
+        private static readonly Dictionary<int, int> GlobalInts = new Dictionary<int, int>();
 
         /// <summary>
         /// The id of a property name: the same name always gives the same id.
@@ -23,5 +24,10 @@ namespace UnityEngine
             }
             return id;
         }
+
+        /// <summary>
+        /// Sets a property for every material that doesn't set it itself.
+        /// </summary>
+        public static void SetGlobalInt(int nameID, int value) => GlobalInts[nameID] = value;
     }
 }
