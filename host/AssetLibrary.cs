@@ -57,7 +57,33 @@ namespace PC.Host
                 using var reader = new JsonTextReader(new StreamReader(file.Path));
                 serializer.Populate(reader, library.ByName[Path.GetFileNameWithoutExtension(file.Path)]);
             }
+            library.AddPlaceholderPrefabs();
             return library;
+        }
+
+        /// <summary>
+        /// Art is not part of data/: each prefab an asset names gets a blank template, kept under
+        /// an inactive root.
+        /// </summary>
+        private void AddPlaceholderPrefabs()
+        {
+            var prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            foreach (var asset in ByName.Values)
+            {
+                foreach (var field in new SerializedFieldsResolver().Fields(asset.GetType()))
+                {
+                    var type = field.FieldType;
+                    if (field.GetValue(asset) is Object existing && existing
+                        || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
+                    {
+                        continue;
+                    }
+                    var template = new GameObject($"{asset.name}.{field.Name}");
+                    template.transform.SetParent(prefabs.transform, false);
+                    field.SetValue(asset, type == typeof(GameObject) ? template : typeof(Transform).IsAssignableFrom(type) ? template.transform : template.AddComponent(type));
+                }
+            }
         }
 
         public ScriptableObject Find(string name) => ByName.TryGetValue(name, out var asset) ? asset : null;
@@ -81,15 +107,18 @@ namespace PC.Host
         /// </summary>
         private class SerializedFieldsResolver : DefaultContractResolver
         {
-            protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType) => Fields(objectType).Cast<MemberInfo>().ToList();
+
+            public IEnumerable<FieldInfo> Fields(Type objectType)
             {
-                var members = new List<MemberInfo>();
                 for (var t = objectType; t != null && t != typeof(ScriptableObject) && t != typeof(object); t = t.BaseType)
                 {
-                    members.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)))));
+                    foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .Where(f => !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField)))))
+                    {
+                        yield return field;
+                    }
                 }
-                return members;
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)

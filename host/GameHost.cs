@@ -44,23 +44,52 @@ namespace PC.Host
             return host;
         }
 
+        /// <summary>
+        /// The managers and controllers that the game's scene holds at its root, in the order
+        /// they wake.
+        /// </summary>
+        private static readonly Type[] SceneRoots =
+        {
+            typeof(PC.PCInput.PCInputManager), typeof(PCGameController), typeof(PCTimeManager), typeof(EventSystem),
+            typeof(PC.TerrainGrid.PCTerrainGridController), typeof(PC.TerrainGrid.PCTerrainGridSelectionController),
+            typeof(PCWorldObjectController), typeof(PCStructureInstanceLazyInitializationController), typeof(PC.WorldView.PCWorldViewController),
+            typeof(PCWorldViewConstructor), typeof(PCClusterController), typeof(PCCitizensViewController), typeof(PC.WorldView.PCPathLinesController),
+            typeof(PC.WorldView.PCHeatmapController), typeof(PC.UI.CapsuleSpawner), typeof(PCCoroutineManager), typeof(PC.SaveLoad.PCSaveSlotsManager),
+            typeof(PC.Audio.PCAudioManager), typeof(PC.Mods.PCModsManager), typeof(PCRenderingVolumeHandler), typeof(VM.VMFixedTooltipController),
+            typeof(PC.UI.PCUITextStylesController), typeof(PC.UI.PCUIBlockingOverlay), typeof(PC.UI.PCUICursorSimulator), typeof(PC.UI.PCUIGamepadCursor),
+            typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController), typeof(PC.UI.PCUITribesRelationsView)
+        };
+
         private void BuildScene()
         {
             var scene = new SceneBuilder(Assets);
             var installers = GameTypes.All.Where(t => typeof(MonoInstaller).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
             var contextObject = scene.AddRoot("SceneContext", new[] { typeof(SceneContext) }.Concat(installers).ToArray());
-            scene.AddRoot("InputManager", typeof(PC.PCInput.PCInputManager));
-            scene.AddRoot("GameController", typeof(PCGameController));
-            scene.AddRoot("TimeManager", typeof(PCTimeManager));
-            scene.AddRoot("EventSystem", typeof(EventSystem));
+            var mainCamera = scene.AddRoot("Main Camera", typeof(Camera), typeof(PC.WorldView.RTS_Camera));
+            mainCamera.tag = "MainCamera";
+            foreach (var type in SceneRoots)
+            {
+                scene.AddRoot(type.Name, type);
+            }
+            foreach (PC.UI.EViewType viewType in Enum.GetValues(typeof(PC.UI.EViewType)))
+            {
+                var viewMode = scene.AddRoot($"View {viewType}", typeof(PC.UI.PCUIViewMode));
+                SceneBuilder.SetField(viewMode.GetComponent<PC.UI.PCUIViewMode>(), "ViewType", viewType);
+            }
+            scene.AddRoot("UIRoot", typeof(RectTransform), typeof(Canvas), typeof(PC.UI.PCUIController));
             scene.FillFields();
+            foreach (var billboardsView in UnityEngine.Object.FindObjectsOfType<PC.UI.PCUIBillboardsView>(true))
+            {
+                billboardsView.BillboardHandlerPrefab.gameObject.SetActive(true);
+            }
             Context = contextObject.GetComponent<SceneContext>();
             Context.Installers.AddRange(contextObject.GetComponents<MonoInstaller>());
+            contextObject.GetComponent<PCGameInstaller>().Assets.AddRange(Assets.All);
             Context.Run();
             scene.Activate();
             GameManager = Context.Container.Resolve<PCGameManager>();
             TimeManager = Context.Container.Resolve<PCTimeManager>();
-            EventSystem = Context.GetComponentInChildren<EventSystem>() ?? UnityEngine.Object.FindObjectOfType<EventSystem>();
+            EventSystem = UnityEngine.Object.FindObjectOfType<EventSystem>();
         }
 
         public void RunFrames(int count)

@@ -104,17 +104,17 @@ namespace PC.Host
             }
             if (ancestors.Contains(type))
             {
-                return null;
+                return owner.GetComponentsInParent<Component>(true).FirstOrDefault(type.IsInstanceOfType);
             }
-            var child = CreateChild(owner, field.Name, isPrefab);
+            var child = CreateChild(owner, field.Name, isPrefab, type == typeof(RectTransform));
             var component = typeof(Transform).IsAssignableFrom(type) ? child.transform : child.AddComponent(type);
             Fill(component, new HashSet<Type>(ancestors) { type });
             return component;
         }
 
-        private static GameObject CreateChild(Component owner, string name, bool inactive)
+        private static GameObject CreateChild(Component owner, string name, bool inactive, bool rect = false)
         {
-            var child = owner.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+            var child = rect || owner.transform is RectTransform ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
             child.transform.SetParent(owner.transform, false);
             if (inactive)
             {
@@ -135,16 +135,24 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// The fields a scene file would hold for the game's own component types.
+        /// Sets a serialized field as the scene file would hold it.
+        /// </summary>
+        public static void SetField(Component component, string name, object value) =>
+            component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(component, value);
+
+        /// <summary>
+        /// The fields a scene file would hold for the game's own component types, and the
+        /// rectangles (content, viewport, fill...) that the engine's UI components point at.
         /// </summary>
         private static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
-            for (var t = type; t != null && t.Assembly == typeof(PCGameController).Assembly; t = t.BaseType)
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
             {
+                bool own = t.Assembly == typeof(PCGameController).Assembly;
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (!field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute)) && !field.IsDefined(typeof(Zenject.InjectAttributeBase))
-                        && (field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                        && (field.IsPublic || field.IsDefined(typeof(SerializeField))) && (own || field.FieldType == typeof(RectTransform)))
                     {
                         yield return field;
                     }

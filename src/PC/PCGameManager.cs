@@ -1,6 +1,17 @@
 using System;
 using System.Collections.Generic;
+using PC.Buildings;
+using PC.Citizens;
+using PC.GameEvents;
+using PC.Laws;
+using PC.Logistics;
+using PC.Onboarding;
+using PC.Quests;
 using PC.SaveLoad;
+using PC.Scenarios;
+using PC.StoryChapters;
+using PC.TechTree;
+using PC.TerrainGrid;
 using UnityEngine;
 using Zenject;
 
@@ -13,6 +24,24 @@ namespace PC
     public class PCGameManager : IGameManager
     {
         [Inject] private PCTimeManager TimeManager;
+        [Inject] private PCScenarioManager ScenarioManager;
+        [Inject] private PCTechTreeManager TechTreeManager;
+        [Inject] private PCLawManager LawManager;
+        [Inject] private PCGameEventsManager GameEventsManager;
+        [Inject] private PCQuestManager QuestManager;
+        [Inject] private PCStoryChaptersManager StoryChaptersManager;
+        [Inject] private PCOnboardingSequenceManager OnboardingSequenceManager;
+        [Inject] private PCTerrainGridManager TerrainGridManager;
+        [Inject] private PCLogisticManager LogisticManager;
+        [Inject] private PCDepositGroupManager DepositGroupManager;
+        [Inject] private PCClusterManager ClusterManager;
+        [Inject] private PCCitizenManager CitizenManager;
+        [Inject] private PCCitizenInfluenceManager CitizenInfluenceManager;
+        [Inject] private PCResourceManager ResourceManager;
+        [Inject] private PCResourceDepositManager ResourceDepositManager;
+        [Inject] private PCBuildingManager BuildingManager;
+        [Inject] private PCWorldObjectController WorldObjectController;
+        [Inject] private PCTerrainGridController TerrainGridController;
 
         private readonly HashSet<UnityEngine.Object> SaveBlockingElements = new HashSet<UnityEngine.Object>();
         private bool Initialized;
@@ -97,6 +126,7 @@ namespace PC
             PCGameController.gameReloadingOrQuitting = false;
             PCGameController.isDuringGame = true;
             TimeManager.StartTime(saveData.CurrentTick, saveData.CurrentTime);
+            SetUpContent();
             Initialized = true;
             Started = true;
             EventGameStarting?.Invoke();
@@ -107,6 +137,35 @@ namespace PC
             ReadyToPlay = true;
             EventGameReadyToPlay?.Invoke();
             LoadingFromSave = false;
+        }
+
+        /// <summary>
+        /// Each manager sets up its part of a game from data/: progression first, then the island,
+        /// its first district with the tribes' citizens, resources, buildings, and the deposits
+        /// the map places.
+        /// </summary>
+        private void SetUpContent()
+        {
+            ScenarioManager.SetUpNewGame();
+            TechTreeManager.SetUpNewGame();
+            LawManager.SetUpNewGame();
+            GameEventsManager.SetUpNewGame();
+            QuestManager.SetUpNewGame();
+            StoryChaptersManager.SetUpNewGame();
+            OnboardingSequenceManager.SetUpNewGame();
+            TerrainGridManager.SetUpNewGame();
+            LogisticManager.SetUpNewGame();
+            DepositGroupManager.SetUpNewGame();
+            CitizenManager.SetUpNewGame(ClusterManager.SetUpNewGame());
+            CitizenInfluenceManager.SetUpNewGame();
+            ResourceManager.SetUpNewGame();
+            ResourceDepositManager.SetUpNewGame();
+            BuildingManager.SetUpNewGame();
+            foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
+            {
+                var tile = TerrainGridController.GetTile(position);
+                WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+            }
         }
 
         private void EndGame()

@@ -479,17 +479,17 @@ namespace Zenject
         public T Instantiate<T>() => (T)InstantiateExplicit(typeof(T), Array.Empty<(Type, object)>());
 
         /// <summary>
-        /// Creates a plain class; the arguments go to the constructor parameters and [Inject] members
+        /// Creates a plain class (a scriptable object through CreateInstance); the arguments go to the constructor parameters and [Inject] members
         /// of matching types before the bindings are asked.
         /// </summary>
         internal object InstantiateExplicit(Type type, (Type Type, object Value)[] arguments, Action<object> keep = null)
         {
-            if (typeof(Object).IsAssignableFrom(type))
+            if (typeof(Object).IsAssignableFrom(type) && !typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 throw new ZenjectException($"'{type.FullName}' is an engine object: create it with InstantiateComponent or from a prefab, not with new.");
             }
             var remaining = arguments.ToList();
-            var instance = Construct(type, remaining);
+            var instance = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : Construct(type, remaining);
             keep?.Invoke(instance);
             InjectMembers(instance, remaining);
             return instance;

@@ -10,6 +10,7 @@ namespace PC.UI
     using UnityEngine.UI;
     using Zenject;
 
+    [RequireComponent(typeof(Canvas), typeof(GraphicRaycaster))]
     public class PCUIBillboardHandler : SerializedMonoBehaviour
     {
         private bool FixToEdges
@@ -199,6 +200,13 @@ namespace PC.UI
             this.DefaultFeedbacksRootOffset = this.FeedbackBillboardsRoot.anchoredPosition.y;
 
             this.RootBillboard.Initialize();
+        }
+
+        void Awake()
+        {
+            this.ThisTransform = this.transform as RectTransform;
+            this.MyCanvas = this.GetComponent<Canvas>();
+            this.MyGraphicRaycaster = this.GetComponent<GraphicRaycaster>();
         }
 
         void OnEnable()

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Debug and UnityEngine.Application (Unity engine).
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -72,6 +73,10 @@ namespace UnityEngine
             if (type != LogType.Log || Application.VerboseLog)
             {
                 Console.Error.WriteLine($"[{type}] {text}");
+                if (type == LogType.Exception && stackTrace != null)
+                {
+                    Console.Error.WriteLine("    " + string.Join(Environment.NewLine + "    ", stackTrace.Split('\n', StringSplitOptions.TrimEntries).Take(2)));
+                }
             }
             Application.RaiseLog(text, stackTrace ?? string.Empty, type);
         }
