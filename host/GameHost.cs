@@ -34,13 +34,22 @@ namespace PC.Host
         /// </summary>
         public static GameHost Boot(TextWriter output)
         {
+            var host = Build(output);
+            host.GameManager.StartNewGame();
+            return host;
+        }
+
+        /// <summary>
+        /// The program up to the new game: the scene built and injected, its scripts awake and started.
+        /// </summary>
+        public static GameHost Build(TextWriter output)
+        {
             EngineLoop.ResetScene();
             var dataFolder = AssetLibrary.FindDataFolder();
             I2.Loc.LocalizationManager.LoadTerms(Path.Combine(dataFolder, "Localization"));
             var host = new GameHost(output) { Assets = AssetLibrary.Load(dataFolder) };
-            host.BuildScene();
+            host.BuildScene(Path.Combine(dataFolder, "Scene.json"));
             host.RunFrames(1);
-            host.GameManager.StartNewGame();
             return host;
         }
 
@@ -60,9 +69,9 @@ namespace PC.Host
             typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController), typeof(PC.UI.PCUITribesRelationsView)
         };
 
-        private void BuildScene()
+        private void BuildScene(string sceneFile)
         {
-            var scene = new SceneBuilder(Assets);
+            var scene = new SceneBuilder(Assets, sceneFile);
             var installers = GameTypes.All.Where(t => typeof(MonoInstaller).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
             var contextObject = scene.AddRoot("SceneContext", new[] { typeof(SceneContext) }.Concat(installers).ToArray());
             var mainCamera = scene.AddRoot("Main Camera", typeof(Camera), typeof(PC.WorldView.RTS_Camera));

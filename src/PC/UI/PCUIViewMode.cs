@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PC.TerrainGrid;
 using PC.WorldView;
 using UnityEngine;
 using Zenject;
@@ -16,6 +17,7 @@ namespace PC.UI
         private static readonly List<PCUIViewMode> Modes = new List<PCUIViewMode>();
 
         [Inject] private LazyInject<PCWorldViewController> WorldViewController;
+        [Inject] private LazyInject<PCDepositGroupSelectionController> DepositGroupSelectionController;
 
         [SerializeField] private EViewType ViewType;
 
@@ -84,7 +86,8 @@ namespace PC.UI
         }
 
         /// <summary>
-        /// Lets the world view controller follow this mode; done once.
+        /// Lets the world view controller follow this mode, and the deposit group selection hide
+        /// the deposit group mode; done once.
         /// </summary>
         public void RegisterToControllers()
         {
@@ -94,6 +97,10 @@ namespace PC.UI
             }
             Registered = true;
             EventShow += OnUpdate;
+            if (ViewType == EViewType.DepositGroup)
+            {
+                DepositGroupSelectionController.Value.HideViewEvent += Hide;
+            }
         }
     }
 }

@@ -75,7 +75,7 @@ namespace UnityEngine
                 Console.Error.WriteLine($"[{type}] {text}");
                 if (type == LogType.Exception && stackTrace != null)
                 {
-                    Console.Error.WriteLine("    " + string.Join(Environment.NewLine + "    ", stackTrace.Split('\n', StringSplitOptions.TrimEntries).Take(2)));
+                    Console.Error.WriteLine("    " + string.Join(Environment.NewLine + "    ", stackTrace.Split('\n', StringSplitOptions.TrimEntries).Take(4)));
                 }
             }
             Application.RaiseLog(text, stackTrace ?? string.Empty, type);
