@@ -19,7 +19,7 @@ namespace PC.Host
             if (commands.Count == 0)
             {
                 commands.Add("frames 10");
-                commands.Add("dump");
+                commands.Add("dump UIRoot");
             }
             foreach (var command in commands)
             {
