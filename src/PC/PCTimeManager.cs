@@ -12,6 +12,7 @@ namespace PC
     public class PCTimeManager : MonoBehaviour, ITimeManager
     {
         [Inject] private PCDefaults Defaults;
+        [Inject] private Citizens.PCCitizenScheduleManager ScheduleManager;
 
         /// <summary>
         /// Game speed for each speed index.
@@ -53,7 +54,7 @@ namespace PC
 
         public float GetCurrentTime() => GetState().CurrentTime;
 
-        public int GetTicksPerDay() => Defaults.Data.Phases.Sum(phase => phase.Item2);
+        public int GetTicksPerDay() => ScheduleManager.CycleTicks;
 
         public int GetCurrentDay() => GameCurrentTick / Mathf.Max(1, GetTicksPerDay());
 
@@ -62,17 +63,8 @@ namespace PC
         /// </summary>
         private int GetPhaseEndTick()
         {
-            int tickInDay = GameCurrentTick % Mathf.Max(1, GetTicksPerDay());
-            int phaseEnd = 0;
-            foreach (var phase in Defaults.Data.Phases)
-            {
-                phaseEnd += phase.Item2;
-                if (tickInDay < phaseEnd)
-                {
-                    break;
-                }
-            }
-            return GameCurrentTick - tickInDay + phaseEnd;
+            ScheduleManager.SetTick(GameCurrentTick);
+            return GameCurrentTick + ScheduleManager.TicksToPhaseEnd;
         }
 
         /// <summary>

@@ -39,6 +39,22 @@ namespace PC.Tests
         }
 
         [Fact]
+        public void SkippedPhaseRunsAtTopSpeedToThePhaseEnd()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var time = host.TimeManager;
+            int skipsEnded = 0, frames = 0;
+            time.GetState().EventSkipDisabled += () => skipsEnded++;
+            time.SkipPhase();
+            while (skipsEnded == 0 && frames++ < 600)
+            {
+                host.RunFrames(1);
+            }
+            Assert.Equal(120, time.GameCurrentTick);
+            Assert.InRange(frames, 235, 245);
+        }
+
+        [Fact]
         public void LoadRestoresTheSavedTickAndABlockedSaveWritesNothing()
         {
             var host = GameHost.Boot(TextWriter.Null);

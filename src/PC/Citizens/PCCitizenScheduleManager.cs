@@ -1,26 +1,21 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Zenject;
 
 namespace PC.Citizens
 {
     /// <summary>
-    /// The citizens' day, read from data/: a cycle of named phases (work, leisure, rest...) of
-    /// given lengths in ticks; follows the game tick and raises an event when the phase changes.
+    /// The citizens' day: the cycle of named phases (work, leisure, rest...) that the game's
+    /// defaults give, with their lengths in ticks; follows the game tick and raises an event when
+    /// the phase changes.
     /// </summary>
     public class PCCitizenScheduleManager : ScriptableObject
     {
-        /// <summary>
-        /// A phase of the day and its length in ticks.
-        /// </summary>
-        [Serializable]
-        public class SchedulePhase
-        {
-            public string Name;
-            public int Ticks;
-        }
+        [Inject] private PCDefaults Defaults;
 
-        public List<SchedulePhase> Phases = new List<SchedulePhase>();
+        private List<(string Name, int Ticks)> Phases => Defaults.Data.Phases;
+
         public string WorkPhaseName = "Phase_Work";
         public string RestPhaseName = "Phase_Rest";
 
@@ -48,7 +43,7 @@ namespace PC.Citizens
 
         public bool IsWorkPhase() => Phase == WorkPhaseName;
 
-        public int GetPhaseTicks(string phaseName) => Phases.Find(p => p.Name == phaseName)?.Ticks ?? 0;
+        public int GetPhaseTicks(string phaseName) => Phases.Find(p => p.Name == phaseName).Ticks;
 
         /// <summary>
         /// Places the day at the given game tick; raises the phase event when the phase is a new one.
