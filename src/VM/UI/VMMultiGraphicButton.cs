@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace VM.UI
@@ -19,18 +18,10 @@ namespace VM.UI
         /// </summary>
         public event Action<bool> EventChangeInteractibility;
 
-        private bool IsHover;
-        private bool IsPointerDown;
-        private bool HasSelection;
         private VMSelectionState LastState;
         private bool LastInteractable = true;
 
-        private VMSelectionState State =>
-            !IsInteractable() ? VMSelectionState.Disabled
-            : IsPointerDown ? VMSelectionState.Pressed
-            : HasSelection ? VMSelectionState.Selected
-            : IsHover ? VMSelectionState.Highlighted
-            : VMSelectionState.Normal;
+        private VMSelectionState State => (VMSelectionState)currentSelectionState;
 
         private void Refresh(bool instant)
         {
@@ -68,56 +59,6 @@ namespace VM.UI
         {
             base.OnEnable();
             Refresh(true);
-        }
-
-        protected override void OnDisable()
-        {
-            IsHover = false;
-            IsPointerDown = false;
-            HasSelection = false;
-            base.OnDisable();
-        }
-
-        public override void OnPointerEnter(PointerEventData eventData)
-        {
-            base.OnPointerEnter(eventData);
-            IsHover = true;
-            UpdateState();
-        }
-
-        public override void OnPointerExit(PointerEventData eventData)
-        {
-            base.OnPointerExit(eventData);
-            IsHover = false;
-            UpdateState();
-        }
-
-        public override void OnPointerDown(PointerEventData eventData)
-        {
-            base.OnPointerDown(eventData);
-            IsPointerDown = eventData.button == PointerEventData.InputButton.Left;
-            UpdateState();
-        }
-
-        public override void OnPointerUp(PointerEventData eventData)
-        {
-            base.OnPointerUp(eventData);
-            IsPointerDown = false;
-            UpdateState();
-        }
-
-        public override void OnSelect(BaseEventData eventData)
-        {
-            base.OnSelect(eventData);
-            HasSelection = true;
-            UpdateState();
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            base.OnDeselect(eventData);
-            HasSelection = false;
-            UpdateState();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace VM.UI
@@ -24,13 +23,11 @@ namespace VM.UI
         /// </summary>
         public event Action<VMMultiGraphicToggle, int> EventToggleChangedState;
 
-        private bool IsPointerDown;
-        private bool HasSelection;
         private VMSelectionState LastState;
         private bool LastIsOn;
         private bool LastInteractable = true;
 
-        public bool IsHover { get; private set; }
+        public bool IsHover => isPointerInside;
 
         public bool isOnWithoutNotify
         {
@@ -38,12 +35,7 @@ namespace VM.UI
             set => SetIsOnWithoutNotify(value);
         }
 
-        private VMSelectionState State =>
-            !IsInteractable() ? VMSelectionState.Disabled
-            : IsPointerDown ? VMSelectionState.Pressed
-            : HasSelection ? VMSelectionState.Selected
-            : IsHover ? VMSelectionState.Highlighted
-            : VMSelectionState.Normal;
+        private VMSelectionState State => (VMSelectionState)currentSelectionState;
 
         public void SetIsOnWithoutNotifyAndRefreshVisualState(bool value)
         {
@@ -98,56 +90,6 @@ namespace VM.UI
         {
             base.OnEnable();
             Refresh(true);
-        }
-
-        protected override void OnDisable()
-        {
-            IsHover = false;
-            IsPointerDown = false;
-            HasSelection = false;
-            base.OnDisable();
-        }
-
-        public override void OnPointerEnter(PointerEventData eventData)
-        {
-            base.OnPointerEnter(eventData);
-            IsHover = true;
-            UpdateState();
-        }
-
-        public override void OnPointerExit(PointerEventData eventData)
-        {
-            base.OnPointerExit(eventData);
-            IsHover = false;
-            UpdateState();
-        }
-
-        public override void OnPointerDown(PointerEventData eventData)
-        {
-            base.OnPointerDown(eventData);
-            IsPointerDown = eventData.button == PointerEventData.InputButton.Left;
-            UpdateState();
-        }
-
-        public override void OnPointerUp(PointerEventData eventData)
-        {
-            base.OnPointerUp(eventData);
-            IsPointerDown = false;
-            UpdateState();
-        }
-
-        public override void OnSelect(BaseEventData eventData)
-        {
-            base.OnSelect(eventData);
-            HasSelection = true;
-            UpdateState();
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            base.OnDeselect(eventData);
-            HasSelection = false;
-            UpdateState();
         }
     }
 }

@@ -6,8 +6,8 @@ namespace UnityEngine.UI
 {
     /// <summary>
     /// A UI element the player can select and use: whether it can be used now (its own flag and the
-    /// canvas groups above it), and where the selection goes on a move. Its hover, press and
-    /// selection states only pick a tint in Unity, which the stand-in doesn't draw.
+    /// canvas groups above it), its hover, press and selection state, and where the selection goes
+    /// on a move. The state only picks a tint in Unity, which the stand-in doesn't draw.
     /// </summary>
     public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler,
         IPointerExitHandler, ISelectHandler, IDeselectHandler
@@ -25,6 +25,28 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private bool Interactable = true;
+
+        protected enum SelectionState
+        {
+            Normal,
+            Highlighted,
+            Pressed,
+            Selected,
+            Disabled
+        }
+
+        protected bool isPointerInside { get; private set; }
+
+        protected bool isPointerDown { get; private set; }
+
+        protected bool hasSelection { get; private set; }
+
+        protected SelectionState currentSelectionState =>
+            !IsInteractable() ? SelectionState.Disabled
+            : isPointerDown ? SelectionState.Pressed
+            : hasSelection ? SelectionState.Selected
+            : isPointerInside ? SelectionState.Highlighted
+            : SelectionState.Normal;
 
         public Navigation navigation
         {
@@ -105,6 +127,7 @@ namespace UnityEngine.UI
 
         protected override void OnDisable()
         {
+            isPointerInside = isPointerDown = hasSelection = false;
             ActiveSelectables.Remove(this);
             base.OnDisable();
         }
@@ -123,13 +146,9 @@ namespace UnityEngine.UI
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
-        public virtual void OnSelect(BaseEventData eventData)
-        {
-        }
+        public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
 
-        public virtual void OnDeselect(BaseEventData eventData)
-        {
-        }
+        public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
 
         #endregion
 
@@ -144,6 +163,7 @@ namespace UnityEngine.UI
             {
                 return;
             }
+            isPointerDown = true;
             if (IsInteractable() && Navigation.mode != Navigation.Mode.None && EventSystem.current != null)
             {
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
@@ -152,15 +172,15 @@ namespace UnityEngine.UI
 
         public virtual void OnPointerUp(PointerEventData eventData)
         {
+            if (eventData.button == PointerEventData.InputButton.Left)
+            {
+                isPointerDown = false;
+            }
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-        }
+        public virtual void OnPointerEnter(PointerEventData eventData) => isPointerInside = true;
 
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-        }
+        public virtual void OnPointerExit(PointerEventData eventData) => isPointerInside = false;
 
         #endregion
 
