@@ -61,12 +61,14 @@ namespace PC.Host
         {
             typeof(PC.PCInput.PCInputManager), typeof(PCGameController), typeof(PCTimeManager), typeof(EventSystem),
             typeof(PC.TerrainGrid.PCTerrainGridController), typeof(PC.TerrainGrid.PCTerrainGridSelectionController),
+            typeof(PC.TerrainGrid.PCDepositGroupSelectionController), typeof(PC.TerrainGrid.PCClusterDivideSelectionController),
+            typeof(PC.TerrainGrid.PCExplorationPointsSelectionController), typeof(Assets.Scripts.UI.PCTerrainGridVisualisation), typeof(PC.TerrainGrid.PCTerrainGridFogOfWarController),
             typeof(PCWorldObjectController), typeof(PCStructureInstanceLazyInitializationController), typeof(PC.WorldView.PCWorldViewController),
             typeof(PCWorldViewConstructor), typeof(PCClusterController), typeof(PCCitizensViewController), typeof(PC.WorldView.PCPathLinesController),
             typeof(PC.WorldView.PCHeatmapController), typeof(PC.UI.CapsuleSpawner), typeof(PCCoroutineManager), typeof(PC.SaveLoad.PCSaveSlotsManager),
             typeof(PC.Audio.PCAudioManager), typeof(PC.Mods.PCModsManager), typeof(PCRenderingVolumeHandler), typeof(VM.VMFixedTooltipController),
             typeof(PC.UI.PCUITextStylesController), typeof(PC.UI.PCUIBlockingOverlay), typeof(PC.UI.PCUICursorSimulator), typeof(PC.UI.PCUIGamepadCursor),
-            typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController), typeof(PC.UI.PCUITribesRelationsView)
+            typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController)
         };
 
         private void BuildScene(string sceneFile)
@@ -85,7 +87,8 @@ namespace PC.Host
                 var viewMode = scene.AddRoot($"View {viewType}", typeof(PC.UI.PCUIViewMode));
                 SceneBuilder.SetField(viewMode.GetComponent<PC.UI.PCUIViewMode>(), "ViewType", viewType);
             }
-            scene.AddRoot("UIRoot", typeof(RectTransform), typeof(Canvas), typeof(PC.UI.PCUIController));
+            var uiRoot = scene.AddRoot("UIRoot", typeof(RectTransform), typeof(Canvas), typeof(PC.UI.PCUIController));
+            scene.AddWindows(uiRoot);
             scene.FillFields();
             foreach (var billboardsView in UnityEngine.Object.FindObjectsOfType<PC.UI.PCUIBillboardsView>(true))
             {
@@ -135,8 +138,7 @@ namespace PC.Host
                     RunFrames(int.Parse(words[1]));
                     break;
                 case "click":
-                    EventSystem.Click(Require(words[1]));
-                    RunFrames(1);
+                    Click(Require(words[1]));
                     break;
                 case "hover":
                     EventSystem.Hover(Require(words[1]));
@@ -178,6 +180,24 @@ namespace PC.Host
                     break;
             }
             return !Application.IsQuitting;
+        }
+
+        /// <summary>
+        /// A UI object is clicked through the event system, then a frame runs; a world object gets
+        /// the mouse over its collider, the left button pressed for a frame and let go the next.
+        /// </summary>
+        private void Click(GameObject target)
+        {
+            if (target.transform is RectTransform)
+            {
+                EventSystem.Click(target);
+                RunFrames(1);
+                return;
+            }
+            var collider = target.GetComponent<Collider>();
+            Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
+            Input.Press(KeyCode.Mouse0);
+            RunFrames(2);
         }
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 namespace PC.Host
@@ -13,19 +15,37 @@ namespace PC.Host
     /// <summary>
     /// Builds the blank scene that stands for the game's scene file: the root objects, and for each
     /// empty serialized field of a component or GameObject type, a child object that holds it (an
-    /// inactive template where the field names a prefab), or the root that holds the only one of
+    /// inactive template where the field names a prefab), or the root or UI window that holds the only one of
     /// that script type (an engine part such as a camera, canvas or transform is the field's own).
     /// Asset fields get the asset of that name or type from data/, else a blank asset shared by
     /// every field of that name; art (materials, textures, sprites...) is blank the same way. What a
     /// scene file holds beyond that (rows of UI elements, plain values, fields left empty) comes
-    /// from data/Scene.json: for a component type, its fields' content.
+    /// from data/Scene.json: for a component type, its fields' content, the listeners of its
+    /// controls, whether its objects start active and the scripts they hold too (see README).
     /// </summary>
     public class SceneBuilder
     {
         private readonly AssetLibrary Assets;
         private readonly List<GameObject> Roots = new List<GameObject>();
+        private readonly List<GameObject> Shared = new List<GameObject>();
         private readonly Dictionary<(Type, string), Object> BlankAssets = new Dictionary<(Type, string), Object>();
         private readonly JObject Scene;
+        private readonly List<(Component Owner, string Path, JToken Value)> Wires = new List<(Component, string, JToken)>();
+
+        /// <summary>
+        /// The key of data/Scene.json that says whether the objects holding a type start active.
+        /// </summary>
+        private const string ActiveKey = "m_IsActive";
+
+        /// <summary>
+        /// The key of data/Scene.json that names the scripts that the objects holding a type hold too.
+        /// </summary>
+        private const string ComponentsKey = "m_Components";
+
+        /// <summary>
+        /// The key of data/Scene.json that names the scripts of the UI root's other windows.
+        /// </summary>
+        private const string ChildrenKey = "m_Children";
 
         public SceneBuilder(AssetLibrary assets, string sceneFile)
         {
@@ -47,22 +67,174 @@ namespace PC.Host
                 root.AddComponent(type);
             }
             Roots.Add(root);
+            Shared.Add(root);
             return root;
         }
 
         /// <summary>
-        /// Fills the empty serialized fields of every root's components, down the tree it creates.
+        /// Adds the UI root's windows before anything else is filled: a child for each script that
+        /// data/Scene.json lists as the root's children (found by the game in the scene rather than
+        /// through a field) and for each empty field of the root's scripts that names a game view
+        /// (not a widget of the VM library), each the scene's one of its type.
+        /// </summary>
+        public void AddWindows(GameObject uiRoot)
+        {
+            foreach (var component in uiRoot.GetComponents<Component>())
+            {
+                foreach (var name in SceneContent(component.GetType()).TryGetValue(ChildrenKey, out var children) ? children.Values<string>() : Enumerable.Empty<string>())
+                {
+                    Shared.Add(CreateChild(uiRoot.transform, name, false, true));
+                    Shared[Shared.Count - 1].AddComponent(GameTypes.Find(name));
+                }
+            }
+            foreach (var component in uiRoot.GetComponents<Component>())
+            {
+                foreach (var field in SerializedFields(component.GetType()).Where(f => IsWindow(f.FieldType) && !(f.GetValue(component) is Object o && o)))
+                {
+                    var window = CreateChild(component, Name(field), false);
+                    field.SetValue(component, window.AddComponent(field.FieldType));
+                    Shared.Add(window);
+                }
+            }
+        }
+
+        private static bool IsWindow(Type type) => typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
+                                                   && type.Assembly == typeof(PCGameController).Assembly && type.Namespace != nameof(VM);
+
+        /// <summary>
+        /// Fills the empty serialized fields of every root's and window's components, down the
+        /// tree it creates, then adds the listeners that data/Scene.json wires.
         /// </summary>
         public void FillFields()
         {
-            foreach (var root in Roots.ToList())
+            foreach (var shared in Shared.ToList())
             {
-                foreach (var component in root.GetComponents<Component>())
+                foreach (var component in shared.GetComponents<Component>())
                 {
                     Fill(component, new HashSet<Type> { component.GetType() });
                 }
             }
+            foreach (var (owner, path, value) in Wires.SelectMany(Expand))
+            {
+                var parts = path.Split('/', '.');
+                var holder = parts.SkipLast(1).Aggregate((object)owner, Get);
+                if (Get(holder, parts.Last()) is UnityEventBase unityEvent)
+                {
+                    foreach (var call in value.Type == JTokenType.Array ? value.Values<string>() : new[] { (string)value })
+                    {
+                        AddCall(owner, unityEvent, call);
+                    }
+                }
+                else
+                {
+                    Set(holder, parts.Last(), value.Type == JTokenType.String ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
+                }
+            }
         }
+
+        /// <summary>
+        /// A path through a list written with "*" stands for each of its items, and a "*" in the
+        /// value for that item's index.
+        /// </summary>
+        private static IEnumerable<(Component, string, JToken)> Expand((Component Owner, string Path, JToken Value) wire)
+        {
+            var star = wire.Path.IndexOf('*');
+            if (star < 0)
+            {
+                return new[] { wire };
+            }
+            var list = (IList)wire.Path.Substring(0, star - 1).Split('/', '.').Aggregate((object)wire.Owner, Get);
+            var value = wire.Value.ToString(Newtonsoft.Json.Formatting.None);
+            return Enumerable.Range(0, list.Count).Select(i => (wire.Owner, wire.Path.Replace("*", i.ToString()), JToken.Parse(value.Replace("*", i.ToString()))));
+        }
+
+        private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        /// <summary>
+        /// A list's item, a field's or property's value (a property's backing field too), else the
+        /// script of that name on a component's object.
+        /// </summary>
+        private static object Get(object holder, string member)
+        {
+            if (holder is IList list && int.TryParse(member, out var index))
+            {
+                return list[index];
+            }
+            var field = Field(holder.GetType(), member);
+            if (field == null && holder is Component component && holder.GetType().GetProperty(member, Members) == null)
+            {
+                return component.GetComponent(ScriptType(member));
+            }
+            return field != null ? field.GetValue(holder) : Property(holder.GetType(), member).GetValue(holder);
+        }
+
+        /// <summary>
+        /// A script type by name: the game's, else the stand-in engine's.
+        /// </summary>
+        private static Type ScriptType(string name) => GameTypes.Find(name) ?? typeof(Button).Assembly.GetTypes().Single(t => t.Name == name);
+
+        /// <summary>
+        /// Sets a field or property to an object of the scene, or to a plain value from the file.
+        /// </summary>
+        private static void Set(object holder, string member, object value)
+        {
+            var field = Field(holder.GetType(), member);
+            var property = field == null ? Property(holder.GetType(), member) : null;
+            var type = field?.FieldType ?? property.PropertyType;
+            value = value is JToken token ? token.ToObject(type) : value;
+            if (field != null)
+            {
+                field.SetValue(holder, value);
+            }
+            else
+            {
+                property.SetValue(holder, value);
+            }
+        }
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                var field = t.GetField(name, Members | BindingFlags.DeclaredOnly) ?? t.GetField($"<{name}>k__BackingField", Members | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            return null;
+        }
+
+        private static PropertyInfo Property(Type type, string name) => type.GetProperty(name, Members) ?? throw new ArgumentException($"{type.Name} has no {name}");
+
+        /// <summary>
+        /// Adds a call written "Method", "Type.Method" or either with a fixed argument,
+        /// "Method(2)", "Method()", "Method(Type)" for a script: a public method of the owner, or of
+        /// the nearest script of that type (on the owner, up its parents, down its children, else
+        /// the scene's one), or of the owner's GameObject.
+        /// </summary>
+        private void AddCall(Component owner, UnityEventBase unityEvent, string call)
+        {
+            var open = call.IndexOf('(');
+            var name = open < 0 ? call : call.Substring(0, open);
+            var dot = name.LastIndexOf('.');
+            var type = dot < 0 ? owner.GetType() : GameTypes.Find(name.Substring(0, dot)) ?? typeof(GameObject);
+            Object target = type == typeof(GameObject) ? owner.gameObject : Nearest(owner, type);
+            var method = name.Substring(dot + 1);
+            object[] arguments = null;
+            if (open >= 0)
+            {
+                var argument = call.Substring(open + 1, call.Length - open - 2);
+                var parameter = type.GetMethods().First(m => m.Name == method && m.GetParameters().Length == (argument.Length > 0 ? 1 : 0)).GetParameters();
+                arguments = argument.Length == 0 ? Array.Empty<object>()
+                    : new[] { typeof(Component).IsAssignableFrom(parameter[0].ParameterType) ? Nearest(owner, GameTypes.Find(argument)) : JToken.Parse(argument).ToObject(parameter[0].ParameterType) };
+            }
+            unityEvent.AddPersistentCall(target, method, arguments);
+        }
+
+        private Component Nearest(Component owner, Type type) =>
+            owner.GetComponentsInParent<Component>(true).Concat(owner.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType)
+            ?? Shared.SelectMany(r => r.GetComponents<Component>()).Single(type.IsInstanceOfType);
 
         public void Activate()
         {
@@ -75,11 +247,30 @@ namespace PC.Host
         private void Fill(Component component, HashSet<Type> ancestors)
         {
             var content = SceneContent(component.GetType());
+            if (content.TryGetValue(ActiveKey, out var active))
+            {
+                component.gameObject.SetActive((bool)active);
+            }
+            foreach (var name in content.TryGetValue(ComponentsKey, out var components) ? components.Values<string>() : Enumerable.Empty<string>())
+            {
+                Fill(component.gameObject.AddComponent(ScriptType(name)), new HashSet<Type>(ancestors) { ScriptType(name) });
+            }
+            foreach (var wire in content.Where(c => c.Key.IndexOfAny(new[] { '.', '/' }) >= 0))
+            {
+                Wires.Add((component, wire.Key, wire.Value));
+            }
             foreach (var field in SerializedFields(component.GetType()))
             {
-                if (content.TryGetValue(field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name, out var token))
+                if (content.TryGetValue(Name(field), out var token))
                 {
-                    field.SetValue(component, ContentValue(component, field, token, ancestors));
+                    if (typeof(UnityEventBase).IsAssignableFrom(field.FieldType))
+                    {
+                        Wires.Add((component, Name(field), token));
+                    }
+                    else
+                    {
+                        field.SetValue(component, ContentValue(component, field, token, ancestors));
+                    }
                     continue;
                 }
                 if (field.GetValue(component) is Object existing && existing)
@@ -99,22 +290,22 @@ namespace PC.Host
             var type = field.FieldType;
             if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
             {
-                return Assets.Find(type, field.Name) ?? BlankAsset(type, field.Name);
+                return Assets.Find(type, Name(field)) ?? BlankAsset(type, Name(field));
             }
             if (typeof(Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject) && !type.IsAbstract)
             {
-                return BlankAsset(type, field.Name);
+                return BlankAsset(type, Name(field));
             }
             bool isPrefab = IsPrefab(field);
             if (type == typeof(GameObject))
             {
-                return CreateChild(owner, field.Name, isPrefab);
+                return CreateChild(owner, Name(field), isPrefab);
             }
             if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters)
             {
                 return null;
             }
-            var single = Roots.SelectMany(r => r.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
+            var single = Shared.SelectMany(r => r.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
             if (single.Count == 1 && type.Namespace?.StartsWith(nameof(UnityEngine)) != true)
             {
                 return single[0];
@@ -123,8 +314,13 @@ namespace PC.Host
             {
                 return owner.GetComponentsInParent<Component>(true).FirstOrDefault(type.IsInstanceOfType);
             }
-            return CreateComponent(CreateChild(owner, field.Name, isPrefab, type == typeof(RectTransform)), type, ancestors);
+            return CreateComponent(CreateChild(owner, Name(field), isPrefab, type == typeof(RectTransform)), type, ancestors);
         }
+
+        /// <summary>
+        /// A field's name as the scene file holds it: a property's name for its backing field.
+        /// </summary>
+        private static string Name(FieldInfo field) => field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name;
 
         private static bool IsPrefab(FieldInfo field) => field.Name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
                                                         || field.Name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
@@ -154,28 +350,36 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// A number for a list of scene objects: that many, under a child named after the field;
-        /// a type name for a component: a child holding that (derived) script; null: the field
-        /// stays empty; else the plain value.
+        /// A number for a list of scene objects: that many, under a child named after the field
+        /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
+        /// names: one object each, so named; a type name for a component: a child holding that
+        /// (derived) script; null: the field stays empty; else the plain value.
         /// </summary>
         private object ContentValue(Component owner, FieldInfo field, JToken token, HashSet<Type> ancestors)
         {
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, field.Name, IsPrefab(field)), GameTypes.Find((string)token), ancestors);
+                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
-            if (token.Type != JTokenType.Integer || elementType == null || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType))
+            if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null
+                || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType))
             {
                 return token.ToObject(type);
             }
-            var row = CreateChild(owner, field.Name, false);
-            var items = Array.CreateInstance(elementType, (int)token);
+            var row = CreateChild(owner, Name(field), false);
+            var names = token.Type == JTokenType.Array ? token.Values<string>().ToArray() : Enumerable.Range(0, (int)token).Select(i => i.ToString()).ToArray();
+            var items = Array.CreateInstance(elementType, names.Length);
+            var group = elementType == typeof(Toggle) ? row.AddComponent<ToggleGroup>() : null;
             for (int i = 0; i < items.Length; i++)
             {
-                var child = CreateChild(row.transform, i.ToString(), false);
+                var child = CreateChild(row.transform, names[i], false);
                 items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, elementType, ancestors), i);
+                if (group != null)
+                {
+                    ((Toggle)items.GetValue(i)).group = group;
+                }
             }
             if (type.IsArray)
             {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using PC.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,7 +9,8 @@ using UnityEngine.UI;
 namespace PC.Host
 {
     /// <summary>
-    /// The stand-in screen: each active object, indented under its parent, with what it shows.
+    /// The stand-in screen: each active object, indented under its parent, with what it shows; a
+    /// hidden view, a window not shown, a canvas turned off are marked so.
     /// </summary>
     public static class SceneDump
     {
@@ -27,6 +29,10 @@ namespace PC.Host
         {
             if (!gameObject.activeInHierarchy)
             {
+                if (gameObject.transform.parent != null && gameObject.transform.parent.gameObject.activeInHierarchy && gameObject.GetComponent<PCUIView>() != null)
+                {
+                    text.Append(' ', depth * 2).Append(gameObject.name).AppendLine(" | not shown");
+                }
                 return;
             }
             text.Append(' ', depth * 2).Append(gameObject.name);
@@ -61,6 +67,13 @@ namespace PC.Host
                         break;
                     case CanvasGroup group when group.alpha < 1f:
                         yield return $"alpha {group.alpha:0.##}";
+                        break;
+                    case Canvas canvas when !canvas.enabled:
+                        yield return "canvas off";
+                        break;
+                    case PCUIViewExpanded window when !window.IsShown:
+                    case PCUIViewOverlay overlay when !overlay.IsShown:
+                        yield return "not shown";
                         break;
                 }
                 if (component is Selectable selectable && !selectable.interactable)

@@ -7,8 +7,8 @@ using System.Linq;
 namespace UnityEngine
 {
     /// <summary>
-    /// Runs frames as Unity's player loop does: Start for new scripts, Update, tweens, coroutines and
-    /// delayed calls, LateUpdate, then the objects destroyed during the frame.
+    /// Runs frames as Unity's player loop does: Start for new scripts, the mouse messages, Update,
+    /// tweens, coroutines and delayed calls, LateUpdate, then the objects destroyed during the frame.
     /// </summary>
     public static class EngineLoop
     {
@@ -43,6 +43,7 @@ namespace UnityEngine
                     Messages.Send(behaviour, "Start");
                 }
             }
+            MouseMessages.Send();
             foreach (var behaviour in LiveBehaviours())
             {
                 if (behaviour.Started && behaviour.isActiveAndEnabled)
@@ -99,6 +100,7 @@ namespace UnityEngine
             Coroutines.Clear();
             Invocations.Clear();
             DestroyQueue.Clear();
+            MouseMessages.Reset();
             Time.Reset();
         }
 

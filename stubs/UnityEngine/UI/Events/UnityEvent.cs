@@ -2,6 +2,9 @@
 // project's stand-in engine.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -10,16 +13,68 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
 
     /// <summary>
-    /// The listeners added at run time. They live in a field that Instantiate doesn't copy, so a
+    /// A call that a scene or prefab file holds: a method of a target object, named, with fixed
+    /// arguments or, when they are null, the event's own.
+    /// </summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public Object Target;
+        public string Method;
+        public object[] Arguments;
+
+        internal void Invoke(object[] eventArguments)
+        {
+            if (!Target)
+            {
+                return;
+            }
+            var arguments = Arguments ?? eventArguments;
+            var method = Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .FirstOrDefault(m => m.Name == Method && m.GetParameters().Length == arguments.Length
+                                     && m.GetParameters().Zip(arguments).All(p => p.Second == null || p.First.ParameterType.IsInstanceOfType(p.Second)))
+                ?? Target.GetType().GetMethod(Method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null);
+            try
+            {
+                method.Invoke(Target, method.GetParameters().Length == 0 ? null : arguments);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The calls a scene file holds, which Instantiate copies and RemoveAllListeners keeps, then
+    /// the listeners added at run time. Those live in a field that Instantiate doesn't copy, so a
     /// clone starts with none, as in Unity.
     /// </summary>
     [Serializable]
     public abstract class UnityEventBase
     {
+        [SerializeField]
+        private List<PersistentCall> PersistentCalls = new List<PersistentCall>();
+
         [NonSerialized]
         private List<Delegate> Listeners = new List<Delegate>();
 
         public void RemoveAllListeners() => Listeners.Clear();
+
+        /// <summary>
+        /// Stand-in only: adds a call as the editor writes it into a scene file, with fixed
+        /// arguments or, when they are null, the event's own.
+        /// </summary>
+        public void AddPersistentCall(Object target, string method, object[] arguments) =>
+            PersistentCalls.Add(new PersistentCall { Target = target, Method = method, Arguments = arguments });
+
+        protected void InvokePersistentCalls(params object[] eventArguments)
+        {
+            foreach (var call in PersistentCalls.ToArray())
+            {
+                call.Invoke(eventArguments);
+            }
+        }
 
         protected void AddCall(Delegate call) => Listeners.Add(call);
 
@@ -47,6 +102,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistentCalls();
             foreach (UnityAction call in Calls())
             {
                 call();
@@ -66,6 +122,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistentCalls(arg0);
             foreach (UnityAction<T0> call in Calls())
             {
                 call(arg0);
