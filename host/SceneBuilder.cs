@@ -114,29 +114,62 @@ namespace PC.Host
                     Fill(component, new HashSet<Type> { component.GetType() });
                 }
             }
-            foreach (var (owner, path, value) in Wires.SelectMany(Expand))
+            foreach (var wire in Wires.OrderBy(w => !w.Path.EndsWith(ComponentsKey)).SelectMany(Expand).ToList())
             {
-                var parts = path.Split('/', '.');
-                var holder = parts.SkipLast(1).Aggregate((object)owner, Get);
-                if (Get(holder, parts.Last()) is UnityEventBase unityEvent)
+                Apply(wire.Owner, wire.Path.Split('/', '.'), wire.Value);
+            }
+        }
+
+        /// <summary>
+        /// What a path key of data/Scene.json says of the member at its end: the scripts the object
+        /// there holds too, whether it starts active, the listeners of an event, else its value.
+        /// </summary>
+        private void Apply(Component owner, string[] path, JToken value)
+        {
+            var holder = path.SkipLast(1).Aggregate((object)owner, Get);
+            var member = path.Last();
+            var holderObject = holder as GameObject ?? ((Component)holder).gameObject;
+            if (member == ActiveKey)
+            {
+                holderObject.SetActive((bool)value);
+            }
+            else if (member == ComponentsKey)
+            {
+                foreach (var name in value.Values<string>())
                 {
-                    foreach (var call in value.Type == JTokenType.Array ? value.Values<string>() : new[] { (string)value })
-                    {
-                        AddCall(owner, unityEvent, call);
-                    }
-                }
-                else
-                {
-                    Set(holder, parts.Last(), value.Type == JTokenType.String ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
+                    AddScript(holderObject, ScriptType(name));
                 }
             }
+            else if (Get(holder, member) is UnityEventBase unityEvent)
+            {
+                foreach (var call in value.Type == JTokenType.Array ? value.Values<string>() : new[] { (string)value })
+                {
+                    AddCall(owner, unityEvent, call);
+                }
+            }
+            else if (value.Type == JTokenType.String && Field(owner.GetType(), ((string)value).Split('/', '.')[0]) != null)
+            {
+                Set(holder, member, ((string)value).Split('/', '.').Aggregate((object)owner, Get));
+            }
+            else
+            {
+                var field = Field(holder.GetType(), member);
+                Set(holder, member, field != null && holder is Component component ? ContentValue(component, field, value, new HashSet<Type>()) : value);
+            }
+        }
+
+        private Component AddScript(GameObject gameObject, Type type)
+        {
+            var script = gameObject.AddComponent(type);
+            Fill(script, new HashSet<Type> { type });
+            return script;
         }
 
         /// <summary>
         /// A path through a list written with "*" stands for each of its items, and a "*" in the
         /// value for that item's index.
         /// </summary>
-        private static IEnumerable<(Component, string, JToken)> Expand((Component Owner, string Path, JToken Value) wire)
+        private IEnumerable<(Component Owner, string Path, JToken Value)> Expand((Component Owner, string Path, JToken Value) wire)
         {
             var star = wire.Path.IndexOf('*');
             if (star < 0)
@@ -152,18 +185,19 @@ namespace PC.Host
 
         /// <summary>
         /// A list's item, a field's or property's value (a property's backing field too), else the
-        /// script of that name on a component's object.
+        /// script of that name on the object, added there if it lacks it.
         /// </summary>
-        private static object Get(object holder, string member)
+        private object Get(object holder, string member)
         {
             if (holder is IList list && int.TryParse(member, out var index))
             {
                 return list[index];
             }
             var field = Field(holder.GetType(), member);
-            if (field == null && holder is Component component && holder.GetType().GetProperty(member, Members) == null)
+            if (field == null && holder.GetType().GetProperty(member, Members) == null)
             {
-                return component.GetComponent(ScriptType(member));
+                var gameObject = holder as GameObject ?? ((Component)holder).gameObject;
+                return gameObject.GetComponent(ScriptType(member)) ?? AddScript(gameObject, ScriptType(member));
             }
             return field != null ? field.GetValue(holder) : Property(holder.GetType(), member).GetValue(holder);
         }
@@ -180,8 +214,7 @@ namespace PC.Host
         {
             var field = Field(holder.GetType(), member);
             var property = field == null ? Property(holder.GetType(), member) : null;
-            var type = field?.FieldType ?? property.PropertyType;
-            value = value is JToken token ? token.ToObject(type) : value;
+            value = value is JToken token ? token.ToObject(field?.FieldType ?? property.PropertyType) : value;
             if (field != null)
             {
                 field.SetValue(holder, value);
@@ -253,7 +286,7 @@ namespace PC.Host
             }
             foreach (var name in content.TryGetValue(ComponentsKey, out var components) ? components.Values<string>() : Enumerable.Empty<string>())
             {
-                Fill(component.gameObject.AddComponent(ScriptType(name)), new HashSet<Type>(ancestors) { ScriptType(name) });
+                AddScript(component.gameObject, ScriptType(name));
             }
             foreach (var wire in content.Where(c => c.Key.IndexOfAny(new[] { '.', '/' }) >= 0))
             {
@@ -352,15 +385,21 @@ namespace PC.Host
         /// <summary>
         /// A number for a list of scene objects: that many, under a child named after the field
         /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
-        /// names: one object each, so named; a type name for a component: a child holding that
-        /// (derived) script; null: the field stays empty; else the plain value.
+        /// names: one object each, so named (holding the script of that name where one derives
+        /// from the list's type); a type name for a component: a child holding that (derived)
+        /// script; a name for an asset: that asset of data/; null: the field stays empty; else
+        /// the plain value.
         /// </summary>
         private object ContentValue(Component owner, FieldInfo field, JToken token, HashSet<Type> ancestors)
         {
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
+                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), ScriptType((string)token), ancestors);
+            }
+            if (token.Type == JTokenType.String && typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                return Assets.Find((string)token);
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null
@@ -375,7 +414,8 @@ namespace PC.Host
             for (int i = 0; i < items.Length; i++)
             {
                 var child = CreateChild(row.transform, names[i], false);
-                items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, elementType, ancestors), i);
+                var itemType = GameTypes.Find(names[i]) is Type named && elementType.IsAssignableFrom(named) ? named : elementType;
+                items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, itemType, ancestors), i);
                 if (group != null)
                 {
                     ((Toggle)items.GetValue(i)).group = group;
