@@ -114,11 +114,34 @@ namespace PC.Host
                     Fill(component, new HashSet<Type> { component.GetType() });
                 }
             }
-            foreach (var (owner, path, value) in Wires.SelectMany(Expand))
+            for (int i = 0; i < Wires.Count; i++)
+            {
+                var (owner, path, value) = Wires[i];
+                if (!path.EndsWith("." + ComponentsKey))
+                {
+                    continue;
+                }
+                var target = path.Split('/', '.').SkipLast(1).Aggregate((object)owner, Get);
+                var holder = (target as GameObject)?.transform ?? ((Component)target).transform;
+                int childCount = holder.childCount;
+                foreach (var name in value.Values<string>())
+                {
+                    Fill(holder.gameObject.AddComponent(ScriptType(name)), new HashSet<Type> { ScriptType(name) });
+                }
+                while (holder.childCount > childCount)
+                {
+                    holder.GetChild(childCount).SetParent(owner.transform, false);
+                }
+            }
+            foreach (var (owner, path, value) in Wires.Where(w => !w.Path.EndsWith("." + ComponentsKey)).SelectMany(Expand))
             {
                 var parts = path.Split('/', '.');
                 var holder = parts.SkipLast(1).Aggregate((object)owner, Get);
-                if (Get(holder, parts.Last()) is UnityEventBase unityEvent)
+                if (parts.Last() == ActiveKey)
+                {
+                    (holder as GameObject ?? ((Component)holder).gameObject).SetActive((bool)value);
+                }
+                else if (Get(holder, parts.Last()) is UnityEventBase unityEvent)
                 {
                     foreach (var call in value.Type == JTokenType.Array ? value.Values<string>() : new[] { (string)value })
                     {
@@ -127,7 +150,8 @@ namespace PC.Host
                 }
                 else
                 {
-                    Set(holder, parts.Last(), value.Type == JTokenType.String ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
+                    Set(holder, parts.Last(), value.Type != JTokenType.String ? value
+                        : IsAsset(MemberType(holder.GetType(), parts.Last())) ? Assets.Find((string)value) : ((string)value).Split('/', '.').Aggregate((object)owner, Get));
                 }
             }
         }
@@ -165,6 +189,10 @@ namespace PC.Host
             {
                 return component.GetComponent(ScriptType(member));
             }
+            if (field == null && holder is GameObject gameObject)
+            {
+                return gameObject.GetComponent(ScriptType(member));
+            }
             return field != null ? field.GetValue(holder) : Property(holder.GetType(), member).GetValue(holder);
         }
 
@@ -192,6 +220,13 @@ namespace PC.Host
             }
         }
 
+        private static Type MemberType(Type type, string name) => Field(type, name)?.FieldType ?? Property(type, name).PropertyType;
+
+        /// <summary>
+        /// An asset type: a scriptable object that data/ holds by name.
+        /// </summary>
+        private static bool IsAsset(Type type) => typeof(ScriptableObject).IsAssignableFrom(type);
+
         private static FieldInfo Field(Type type, string name)
         {
             for (var t = type; t != null; t = t.BaseType)
@@ -209,7 +244,8 @@ namespace PC.Host
 
         /// <summary>
         /// Adds a call written "Method", "Type.Method" or either with a fixed argument,
-        /// "Method(2)", "Method()", "Method(Type)" for a script: a public method of the owner, or of
+        /// "Method(2)", "Method()", "Method(Type)" for a script, "Method(Type.Member)" for what a
+        /// member of that script holds when the call runs: a public method of the owner, or of
         /// the nearest script of that type (on the owner, up its parents, down its children, else
         /// the scene's one), or of the owner's GameObject.
         /// </summary>
@@ -226,7 +262,9 @@ namespace PC.Host
             {
                 var argument = call.Substring(open + 1, call.Length - open - 2);
                 var parameter = type.GetMethods().First(m => m.Name == method && m.GetParameters().Length == (argument.Length > 0 ? 1 : 0)).GetParameters();
+                var source = argument.Split('.');
                 arguments = argument.Length == 0 ? Array.Empty<object>()
+                    : source.Length == 2 && GameTypes.Find(source[0]) != null ? new object[] { new MemberArgument { Source = Nearest(owner, GameTypes.Find(source[0])), Member = source[1] } }
                     : new[] { typeof(Component).IsAssignableFrom(parameter[0].ParameterType) ? Nearest(owner, GameTypes.Find(argument)) : JToken.Parse(argument).ToObject(parameter[0].ParameterType) };
             }
             unityEvent.AddPersistentCall(target, method, arguments);
@@ -362,9 +400,15 @@ namespace PC.Host
             {
                 return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
             }
+            if (token.Type == JTokenType.String && IsAsset(type))
+            {
+                return Assets.Find((string)token);
+            }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            bool holdsObjects = elementType != null && !typeof(Object).IsAssignableFrom(elementType) && elementType.IsDefined(typeof(SerializableAttribute))
+                                && elementType.GetFields().Any(f => f.FieldType == typeof(GameObject));
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null
-                || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType))
+                || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType) && !holdsObjects)
             {
                 return token.ToObject(type);
             }
@@ -375,7 +419,7 @@ namespace PC.Host
             for (int i = 0; i < items.Length; i++)
             {
                 var child = CreateChild(row.transform, names[i], false);
-                items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, elementType, ancestors), i);
+                items.SetValue(elementType == typeof(GameObject) ? child : holdsObjects ? HoldingObject(elementType, child) : CreateComponent(child, elementType, ancestors), i);
                 if (group != null)
                 {
                     ((Toggle)items.GetValue(i)).group = group;
@@ -391,6 +435,20 @@ namespace PC.Host
                 list.Add(item);
             }
             return list;
+        }
+
+        /// <summary>
+        /// An item of a list of plain serializable entries whose object fields (a target to switch
+        /// on, say) all point at the given child.
+        /// </summary>
+        private static object HoldingObject(Type type, GameObject child)
+        {
+            var item = Activator.CreateInstance(type);
+            foreach (var field in type.GetFields().Where(f => f.FieldType == typeof(GameObject)))
+            {
+                field.SetValue(item, child);
+            }
+            return item;
         }
 
         private static GameObject CreateChild(Component owner, string name, bool inactive, bool rect = false)

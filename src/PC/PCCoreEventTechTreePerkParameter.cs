@@ -1,6 +1,4 @@
-using PC.TechTree;
 using UnityEngine;
-using VM;
 
 namespace PC
 {
@@ -8,7 +6,7 @@ namespace PC
     /// Event asset carrying a tech tree perk.
     /// </summary>
     [CreateAssetMenu(fileName = "PCCoreEventTechTreePerkParameter", menuName = "PC/Core/Events/PCCoreEventTechTreePerkParameter")]
-    public class PCCoreEventTechTreePerkParameter : VMEventOneParameter<PCTechTreePerk>
+    public class PCCoreEventTechTreePerkParameter : PCUIEventTechTreeTargetPerk
     {
     }
 }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Zenject;
 using VM;
@@ -251,6 +253,42 @@ namespace PC.UI
             return branch;
         }
         
+        /// <summary>
+        /// Lays out a node for each item, a column per category and a row per step down the parent
+        /// chain, with a branch from each parent's node to its child's; the nodes are initialized
+        /// once all are joined. Hands back the nodes by item ID.
+        /// </summary>
+        protected Dictionary<string, TNode> CreateTree<TItem, TNode>(IReadOnlyList<TItem> items, Func<TItem, string> id, Func<TItem, string> category,
+            Func<TItem, IEnumerable<string>> parents, Action<TNode, TItem> setup) where TNode : PCUITreeNode
+        {
+            var byId = items.ToDictionary(id);
+            var depths = new Dictionary<string, int>();
+            int Depth(TItem item) => depths.TryGetValue(id(item), out var depth) ? depth
+                : depths[id(item)] = parents(item).Where(byId.ContainsKey).Select(parent => Depth(byId[parent]) + 1).DefaultIfEmpty(0).Max();
+            var columns = items.Select(category).Distinct().ToList();
+            int rows = items.Select(Depth).DefaultIfEmpty(0).Max() + 1;
+            var nodes = new Dictionary<string, TNode>();
+            foreach (var item in items)
+            {
+                var position = new Vector3((columns.IndexOf(category(item)) + 0.5f) / columns.Count, 1f - (Depth(item) + 0.5f) / rows, 0f);
+                var node = (TNode)CreateNode(position, transform);
+                setup(node, item);
+                nodes[id(item)] = node;
+            }
+            foreach (var item in items)
+            {
+                foreach (var parent in parents(item).Where(nodes.ContainsKey))
+                {
+                    CreateBranch(nodes[id(item)], nodes[parent], transform, null);
+                }
+            }
+            foreach (var node in nodes.Values)
+            {
+                node.Initialize();
+            }
+            return nodes;
+        }
+
         protected void ClearOnStart()
         {
             Stopwatch stopwatch = new Stopwatch();

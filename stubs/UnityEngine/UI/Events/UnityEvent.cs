@@ -29,7 +29,7 @@ namespace UnityEngine.Events
             {
                 return;
             }
-            var arguments = Arguments ?? eventArguments;
+            var arguments = Arguments?.Select(argument => argument is MemberArgument member ? member.Read() : argument).ToArray() ?? eventArguments;
             var method = Target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
                 .FirstOrDefault(m => m.Name == Method && m.GetParameters().Length == arguments.Length
                                      && m.GetParameters().Zip(arguments).All(p => p.Second == null || p.First.ParameterType.IsInstanceOfType(p.Second)))
@@ -42,6 +42,25 @@ namespace UnityEngine.Events
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
+        }
+    }
+
+    /// <summary>
+    /// A fixed argument that the scene reads from a member (a property or a method without
+    /// parameters) of one of its objects each time the call runs, such as the law of the node whose
+    /// button is clicked. Copies of the object's tree read their own copy of it.
+    /// </summary>
+    [Serializable]
+    public class MemberArgument
+    {
+        public Object Source;
+        public string Member;
+
+        internal object Read()
+        {
+            var type = Source.GetType();
+            var property = type.GetProperty(Member, BindingFlags.Instance | BindingFlags.Public);
+            return property != null ? property.GetValue(Source) : type.GetMethod(Member, Type.EmptyTypes).Invoke(Source, null);
         }
     }
 

@@ -1,0 +1,76 @@
+using System.IO;
+using PC.Host;
+using PC.Laws;
+using PC.TechTree;
+using PC.UI;
+using Xunit;
+
+namespace PC.Tests
+{
+    /// <summary>
+    /// Group F: the tribes' windows, the citizens' panels and the tech and law trees, opened and
+    /// worked from the HUD as a player does.
+    /// </summary>
+    public class TribesAndTreesTests
+    {
+        private const string Toolbar = "click UIRoot/BottomToolbarController/GameFunctionsToolbar/";
+        private const string TechTree = "UIRoot/PCUITechTreeManager/ToggleGroup/";
+        private const string LawTree = "UIRoot/PCUILawTreeManager/ToggleGroup/";
+
+        private static bool Shown(string path) => GameHost.Find(path).activeInHierarchy;
+
+        /// <summary>
+        /// TECH: a locked perk whose parent is unlocked is available; unlocking it spends its cost
+        /// and its branch turns active; a perk of a locked parent, or one that costs more than the
+        /// points left, stays locked.
+        /// </summary>
+        [Fact]
+        public void TechTreeUnlocksAvailablePerksForTheirResearchCost()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var techTree = host.Context.Container.Resolve<PCTechTreeManager>();
+            host.Execute(Toolbar + "TechTreeViewToggle/MyToggle");
+            host.Execute($"click {TechTree}Rubbish_Node/AvailableToUnlock");
+            host.RunFrames(10);
+            Assert.True(Shown(TechTree + "Sonar_Node/AvailableToUnlock"));
+            Assert.True(Shown(TechTree + "ScavengerCampWater_Node/Locked"));
+            int points = techTree.GetState().ResearchPoints;
+            host.Execute($"click {TechTree}Sonar_Node/AvailableToUnlock");
+            host.RunFrames(10);
+            Assert.Equal(points - 20, techTree.GetState().ResearchPoints);
+            Assert.True(Shown(TechTree + "Sonar_Node/Unlocked"));
+            Assert.True(Shown(TechTree + "Rubbish_Node->Sonar_Node/Active/Line"));
+            var window = host.Context.Container.Resolve<PCUITechTreeManager>();
+            window.UnlockPerk(techTree.GetPerkById("ScavengerCampWater_Node"));
+            window.UnlockPerk(techTree.GetPerkById("ScavengerSwimming_Node"));
+            Assert.True(techTree.GetPerkById("ScavengerCampWater_Node").IsLocked());
+            Assert.True(techTree.GetPerkById("ScavengerSwimming_Node").IsLocked());
+            Assert.Equal(points - 20, techTree.GetState().ResearchPoints);
+        }
+
+        /// <summary>
+        /// LAW: establishing a law spends its influence, shows it owned and raises its event once;
+        /// suspending it shows it owned but out of force.
+        /// </summary>
+        [Fact]
+        public void LawTreeEstablishesAndSuspendsALaw()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
+            var node = GameHost.Find(LawTree + "Law_DistrictAdministration").GetComponent<PCUILawTreeNode>();
+            int established = 0;
+            node.EventLawEstablished.AddListener(() => established++);
+            var label = GameHost.Find("UIRoot/PCUILawTreeManager/InfluenceLabel").GetComponent<TMPro.TMP_Text>();
+            Assert.Equal("Influence: 10", label.text);
+            host.Execute($"click {LawTree}Law_DistrictAdministration/Available");
+            host.RunFrames(10);
+            Assert.Equal("Influence: 5", label.text);
+            Assert.True(Shown(LawTree + "Law_DistrictAdministration/Owned"));
+            Assert.Equal(1, established);
+            host.Execute($"click {LawTree}Law_DistrictAdministration/Owned");
+            host.RunFrames(10);
+            Assert.True(Shown(LawTree + "Law_DistrictAdministration/OwnedInactive"));
+            Assert.False(node.Law.IsLawInForce);
+        }
+    }
+}
