@@ -1,6 +1,6 @@
 using System.IO;
+using PC.Citizens;
 using PC.Host;
-using PC.Laws;
 using PC.TechTree;
 using PC.UI;
 using Xunit;
@@ -18,6 +18,32 @@ namespace PC.Tests
         private const string LawTree = "UIRoot/PCUILawTreeManager/ToggleGroup/";
 
         private static bool Shown(string path) => GameHost.Find(path).activeInHierarchy;
+
+        private static string Text(string path) => GameHost.Find(path).GetComponent<TMPro.TMP_Text>().text;
+
+        /// <summary>
+        /// CLAN: the tribes toggle opens the window on the first tribe with citizens, with its
+        /// leader, traits and needs; a leader change shows the new leader; the toggle closes it.
+        /// </summary>
+        [Fact]
+        public void TribeWindowShowsTheFirstTribesLeaderTraitsAndNeeds()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var window = host.Context.Container.Resolve<PCUITribesInfoAndRelationsView>();
+            host.Execute(Toolbar + "TribeInfoWindowToggle/MyToggle");
+            Assert.True(window.IsShown);
+            Assert.Equal("Builders", window.TribeSelected.Asset.Data.ID);
+            const string summary = "UIRoot/PCUITribesInfoAndRelationsView/TribeInfoViewModel/";
+            Assert.Equal("Mara", Text(summary + "BasicInfo/Title"));
+            Assert.Equal("Diligent", Text(summary + "TraitsView/TraitIcons/0/Label"));
+            Assert.Equal("Hungry", Text(summary + "IssuesView/NeedElementPrefab/StatusPrefab/Title"));
+            Assert.Equal("2", Text(summary + "IssuesView/NeedElementPrefab/StatusPrefab/Value"));
+            var leaders = window.TribeSelected.TribeLeaderManager;
+            leaders.TryChangeTribeLeader(leaders.GetLeadersPool(false)[0]);
+            Assert.Equal("Oskar", Text(summary + "BasicInfo/Title"));
+            host.Execute(Toolbar + "TribeInfoWindowToggle/MyToggle");
+            Assert.False(window.IsShown);
+        }
 
         /// <summary>
         /// TECH: a locked perk whose parent is unlocked is available; unlocking it spends its cost

@@ -11,10 +11,11 @@ using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Zenject;
 using PC.Citizens.Needs;
+using VM.MVVM;
 
 namespace PC.UI
 {
-    public class PCUITribeViewLeaderInfoWindow : PCUIView
+    public class PCUITribeViewLeaderInfoWindow : PCUIView, IView<PCCitizenTribeViewModel>
     {
         [SerializeField] PCUIBasicLabel BasicInfo;
         [SerializeField] PCUIBasicButton ChangeLeaderButton;
@@ -54,6 +55,12 @@ namespace PC.UI
                 // one leader change refresh several times.
                 Tribe.TribeLeaderManager.EventTribeLeaderChanged += OnLeaderChanged;
             }
+        }
+
+        public void Set(PCCitizenTribeViewModel viewModel)
+        {
+            RemoveSubscriptions();
+            Refresh(viewModel.Tribe, true);
         }
 
         void OnChangeLeaderButton(PCUIBasicButton a)
