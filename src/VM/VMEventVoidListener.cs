@@ -13,23 +13,12 @@ namespace VM
 
         private void OnEnable()
         {
-            if (GameEvent)
-            {
-                GameEvent.Event += OnEventRaised;
-            }
+            if (GameEvent) GameEvent.Event += Response.Invoke;
         }
 
         private void OnDisable()
         {
-            if (GameEvent)
-            {
-                GameEvent.Event -= OnEventRaised;
-            }
-        }
-
-        private void OnEventRaised()
-        {
-            Response?.Invoke();
+            if (GameEvent) GameEvent.Event -= Response.Invoke;
         }
     }
 }
