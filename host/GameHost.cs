@@ -113,7 +113,26 @@ namespace PC.Host
             }
         }
 
-        public static GameObject Find(string path) => GameObject.Find(path.StartsWith("/") ? path : "/" + path) ?? FindInactive(path);
+        /// <summary>
+        /// The object at a path from a root; a name ending in [N] is the Nth child of that name
+        /// (from 0), for rows of copies that share one.
+        /// </summary>
+        public static GameObject Find(string path) => path.Contains('[') ? FindNumbered(path) : GameObject.Find(path.StartsWith("/") ? path : "/" + path) ?? FindInactive(path);
+
+        private static GameObject FindNumbered(string path)
+        {
+            var parts = path.Trim('/').Split('/');
+            Transform current = FindInactive(parts[0])?.transform;
+            foreach (var part in parts.Skip(1))
+            {
+                var open = part.LastIndexOf('[');
+                bool numbered = part.EndsWith("]") && open > 0;
+                var name = numbered ? part.Substring(0, open) : part;
+                int index = numbered ? int.Parse(part.Substring(open + 1, part.Length - open - 2)) : 0;
+                current = current?.Cast<Transform>().Where(child => child.name == name).ElementAtOrDefault(index);
+            }
+            return current?.gameObject;
+        }
 
         private static GameObject FindInactive(string path)
         {

@@ -98,5 +98,45 @@ namespace PC.Tests
             Assert.True(Shown(LawTree + "Law_DistrictAdministration/OwnedInactive"));
             Assert.False(node.Law.IsLawInForce);
         }
+
+        /// <summary>
+        /// DEBUGTABLE: the population table has a row per tribe; the relations grid shows "x" where
+        /// a tribe meets itself, and a value typed into a cell becomes that relation.
+        /// </summary>
+        [Fact]
+        public void DebugTribeTableShowsPopulationAndEditsRelations()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            const string rows = "UIRoot/DebugTribeDynamicTableView/RowsRoot/RowPrefab(Clone)";
+            host.Execute("click UIRoot/DebugTribeDynamicTableView/HeaderLabel");
+            Assert.Equal("2", Text(rows + "[0]/RowElementPrefab(Clone)/PlaceholderText"));
+            Assert.Equal("3", Text(rows + "[1]/RowElementPrefab(Clone)/PlaceholderText"));
+            host.Execute("click UIRoot/DebugTribeDynamicTableView");
+            Assert.Equal("x", Text(rows + "[1]/RowElementPrefab(Clone)[0]/PlaceholderText"));
+            Assert.Equal("x", Text(rows + "[2]/RowElementPrefab(Clone)[1]/PlaceholderText"));
+            Assert.Equal("50.00", Text(rows + "[1]/RowElementPrefab(Clone)[1]/PlaceholderText"));
+            host.Execute($"type {rows}[1]/RowElementPrefab(Clone)[1]/InputFieldText 62");
+            var tribes = host.Context.Container.Resolve<PCCitizenManager>().GetTribes();
+            Assert.Equal(62f, tribes[0].GetRelations()[tribes[1]].GetValue());
+        }
+
+        /// <summary>
+        /// RELATIONS: a recalculation of the relations opens the graph: a circle per populated
+        /// tribe sized by its share of the citizens, and the relation with its change.
+        /// </summary>
+        [Fact]
+        public void RelationsGraphShowsPopulationsAndTheRelationsChange()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("click UIRoot/DebugTribeDynamicTableView");
+            host.Execute("click UIRoot/DebugTribeDynamicTableView/UpdateRelationsChanges");
+            const string graph = "UIRoot/PCUITribesRelationsView/";
+            Assert.Equal("53(+3)", Text(graph + "RelationsLinesRoot/RelationLine(Clone)/_Label/Value"));
+            Assert.Equal("2", Text(graph + "TribesVisualizations/0/CitizensCount/Value"));
+            float Size(int slot) => ((UnityEngine.RectTransform)GameHost.Find($"{graph}TribesVisualizations/{slot}/CircleRoot").transform).sizeDelta.x;
+            Assert.Equal(134f, Size(0), 2);
+            Assert.Equal(166f, Size(1), 2);
+            Assert.Equal(70f, Size(2), 2);
+        }
     }
 }

@@ -79,6 +79,7 @@ namespace PC.UI
             // Stored before the lines are built, since refreshing the lines later reads tribe
             // relations.
             this.RelationsManager = relationsManager;
+            this.RelationsManager.EventRelationsCalculate += this.OnRelationsCalculated;
 
             this.GenericButtons.Initialize(this);
 
