@@ -398,7 +398,7 @@ namespace PC.Host
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
+                return owner.GetComponent(ScriptType((string)token)) ?? CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
             }
             if (token.Type == JTokenType.String && IsAsset(type))
             {

@@ -138,5 +138,43 @@ namespace PC.Tests
             Assert.Equal(166f, Size(1), 2);
             Assert.Equal(70f, Size(2), 2);
         }
+
+        /// <summary>
+        /// LINK: a link runs the executor of its destination: the tech tree opens on the perk and
+        /// stays open, the law tree, the tribe window and the needs filter open on theirs, and the
+        /// toolbar link switches the buildings toolbar on.
+        /// </summary>
+        [Fact]
+        public void HyperlinksOpenTheWindowsOfTheirDestinations()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            const string link = "UIRoot/BottomToolbarController/Hyperlink";
+            var hyperlink = GameHost.Find(link).GetComponent<PCUIHyperlink>();
+            void Follow(string asset, string id)
+            {
+                hyperlink.SetupHyperlink((PC.Hyperlinks.PCHyperlinkAsset)host.Assets.Find(asset), id);
+                host.Execute("click " + link);
+                host.RunFrames(5);
+                host.EventSystem.SetSelectedGameObject(null);
+            }
+            Follow("Hyperlink_TechTreePerk", "Sonar_Node");
+            var techTree = host.Context.Container.Resolve<PCUITechTreeManager>();
+            Assert.True(techTree.IsShown);
+            Assert.True(GameHost.Find(TechTree + "Sonar_Node").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            host.RunFrames(60);
+            Assert.True(techTree.IsShown);
+            Follow("Hyperlink_Law", "Law_RestDays");
+            Assert.True(host.Context.Container.Resolve<PCUILawTreeManager>().IsShown);
+            Assert.False(techTree.IsShown);
+            Assert.True(GameHost.Find(LawTree + "Law_RestDays").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            Follow("Hyperlink_Tribe", "Fishers");
+            var tribeWindow = host.Context.Container.Resolve<PCUITribesInfoAndRelationsView>();
+            Assert.True(tribeWindow.IsShown);
+            Assert.Equal("Fishers", tribeWindow.TribeSelected.Asset.Data.ID);
+            Follow("Hyperlink_NeedFilter", "Hunger");
+            Assert.True(Shown("UIRoot/NeedFilterView"));
+            Follow("Hyperlink_Toolbar", "Storage");
+            Assert.True(GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+        }
     }
 }
