@@ -150,8 +150,9 @@ namespace PC.Host
                 }
                 else
                 {
-                    Set(holder, parts.Last(), value.Type != JTokenType.String ? value
-                        : IsAsset(MemberType(holder.GetType(), parts.Last())) ? Assets.Find((string)value) : ((string)value).Split('/', '.').Aggregate((object)owner, Get));
+                    var memberType = MemberType(holder.GetType(), parts.Last());
+                    Set(holder, parts.Last(), value.Type != JTokenType.String || memberType == typeof(string) ? value
+                        : IsAsset(memberType) ? Assets.Find((string)value) : ((string)value).Split('/', '.').Aggregate((object)owner, Get));
                 }
             }
         }

@@ -176,5 +176,31 @@ namespace PC.Tests
             Follow("Hyperlink_Toolbar", "Storage");
             Assert.True(GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
         }
+
+        /// <summary>
+        /// LEADERS: a portrait for each active tribe; a click on one shows its leader's comment on
+        /// the bottom toolbar, with the link the comment carries, until its time is up; in the law
+        /// tree the leader comments on the chosen law.
+        /// </summary>
+        [Fact]
+        public void LeaderPortraitsShowTheirLeadersCommentsForTheirTime()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            const string portraits = "UIRoot/BottomToolbarController/HUDTribeButtons/InstantiateTransform/";
+            const string comment = "UIRoot/BottomToolbarController/LeaderCommentViewModel";
+            Assert.True(Shown(portraits + "Fishers"));
+            host.Execute("click " + portraits + "Builders");
+            Assert.True(Shown(portraits + "Builders/TribeLeaderCommentView"));
+            Assert.False(Shown(portraits + "Fishers/TribeLeaderCommentView"));
+            Assert.Equal("We will build this place up, stone by stone.", Text(comment));
+            host.Execute("click UIRoot/BottomToolbarController/Hyperlink");
+            Assert.True(GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            host.RunFrames(400);
+            Assert.False(Shown(portraits + "Builders/TribeLeaderCommentView"));
+            host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
+            host.Execute($"click {LawTree}Law_ExtendedShift");
+            host.Execute("click " + portraits + "Builders");
+            Assert.Equal("Longer shifts will raise the walls faster.", Text(comment));
+        }
     }
 }

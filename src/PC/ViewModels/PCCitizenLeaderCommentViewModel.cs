@@ -7,5 +7,8 @@ namespace PC.ViewModels
     /// </summary>
     public class PCCitizenLeaderCommentViewModel : MVVMGenericDefaultViewModel<PCCitizenLeaderCommentModel>
     {
+        [MVVMBiding] public string LeaderComment => Model?.LeaderComment;
+
+        [MVVMBiding] public string LeaderName => Model?.LeaderName;
     }
 }

@@ -8,14 +8,16 @@ namespace VM.MVVM
 {
     /// <summary>
     /// A binding that writes the view model's value into a property of a view component (a
-    /// graphic's colour, an image's sprite...).
+    /// graphic's colour, an image's sprite, a label's text...) that takes it.
     /// </summary>
-    public abstract class MVVMBindViewProperty : MVVMBindAbstract
+    public class MVVMBindViewProperty : MVVMBindAbstract
     {
         [SerializeField] private Component ViewComponentField;
         [SerializeField] private string ViewComponentProperty;
 
         protected Component ViewComponent => ViewComponentField;
+
+        protected override bool CheckPropertyCondition(PropertyInfo propertyInfo) => true;
 
         protected PropertyInfo ViewComponentPropertyInfo =>
             ViewComponentField && !string.IsNullOrEmpty(ViewComponentProperty)
