@@ -202,5 +202,22 @@ namespace PC.Tests
             host.Execute("click " + portraits + "Builders");
             Assert.Equal("Longer shifts will raise the walls faster.", Text(comment));
         }
+
+        /// <summary>
+        /// NEEDS: the districts' statuses mode opens the needs filter, whose hunger toggle counts
+        /// the hungry citizens of every tribe, or of the tribe chosen in its tribe filter.
+        /// </summary>
+        [Fact]
+        public void NeedsFilterCountsHungryCitizensOfTheChosenTribes()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            const string filter = "UIRoot/NeedFilterView/";
+            host.Execute(Toolbar + "DistrictsViewToggle/MyToggle");
+            host.Execute("click UIRoot/ClusterInfoView/StatusesToggle");
+            Assert.Equal("Hunger", Text(filter + "StatusCategoryTogglePrefab(Clone)[0]/Value"));
+            Assert.Equal("5", Text(filter + "StatusCategoryTogglePrefab(Clone)[0]/NeedValueText"));
+            host.Execute($"click {filter}TribeTogglePrefab(Clone)[1]/MyToggle");
+            Assert.Equal("3", Text(filter + "StatusCategoryTogglePrefab(Clone)[0]/NeedValueText"));
+        }
     }
 }
