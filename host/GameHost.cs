@@ -126,9 +126,9 @@ namespace PC.Host
             foreach (var part in parts.Skip(1))
             {
                 var open = part.LastIndexOf('[');
-                bool numbered = part.EndsWith("]") && open > 0;
+                int index = 0;
+                bool numbered = part.EndsWith("]") && open > 0 && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out index);
                 var name = numbered ? part.Substring(0, open) : part;
-                int index = numbered ? int.Parse(part.Substring(open + 1, part.Length - open - 2)) : 0;
                 current = current?.Cast<Transform>().Where(child => child.name == name).ElementAtOrDefault(index);
             }
             return current?.gameObject;
