@@ -103,7 +103,8 @@ namespace PC.Host
 
         /// <summary>
         /// Fills the empty serialized fields of every root's and window's components, down the
-        /// tree it creates, then adds the listeners that data/Scene.json wires.
+        /// tree it creates, then applies the paths of data/Scene.json (scripts first), and those of
+        /// the scripts they add.
         /// </summary>
         public void FillFields()
         {
@@ -114,9 +115,14 @@ namespace PC.Host
                     Fill(component, new HashSet<Type> { component.GetType() });
                 }
             }
-            foreach (var wire in Wires.OrderBy(w => !w.Path.EndsWith(ComponentsKey)).SelectMany(Expand).ToList())
+            for (int applied = 0; applied < Wires.Count;)
             {
-                Apply(wire.Owner, wire.Path.Split('/', '.'), wire.Value);
+                var round = Wires.Skip(applied).OrderBy(w => !w.Path.EndsWith(ComponentsKey)).ToList();
+                applied = Wires.Count;
+                foreach (var wire in round.SelectMany(Expand).ToList())
+                {
+                    Apply(wire.Owner, wire.Path.Split('/', '.'), wire.Value);
+                }
             }
         }
 
@@ -135,9 +141,14 @@ namespace PC.Host
             }
             else if (member == ComponentsKey)
             {
+                int children = holderObject.transform.childCount;
                 foreach (var name in value.Values<string>())
                 {
                     AddScript(holderObject, ScriptType(name));
+                }
+                while (holderObject.transform.childCount > children && holderObject != owner.gameObject)
+                {
+                    holderObject.transform.GetChild(children).SetParent(owner.transform, false);
                 }
             }
             else if (Get(holder, member) is UnityEventBase unityEvent)
@@ -147,7 +158,7 @@ namespace PC.Host
                     AddCall(owner, unityEvent, call);
                 }
             }
-            else if (value.Type == JTokenType.String && Field(owner.GetType(), ((string)value).Split('/', '.')[0]) != null)
+            else if (value.Type == JTokenType.String && MemberType(holder.GetType(), member) != typeof(string) && Field(owner.GetType(), ((string)value).Split('/', '.')[0]) != null)
             {
                 Set(holder, member, ((string)value).Split('/', '.').Aggregate((object)owner, Get));
             }
@@ -238,11 +249,14 @@ namespace PC.Host
             return null;
         }
 
+        private static Type MemberType(Type type, string name) => Field(type, name)?.FieldType ?? Property(type, name).PropertyType;
+
         private static PropertyInfo Property(Type type, string name) => type.GetProperty(name, Members) ?? throw new ArgumentException($"{type.Name} has no {name}");
 
         /// <summary>
         /// Adds a call written "Method", "Type.Method" or either with a fixed argument,
-        /// "Method(2)", "Method()", "Method(Type)" for a script: a public method of the owner, or of
+        /// "Method(2)", "Method()", "Method(Type)" for a script, "Method(Type.Member)" for what that
+        /// member of the nearest such script holds when the call runs: a public method of the owner, or of
         /// the nearest script of that type (on the owner, up its parents, down its children, else
         /// the scene's one), or of the owner's GameObject.
         /// </summary>
@@ -259,7 +273,9 @@ namespace PC.Host
             {
                 var argument = call.Substring(open + 1, call.Length - open - 2);
                 var parameter = type.GetMethods().First(m => m.Name == method && m.GetParameters().Length == (argument.Length > 0 ? 1 : 0)).GetParameters();
+                var source = argument.Split('.');
                 arguments = argument.Length == 0 ? Array.Empty<object>()
+                    : source.Length == 2 && GameTypes.Find(source[0]) != null ? new object[] { new MemberArgument { Source = Nearest(owner, GameTypes.Find(source[0])), Member = source[1] } }
                     : new[] { typeof(Component).IsAssignableFrom(parameter[0].ParameterType) ? Nearest(owner, GameTypes.Find(argument)) : JToken.Parse(argument).ToObject(parameter[0].ParameterType) };
             }
             unityEvent.AddPersistentCall(target, method, arguments);
@@ -386,24 +402,27 @@ namespace PC.Host
         /// A number for a list of scene objects: that many, under a child named after the field
         /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
         /// names: one object each, so named (holding the script of that name where one derives
-        /// from the list's type); a type name for a component: a child holding that (derived)
-        /// script; a name for an asset: that asset of data/; null: the field stays empty; else
-        /// the plain value.
+        /// from the list's type; for a list of plain entries holding a GameObject, one entry each
+        /// pointing at that child); a type name for a component: the object's own script of that
+        /// type, else a child holding that (derived) script; a name for an asset: that asset of
+        /// data/; null: the field stays empty; else the plain value.
         /// </summary>
         private object ContentValue(Component owner, FieldInfo field, JToken token, HashSet<Type> ancestors)
         {
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), ScriptType((string)token), ancestors);
+                return owner.GetComponent(ScriptType((string)token)) ?? CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), ScriptType((string)token), ancestors);
             }
             if (token.Type == JTokenType.String && typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 return Assets.Find((string)token);
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+            bool holdsObjects = elementType != null && !typeof(Object).IsAssignableFrom(elementType) && elementType.IsDefined(typeof(SerializableAttribute))
+                                && elementType.GetFields().Any(f => f.FieldType == typeof(GameObject));
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null
-                || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType))
+                || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType) && !holdsObjects)
             {
                 return token.ToObject(type);
             }
@@ -415,7 +434,7 @@ namespace PC.Host
             {
                 var child = CreateChild(row.transform, names[i], false);
                 var itemType = GameTypes.Find(names[i]) is Type named && elementType.IsAssignableFrom(named) ? named : elementType;
-                items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, itemType, ancestors), i);
+                items.SetValue(elementType == typeof(GameObject) ? child : holdsObjects ? HoldingObject(elementType, child) : CreateComponent(child, itemType, ancestors), i);
                 if (group != null)
                 {
                     ((Toggle)items.GetValue(i)).group = group;
@@ -431,6 +450,19 @@ namespace PC.Host
                 list.Add(item);
             }
             return list;
+        }
+
+        /// <summary>
+        /// A plain entry of a list whose GameObject fields point at the given child.
+        /// </summary>
+        private static object HoldingObject(Type type, GameObject child)
+        {
+            var item = Activator.CreateInstance(type);
+            foreach (var field in type.GetFields().Where(f => f.FieldType == typeof(GameObject)))
+            {
+                field.SetValue(item, child);
+            }
+            return item;
         }
 
         private static GameObject CreateChild(Component owner, string name, bool inactive, bool rect = false)
