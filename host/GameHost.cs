@@ -24,6 +24,13 @@ namespace PC.Host
         public PCTimeManager TimeManager { get; private set; }
         public EventSystem EventSystem { get; private set; }
 
+        private string SceneFile;
+
+        /// <summary>
+        /// The root of the main menu's scene while it is open.
+        /// </summary>
+        private GameObject MainMenu;
+
         private GameHost(TextWriter output)
         {
             Output = output;
@@ -47,8 +54,9 @@ namespace PC.Host
             EngineLoop.ResetScene();
             var dataFolder = AssetLibrary.FindDataFolder();
             I2.Loc.LocalizationManager.LoadTerms(Path.Combine(dataFolder, "Localization"));
-            var host = new GameHost(output) { Assets = AssetLibrary.Load(dataFolder) };
-            host.BuildScene(Path.Combine(dataFolder, "Scene.json"));
+            var host = new GameHost(output) { Assets = AssetLibrary.Load(dataFolder), SceneFile = Path.Combine(dataFolder, "Scene.json") };
+            UnityEngine.SceneManagement.SceneManager.Loader = host.LoadScene;
+            host.BuildScene(host.SceneFile);
             host.RunFrames(1);
             return host;
         }
@@ -68,7 +76,8 @@ namespace PC.Host
             typeof(PC.WorldView.PCHeatmapController), typeof(PC.UI.CapsuleSpawner), typeof(PCCoroutineManager), typeof(PC.SaveLoad.PCSaveSlotsManager),
             typeof(PC.Audio.PCAudioManager), typeof(PC.Mods.PCModsManager), typeof(PCRenderingVolumeHandler), typeof(VM.VMFixedTooltipController),
             typeof(PC.UI.PCUITextStylesController), typeof(PC.UI.PCUIBlockingOverlay), typeof(PC.UI.PCUICursorSimulator), typeof(PC.UI.PCUIGamepadCursor),
-            typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController)
+            typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController), typeof(PCVideoSettingsExecutor),
+            typeof(PC.WorldView.PCSunLight), typeof(PC.WorldView.PCRainController), typeof(UnityEngine.Rendering.HighDefinition.PlanarReflectionProbe)
         };
 
         private void BuildScene(string sceneFile)
@@ -102,6 +111,35 @@ namespace PC.Host
             GameManager = Context.Container.Resolve<PCGameManager>();
             TimeManager = Context.Container.Resolve<PCTimeManager>();
             EventSystem = UnityEngine.Object.FindObjectOfType<EventSystem>();
+        }
+
+        /// <summary>
+        /// Plays a scene load. The main menu's scene is built as the game's is, a root holding its
+        /// view with the windows that data/Scene.json lists, injected from the game's container;
+        /// the game's UI is hidden meanwhile. The game's scene stays built, so loading it takes
+        /// the menu down and shows the game's UI again.
+        /// </summary>
+        private void LoadScene(string sceneName)
+        {
+            if (MainMenu)
+            {
+                UnityEngine.Object.Destroy(MainMenu);
+            }
+            bool mainMenu = sceneName == PCGameManager.MainMenuScene;
+            Find("UIRoot").SetActive(!mainMenu);
+            if (!mainMenu)
+            {
+                return;
+            }
+            var scene = new SceneBuilder(Assets, SceneFile);
+            MainMenu = scene.AddRoot(sceneName, typeof(RectTransform), typeof(Canvas), typeof(PCUIMainMenuView));
+            scene.AddWindows(MainMenu);
+            scene.FillFields();
+            foreach (var behaviour in MainMenu.GetComponentsInChildren<MonoBehaviour>(true).Reverse())
+            {
+                Context.Container.Inject(behaviour);
+            }
+            scene.Activate();
         }
 
         public void RunFrames(int count)
@@ -165,6 +203,13 @@ namespace PC.Host
                     RunFrames(1);
                     break;
                 case "type":
+                    var dropdown = Require(words[1]).GetComponent<TMPro.TMP_Dropdown>();
+                    if (dropdown != null)
+                    {
+                        dropdown.value = int.Parse(words[2]);
+                        RunFrames(1);
+                        break;
+                    }
                     var input = Require(words[1]).GetComponent<TMPro.TMP_InputField>();
                     input.text = words.Length > 2 ? words[2] : string.Empty;
                     input.onEndEdit.Invoke(input.text);
@@ -206,7 +251,7 @@ namespace PC.Host
 
         public string Dump(string path = null)
         {
-            var header = $"frame {Time.frameCount} | time {Time.time:F2}s | game tick {TimeManager.GameCurrentTick} | game time {TimeManager.GetCurrentTime():F2}s"
+            var header = $"frame {Time.frameCount} | time {Time.time:F2}s | game tick {TimeManager.GameCurrentTick} | game time {TimeManager.GetCurrentTime():F2}s | speed {TimeManager.GetState().TimeScaleIndex}"
                          + $" | ready {GameManager.IsGameReadyToPlay()}{Environment.NewLine}";
             return header + SceneDump.Write(path == null ? null : Require(path));
         }

@@ -118,7 +118,11 @@ namespace PC.Host
             {
                 var parts = path.Split('/', '.');
                 var holder = parts.SkipLast(1).Aggregate((object)owner, Get);
-                if (Get(holder, parts.Last()) is UnityEventBase unityEvent)
+                if (parts.Last() == ActiveKey)
+                {
+                    (holder as GameObject ?? ((Component)holder).gameObject).SetActive((bool)value);
+                }
+                else if (Get(holder, parts.Last()) is UnityEventBase unityEvent)
                 {
                     foreach (var call in value.Type == JTokenType.Array ? value.Values<string>() : new[] { (string)value })
                     {
@@ -152,7 +156,7 @@ namespace PC.Host
 
         /// <summary>
         /// A list's item, a field's or property's value (a property's backing field too), else the
-        /// script of that name on a component's object.
+        /// script of that name on a component's object, added there if the object lacks it.
         /// </summary>
         private static object Get(object holder, string member)
         {
@@ -163,7 +167,7 @@ namespace PC.Host
             var field = Field(holder.GetType(), member);
             if (field == null && holder is Component component && holder.GetType().GetProperty(member, Members) == null)
             {
-                return component.GetComponent(ScriptType(member));
+                return component.GetComponent(ScriptType(member)) ?? component.gameObject.AddComponent(ScriptType(member));
             }
             return field != null ? field.GetValue(holder) : Property(holder.GetType(), member).GetValue(holder);
         }
@@ -352,7 +356,8 @@ namespace PC.Host
         /// <summary>
         /// A number for a list of scene objects: that many, under a child named after the field
         /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
-        /// names: one object each, so named; a type name for a component: a child holding that
+        /// names: one object each, so named (a name of a script derived from the list's type: that
+        /// script); a type name for a component: a child holding that
         /// (derived) script; null: the field stays empty; else the plain value.
         /// </summary>
         private object ContentValue(Component owner, FieldInfo field, JToken token, HashSet<Type> ancestors)
@@ -375,7 +380,8 @@ namespace PC.Host
             for (int i = 0; i < items.Length; i++)
             {
                 var child = CreateChild(row.transform, names[i], false);
-                items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, elementType, ancestors), i);
+                var itemType = GameTypes.Find(names[i]) is Type named && elementType.IsAssignableFrom(named) ? named : elementType;
+                items.SetValue(elementType == typeof(GameObject) ? child : CreateComponent(child, itemType, ancestors), i);
                 if (group != null)
                 {
                     ((Toggle)items.GetValue(i)).group = group;

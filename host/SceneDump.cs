@@ -71,6 +71,18 @@ namespace PC.Host
                     case Canvas canvas when !canvas.enabled:
                         yield return "canvas off";
                         break;
+                    case CanvasScaler scaler:
+                        yield return $"reference {scaler.referenceResolution.x:0.##}x{scaler.referenceResolution.y:0.##}";
+                        break;
+                    case TMP_Dropdown dropdown:
+                        yield return $"option {dropdown.value}";
+                        break;
+                    case RawImage rawImage when rawImage.enabled:
+                        yield return "raw image";
+                        break;
+                    case RectTransform rect when rect.sizeDelta != DefaultSize || rect.anchoredPosition != Vector2.zero:
+                        yield return $"at {rect.anchoredPosition.x:0.##},{rect.anchoredPosition.y:0.##} size {rect.sizeDelta.x:0.##}x{rect.sizeDelta.y:0.##}";
+                        break;
                     case PCUIViewExpanded window when !window.IsShown:
                     case PCUIViewOverlay overlay when !overlay.IsShown:
                         yield return "not shown";
@@ -80,8 +92,17 @@ namespace PC.Host
                 {
                     yield return "not interactable";
                 }
+                if (component is Selectable && UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject == gameObject)
+                {
+                    yield return "selected";
+                }
             }
         }
+
+        /// <summary>
+        /// The size a new rectangle has; a rectangle is shown with its place and size once either changed.
+        /// </summary>
+        private static readonly Vector2 DefaultSize = new Vector2(100f, 100f);
 
         private static string SpriteName(Sprite sprite) => sprite ? sprite.name : "none";
     }

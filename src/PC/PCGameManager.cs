@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using PC.Buildings;
 using PC.Citizens;
 using PC.GameEvents;
@@ -13,6 +15,7 @@ using PC.StoryChapters;
 using PC.TechTree;
 using PC.TerrainGrid;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Zenject;
 
 namespace PC
@@ -42,6 +45,7 @@ namespace PC
         [Inject] private PCBuildingManager BuildingManager;
         [Inject] private PCWorldObjectController WorldObjectController;
         [Inject] private PCTerrainGridController TerrainGridController;
+        [Inject] private PCCoroutineManager CoroutineManager;
 
         private readonly HashSet<UnityEngine.Object> SaveBlockingElements = new HashSet<UnityEngine.Object>();
         private bool Initialized;
@@ -49,6 +53,7 @@ namespace PC
         private bool ReadyToPlay;
         private bool LoadingFromSave;
         private bool Disposing;
+        private bool Saving;
 
         public event Action EventGameStarting;
         public event Action EventGameLoaded;
@@ -56,6 +61,12 @@ namespace PC
         public event Action EventGameOver;
         public event Action EventBeforeGameSaved;
         public event Action EventAfterGameSaveCompleted;
+
+        /// <summary>
+        /// The scene that holds the game, and the title scene with the main menu.
+        /// </summary>
+        public const string GameScene = "Game";
+        public const string MainMenuScene = "MainMenu";
 
         public string GetQuickSaveID => "QuickSave";
 
@@ -65,7 +76,7 @@ namespace PC
         public bool IsGameLoadingFromSave() => LoadingFromSave;
         public bool IsGameDisposing() => Disposing;
         public bool HasActiveLoadingScreen() => LoadingFromSave;
-        public bool CanSave() => ReadyToPlay && !Disposing && SaveBlockingElements.Count == 0;
+        public bool CanSave() => ReadyToPlay && !Disposing && !Saving && SaveBlockingElements.Count == 0;
 
         public void RemoveOnGameReadyToPlayListenerIfWasInvoked(Action listener)
         {
@@ -85,8 +96,9 @@ namespace PC
         public void StartNewGame() => SetUpGame(new PCGameSaveData());
 
         /// <summary>
-        /// Writes the game under the given id, between <see cref="EventBeforeGameSaved"/> and
-        /// <see cref="EventAfterGameSaveCompleted"/>; false when saving is not allowed now.
+        /// Saves the game under the given id: <see cref="EventBeforeGameSaved"/> now, the file
+        /// written at the end of the frame, <see cref="EventAfterGameSaveCompleted"/> the frame
+        /// after; false when saving is not allowed now.
         /// </summary>
         public bool Save(string saveId)
         {
@@ -94,25 +106,59 @@ namespace PC
             {
                 return false;
             }
+            Saving = true;
             EventBeforeGameSaved?.Invoke();
-            var state = TimeManager.GetState();
-            new PCGameSaveData { CurrentTick = state.CurrentTick, CurrentTime = state.CurrentTime }.Write(saveId);
-            EventAfterGameSaveCompleted?.Invoke();
+            CoroutineManager.CreateCoroutine(WriteSave(saveId));
             return true;
         }
 
+        private IEnumerator WriteSave(string saveId)
+        {
+            yield return new WaitForEndOfFrame();
+            var state = TimeManager.GetState();
+            var saveData = new PCGameSaveData { CurrentTick = state.CurrentTick, CurrentTime = state.CurrentTime };
+            foreach (var managerState in GetManagerStates())
+            {
+                saveData.AddState(managerState);
+            }
+            saveData.Structures.AddRange(BuildingManager.GetState().CreatedStructures.Structures.Where(s => s && !s.WasDisposed()).Select(PCStructureSaveData.Create));
+            saveData.Write(saveId);
+            yield return null;
+            Saving = false;
+            EventAfterGameSaveCompleted?.Invoke();
+        }
+
         /// <summary>
-        /// Leaves the running game and sets up the one saved under the given id.
+        /// The state objects in which the game's managers keep what they run on.
+        /// </summary>
+        private IEnumerable<ScriptableObject> GetManagerStates() => new ScriptableObject[]
+        {
+            TimeManager.GetState(), ScenarioManager.GetState(), TechTreeManager.GetState(), LawManager.GetState(), GameEventsManager.GetState(),
+            QuestManager.GetState(), StoryChaptersManager.GetState(), OnboardingSequenceManager.GetState(), TerrainGridManager.GetState(),
+            LogisticManager.GetState(), DepositGroupManager.GetState(), ClusterManager.GetState(), CitizenManager.GetState(), BuildingManager.GetState()
+        };
+
+        /// <summary>
+        /// Leaves the running game, or the main menu for the game's scene, and sets up the game
+        /// saved under the given id.
         /// </summary>
         public void Load(string saveId)
         {
             var saveData = PCGameSaveData.Read(saveId);
             EndGame();
+            SceneManager.LoadScene(GameScene);
             LoadingFromSave = true;
             SetUpGame(saveData);
         }
 
-        public void LoadMainMenu() => EndGame();
+        /// <summary>
+        /// Leaves the running game for the main menu's scene.
+        /// </summary>
+        public void LoadMainMenu()
+        {
+            EndGame();
+            SceneManager.LoadScene(MainMenuScene);
+        }
 
         public void ExitGame()
         {
@@ -126,7 +172,7 @@ namespace PC
             PCGameController.gameReloadingOrQuitting = false;
             PCGameController.isDuringGame = true;
             TimeManager.StartTime(saveData.CurrentTick, saveData.CurrentTime);
-            SetUpContent();
+            SetUpContent(saveData);
             Initialized = true;
             Started = true;
             EventGameStarting?.Invoke();
@@ -141,10 +187,11 @@ namespace PC
 
         /// <summary>
         /// Each manager sets up its part of a game from data/: progression first, then the island,
-        /// its first district with the tribes' citizens, resources, buildings, and the deposits
-        /// the map places.
+        /// its first district with the tribes' citizens, resources, buildings; then what a save
+        /// holds is put back (the values of the managers' states and the structures standing), or
+        /// in a new game the deposits the map places.
         /// </summary>
-        private void SetUpContent()
+        private void SetUpContent(PCGameSaveData saveData)
         {
             ScenarioManager.SetUpNewGame();
             TechTreeManager.SetUpNewGame();
@@ -161,6 +208,20 @@ namespace PC
             ResourceManager.SetUpNewGame();
             ResourceDepositManager.SetUpNewGame();
             BuildingManager.SetUpNewGame();
+            if (LoadingFromSave)
+            {
+                foreach (var managerState in GetManagerStates())
+                {
+                    saveData.RestoreState(managerState);
+                }
+                foreach (var structure in saveData.Structures)
+                {
+                    var archetype = Resources.Load<ScriptableObject>(structure.Archetype) as IBuildableArchetype;
+                    WorldObjectController.CreateNewStructure(archetype, structure.GetPosition(), structure.RotationIndex, structure.ScaleBonus, structure.VisualScaleBonus,
+                        structure.Built, deductResources: false);
+                }
+                return;
+            }
             foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
             {
                 var tile = TerrainGridController.GetTile(position);
@@ -168,11 +229,18 @@ namespace PC
             }
         }
 
+        /// <summary>
+        /// Leaves the running game: time stops and its structures are taken off the island.
+        /// </summary>
         private void EndGame()
         {
             Disposing = true;
             PCGameController.gameReloadingOrQuitting = true;
             TimeManager.StopTime();
+            foreach (var structure in BuildingManager.GetState().CreatedStructures.Structures.ToList())
+            {
+                structure.Dispose();
+            }
             Initialized = Started = ReadyToPlay = false;
             SaveBlockingElements.Clear();
             PCGameController.isDuringGame = false;

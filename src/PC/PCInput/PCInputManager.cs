@@ -269,7 +269,11 @@ namespace PC.PCInput
             }
         }
 
-        public bool IsSecondaryContextActive(EInputContext context) => SecondaryContexts.Contains(context);
+        /// <summary>
+        /// Whether the context's maps are on beside the gameplay ones: enabled as a secondary
+        /// context, or the current context.
+        /// </summary>
+        public bool IsSecondaryContextActive(EInputContext context) => SecondaryContexts.Contains(context) || CurrentContext == context;
 
         public void ResetInputContext()
         {

@@ -1,16 +1,30 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace PC.SaveLoad
 {
     /// <summary>
-    /// What a save file holds of a game, written as JSON under the player's data folder.
+    /// What a save file holds of a game, written as JSON under the player's data folder: the time,
+    /// the plain values that the managers' state objects hold, and the structures standing.
     /// </summary>
     public class PCGameSaveData
     {
         public int CurrentTick;
         public float CurrentTime;
+
+        /// <summary>
+        /// For each state object, by its type's name, its public fields that hold a number, flag,
+        /// text or choice.
+        /// </summary>
+        public Dictionary<string, Dictionary<string, JToken>> States = new Dictionary<string, Dictionary<string, JToken>>();
+
+        public List<PCStructureSaveData> Structures = new List<PCStructureSaveData>();
 
         public static string GetPath(string saveId) => Path.Combine(Application.persistentDataPath, "Saves", saveId + ".json");
 
@@ -22,5 +36,32 @@ namespace PC.SaveLoad
         }
 
         public static PCGameSaveData Read(string saveId) => JsonConvert.DeserializeObject<PCGameSaveData>(File.ReadAllText(GetPath(saveId)));
+
+        public void AddState(ScriptableObject state)
+        {
+            States[state.GetType().Name] = PlainFields(state.GetType()).ToDictionary(field => field.Name,
+                field => field.GetValue(state) is object value ? JToken.FromObject(value) : JValue.CreateNull());
+        }
+
+        /// <summary>
+        /// Puts back the values saved for the state object's type; a field the save lacks keeps its value.
+        /// </summary>
+        public void RestoreState(ScriptableObject state)
+        {
+            if (!States.TryGetValue(state.GetType().Name, out var values))
+            {
+                return;
+            }
+            foreach (var field in PlainFields(state.GetType()))
+            {
+                if (values.TryGetValue(field.Name, out var value))
+                {
+                    field.SetValue(state, value.ToObject(field.FieldType));
+                }
+            }
+        }
+
+        private static IEnumerable<FieldInfo> PlainFields(Type type) => type.GetFields(BindingFlags.Instance | BindingFlags.Public)
+            .Where(field => !field.IsInitOnly && (field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string)));
     }
 }

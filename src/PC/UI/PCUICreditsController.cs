@@ -97,7 +97,7 @@ namespace PC.UI
                 {
                     CurrentFontTagBegin = "<font=\"VMKindRegular SDF\"><size=45><color=#BDBFB1>";
                     CurrentFontTagEnd = "</font=\"VMKindRegular SDF\"></size=45></color>";
-                    CurrentFontTagBegin2 = "<font=\"VMApocalypse SDF\"><size=60><color=#F2EFE9></color>";
+                    CurrentFontTagBegin2 = "<font=\"VMApocalypse SDF\"><size=60><color=#F2EFE9>";
                     CurrentFontTagEnd2 = $"</font=\"VMApocalypse SDF\"></size=60></color>";
                     BeginParagraphBreak = "\n\n";
                     EndParagraphBreak = "\n";

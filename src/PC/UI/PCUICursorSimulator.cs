@@ -262,9 +262,7 @@ namespace PC.UI
                             if (!newTooltip.transform.IsChildOf(last.Value.transform))
                             {
                                 last.Value.OnPointerExit(PointerEventData);
-                                // Removes by the current hovered key, which here is null;
-                                // Dictionary.Remove throws on a null key.
-                                TooltipStack.Remove(CurrentlyHoveredSelectable);
+                                TooltipStack.Remove(last.Key);
                             }
                         }
 

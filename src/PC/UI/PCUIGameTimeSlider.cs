@@ -118,7 +118,7 @@ namespace PC.UI
 
 			WorkTimePhasePrefab.GetComponent<RectTransform>().sizeDelta = new Vector2(ReferencePhaseSizeObject.rect.width * workPercentSize, WorkTimePhasePrefab.GetComponent<RectTransform>().sizeDelta.y);
 			RestTimePhasePrefab.GetComponent<RectTransform>().sizeDelta = new Vector2(ReferencePhaseSizeObject.rect.width * restPercentSize, RestTimePhasePrefab.GetComponent<RectTransform>().sizeDelta.y);
-			LeisureTimePhasePrefab.GetComponent<RectTransform>().sizeDelta = new Vector2(ReferencePhaseSizeObject.rect.width * funPercentSize, RestTimePhasePrefab.GetComponent<RectTransform>().sizeDelta.y);
+			LeisureTimePhasePrefab.GetComponent<RectTransform>().sizeDelta = new Vector2(ReferencePhaseSizeObject.rect.width * funPercentSize, LeisureTimePhasePrefab.GetComponent<RectTransform>().sizeDelta.y);
 
 			WorkTimePhasePrefab.gameObject.SetActive(false);
 			RestTimePhasePrefab.gameObject.SetActive(false);

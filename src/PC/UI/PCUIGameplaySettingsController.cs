@@ -380,8 +380,8 @@ namespace PC.UI
 
         public void OnTutorialToggle(int toggleIndex)
         {
-            // Only negative indices are rejected here; any other value is stored as "not skipped".
-            if(toggleIndex < 0 || toggleIndex > TutorialToggles.Count) { return; }
+            // Indices outside the toggles are rejected.
+            if(toggleIndex < 0 || toggleIndex >= TutorialToggles.Count) { return; }
             VMUserPrefsManager.SetValue(PCUserPrefsKeys.OnboardingSkippedKey, toggleIndex == 0);
         }
         

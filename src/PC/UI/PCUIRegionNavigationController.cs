@@ -497,14 +497,15 @@ namespace PC.UI
 				return;
 			}
 
-			// Keeps cancelling while tooltip regions are current. It relies on each deep cancel
-			// leaving the tooltip while in UIRegion mode; in any other mode the loop makes no
-			// progress.
-			while (CurrentRegion.IsThisTooltipRegion)
+			// Keeps cancelling while tooltip regions are current, as long as each deep cancel
+			// leaves one.
+			while (CurrentRegion != null && CurrentRegion.IsThisTooltipRegion && InputManager.InputMode == EInputMode.UIRegion)
 			{
-				if (InputManager.InputMode == EInputMode.UIRegion)
+				var tooltipRegion = CurrentRegion;
+				OnEventUIDeepCancel();
+				if (CurrentRegion == tooltipRegion)
 				{
-					OnEventUIDeepCancel();
+					break;
 				}
 			}
 		}

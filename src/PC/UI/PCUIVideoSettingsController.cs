@@ -623,7 +623,7 @@ namespace PC.UI
             SetTerrainQuality(1);
             SetFogOfWarQuality(1);
             ToggleFogOfWarAnimation(1);
-            SetShadowsQuality(1);
+            SetShadowsQuality(2);
             SetTextureQuality(2);
             SetAntiAliasingOption(3);
 

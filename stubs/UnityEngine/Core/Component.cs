@@ -117,6 +117,10 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => Enabled && Owner != null && Owner.activeInHierarchy;
+        /// <summary>
+        /// As in Unity, true from its OnEnable on: a behaviour that is waking with its object is
+        /// not active and enabled until its own OnEnable runs.
+        /// </summary>
+        public bool isActiveAndEnabled => Enabled && EnableSent && Owner != null && Owner.activeInHierarchy;
     }
 }
