@@ -89,6 +89,12 @@ namespace PC.Host
         public ScriptableObject Find(string name) => ByName.TryGetValue(name, out var asset) ? asset : null;
 
         /// <summary>
+        /// A value read as the type, a string where an asset is expected naming that asset.
+        /// </summary>
+        public object ToValue(Newtonsoft.Json.Linq.JToken token, Type type) =>
+            token.ToObject(type, JsonSerializer.Create(new JsonSerializerSettings { Converters = { new AssetReferenceConverter(this) } }));
+
+        /// <summary>
         /// The asset of the type with the given name, else the only one of that type.
         /// </summary>
         public ScriptableObject Find(Type type, string name)

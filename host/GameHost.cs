@@ -204,9 +204,17 @@ namespace PC.Host
                     break;
                 case "type":
                     var dropdown = Require(words[1]).GetComponent<TMPro.TMP_Dropdown>();
-                    if (dropdown != null)
+                    var slider = Require(words[1]).GetComponent<UnityEngine.UI.Slider>();
+                    if (dropdown != null || slider != null)
                     {
-                        dropdown.value = int.Parse(words[2]);
+                        if (dropdown != null)
+                        {
+                            dropdown.value = int.Parse(words[2]);
+                        }
+                        else
+                        {
+                            slider.value = Number(words[2]);
+                        }
                         RunFrames(1);
                         break;
                     }
@@ -217,6 +225,9 @@ namespace PC.Host
                     break;
                 case "dump":
                     Output.Write(Dump(words.Length > 1 ? words[1] : null));
+                    break;
+                case "set":
+                    SetAssetValue(words[1], words[2]);
                     break;
                 case "quit":
                     return false;
@@ -243,6 +254,27 @@ namespace PC.Host
             Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
             Input.Press(KeyCode.Mouse0);
             RunFrames(2);
+        }
+
+        /// <summary>
+        /// Sets a field of a data asset, as an edited file in data/ would (PATH is ASSET.FIELD),
+        /// or the player's preference that PCUserPrefsKeys.KEY names; VALUE is JSON.
+        /// </summary>
+        private void SetAssetValue(string path, string value)
+        {
+            var parts = path.Split('.', 2);
+            var token = Newtonsoft.Json.Linq.JToken.Parse(value);
+            if (parts[0] == nameof(PCUserPrefsKeys))
+            {
+                var key = typeof(PCUserPrefsKeys).GetField(parts[1]).GetValue(null);
+                var valueType = key.GetType().GetGenericArguments()[0];
+                typeof(VM.VMUserPrefsManager).GetMethod(nameof(VM.VMUserPrefsManager.SetValue)).MakeGenericMethod(valueType).Invoke(null, new[] { key, token.ToObject(valueType) });
+                return;
+            }
+            var asset = Assets.Find(parts[0]) ?? throw new ArgumentException($"no asset {parts[0]}");
+            var field = asset.GetType().GetField(parts[1], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                        ?? throw new ArgumentException($"{parts[0]} has no field {parts[1]}");
+            field.SetValue(asset, token.ToObject(field.FieldType));
         }
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);

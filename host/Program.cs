@@ -6,8 +6,9 @@ using System.Linq;
 namespace PC.Host
 {
     /// <summary>
-    /// dotnet run --project host -- [script]: commands from the script file or standard input;
-    /// with none, a few frames and a dump of the scene.
+    /// dotnet run --project host -- [script]: commands from the script file or standard input
+    /// (the "set" lines it starts with change data before the new game starts); with none, a few
+    /// frames and a dump of the scene.
     /// </summary>
     public static class Program
     {
@@ -15,7 +16,14 @@ namespace PC.Host
         {
             var commands = args.Length > 0 ? File.ReadAllLines(args[0]).ToList()
                 : Console.IsInputRedirected ? ReadAll(Console.In) : new List<string>();
-            var host = GameHost.Boot(Console.Out);
+            var host = GameHost.Build(Console.Out);
+            int settings = commands.TakeWhile(command => command.TrimStart().StartsWith("set ")).Count();
+            foreach (var command in commands.Take(settings))
+            {
+                host.Execute(command);
+            }
+            host.GameManager.StartNewGame();
+            commands.RemoveRange(0, settings);
             if (commands.Count == 0)
             {
                 commands.Add("frames 10");

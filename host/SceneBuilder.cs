@@ -355,10 +355,12 @@ namespace PC.Host
 
         /// <summary>
         /// A number for a list of scene objects: that many, under a child named after the field
-        /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
+        /// (a row of toggles is one toggle group with its first toggle on, as the game's settings
+        /// rows are); a list of
         /// names: one object each, so named (a name of a script derived from the list's type: that
         /// script); a type name for a component: a child holding that
-        /// (derived) script; null: the field stays empty; else the plain value.
+        /// (derived) script; null: the field stays empty; else the plain value (a string where an
+        /// asset is expected names it).
         /// </summary>
         private object ContentValue(Component owner, FieldInfo field, JToken token, HashSet<Type> ancestors)
         {
@@ -371,7 +373,7 @@ namespace PC.Host
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null
                 || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType))
             {
-                return token.ToObject(type);
+                return Assets.ToValue(token, type);
             }
             var row = CreateChild(owner, Name(field), false);
             var names = token.Type == JTokenType.Array ? token.Values<string>().ToArray() : Enumerable.Range(0, (int)token).Select(i => i.ToString()).ToArray();
@@ -385,6 +387,7 @@ namespace PC.Host
                 if (group != null)
                 {
                     ((Toggle)items.GetValue(i)).group = group;
+                    ((Toggle)items.GetValue(i)).SetIsOnWithoutNotify(i == 0);
                 }
             }
             if (type.IsArray)

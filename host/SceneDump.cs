@@ -10,7 +10,7 @@ namespace PC.Host
 {
     /// <summary>
     /// The stand-in screen: each active object, indented under its parent, with what it shows; a
-    /// hidden view, a window not shown, a canvas turned off are marked so.
+    /// hidden view, a window not shown, a canvas turned off, an inactive object asked for are marked so.
     /// </summary>
     public static class SceneDump
     {
@@ -29,7 +29,7 @@ namespace PC.Host
         {
             if (!gameObject.activeInHierarchy)
             {
-                if (gameObject.transform.parent != null && gameObject.transform.parent.gameObject.activeInHierarchy && gameObject.GetComponent<PCUIView>() != null)
+                if (depth == 0 || gameObject.transform.parent != null && gameObject.transform.parent.gameObject.activeInHierarchy && gameObject.GetComponent<PCUIView>() != null)
                 {
                     text.Append(' ', depth * 2).Append(gameObject.name).AppendLine(" | not shown");
                 }
