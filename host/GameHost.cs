@@ -186,6 +186,7 @@ namespace PC.Host
                     if (Enum.TryParse<KeyCode>(words[1], true, out var key))
                     {
                         Input.Press(key);
+                        Rewired.ReInput.SetJoystickActive(key.ToString().StartsWith("Joystick"));
                     }
                     else
                     {

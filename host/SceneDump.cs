@@ -96,6 +96,10 @@ namespace PC.Host
                 {
                     yield return "selected";
                 }
+                if (component is Selectable linked && linked.navigation.mode == Navigation.Mode.Explicit)
+                {
+                    yield return $"up {SelectableName(linked.navigation.selectOnUp)} down {SelectableName(linked.navigation.selectOnDown)}";
+                }
             }
         }
 
@@ -103,6 +107,8 @@ namespace PC.Host
         /// The size a new rectangle has; a rectangle is shown with its place and size once either changed.
         /// </summary>
         private static readonly Vector2 DefaultSize = new Vector2(100f, 100f);
+
+        private static string SelectableName(Selectable selectable) => selectable ? selectable.name : "none";
 
         private static string SpriteName(Sprite sprite) => sprite ? sprite.name : "none";
     }

@@ -154,6 +154,23 @@ namespace PC.Tests
         }
 
         [Fact]
+        public void JoystickSelectsTheRegionsTopButtonLinksItsNeighboursAndMovesTheCursor()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("key JoystickButton0");
+            host.Execute("key PauseMenu");
+            host.Execute("frames 1");
+            Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
+            var quickSave = GameHost.Find(PauseMenu + "QuickSave").GetComponent<Button>().navigation;
+            Assert.Equal(("Resume", "QuickLoad"), (quickSave.selectOnUp.name, quickSave.selectOnDown.name));
+            host.Execute("key ToggleGamepadCursor");
+            var cursor = Object.FindObjectOfType<PCUIGamepadCursor>(true).transform;
+            float y = cursor.position.y;
+            host.Execute("key GamepadCursorVertical");
+            Assert.True(cursor.position.y > y);
+        }
+
+        [Fact]
         public void FastForwardCyclesTheSpeedsPhaseBarsFollowTheDayAndTheHideKeyHidesTheUi()
         {
             var host = GameHost.Boot(TextWriter.Null);

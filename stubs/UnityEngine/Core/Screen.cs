@@ -106,7 +106,8 @@ namespace UnityEngine
         LeftControl = 306,
         Mouse0 = 323,
         Mouse1 = 324,
-        Mouse2 = 325
+        Mouse2 = 325,
+        JoystickButton0 = 330
     }
 
     public enum CursorLockMode
