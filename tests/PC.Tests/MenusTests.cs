@@ -99,6 +99,17 @@ namespace PC.Tests
         }
 
         [Fact]
+        public void MainMenuCreditsListTheNamesOfTheDataAndThePauseMenuTipComesFromItsTips()
+        {
+            var host = BootWithPauseMenu();
+            var tip = GameHost.Find("UIRoot/PasueMenuController/TipsAndTricksViewModel").GetComponent<PC.ViewModels.PCTipsAndTricksViewModel>();
+            Assert.Contains(tip.TipHeader, new[] { "Roads", "Storage" });
+            host.Execute($"click {PauseMenu}MainMenu");
+            var credits = GameHost.Find("MainMenu/PCUICreditsController/VMCreditsTextBox").GetComponent<TMPro.TMP_Text>().text;
+            Assert.Contains("<color=#F2EFE9>Ada Novak</font", credits);
+        }
+
+        [Fact]
         public void VolumeSliderSetsTheBusAndIsStoredWhenTheSettingsHide()
         {
             var host = BootWithSettings();
