@@ -158,7 +158,7 @@ namespace PC.Host
                     AddCall(owner, unityEvent, call);
                 }
             }
-            else if (value.Type == JTokenType.String && MemberType(holder.GetType(), member) != typeof(string) && Field(owner.GetType(), ((string)value).Split('/', '.')[0]) != null)
+            else if (value.Type == JTokenType.String && MemberType(holder.GetType(), member) != typeof(string) && OwnerHolds(owner, ((string)value).Split('/', '.')[0]))
             {
                 Set(holder, member, ((string)value).Split('/', '.').Aggregate((object)owner, Get));
             }
@@ -168,6 +168,12 @@ namespace PC.Host
                 Set(holder, member, field != null && holder is Component component ? ContentValue(component, field, value, new HashSet<Type>()) : value);
             }
         }
+
+        /// <summary>
+        /// Whether the name is a field of the script or a script its object holds.
+        /// </summary>
+        private static bool OwnerHolds(Component owner, string name) =>
+            Field(owner.GetType(), name) != null || ScriptType(name) is Type type && owner.GetComponent(type) != null;
 
         private Component AddScript(GameObject gameObject, Type type)
         {
@@ -216,7 +222,7 @@ namespace PC.Host
         /// <summary>
         /// A script type by name: the game's, else the stand-in engine's.
         /// </summary>
-        private static Type ScriptType(string name) => GameTypes.Find(name) ?? typeof(Button).Assembly.GetTypes().Single(t => t.Name == name);
+        private static Type ScriptType(string name) => GameTypes.Find(name) ?? typeof(Button).Assembly.GetTypes().FirstOrDefault(t => t.Name == name);
 
         /// <summary>
         /// Sets a field or property to an object of the scene, or to a plain value from the file.
@@ -400,8 +406,8 @@ namespace PC.Host
 
         /// <summary>
         /// A number for a list of scene objects: that many, under a child named after the field
-        /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
-        /// names: one object each, so named (holding the script of that name where one derives
+        /// (a row of toggles is one toggle group with its first toggle on, as the game's settings
+        /// rows are); a list of names: one object each, so named (holding the script of that name where one derives
         /// from the list's type; for a list of plain entries holding a GameObject, one entry each
         /// pointing at that child); a type name for a component: the object's own script of that
         /// type, else a child holding that (derived) script; a name for an asset: that asset of
@@ -424,7 +430,7 @@ namespace PC.Host
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null
                 || elementType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(elementType) && !holdsObjects)
             {
-                return token.ToObject(type);
+                return Assets.ToValue(token, type);
             }
             var row = CreateChild(owner, Name(field), false);
             var names = token.Type == JTokenType.Array ? token.Values<string>().ToArray() : Enumerable.Range(0, (int)token).Select(i => i.ToString()).ToArray();
@@ -438,6 +444,7 @@ namespace PC.Host
                 if (group != null)
                 {
                     ((Toggle)items.GetValue(i)).group = group;
+                    ((Toggle)items.GetValue(i)).SetIsOnWithoutNotify(i == 0);
                 }
             }
             if (type.IsArray)

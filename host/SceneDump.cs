@@ -10,7 +10,7 @@ namespace PC.Host
 {
     /// <summary>
     /// The stand-in screen: each active object, indented under its parent, with what it shows; a
-    /// hidden view, a window not shown, a canvas turned off are marked so.
+    /// hidden view, a window not shown, a canvas turned off, an inactive object asked for are marked so.
     /// </summary>
     public static class SceneDump
     {
@@ -29,7 +29,7 @@ namespace PC.Host
         {
             if (!gameObject.activeInHierarchy)
             {
-                if (gameObject.transform.parent != null && gameObject.transform.parent.gameObject.activeInHierarchy && gameObject.GetComponent<PCUIView>() != null)
+                if (depth == 0 || gameObject.transform.parent != null && gameObject.transform.parent.gameObject.activeInHierarchy && gameObject.GetComponent<PCUIView>() != null)
                 {
                     text.Append(' ', depth * 2).Append(gameObject.name).AppendLine(" | not shown");
                 }
@@ -71,6 +71,18 @@ namespace PC.Host
                     case Canvas canvas when !canvas.enabled:
                         yield return "canvas off";
                         break;
+                    case CanvasScaler scaler:
+                        yield return $"reference {scaler.referenceResolution.x:0.##}x{scaler.referenceResolution.y:0.##}";
+                        break;
+                    case TMP_Dropdown dropdown:
+                        yield return $"option {dropdown.value}";
+                        break;
+                    case RawImage rawImage when rawImage.enabled:
+                        yield return "raw image";
+                        break;
+                    case RectTransform rect when rect.sizeDelta != DefaultSize || rect.anchoredPosition != Vector2.zero:
+                        yield return $"at {rect.anchoredPosition.x:0.##},{rect.anchoredPosition.y:0.##} size {rect.sizeDelta.x:0.##}x{rect.sizeDelta.y:0.##}";
+                        break;
                     case PCUIViewExpanded window when !window.IsShown:
                     case PCUIViewOverlay overlay when !overlay.IsShown:
                         yield return "not shown";
@@ -80,8 +92,23 @@ namespace PC.Host
                 {
                     yield return "not interactable";
                 }
+                if (component is Selectable && UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject == gameObject)
+                {
+                    yield return "selected";
+                }
+                if (component is Selectable linked && linked.navigation.mode == Navigation.Mode.Explicit)
+                {
+                    yield return $"up {SelectableName(linked.navigation.selectOnUp)} down {SelectableName(linked.navigation.selectOnDown)}";
+                }
             }
         }
+
+        /// <summary>
+        /// The size a new rectangle has; a rectangle is shown with its place and size once either changed.
+        /// </summary>
+        private static readonly Vector2 DefaultSize = new Vector2(100f, 100f);
+
+        private static string SelectableName(Selectable selectable) => selectable ? selectable.name : "none";
 
         private static string SpriteName(Sprite sprite) => sprite ? sprite.name : "none";
     }
