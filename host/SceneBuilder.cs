@@ -127,7 +127,8 @@ namespace PC.Host
                 }
                 else
                 {
-                    Set(holder, parts.Last(), value.Type == JTokenType.String ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
+                    bool isPath = value.Type == JTokenType.String && (Field(holder.GetType(), parts.Last())?.FieldType ?? Property(holder.GetType(), parts.Last()).PropertyType) != typeof(string);
+                    Set(holder, parts.Last(), isPath ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
                 }
             }
         }
@@ -360,7 +361,7 @@ namespace PC.Host
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
+                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), ScriptType((string)token), ancestors);
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null

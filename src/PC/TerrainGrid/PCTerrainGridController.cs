@@ -160,7 +160,7 @@ namespace PC.TerrainGrid
 
         private Vector2Int GetTileIndexAtPos(Vector3 position)
         {
-            return new Vector2Int(Mathf.RoundToInt(position.x / UnitsPerTile), Mathf.RoundToInt(position.z / UnitsPerTile));
+            return new Vector2Int(Mathf.FloorToInt(position.x / UnitsPerTile), Mathf.FloorToInt(position.z / UnitsPerTile));
         }
 
         /// <summary>
@@ -280,8 +280,8 @@ namespace PC.TerrainGrid
         {
             var size = GetSlotsSizeForObject(archetype, shouldSwapSlotSize, scaleBonus);
             var tiles = new List<PCTerrainGridTile>();
-            int minX = Mathf.RoundToInt((position.x - (size.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
-            int minY = Mathf.RoundToInt((position.z - (size.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minX = Mathf.FloorToInt((position.x - (size.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minY = Mathf.FloorToInt((position.z - (size.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
             for (int y = minY; y < minY + size.y; y++)
             {
                 for (int x = minX; x < minX + size.x; x++)
@@ -315,8 +315,8 @@ namespace PC.TerrainGrid
             ref Vector3 fixedPosition, ref Vector3 fixedCursorPositionWithOffset, ref Vector2 scaledSlots)
         {
             float Snap(float value, int size) => size % 2 == 1
-                ? Mathf.Round(value / unitsPerTile) * unitsPerTile
-                : Mathf.Floor(value / unitsPerTile) * unitsPerTile + halfUnitsPerTile;
+                ? Mathf.Floor(value / unitsPerTile) * unitsPerTile + halfUnitsPerTile
+                : Mathf.Round(value / unitsPerTile) * unitsPerTile;
             fixedPosition = new Vector3(Snap(cursorPosition.x, slots.x), cursorPosition.y, Snap(cursorPosition.z, slots.y));
             fixedCursorPositionWithOffset = new Vector3(fixedPosition.x - (slots.x % 2 == 0 ? halfUnitsPerTile : 0f), fixedPosition.y,
                 fixedPosition.z - (slots.y % 2 == 0 ? halfUnitsPerTile : 0f));
@@ -437,8 +437,8 @@ namespace PC.TerrainGrid
         {
             var center = position + deltaMoveToAlign * UnitsPerTile;
             var tiles = new List<PCTerrainGridTile>();
-            int minX = Mathf.RoundToInt((center.x - (slotsSize.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
-            int minY = Mathf.RoundToInt((center.z - (slotsSize.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minX = Mathf.FloorToInt((center.x - (slotsSize.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minY = Mathf.FloorToInt((center.z - (slotsSize.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
             for (int x = minX; x < minX + slotsSize.x; x++)
             {
                 for (int y = minY; y < minY + slotsSize.y; y++)

@@ -138,8 +138,8 @@ namespace PC.TerrainGrid
         /// </summary>
         public float GameplayHeight => IsWater() && Controller.WaterManager ? Mathf.Max(GroundHeight, Controller.WaterManager.ShallowWaterLevel) : GroundHeight;
 
-        public Vector3 CenterPosition => new Vector3(GlobalIndex_X * Controller.UnitsPerTile, GameplayHeight, GlobalIndex_Y * Controller.UnitsPerTile);
-        public Vector3 GroundCenterPosition => new Vector3(GlobalIndex_X * Controller.UnitsPerTile, GroundHeight, GlobalIndex_Y * Controller.UnitsPerTile);
+        public Vector3 CenterPosition => new Vector3((GlobalIndex_X + 0.5f) * Controller.UnitsPerTile, GameplayHeight, (GlobalIndex_Y + 0.5f) * Controller.UnitsPerTile);
+        public Vector3 GroundCenterPosition => new Vector3((GlobalIndex_X + 0.5f) * Controller.UnitsPerTile, GroundHeight, (GlobalIndex_Y + 0.5f) * Controller.UnitsPerTile);
 
         /// <summary>
         /// The normal of the ground at the tile, from the heights of its neighbours.

@@ -15,6 +15,11 @@ namespace PC.ViewModels
         public PCStructureInstance StructureInstance => Model?.ProvideStructureInstance;
 
         /// <summary>
+        /// The translated name of the structure's archetype, else of the building or road.
+        /// </summary>
+        [MVVMBiding] public string Name => ((StructureInstance ? StructureInstance.GetBuildableArchetype() : null) ?? (IBuildableArchetype)Building ?? Model?.ProvideRoad)?.GetNameKey().GetTranslationFromId();
+
+        /// <summary>
         /// Whether the structure is being built or demounted: its content is a construction or
         /// deconstruction command.
         /// </summary>
