@@ -141,8 +141,8 @@ namespace PC
 
         /// <summary>
         /// Each manager sets up its part of a game from data/: progression first, then the island,
-        /// its first district with the tribes' citizens, resources, buildings, and the deposits
-        /// the map places.
+        /// the buildings (whose state the others then watch), its first district with the tribes'
+        /// citizens, resources, and the deposits the map places.
         /// </summary>
         private void SetUpContent()
         {
@@ -154,17 +154,21 @@ namespace PC
             StoryChaptersManager.SetUpNewGame();
             OnboardingSequenceManager.SetUpNewGame();
             TerrainGridManager.SetUpNewGame();
+            BuildingManager.SetUpNewGame();
             LogisticManager.SetUpNewGame();
             DepositGroupManager.SetUpNewGame();
             CitizenManager.SetUpNewGame(ClusterManager.SetUpNewGame());
             CitizenInfluenceManager.SetUpNewGame();
             ResourceManager.SetUpNewGame();
             ResourceDepositManager.SetUpNewGame();
-            BuildingManager.SetUpNewGame();
-            foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
+            foreach (var (position, deposit, depositAsset) in TerrainGridManager.GetDepositSpots())
             {
                 var tile = TerrainGridController.GetTile(position);
-                WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+                var content = WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+                if (depositAsset)
+                {
+                    ResourceDepositManager.CreateDeposit(depositAsset, content.GetStructureInstance());
+                }
             }
         }
 

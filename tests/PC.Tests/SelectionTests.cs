@@ -184,6 +184,51 @@ namespace PC.Tests
             Assert.Equal(96, Assert.Single(clusters).Tiles.Count);
         }
 
+        /// <summary>
+        /// A storage built at once whose keepers' slots are opened, as the workforce panel does.
+        /// </summary>
+        private static void BuildStorageWithKeepers(GameHost host)
+        {
+            host.Context.Container.Resolve<PCBuildingManager>().GetState().InstantConstruction = true;
+            ChooseBuilding(host, "Building_Storage");
+            host.Execute("world 16 18");
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            host.Execute("key Mouse1");
+            host.RunFrames(2);
+            foreach (var slots in Tile(8, 9).Content.GetStructure().BuildingInstance.GetWorkforces().SelectMany(w => w.WorkforceSkillsSlots))
+            {
+                slots.OpenSlots(slots.MaxSlotsCount);
+            }
+        }
+
+        [Fact]
+        public void ScavengeClickOverADepositMakesAGroupOfTheLargestRangeHoldingIt()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            BuildStorageWithKeepers(host);
+            host.Execute("world 21 17");
+            host.Execute("key MassGathering");
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            var group = (PC.Buildings.PCDepositGroup)Assert.Single(host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups);
+            Assert.Equal(5, group.SelectedArea.CircleRange);
+            Assert.Equal(Tile(10, 8).Content.GetResource(), Assert.Single(group.DepositInstances));
+        }
+
+        [Fact]
+        public void FlagIsPlacedWhereThePlayerClicks()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            BuildStorageWithKeepers(host);
+            host.Execute("world 9 9");
+            host.Execute("key MassGathering");
+            Assert.True(Selection.ExplorationFlagMode);
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            Assert.Equal(new Vector2Int(4, 4), Object.FindObjectOfType<PCExplorationPointsSelectionController>().SelectedExplorationPoint.TilePosIndex);
+        }
+
         [Fact]
         public void FlagWithNoFreeLogisticActionRaisesTheCantStartEvent()
         {

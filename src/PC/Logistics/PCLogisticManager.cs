@@ -12,7 +12,7 @@ namespace PC.Logistics
     /// finding, how many logistic actions may run at once and the texts of carriers' work (the
     /// reach of explorations and the pace of carriers come from the game's defaults). It keeps the road chosen to build,
     /// the road demolition mode, the road tiles ordered, the ladders of platforms and the paths,
-    /// worked out again when roads change.
+    /// worked out again when roads change, and the receivers of storages and camps.
     /// </summary>
     public class PCLogisticManager : PCManagerWithState<PCLogisticManagerState>
     {
@@ -79,6 +79,8 @@ namespace PC.Logistics
                 BuildingManager.GetState().EventConstructionCommandCreated += OnConstructionCommandCreated;
                 BuildingManager.GetState().EventConstructionCommandDisposed -= OnRoadsChanged;
                 BuildingManager.GetState().EventConstructionCommandDisposed += OnRoadsChanged;
+                BuildingManager.GetState().EventBuildingInstanceCreated -= OnBuildingInstanceCreated;
+                BuildingManager.GetState().EventBuildingInstanceCreated += OnBuildingInstanceCreated;
             }
             if (TechTreeManager)
             {
@@ -86,6 +88,26 @@ namespace PC.Logistics
                 TechTreeManager.GetState().EventPerkUnlocked += OnPerkUnlocked;
             }
         }
+
+        #region Receivers
+
+        /// <summary>
+        /// A storage or camp gives its request handler the receiver its carriers work for,
+        /// reaching as far as its function's range.
+        /// </summary>
+        private void OnBuildingInstanceCreated(PCBuildingInstance building)
+        {
+            var structure = building.GetStructureInstance();
+            if (!(building.ActiveFunction is IPCBuildingFunctionModuleRequestHandlerProvider provider) || provider.RequestHandler == null || !structure)
+            {
+                return;
+            }
+            var receiver = PCLogisticRequestReceiver.Create(structure.LogisticPoint, provider.RequestHandler.Workforce, building.GetRangeByFunction(building.ActiveFunction.Function));
+            GetState().RegisterReceiver(receiver);
+            provider.RequestHandler.SetLogisticRequestReceiver(receiver);
+        }
+
+        #endregion
 
         #region Roads
 

@@ -205,18 +205,17 @@ namespace PC.TerrainGrid
         /// The tiles of the rectangle between <paramref name="startTile"/> and
         /// <paramref name="endTile"/> grown by <paramref name="circleRange"/> tiles, the grown part
         /// rounded as a circle around the rectangle. Tiles of closed terrain, hidden tiles and
-        /// tiles of unavailable regions count only when asked for. Returns whether the tiles differ
-        /// from those the list held.
+        /// tiles of unavailable regions count only when asked for. Returns whether the area holds
+        /// any tile.
         /// </summary>
         public bool GetAreaTiles(ref List<PCTerrainGridTile> tiles, PCTerrainGridTile startTile, PCTerrainGridTile endTile, int circleRange,
             bool includeClosedTerrain, bool includeHidden, bool includeWater, bool includeUnavailableRegions, bool includeDeepWater)
         {
-            var previous = new HashSet<PCTerrainGridTile>(tiles ?? new List<PCTerrainGridTile>());
             tiles = tiles ?? new List<PCTerrainGridTile>();
             tiles.Clear();
             if (startTile == null)
             {
-                return previous.Count > 0;
+                return false;
             }
             endTile = endTile ?? startTile;
             int minX = Mathf.Min(startTile.GlobalIndex_X, endTile.GlobalIndex_X), maxX = Mathf.Max(startTile.GlobalIndex_X, endTile.GlobalIndex_X);
@@ -239,7 +238,7 @@ namespace PC.TerrainGrid
                     tiles.Add(tile);
                 }
             }
-            return !previous.SetEquals(tiles);
+            return tiles.Count > 0;
         }
 
         /// <summary>
@@ -394,12 +393,12 @@ namespace PC.TerrainGrid
         }
 
         /// <summary>
-        /// Whether a building of the archetype placed on the tile would stand on a resource
-        /// deposit.
+        /// Whether a building of the archetype, one that needs a resource deposit, placed on the
+        /// tile would stand on a resource deposit.
         /// </summary>
         public bool IsOnDeposit(PCTerrainGridTile tile, PCStructureInstance ignoredStructure, IBuildableArchetype archetype, bool shouldSwapSlotSize, bool checkWholeArea)
         {
-            return tile != null && archetype is PCBuilding && tile.Content.IsSomeResource() && tile.Content.GetStructure() != ignoredStructure;
+            return tile != null && archetype is PCBuilding { RequireResourceDeposit: true } && tile.Content.IsSomeResource() && tile.Content.GetStructure() != ignoredStructure;
         }
 
         /// <summary>

@@ -16,7 +16,8 @@ namespace PC.TerrainGrid
     {
         /// <summary>
         /// One key of the map: the tile it places, the closed terrain the tile belongs to (0 is
-        /// open from the start) and the deposit building a new game places on it, if any.
+        /// open from the start) and the deposit building a new game places on it, if any, with
+        /// the resources it holds.
         /// </summary>
         [Serializable]
         public class MapKey
@@ -25,6 +26,7 @@ namespace PC.TerrainGrid
             public PCTileDefinitionAsset Tile;
             public int TerrainID;
             public PCBuilding Deposit;
+            public PCResourceDepositAsset DepositAsset;
         }
 
         #region Map
@@ -155,9 +157,10 @@ namespace PC.TerrainGrid
         public MapKey GetMapKey(char key) => MapKeys.Find(k => !string.IsNullOrEmpty(k.Key) && k.Key[0] == key);
 
         /// <summary>
-        /// The tiles of the map where a new game places a deposit building, with the building.
+        /// The tiles of the map where a new game places a deposit building, with the building and
+        /// its deposit.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots()
+        public IEnumerable<(Vector2Int Position, PCBuilding Deposit, PCResourceDepositAsset DepositAsset)> GetDepositSpots()
         {
             for (int y = 0; y < MapRows.Count; y++)
             {
@@ -166,7 +169,7 @@ namespace PC.TerrainGrid
                     var key = GetMapKey(MapRows[y][x]);
                     if (key != null && key.Deposit)
                     {
-                        yield return (new Vector2Int(x, y), key.Deposit);
+                        yield return (new Vector2Int(x, y), key.Deposit, key.DepositAsset);
                     }
                 }
             }

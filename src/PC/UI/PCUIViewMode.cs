@@ -87,7 +87,7 @@ namespace PC.UI
 
         /// <summary>
         /// Lets the world view controller follow this mode, and the deposit group selection hide
-        /// the deposit group mode; done once.
+        /// the deposit group mode and scavenge while it is shown; done once.
         /// </summary>
         public void RegisterToControllers()
         {
@@ -100,6 +100,8 @@ namespace PC.UI
             if (ViewType == EViewType.DepositGroup)
             {
                 DepositGroupSelectionController.Value.HideViewEvent += Hide;
+                EventShow += () => DepositGroupSelectionController.Value.StartScavenge();
+                EventHide += DepositGroupSelectionController.Value.CancelScavenge;
             }
         }
     }
