@@ -114,7 +114,20 @@ namespace PC.Host
                     Fill(component, new HashSet<Type> { component.GetType() });
                 }
             }
-            foreach (var (owner, path, value) in Wires.SelectMany(Expand))
+            for (int i = 0; i < Wires.Count; i++)
+            {
+                Wire(Wires[i]);
+            }
+        }
+
+        /// <summary>
+        /// Adds the listeners of an event path, or sets the member at a path: a text member to
+        /// the text, a script member to a child holding the script a type name gives, else to the
+        /// object at another path of the owner or to a plain value.
+        /// </summary>
+        private void Wire((Component Owner, string Path, JToken Value) wire)
+        {
+            foreach (var (owner, path, value) in Expand(wire))
             {
                 var parts = path.Split('/', '.');
                 var holder = parts.SkipLast(1).Aggregate((object)owner, Get);
@@ -125,10 +138,17 @@ namespace PC.Host
                         AddCall(owner, unityEvent, call);
                     }
                 }
+                else if (value.Type != JTokenType.String || MemberType(holder, parts.Last()) == typeof(string))
+                {
+                    Set(holder, parts.Last(), value);
+                }
+                else if (GameTypes.Find((string)value) is Type script && MemberType(holder, parts.Last()).IsAssignableFrom(script))
+                {
+                    Set(holder, parts.Last(), CreateComponent(CreateChild((Component)holder, parts.Last(), IsPrefab(parts.Last())), script, new HashSet<Type> { script }));
+                }
                 else
                 {
-                    bool isPath = value.Type == JTokenType.String && (Field(holder.GetType(), parts.Last())?.FieldType ?? Property(holder.GetType(), parts.Last()).PropertyType) != typeof(string);
-                    Set(holder, parts.Last(), isPath ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
+                    Set(holder, parts.Last(), ((string)value).Split('/', '.').Aggregate((object)owner, Get));
                 }
             }
         }
@@ -192,6 +212,8 @@ namespace PC.Host
                 property.SetValue(holder, value);
             }
         }
+
+        private static Type MemberType(object holder, string member) => Field(holder.GetType(), member)?.FieldType ?? Property(holder.GetType(), member).PropertyType;
 
         private static FieldInfo Field(Type type, string name)
         {
@@ -323,8 +345,10 @@ namespace PC.Host
         /// </summary>
         private static string Name(FieldInfo field) => field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name;
 
-        private static bool IsPrefab(FieldInfo field) => field.Name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
-                                                        || field.Name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
+        private static bool IsPrefab(FieldInfo field) => IsPrefab(field.Name);
+
+        private static bool IsPrefab(string name) => name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
+                                                     || name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
 
         private Component CreateComponent(GameObject child, Type type, HashSet<Type> ancestors)
         {
