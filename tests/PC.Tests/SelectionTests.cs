@@ -55,13 +55,20 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void ClickedBuildingShowsItsNameInTheDetailsPanelUntilCancel()
+        public void HoveredBuildingShowsItsTooltipAndClickedItsDetailsPanelUntilCancel()
         {
             var host = GameHost.Boot(TextWriter.Null);
             host.Execute("world 21 17");
+            host.RunFrames(20);
+            Assert.DoesNotContain("Scrap Pile", host.Dump("PCTerrainGridSelectionController/StructureTooltip"));
+            host.RunFrames(20);
+            Assert.Contains("Title | text \"Scrap Pile\"", host.Dump("PCTerrainGridSelectionController/StructureTooltip"));
             host.Execute("key Mouse0");
             host.RunFrames(2);
             Assert.Contains("StructureDetailsView4K | text \"Scrap Pile\"", host.Dump("UIRoot"));
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            Assert.Equal(Selection.SelectedTransform, PC.WorldView.RTS_Camera.Instance.targetFollow);
             host.Execute("key UICancel");
             host.RunFrames(30);
             Assert.Null(Selection.SelectedTransform);
@@ -69,7 +76,7 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void ChosenBuildingIsBuiltOnFreeGroundWithItsCostTakenAndRightClickCancels()
+        public void ChosenBuildingIsBuiltWithItsCostTakenRightClickCancelsAndDeleteDemountsIt()
         {
             var host = GameHost.Boot(TextWriter.Null);
             var wood = ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood");
@@ -88,6 +95,12 @@ namespace PC.Tests
             host.RunFrames(2);
             Assert.Equal(1, canceled);
             Assert.False(Selection.IsDuringBuilding());
+            host.Execute("world 13 13");
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            host.Execute("key DeleteSelected");
+            host.RunFrames(2);
+            Assert.False(Tile(6, 6).Content.IsStructure);
         }
 
         [Fact]
