@@ -242,6 +242,8 @@ namespace PC.Host
             }
         }
 
+        private static Type MemberType(object holder, string member) => Field(holder.GetType(), member)?.FieldType ?? Property(holder.GetType(), member).PropertyType;
+
         private static FieldInfo Field(Type type, string name)
         {
             for (var t = type; t != null; t = t.BaseType)
@@ -361,7 +363,7 @@ namespace PC.Host
                 return null;
             }
             var single = Shared.SelectMany(r => r.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
-            if (single.Count == 1 && type.Namespace?.StartsWith(nameof(UnityEngine)) != true)
+            if (single.Count == 1 && type.Assembly == typeof(PCGameController).Assembly)
             {
                 return single[0];
             }
@@ -377,8 +379,10 @@ namespace PC.Host
         /// </summary>
         private static string Name(FieldInfo field) => field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name;
 
-        private static bool IsPrefab(FieldInfo field) => field.Name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
-                                                        || field.Name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
+        private static bool IsPrefab(FieldInfo field) => IsPrefab(field.Name);
+
+        private static bool IsPrefab(string name) => name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
+                                                     || name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
 
         private Component CreateComponent(GameObject child, Type type, HashSet<Type> ancestors)
         {

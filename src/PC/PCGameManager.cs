@@ -187,9 +187,9 @@ namespace PC
 
         /// <summary>
         /// Each manager sets up its part of a game from data/: progression first, then the island,
-        /// its first district with the tribes' citizens, resources, buildings; then what a save
-        /// holds is put back (the values of the managers' states and the structures standing), or
-        /// in a new game the deposits the map places.
+        /// the buildings (whose state the others then watch), its first district with the tribes'
+        /// citizens, resources; then what a save holds is put back (the values of the managers'
+        /// states and the structures standing), or in a new game the deposits the map places.
         /// </summary>
         private void SetUpContent(PCGameSaveData saveData)
         {
@@ -201,13 +201,13 @@ namespace PC
             StoryChaptersManager.SetUpNewGame();
             OnboardingSequenceManager.SetUpNewGame();
             TerrainGridManager.SetUpNewGame();
+            BuildingManager.SetUpNewGame();
             LogisticManager.SetUpNewGame();
             DepositGroupManager.SetUpNewGame();
             CitizenManager.SetUpNewGame(ClusterManager.SetUpNewGame());
             CitizenInfluenceManager.SetUpNewGame();
             ResourceManager.SetUpNewGame();
             ResourceDepositManager.SetUpNewGame();
-            BuildingManager.SetUpNewGame();
             if (LoadingFromSave)
             {
                 foreach (var managerState in GetManagerStates())
@@ -222,10 +222,14 @@ namespace PC
                 }
                 return;
             }
-            foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
+            foreach (var (position, deposit, depositAsset) in TerrainGridManager.GetDepositSpots())
             {
                 var tile = TerrainGridController.GetTile(position);
-                WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+                var content = WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+                if (depositAsset)
+                {
+                    ResourceDepositManager.CreateDeposit(depositAsset, content.GetStructureInstance());
+                }
             }
         }
 

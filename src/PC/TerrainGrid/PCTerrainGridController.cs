@@ -160,7 +160,7 @@ namespace PC.TerrainGrid
 
         private Vector2Int GetTileIndexAtPos(Vector3 position)
         {
-            return new Vector2Int(Mathf.RoundToInt(position.x / UnitsPerTile), Mathf.RoundToInt(position.z / UnitsPerTile));
+            return new Vector2Int(Mathf.FloorToInt(position.x / UnitsPerTile), Mathf.FloorToInt(position.z / UnitsPerTile));
         }
 
         /// <summary>
@@ -205,18 +205,17 @@ namespace PC.TerrainGrid
         /// The tiles of the rectangle between <paramref name="startTile"/> and
         /// <paramref name="endTile"/> grown by <paramref name="circleRange"/> tiles, the grown part
         /// rounded as a circle around the rectangle. Tiles of closed terrain, hidden tiles and
-        /// tiles of unavailable regions count only when asked for. Returns whether the tiles differ
-        /// from those the list held.
+        /// tiles of unavailable regions count only when asked for. Returns whether the area holds
+        /// any tile.
         /// </summary>
         public bool GetAreaTiles(ref List<PCTerrainGridTile> tiles, PCTerrainGridTile startTile, PCTerrainGridTile endTile, int circleRange,
             bool includeClosedTerrain, bool includeHidden, bool includeWater, bool includeUnavailableRegions, bool includeDeepWater)
         {
-            var previous = new HashSet<PCTerrainGridTile>(tiles ?? new List<PCTerrainGridTile>());
             tiles = tiles ?? new List<PCTerrainGridTile>();
             tiles.Clear();
             if (startTile == null)
             {
-                return previous.Count > 0;
+                return false;
             }
             endTile = endTile ?? startTile;
             int minX = Mathf.Min(startTile.GlobalIndex_X, endTile.GlobalIndex_X), maxX = Mathf.Max(startTile.GlobalIndex_X, endTile.GlobalIndex_X);
@@ -239,7 +238,7 @@ namespace PC.TerrainGrid
                     tiles.Add(tile);
                 }
             }
-            return !previous.SetEquals(tiles);
+            return tiles.Count > 0;
         }
 
         /// <summary>
@@ -280,8 +279,8 @@ namespace PC.TerrainGrid
         {
             var size = GetSlotsSizeForObject(archetype, shouldSwapSlotSize, scaleBonus);
             var tiles = new List<PCTerrainGridTile>();
-            int minX = Mathf.RoundToInt((position.x - (size.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
-            int minY = Mathf.RoundToInt((position.z - (size.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minX = Mathf.FloorToInt((position.x - (size.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minY = Mathf.FloorToInt((position.z - (size.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
             for (int y = minY; y < minY + size.y; y++)
             {
                 for (int x = minX; x < minX + size.x; x++)
@@ -315,8 +314,8 @@ namespace PC.TerrainGrid
             ref Vector3 fixedPosition, ref Vector3 fixedCursorPositionWithOffset, ref Vector2 scaledSlots)
         {
             float Snap(float value, int size) => size % 2 == 1
-                ? Mathf.Round(value / unitsPerTile) * unitsPerTile
-                : Mathf.Floor(value / unitsPerTile) * unitsPerTile + halfUnitsPerTile;
+                ? Mathf.Floor(value / unitsPerTile) * unitsPerTile + halfUnitsPerTile
+                : Mathf.Round(value / unitsPerTile) * unitsPerTile;
             fixedPosition = new Vector3(Snap(cursorPosition.x, slots.x), cursorPosition.y, Snap(cursorPosition.z, slots.y));
             fixedCursorPositionWithOffset = new Vector3(fixedPosition.x - (slots.x % 2 == 0 ? halfUnitsPerTile : 0f), fixedPosition.y,
                 fixedPosition.z - (slots.y % 2 == 0 ? halfUnitsPerTile : 0f));
@@ -394,12 +393,12 @@ namespace PC.TerrainGrid
         }
 
         /// <summary>
-        /// Whether a building of the archetype placed on the tile would stand on a resource
-        /// deposit.
+        /// Whether a building of the archetype, one that needs a resource deposit, placed on the
+        /// tile would stand on a resource deposit.
         /// </summary>
         public bool IsOnDeposit(PCTerrainGridTile tile, PCStructureInstance ignoredStructure, IBuildableArchetype archetype, bool shouldSwapSlotSize, bool checkWholeArea)
         {
-            return tile != null && archetype is PCBuilding && tile.Content.IsSomeResource() && tile.Content.GetStructure() != ignoredStructure;
+            return tile != null && archetype is PCBuilding { RequireResourceDeposit: true } && tile.Content.IsSomeResource() && tile.Content.GetStructure() != ignoredStructure;
         }
 
         /// <summary>
@@ -437,8 +436,8 @@ namespace PC.TerrainGrid
         {
             var center = position + deltaMoveToAlign * UnitsPerTile;
             var tiles = new List<PCTerrainGridTile>();
-            int minX = Mathf.RoundToInt((center.x - (slotsSize.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
-            int minY = Mathf.RoundToInt((center.z - (slotsSize.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minX = Mathf.FloorToInt((center.x - (slotsSize.x - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
+            int minY = Mathf.FloorToInt((center.z - (slotsSize.y - 1) * 0.5f * UnitsPerTile) / UnitsPerTile);
             for (int x = minX; x < minX + slotsSize.x; x++)
             {
                 for (int y = minY; y < minY + slotsSize.y; y++)
