@@ -63,7 +63,7 @@ namespace PC.Host
 
         /// <summary>
         /// Art is not part of data/: each prefab an asset names gets a blank template, kept under
-        /// an inactive root.
+        /// an inactive root, and each sprite a blank sprite of its own.
         /// </summary>
         private void AddPlaceholderPrefabs()
         {
@@ -75,8 +75,15 @@ namespace PC.Host
                 {
                     var type = field.FieldType;
                     if (field.GetValue(asset) is Object existing && existing
-                        || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
+                        || !(type == typeof(GameObject) || type == typeof(Sprite) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
                     {
+                        continue;
+                    }
+                    if (type == typeof(Sprite))
+                    {
+                        var sprite = Sprite.Create(null, default, default);
+                        sprite.name = $"{asset.name}.{field.Name}";
+                        field.SetValue(asset, sprite);
                         continue;
                     }
                     var template = new GameObject($"{asset.name}.{field.Name}");

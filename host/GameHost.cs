@@ -89,6 +89,7 @@ namespace PC.Host
             }
             var uiRoot = scene.AddRoot("UIRoot", typeof(RectTransform), typeof(Canvas), typeof(PC.UI.PCUIController));
             scene.AddWindows(uiRoot);
+            scene.FillPrefabs();
             scene.FillFields();
             foreach (var billboardsView in UnityEngine.Object.FindObjectsOfType<PC.UI.PCUIBillboardsView>(true))
             {

@@ -98,6 +98,30 @@ namespace PC.Host
             }
         }
 
+        /// <summary>
+        /// Gives the blank prefabs of the assets the scripts that data/Scene.json names for the
+        /// asset's type under "FIELD.m_Components", filled as scene objects are.
+        /// </summary>
+        public void FillPrefabs()
+        {
+            foreach (var asset in Assets.All)
+            {
+                foreach (var entry in SceneContent(asset.GetType()).Where(c => c.Key.EndsWith("." + ComponentsKey)))
+                {
+                    var prefab = Get(asset, entry.Key.Substring(0, entry.Key.Length - ComponentsKey.Length - 1)) switch
+                    {
+                        GameObject o => o,
+                        Component c => c ? c.gameObject : null,
+                        _ => null
+                    };
+                    foreach (var type in prefab ? entry.Value.Values<string>().Select(ScriptType) : Enumerable.Empty<Type>())
+                    {
+                        Fill(prefab.GetComponent(type) ?? prefab.AddComponent(type), new HashSet<Type> { type });
+                    }
+                }
+            }
+        }
+
         private static bool IsWindow(Type type) => typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
                                                    && type.Assembly == typeof(PCGameController).Assembly && type.Namespace != nameof(VM);
 

@@ -71,6 +71,15 @@ namespace PC.Host
                     case Canvas canvas when !canvas.enabled:
                         yield return "canvas off";
                         break;
+                    case PC.WorldView.PCWorldViewBuilding building:
+                        yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
+                        break;
+                    case PC.WorldView.PCWorldViewBase view:
+                        foreach (var detail in WorldViewDetails(view))
+                        {
+                            yield return detail;
+                        }
+                        break;
                     case PCUIViewExpanded window when !window.IsShown:
                     case PCUIViewOverlay overlay when !overlay.IsShown:
                         yield return "not shown";
@@ -80,6 +89,23 @@ namespace PC.Host
                 {
                     yield return "not interactable";
                 }
+            }
+        }
+
+        /// <summary>
+        /// A world view shows its model's colour (the channels its shader reads) and its
+        /// billboards' labels.
+        /// </summary>
+        private static IEnumerable<string> WorldViewDetails(PC.WorldView.PCWorldViewBase view)
+        {
+            if (view.Objects.Count > 0)
+            {
+                var colour = view.Objects[0].MeshColor;
+                yield return $"colour {colour.r:0.###} {colour.g:0.###} {colour.b:0.###}";
+            }
+            foreach (var billboard in view.Billboards?.Billboards.Where(b => b.Visible) ?? Enumerable.Empty<PC.WorldView.PCBillboardData>())
+            {
+                yield return $"billboard \"{(billboard is PC.WorldView.PCRootBillboardData root && root.LabelString.Length == 0 ? root.BottomLabel : billboard.LabelString)}\"";
             }
         }
 

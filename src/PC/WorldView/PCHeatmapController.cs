@@ -423,7 +423,7 @@ namespace PC.WorldView
                             return;
                         }
 
-                        foreach (var tribe in variableBlock.tribesForOtherFilters)
+                        foreach (var tribe in variableBlock.tribesForNeedsFilter)
                         {
                             if (localVariableBlock1.structure.StatesManager.GetAllDeathCasesesInTribeForNotification(tribe) != null)
                             {
@@ -448,7 +448,7 @@ namespace PC.WorldView
                     }
                     else
                     {
-                        if (localVariableBlock1.structure.GetCurrentStatusDataCountsByCategoryOnlyInside(variableBlock.tribesForOtherFilters).TryGetValue(SelectedNeedsType, out var data))
+                        if (localVariableBlock1.structure.GetCurrentStatusDataCountsByCategoryOnlyInside(variableBlock.tribesForNeedsFilter).TryGetValue(SelectedNeedsType, out var data))
                         {
                             bool statusDummyShown = false;
 

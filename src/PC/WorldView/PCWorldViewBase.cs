@@ -1749,6 +1749,7 @@ namespace PC.WorldView
 		public class ObjectData
 		{
 			private Color CurrentChangeMeshColorValue = Color.black;
+			public Color MeshColor => CurrentChangeMeshColorValue;
 			
 			public PCTerrainGridManager TerrainGridManager;
 			public PCBuildingManager BuildingManager;

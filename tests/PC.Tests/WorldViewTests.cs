@@ -1,0 +1,112 @@
+using System.IO;
+using System.Linq;
+using PC.Host;
+using PC.WorldView;
+using UnityEngine;
+using Xunit;
+
+namespace PC.Tests
+{
+    /// <summary>
+    /// The world view of the game's structures: one view a structure, construction progress,
+    /// workers billboard and highlight colours.
+    /// </summary>
+    public class WorldViewTests
+    {
+        private static PCStructureContent Build(GameHost host, string building, int x, int y, bool instant) =>
+            Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(host.Assets.All.OfType<PCBuilding>().Single(b => b.name == building),
+                PC.TerrainGrid.PCTerrainGridController.Instance.GetTile(new Vector2Int(x, y)).CenterPosition, 0, 0, 0f, instant);
+
+        private static PCWorldViewStructure ViewOf(PCStructureContent content) =>
+            Object.FindObjectOfType<PCWorldViewConstructor>().GetViewForStructure(content.GetStructureInstance());
+
+        [Fact]
+        public void EachStructureHasOneViewWhoseModelIsPooledOnDemolitionAndReused()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var views = Object.FindObjectOfType<PCWorldViewConstructor>().CreatedWorldViews;
+            Assert.Equal(new[] { "Building_ScrapPile" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
+            var hut = Build(host, "Building_GatherersHut", 6, 6, true);
+            host.RunFrames(2);
+            Assert.StartsWith("Building_GatherersHut", ViewOf(hut).name);
+            var model = ViewOf(hut).Objects[0].VisualObject;
+            Object.FindObjectOfType<PCWorldObjectController>().DemountObject(hut.GetStructureInstance(), true);
+            host.RunFrames(2);
+            Assert.Single(views);
+            Assert.False(model.activeSelf);
+            var again = Build(host, "Building_GatherersHut", 4, 8, true);
+            host.RunFrames(2);
+            Assert.Same(model, ViewOf(again).Objects[0].VisualObject);
+            Assert.True(model.activeSelf);
+        }
+
+        [Fact]
+        public void ConstructionViewFollowsTheBuildersProgressToTheFinishedBuilding()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var construction = (PCConstructionProductionCycleCommand)Build(host, "Building_GatherersHut", 6, 6, false);
+            construction.DedicatedWorkforce.WorkforceSkillsSlots[0].OpenSlots(2);
+            var building = ViewOf(construction).GetComponentInChildren<PCWorldViewBuilding>();
+            while (construction.GetProductionProgress() < 0.4f)
+            {
+                host.RunFrames(1);
+            }
+            host.RunFrames(1);
+            Assert.Equal(0.4f, building.Progress, 3);
+            Assert.False(building.IsBuilt);
+            host.RunFrames(600);
+            Assert.True(building.IsBuilt);
+            Assert.IsType<PCBuildingInstance>(construction.GetStructureInstance().GetStructureContent());
+        }
+
+        [Fact]
+        public void WorkersBillboardSumsTheBuildingsWorkforces()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var workshop = (PCBuildingInstance)Build(host, "Building_Workshop", 9, 5, true);
+            var workforces = workshop.GetWorkforces();
+            workforces[0].WorkforceSkillsSlots.Last().OpenSlots(4);
+            workforces[1].WorkforceSkillsSlots.Last().OpenSlots(3);
+            workforces[0].RemoveCitizen(workforces[0].WorkingCitizens[0]);
+            workforces[0].RemoveCitizen(workforces[0].WorkingCitizens[0]);
+            host.RunFrames(2);
+            var root = ViewOf(workshop).Billboards.Billboards.OfType<PCRootBillboardData>().Single();
+            Assert.EndsWith("3/7", root.BottomLabel);
+        }
+
+        [Fact]
+        public void SelectedBuildingTakesTheSelectedColourUntilDeselected()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var hut = Build(host, "Building_GatherersHut", 6, 6, true);
+            host.RunFrames(2);
+            var model = ViewOf(hut).Objects[0];
+            var selection = Object.FindObjectOfType<PC.TerrainGrid.PCTerrainGridSelectionController>();
+            selection.SelectStructure(hut.GetStructureInstance());
+            host.RunFrames(1);
+            Assert.InRange(model.MeshColor.b, 0.504f, 0.996f);
+            selection.DeselectCurrent();
+            host.RunFrames(1);
+            Assert.Equal(Color.white, model.MeshColor);
+        }
+    
+        [Fact]
+        public void NeedsHeatmapCountsTheHungryAtAHouseOfTheChosenTribes()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var shack = (PCBuildingInstance)Build(host, "Building_Shack", 6, 6, true);
+            var home = shack.GetModules<PCBuildingFunctionModuleCitizensHolder>().Single();
+            foreach (var citizen in host.Context.Container.Resolve<PC.Citizens.PCCitizenManager>().GetAllCitizens().Where(c => c.Tribe.name == "Tribe_Fishers"))
+            {
+                home.AddCitizen(citizen);
+            }
+            host.Execute("key ToggleFilters");
+            host.RunFrames(2);
+            Assert.Equal(new[] { "3" }, ViewOf(shack).Billboards.Billboards.Where(b => b.Visible).Select(b => b.LabelString));
+            host.Execute("click UIRoot/NeedFilterView/TribeTogglePrefab(Clone)/MyToggle");
+            host.RunFrames(2);
+            Assert.Equal("Tribe_Builders", Object.FindObjectOfType<PCHeatmapController>().GetSelectedActiveTribesForNeeds().Single().name);
+            Assert.DoesNotContain(ViewOf(shack).Billboards.Billboards, b => b.Visible);
+        }
+    }
+}
