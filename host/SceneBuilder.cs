@@ -234,15 +234,16 @@ namespace PC.Host
         /// <summary>
         /// Adds a call written "Method", "Type.Method" or either with a fixed argument,
         /// "Method(2)", "Method()", "Method(Type)" for a script: a public method of the owner, or of
-        /// the nearest script of that type (on the owner, up its parents, down its children, else
-        /// the scene's one), or of the owner's GameObject.
+        /// the nearest script (the game's or the engine's) of that type (on the owner, up its
+        /// parents, down its children, else the scene's one), or of the owner's GameObject.
         /// </summary>
         private void AddCall(Component owner, UnityEventBase unityEvent, string call)
         {
             var open = call.IndexOf('(');
             var name = open < 0 ? call : call.Substring(0, open);
             var dot = name.LastIndexOf('.');
-            var type = dot < 0 ? owner.GetType() : GameTypes.Find(name.Substring(0, dot)) ?? typeof(GameObject);
+            var typeName = dot < 0 ? null : name.Substring(0, dot);
+            var type = dot < 0 ? owner.GetType() : typeName == nameof(GameObject) ? typeof(GameObject) : ScriptType(typeName);
             Object target = type == typeof(GameObject) ? owner.gameObject : Nearest(owner, type);
             var method = name.Substring(dot + 1);
             object[] arguments = null;

@@ -71,6 +71,9 @@ namespace PC.Host
                     case Canvas canvas when !canvas.enabled:
                         yield return "canvas off";
                         break;
+                    case Animator animator when animator.isActiveAndEnabled && animator.GetCurrentAnimatorStateInfo(0).ToString().Length > 0:
+                        yield return $"animator {animator.GetCurrentAnimatorStateInfo(0)}";
+                        break;
                     case PC.WorldView.PCWorldViewBuilding building:
                         yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
                         break;

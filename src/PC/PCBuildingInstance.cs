@@ -29,9 +29,10 @@ namespace PC
         public PCResourceHeapManager HeapManager { get; private set; }
 
         /// <summary>
-        /// The share of the construction at which each part of its model is complete.
+        /// The share of the construction at which each part of its model is complete; none for a
+        /// model of one part.
         /// </summary>
-        public float[] ConstructionPercentLimits => Building.Asset.ConstructionPercentLimits;
+        public float[] ConstructionPercentLimits => Building.Asset.ConstructionPercentLimits?.Length > 0 ? Building.Asset.ConstructionPercentLimits : null;
 
         /// <summary>
         /// Whether its functions are being made (views wait until they are).

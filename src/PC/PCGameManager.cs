@@ -39,6 +39,7 @@ namespace PC
         [Inject] private PCCitizenInfluenceManager CitizenInfluenceManager;
         [Inject] private PCResourceManager ResourceManager;
         [Inject] private PCResourceDepositManager ResourceDepositManager;
+        [Inject] private PCResourceDepositSpawnersManager DepositSpawnersManager;
         [Inject] private PCBuildingManager BuildingManager;
         [Inject] private PCWorldObjectController WorldObjectController;
         [Inject] private PCTerrainGridController TerrainGridController;
@@ -161,10 +162,29 @@ namespace PC
             ResourceManager.SetUpNewGame();
             ResourceDepositManager.SetUpNewGame();
             BuildingManager.SetUpNewGame();
+            DepositSpawnersManager.SetUpNewGame();
             foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
             {
+                PlaceDeposit(deposit, TerrainGridController.GetTile(position));
+            }
+            foreach (var (position, spawner) in TerrainGridManager.GetSpawnerSpots())
+            {
                 var tile = TerrainGridController.GetTile(position);
-                WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+                DepositSpawnersManager.CreateSpawner(spawner, tile);
+                PlaceDeposit(BuildingManager.GetAllBuildings()[spawner.DepositAsset.Data.ID], tile);
+            }
+        }
+
+        /// <summary>
+        /// A deposit building, built on the tile, holding a deposit of the kind with its id.
+        /// </summary>
+        private void PlaceDeposit(PCBuilding building, PCTerrainGridTile tile)
+        {
+            var structure = WorldObjectController.CreateNewStructure(building, tile.CenterPosition, 0, 0, 0f, true, deductResources: false).GetStructureInstance();
+            var kind = ResourceDepositManager.DepositAssets.Find(d => d.Data.ID == building.GetAssetID());
+            if (kind)
+            {
+                ResourceDepositManager.CreateDeposit(kind, structure);
             }
         }
 

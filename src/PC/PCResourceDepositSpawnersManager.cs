@@ -19,6 +19,8 @@ namespace PC
         /// </summary>
         public PCResourceDepositSpawnersManager GetState() => this;
 
+        public void SetUpNewGame() => Spawners.Clear();
+
         public PCResourceDepositSpawnerInstance CreateSpawner(PCResourceDepositSpawnerAsset asset, PCTerrainGridTile tile)
         {
             var spawner = PCResourceDepositSpawnerInstance.Create(asset, tile);

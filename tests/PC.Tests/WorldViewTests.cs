@@ -25,14 +25,14 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             var views = Object.FindObjectOfType<PCWorldViewConstructor>().CreatedWorldViews;
-            Assert.Equal(new[] { "Building_ScrapPile" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
+            Assert.Equal(new[] { "Building_ScrapPile", "Building_IronOre", "Building_IronOre" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
             var hut = Build(host, "Building_GatherersHut", 6, 6, true);
             host.RunFrames(2);
             Assert.StartsWith("Building_GatherersHut", ViewOf(hut).name);
             var model = ViewOf(hut).Objects[0].VisualObject;
             Object.FindObjectOfType<PCWorldObjectController>().DemountObject(hut.GetStructureInstance(), true);
             host.RunFrames(2);
-            Assert.Single(views);
+            Assert.Equal(3, views.Count);
             Assert.False(model.activeSelf);
             var again = Build(host, "Building_GatherersHut", 4, 8, true);
             host.RunFrames(2);
@@ -107,6 +107,54 @@ namespace PC.Tests
             host.RunFrames(2);
             Assert.Equal("Tribe_Builders", Object.FindObjectOfType<PCHeatmapController>().GetSelectedActiveTribesForNeeds().Single().name);
             Assert.DoesNotContain(ViewOf(shack).Billboards.Billboards, b => b.Visible);
+        }
+    
+        [Fact]
+        public void ExtractorShowsTheAmountOfTheDepositInItsRange()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var mine = Build(host, "Building_Mine", 6, 6, true);
+            host.RunFrames(8);
+            var selection = Object.FindObjectOfType<PC.TerrainGrid.PCTerrainGridSelectionController>();
+            selection.DeselectCurrent();
+            selection.SelectStructure(mine.GetStructureInstance());
+            host.RunFrames(1);
+            var ores = Object.FindObjectOfType<PCWorldViewConstructor>().CreatedWorldViews.Where(v => v.name.StartsWith("Building_IronOre")).ToList();
+            Assert.Equal(new[] { "[5, 6]", "[9, 11]" }, ores.Select(v => v.name.Substring(v.name.IndexOf('['))));
+            Assert.Equal(PCBuildingRange.RangeType.ActiveRange, ores[0].HighlightedByRange);
+            Assert.Equal("30", ores[0].Billboards.Billboards.Single(b => b.Visible).LabelString);
+            Assert.Equal(PCBuildingRange.RangeType.FullRange, ores[1].HighlightedByRange);
+        }
+    
+        [Fact]
+        public void RadioStationSearchingWithNoWorkerFiresTheNoWorkerEvent()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var station = (PCBuildingInstance)Build(host, "Building_RadioStation", 6, 6, true);
+            host.RunFrames(30);
+            var animator = ViewOf(station).Objects[0].VisualObject.GetComponent<Animator>();
+            Assert.Equal("NoWorker", animator.GetCurrentAnimatorStateInfo(0).ToString());
+            var slots = station.GetWorkforces()[0].WorkforceSkillsSlots.Last();
+            slots.OpenSlots(2);
+            host.RunFrames(30);
+            Assert.Equal("Searching", animator.GetCurrentAnimatorStateInfo(0).ToString());
+            slots.CloseSlots(2);
+            host.RunFrames(30);
+            Assert.Equal("NoWorker", animator.GetCurrentAnimatorStateInfo(0).ToString());
+        }
+
+        [Fact]
+        public void DepositSpawnersPlaceTheNewGamesDeposits()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var spawners = host.Context.Container.Resolve<PCResourceDepositSpawnersManager>().Spawners;
+            Assert.Equal(2, spawners.Count);
+            Assert.Equal(2, Object.FindObjectsOfType<PCWorldViewResourceDepositsSpawner>().Length);
+            foreach (var spawner in spawners)
+            {
+                Assert.True(spawner.PositionTile.TryGetStructure(out var deposit));
+                Assert.Equal(30, deposit.GetResourceDepositInstance().ResourceDepositsCollection.ValueByResource.Values.Single());
+            }
         }
     }
 }

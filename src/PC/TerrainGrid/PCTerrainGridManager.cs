@@ -16,7 +16,8 @@ namespace PC.TerrainGrid
     {
         /// <summary>
         /// One key of the map: the tile it places, the closed terrain the tile belongs to (0 is
-        /// open from the start) and the deposit building a new game places on it, if any.
+        /// open from the start) and the deposit building or the deposit spawner a new game places
+        /// on it, if any.
         /// </summary>
         [Serializable]
         public class MapKey
@@ -25,6 +26,7 @@ namespace PC.TerrainGrid
             public PCTileDefinitionAsset Tile;
             public int TerrainID;
             public PCBuilding Deposit;
+            public PCResourceDepositSpawnerAsset Spawner;
         }
 
         #region Map
@@ -157,16 +159,23 @@ namespace PC.TerrainGrid
         /// <summary>
         /// The tiles of the map where a new game places a deposit building, with the building.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots()
+        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots() => GetSpots(key => key.Deposit);
+
+        /// <summary>
+        /// The tiles of the map where a new game places a deposit spawner, with its kind.
+        /// </summary>
+        public IEnumerable<(Vector2Int Position, PCResourceDepositSpawnerAsset Spawner)> GetSpawnerSpots() => GetSpots(key => key.Spawner);
+
+        private IEnumerable<(Vector2Int, T)> GetSpots<T>(Func<MapKey, T> content) where T : UnityEngine.Object
         {
             for (int y = 0; y < MapRows.Count; y++)
             {
                 for (int x = 0; x < MapRows[y].Length; x++)
                 {
                     var key = GetMapKey(MapRows[y][x]);
-                    if (key != null && key.Deposit)
+                    if (key != null && content(key))
                     {
-                        yield return (new Vector2Int(x, y), key.Deposit);
+                        yield return (new Vector2Int(x, y), content(key));
                     }
                 }
             }

@@ -288,7 +288,7 @@ namespace PC.WorldView
 
       if ((refreshTiles || refreshStructures) && selectedBuilding != null)
       {
-        if (visibilityType != EVisibleObjectType.NotVisible && structureType == EStructureType.Structure)
+        if (visibilityType != EVisibleObjectType.NotVisible && (structureType == EStructureType.Building || structureType == EStructureType.Deposit))
         {
           if (existingStructureInstances == null)
           {
