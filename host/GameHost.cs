@@ -65,7 +65,7 @@ namespace PC.Host
             typeof(PC.TerrainGrid.PCExplorationPointsSelectionController), typeof(Assets.Scripts.UI.PCTerrainGridVisualisation), typeof(PC.TerrainGrid.PCTerrainGridFogOfWarController),
             typeof(PCWorldObjectController), typeof(PCStructureInstanceLazyInitializationController), typeof(PC.WorldView.PCWorldViewController),
             typeof(PCWorldViewConstructor), typeof(PCClusterController), typeof(PCCitizensViewController), typeof(PC.WorldView.PCPathLinesController),
-            typeof(PC.WorldView.PCHeatmapController), typeof(PC.WorldView.PCResourceDepositsSpawnersController), typeof(PC.UI.CapsuleSpawner), typeof(PCCoroutineManager), typeof(PC.SaveLoad.PCSaveSlotsManager),
+            typeof(PC.WorldView.PCHeatmapController), typeof(PC.WorldView.PCResourceDepositsSpawnersController), typeof(PC.WorldView.PCSunLight), typeof(PC.UI.CapsuleSpawner), typeof(PCCoroutineManager), typeof(PC.SaveLoad.PCSaveSlotsManager),
             typeof(PC.Audio.PCAudioManager), typeof(PC.Mods.PCModsManager), typeof(PCRenderingVolumeHandler), typeof(VM.VMFixedTooltipController),
             typeof(PC.UI.PCUITextStylesController), typeof(PC.UI.PCUIBlockingOverlay), typeof(PC.UI.PCUICursorSimulator), typeof(PC.UI.PCUIGamepadCursor),
             typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController)

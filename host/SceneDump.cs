@@ -74,6 +74,12 @@ namespace PC.Host
                     case Animator animator when animator.isActiveAndEnabled && animator.GetCurrentAnimatorStateInfo(0).ToString().Length > 0:
                         yield return $"animator {animator.GetCurrentAnimatorStateInfo(0)}";
                         break;
+                    case PC.WorldView.PCSunLight sun:
+                        yield return $"sun {sun.transform.eulerAngles.x:0.#} {(sun.enabled ? "up" : "down")}";
+                        break;
+                    case PC.WorldView.PCWorldViewController worldView when worldView.ComebackCameraBillboard is { Visible: true }:
+                        yield return "billboard come back";
+                        break;
                     case PC.WorldView.PCWorldViewBuilding building:
                         yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
                         break;

@@ -77,7 +77,10 @@ namespace PC
             {
                 cluster.Dispose();
             }
-            ResetState();
+            var state = GetState();
+            state.Clusters.Clear();
+            state.ClustersDividers.Clear();
+            state.FirstClusterActivated = false;
             NewClustersDivider = null;
             CreatedClustersCount = 0;
             if (BuildingManager)

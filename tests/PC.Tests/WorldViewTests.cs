@@ -156,5 +156,46 @@ namespace PC.Tests
                 Assert.Equal(30, deposit.GetResourceDepositInstance().ResourceDepositsCollection.ValueByResource.Values.Single());
             }
         }
+    
+        [Fact]
+        public void NewDepositGroupAddsOneFlagAndADividedDistrictShowsItsWall()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var grid = PC.TerrainGrid.PCTerrainGridController.Instance;
+            var worldView = Object.FindObjectOfType<PCWorldViewController>();
+            Object.FindObjectOfType<PC.TerrainGrid.PCDepositGroupSelectionController>().CreateNewDepositGroup(grid.GetTile(10, 8), grid.GetTile(10, 8), 3);
+            host.RunFrames(2);
+            Assert.True(worldView.ActiveDepositGroupFlags.Values.Single().gameObject.activeInHierarchy);
+            var clusters = host.Context.Container.Resolve<PCClusterManager>();
+            var divider = clusters.GetNewClustersDivider();
+            divider.TryAddDividingPoint(grid.GetTile(7, 1));
+            divider.TryAddDividingPoint(grid.GetTile(7, 14));
+            divider.ApplyWallSegments();
+            clusters.ReleaseNewClustersDivider();
+            host.RunFrames(2);
+            Assert.Equal(2, clusters.GetClusters().Count);
+            Assert.NotEmpty(divider.WallSegments);
+            Assert.Equal(divider.WallSegments.Count, worldView.ClusterWallToVisualWallBetweenTilesObjects.Values.Count(w => w.VisualObject.activeInHierarchy));
+        }
+    
+        [Fact]
+        public void SunTurnsWithTheDayAndAFarCameraIsCalledBack()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var sun = Object.FindObjectOfType<PCSunLight>().transform;
+            var before = sun.rotation;
+            host.RunFrames(60);
+            Assert.Equal(3f, Quaternion.Angle(before, sun.rotation), 1);
+            var worldView = Object.FindObjectOfType<PCWorldViewController>();
+            host.Execute("mouse 1 540");
+            host.RunFrames(240);
+            Assert.True(worldView.ComebackCameraBillboard.Visible);
+            host.Execute("mouse 960 540");
+            worldView.ComebackCameraBillboard.InvokeEventBillboardClicked();
+            host.RunFrames(240);
+            var island = GameHost.Find("PCWorldViewController/CameraLastViewTargetTransform").transform.position;
+            Assert.InRange(Vector3.Distance(island, PC.WorldView.RTS_Camera.Instance.TargetTransform.position), 0f, 0.5f);
+            Assert.False(worldView.ComebackCameraBillboard.Visible);
+        }
     }
 }

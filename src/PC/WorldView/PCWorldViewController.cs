@@ -214,6 +214,7 @@ namespace PC.WorldView
 
         private PCBillboards CameraLastViewTargetBillboard;
         private PCBillboardData CameraLastViewTargetBillboardData;
+        public PCBillboardData ComebackCameraBillboard => CameraLastViewTargetBillboardData;
         private Transform CameraLastViewTargetTransform;
         private Transform CameraNewViewTargetTransform;
         private Vector3 MainIslandPosition;
