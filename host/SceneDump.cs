@@ -102,19 +102,20 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// A world view shows its model's colour (the channels its shader reads) and its
-        /// billboards' labels.
+        /// A world view shows its model's tint (the channels its shader reads; none while its own
+        /// colours show) and its billboards' labels.
         /// </summary>
         private static IEnumerable<string> WorldViewDetails(PC.WorldView.PCWorldViewBase view)
         {
-            if (view.Objects.Count > 0)
+            var colour = view.Objects.Count > 0 ? view.Objects[0].MeshColor : Color.black;
+            if (colour != Color.black && colour != Color.white)
             {
-                var colour = view.Objects[0].MeshColor;
                 yield return $"colour {colour.r:0.###} {colour.g:0.###} {colour.b:0.###}";
             }
             foreach (var billboard in view.Billboards?.Billboards.Where(b => b.Visible) ?? Enumerable.Empty<PC.WorldView.PCBillboardData>())
             {
-                yield return $"billboard \"{(billboard is PC.WorldView.PCRootBillboardData root && root.LabelString.Length == 0 ? root.BottomLabel : billboard.LabelString)}\"";
+                var label = billboard is PC.WorldView.PCRootBillboardData root && root.LabelString.Length == 0 ? root.BottomLabel : billboard.LabelString;
+                yield return $"billboard \"{label}\" {SpriteName(billboard.IconSprite)}";
             }
         }
 

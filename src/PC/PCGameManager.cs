@@ -142,8 +142,8 @@ namespace PC
 
         /// <summary>
         /// Each manager sets up its part of a game from data/: progression first, then the island,
-        /// its first district with the tribes' citizens, resources, buildings, and the deposits
-        /// the map places.
+        /// its first district with the tribes' citizens, resources, buildings, and the deposits,
+        /// deposit spawners and buildings the map places.
         /// </summary>
         private void SetUpContent()
         {
@@ -172,6 +172,10 @@ namespace PC
                 var tile = TerrainGridController.GetTile(position);
                 DepositSpawnersManager.CreateSpawner(spawner, tile);
                 PlaceDeposit(BuildingManager.GetAllBuildings()[spawner.DepositAsset.Data.ID], tile);
+            }
+            foreach (var (position, building) in TerrainGridManager.GetBuildingSpots())
+            {
+                WorldObjectController.CreateNewStructure(building, TerrainGridController.GetTile(position).CenterPosition, 0, 0, 0f, true, deductResources: false);
             }
         }
 

@@ -25,14 +25,14 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             var views = Object.FindObjectOfType<PCWorldViewConstructor>().CreatedWorldViews;
-            Assert.Equal(new[] { "Building_ScrapPile", "Building_IronOre", "Building_IronOre" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
+            Assert.Equal(new[] { "Building_ScrapPile", "Building_IronOre", "Building_IronOre", "Building_RadioStation" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
             var hut = Build(host, "Building_GatherersHut", 6, 6, true);
             host.RunFrames(2);
             Assert.StartsWith("Building_GatherersHut", ViewOf(hut).name);
             var model = ViewOf(hut).Objects[0].VisualObject;
             Object.FindObjectOfType<PCWorldObjectController>().DemountObject(hut.GetStructureInstance(), true);
             host.RunFrames(2);
-            Assert.Equal(3, views.Count);
+            Assert.Equal(4, views.Count);
             Assert.False(model.activeSelf);
             var again = Build(host, "Building_GatherersHut", 4, 8, true);
             host.RunFrames(2);
@@ -130,11 +130,11 @@ namespace PC.Tests
         public void RadioStationSearchingWithNoWorkerFiresTheNoWorkerEvent()
         {
             var host = GameHost.Boot(TextWriter.Null);
-            var station = (PCBuildingInstance)Build(host, "Building_RadioStation", 6, 6, true);
             host.RunFrames(30);
-            var animator = ViewOf(station).Objects[0].VisualObject.GetComponent<Animator>();
+            var view = Object.FindObjectOfType<PCWorldViewConstructor>().CreatedWorldViews.Single(v => v.name.StartsWith("Building_RadioStation"));
+            var animator = view.Objects[0].VisualObject.GetComponent<Animator>();
             Assert.Equal("NoWorker", animator.GetCurrentAnimatorStateInfo(0).ToString());
-            var slots = station.GetWorkforces()[0].WorkforceSkillsSlots.Last();
+            var slots = view.Structure.BuildingInstance.GetWorkforces()[0].WorkforceSkillsSlots.Last();
             slots.OpenSlots(2);
             host.RunFrames(30);
             Assert.Equal("Searching", animator.GetCurrentAnimatorStateInfo(0).ToString());

@@ -16,8 +16,8 @@ namespace PC.TerrainGrid
     {
         /// <summary>
         /// One key of the map: the tile it places, the closed terrain the tile belongs to (0 is
-        /// open from the start) and the deposit building or the deposit spawner a new game places
-        /// on it, if any.
+        /// open from the start) and the deposit building, the deposit spawner or the built
+        /// building a new game places on it, if any.
         /// </summary>
         [Serializable]
         public class MapKey
@@ -27,6 +27,7 @@ namespace PC.TerrainGrid
             public int TerrainID;
             public PCBuilding Deposit;
             public PCResourceDepositSpawnerAsset Spawner;
+            public PCBuilding Building;
         }
 
         #region Map
@@ -165,6 +166,11 @@ namespace PC.TerrainGrid
         /// The tiles of the map where a new game places a deposit spawner, with its kind.
         /// </summary>
         public IEnumerable<(Vector2Int Position, PCResourceDepositSpawnerAsset Spawner)> GetSpawnerSpots() => GetSpots(key => key.Spawner);
+
+        /// <summary>
+        /// The tiles of the map where a new game places a built building, with the building.
+        /// </summary>
+        public IEnumerable<(Vector2Int Position, PCBuilding Building)> GetBuildingSpots() => GetSpots(key => key.Building);
 
         private IEnumerable<(Vector2Int, T)> GetSpots<T>(Func<MapKey, T> content) where T : UnityEngine.Object
         {

@@ -1541,9 +1541,9 @@ namespace PC.WorldView
                 {
                     if (r.PathLineType == type)
                     {
-                        // This checks the incoming command for null, not r.Command, so a null
-                        // command falls through to the path and request checks.
-                        if (command.SafeIsUnityNull() || r.Command != command)
+                        // The nested ifs return false only when none of command, path and request
+                        // match; any single match counts as already bound.
+                        if (r.Command.SafeIsUnityNull() || r.Command != command)
                             if (r.LogisticPath != path)
                                 if (r.LogisticRequest.SafeIsUnityNull() || r.LogisticRequest != request)
                                     return false;
