@@ -8,8 +8,9 @@ using Xunit;
 namespace PC.Tests
 {
     /// <summary>
-    /// The world view of the game's structures: one view a structure, construction progress,
-    /// workers billboard and highlight colours.
+    /// The world view (group C): one view a structure, construction progress, workers billboard,
+    /// highlight colour, ranges, needs heatmap, flags and walls, sun and camera, building handlers
+    /// and deposit spawners.
     /// </summary>
     public class WorldViewTests
     {
