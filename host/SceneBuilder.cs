@@ -98,6 +98,30 @@ namespace PC.Host
             }
         }
 
+        /// <summary>
+        /// Gives the blank prefabs of the assets the scripts that data/Scene.json names for the
+        /// asset's type under "FIELD.m_Components", filled as scene objects are.
+        /// </summary>
+        public void FillPrefabs()
+        {
+            foreach (var asset in Assets.All)
+            {
+                foreach (var entry in SceneContent(asset.GetType()).Where(c => c.Key.EndsWith("." + ComponentsKey)))
+                {
+                    var prefab = Get(asset, entry.Key.Substring(0, entry.Key.Length - ComponentsKey.Length - 1)) switch
+                    {
+                        GameObject o => o,
+                        Component c => c ? c.gameObject : null,
+                        _ => null
+                    };
+                    foreach (var type in prefab ? entry.Value.Values<string>().Select(ScriptType) : Enumerable.Empty<Type>())
+                    {
+                        Fill(prefab.GetComponent(type) ?? prefab.AddComponent(type), new HashSet<Type> { type });
+                    }
+                }
+            }
+        }
+
         private static bool IsWindow(Type type) => typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
                                                    && type.Assembly == typeof(PCGameController).Assembly && type.Namespace != nameof(VM);
 
@@ -264,16 +288,17 @@ namespace PC.Host
         /// <summary>
         /// Adds a call written "Method", "Type.Method" or either with a fixed argument,
         /// "Method(2)", "Method()", "Method(Type)" for a script, "Method(Type.Member)" for what that
-        /// member of the nearest such script holds when the call runs: a public method of the owner, or of
-        /// the nearest script of that type (on the owner, up its parents, down its children, else
-        /// the scene's one), or of the owner's GameObject.
+        /// member of the nearest such script holds when the call runs: a public method of the owner,
+        /// or of the nearest script (the game's or the engine's) of that type (on the owner, up its
+        /// parents, down its children, else the scene's one), or of the owner's GameObject.
         /// </summary>
         private void AddCall(Component owner, UnityEventBase unityEvent, string call)
         {
             var open = call.IndexOf('(');
             var name = open < 0 ? call : call.Substring(0, open);
             var dot = name.LastIndexOf('.');
-            var type = dot < 0 ? owner.GetType() : GameTypes.Find(name.Substring(0, dot)) ?? typeof(GameObject);
+            var typeName = dot < 0 ? null : name.Substring(0, dot);
+            var type = dot < 0 ? owner.GetType() : typeName == nameof(GameObject) ? typeof(GameObject) : ScriptType(typeName);
             Object target = type == typeof(GameObject) ? owner.gameObject : Nearest(owner, type);
             var method = name.Substring(dot + 1);
             object[] arguments = null;

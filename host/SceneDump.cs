@@ -83,6 +83,24 @@ namespace PC.Host
                     case RectTransform rect when rect.sizeDelta != DefaultSize || rect.anchoredPosition != Vector2.zero:
                         yield return $"at {rect.anchoredPosition.x:0.##},{rect.anchoredPosition.y:0.##} size {rect.sizeDelta.x:0.##}x{rect.sizeDelta.y:0.##}";
                         break;
+                    case Animator animator when animator.isActiveAndEnabled && animator.GetCurrentAnimatorStateInfo(0).ToString().Length > 0:
+                        yield return $"animator {animator.GetCurrentAnimatorStateInfo(0)}";
+                        break;
+                    case PC.WorldView.PCSunLight sun:
+                        yield return $"sun {sun.transform.eulerAngles.x:0.#} {(sun.enabled ? "up" : "down")}";
+                        break;
+                    case PC.WorldView.PCWorldViewController worldView when worldView.ComebackCameraBillboard is { Visible: true }:
+                        yield return "billboard come back";
+                        break;
+                    case PC.WorldView.PCWorldViewBuilding building:
+                        yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
+                        break;
+                    case PC.WorldView.PCWorldViewBase view:
+                        foreach (var detail in WorldViewDetails(view))
+                        {
+                            yield return detail;
+                        }
+                        break;
                     case PCUIViewExpanded window when !window.IsShown:
                     case PCUIViewOverlay overlay when !overlay.IsShown:
                         yield return "not shown";
@@ -109,6 +127,24 @@ namespace PC.Host
         private static readonly Vector2 DefaultSize = new Vector2(100f, 100f);
 
         private static string SelectableName(Selectable selectable) => selectable ? selectable.name : "none";
+
+        /// <summary>
+        /// A world view shows its model's tint (the channels its shader reads; none while its own
+        /// colours show) and its billboards' labels.
+        /// </summary>
+        private static IEnumerable<string> WorldViewDetails(PC.WorldView.PCWorldViewBase view)
+        {
+            var colour = view.Objects.Count > 0 ? view.Objects[0].MeshColor : Color.black;
+            if (colour != Color.black && colour != Color.white)
+            {
+                yield return $"colour {colour.r:0.###} {colour.g:0.###} {colour.b:0.###}";
+            }
+            foreach (var billboard in view.Billboards?.Billboards.Where(b => b.Visible) ?? Enumerable.Empty<PC.WorldView.PCBillboardData>())
+            {
+                var label = billboard is PC.WorldView.PCRootBillboardData root && root.LabelString.Length == 0 ? root.BottomLabel : billboard.LabelString;
+                yield return $"billboard \"{label}\" {SpriteName(billboard.IconSprite)}";
+            }
+        }
 
         private static string SpriteName(Sprite sprite) => sprite ? sprite.name : "none";
     }

@@ -42,6 +42,7 @@ namespace PC
         [Inject] private PCCitizenInfluenceManager CitizenInfluenceManager;
         [Inject] private PCResourceManager ResourceManager;
         [Inject] private PCResourceDepositManager ResourceDepositManager;
+        [Inject] private PCResourceDepositSpawnersManager DepositSpawnersManager;
         [Inject] private PCBuildingManager BuildingManager;
         [Inject] private PCWorldObjectController WorldObjectController;
         [Inject] private PCTerrainGridController TerrainGridController;
@@ -189,7 +190,8 @@ namespace PC
         /// Each manager sets up its part of a game from data/: progression first, then the island,
         /// the buildings (whose state the others then watch), its first district with the tribes'
         /// citizens, resources; then what a save holds is put back (the values of the managers'
-        /// states and the structures standing), or in a new game the deposits the map places.
+        /// states and the structures standing), or in a new game the deposits, deposit spawners
+        /// and buildings the map places.
         /// </summary>
         private void SetUpContent(PCGameSaveData saveData)
         {
@@ -208,6 +210,7 @@ namespace PC
             CitizenInfluenceManager.SetUpNewGame();
             ResourceManager.SetUpNewGame();
             ResourceDepositManager.SetUpNewGame();
+            DepositSpawnersManager.SetUpNewGame();
             if (LoadingFromSave)
             {
                 foreach (var managerState in GetManagerStates())
@@ -222,14 +225,32 @@ namespace PC
                 }
                 return;
             }
-            foreach (var (position, deposit, depositAsset) in TerrainGridManager.GetDepositSpots())
+            foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
+            {
+                PlaceDeposit(deposit, TerrainGridController.GetTile(position));
+            }
+            foreach (var (position, spawner) in TerrainGridManager.GetSpawnerSpots())
             {
                 var tile = TerrainGridController.GetTile(position);
-                var content = WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
-                if (depositAsset)
-                {
-                    ResourceDepositManager.CreateDeposit(depositAsset, content.GetStructureInstance());
-                }
+                DepositSpawnersManager.CreateSpawner(spawner, tile);
+                PlaceDeposit(BuildingManager.GetAllBuildings()[spawner.DepositAsset.Data.ID], tile);
+            }
+            foreach (var (position, building) in TerrainGridManager.GetBuildingSpots())
+            {
+                WorldObjectController.CreateNewStructure(building, TerrainGridController.GetTile(position).CenterPosition, 0, 0, 0f, true, deductResources: false);
+            }
+        }
+
+        /// <summary>
+        /// A deposit building, built on the tile, holding a deposit of the kind with its id.
+        /// </summary>
+        private void PlaceDeposit(PCBuilding building, PCTerrainGridTile tile)
+        {
+            var structure = WorldObjectController.CreateNewStructure(building, tile.CenterPosition, 0, 0, 0f, true, deductResources: false).GetStructureInstance();
+            var kind = ResourceDepositManager.DepositAssets.Find(d => d.Data.ID == building.GetAssetID());
+            if (kind)
+            {
+                ResourceDepositManager.CreateDeposit(kind, structure);
             }
         }
 

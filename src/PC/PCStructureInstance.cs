@@ -164,7 +164,7 @@ namespace PC
 
         public EStructureType StructureType => GetStructureType();
 
-        public EStructureType GetStructureType() => Content ? Content.GetStructureType() : Archetype?.GetStructureType() ?? EStructureType.NONE;
+        public EStructureType GetStructureType() => Content ? Content.GetStructureType() : EStructureType.NONE;
 
         #endregion
 

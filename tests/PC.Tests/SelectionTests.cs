@@ -160,14 +160,14 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             ChooseBuilding(host, "Building_GatherersHut");
-            foreach (var z in new[] { 13, 17 })
+            foreach (var z in new[] { 11, 15 })
             {
-                host.Execute($"world 13 {z}");
+                host.Execute($"world 15 {z}");
                 host.Execute("key Mouse0");
                 host.RunFrames(2);
             }
             Assert.DoesNotContain("Too many blueprints", host.Dump("UIRoot/PCUIBlueprintSpamWarningController"));
-            host.Execute("world 13 21");
+            host.Execute("world 15 19");
             host.Execute("key Mouse0");
             host.RunFrames(2);
             Assert.Contains("Title | text \"Too many blueprints\"", host.Dump("UIRoot/PCUIBlueprintSpamWarningController"));
@@ -226,7 +226,7 @@ namespace PC.Tests
             host.RunFrames(2);
             var group = (PC.Buildings.PCDepositGroup)Assert.Single(host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups);
             Assert.Equal(5, group.SelectedArea.CircleRange);
-            Assert.Equal(Tile(10, 8).Content.GetResource(), Assert.Single(group.DepositInstances));
+            Assert.Contains(Tile(10, 8).Content.GetResource(), group.DepositInstances);
         }
 
         [Fact]

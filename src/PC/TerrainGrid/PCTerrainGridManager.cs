@@ -16,8 +16,8 @@ namespace PC.TerrainGrid
     {
         /// <summary>
         /// One key of the map: the tile it places, the closed terrain the tile belongs to (0 is
-        /// open from the start) and the deposit building a new game places on it, if any, with
-        /// the resources it holds.
+        /// open from the start) and the deposit building, the deposit spawner or the built
+        /// building a new game places on it, if any.
         /// </summary>
         [Serializable]
         public class MapKey
@@ -26,7 +26,8 @@ namespace PC.TerrainGrid
             public PCTileDefinitionAsset Tile;
             public int TerrainID;
             public PCBuilding Deposit;
-            public PCResourceDepositAsset DepositAsset;
+            public PCResourceDepositSpawnerAsset Spawner;
+            public PCBuilding Building;
         }
 
         #region Map
@@ -157,19 +158,30 @@ namespace PC.TerrainGrid
         public MapKey GetMapKey(char key) => MapKeys.Find(k => !string.IsNullOrEmpty(k.Key) && k.Key[0] == key);
 
         /// <summary>
-        /// The tiles of the map where a new game places a deposit building, with the building and
-        /// its deposit.
+        /// The tiles of the map where a new game places a deposit building, with the building.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCBuilding Deposit, PCResourceDepositAsset DepositAsset)> GetDepositSpots()
+        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots() => GetSpots(key => key.Deposit);
+
+        /// <summary>
+        /// The tiles of the map where a new game places a deposit spawner, with its kind.
+        /// </summary>
+        public IEnumerable<(Vector2Int Position, PCResourceDepositSpawnerAsset Spawner)> GetSpawnerSpots() => GetSpots(key => key.Spawner);
+
+        /// <summary>
+        /// The tiles of the map where a new game places a built building, with the building.
+        /// </summary>
+        public IEnumerable<(Vector2Int Position, PCBuilding Building)> GetBuildingSpots() => GetSpots(key => key.Building);
+
+        private IEnumerable<(Vector2Int, T)> GetSpots<T>(Func<MapKey, T> content) where T : UnityEngine.Object
         {
             for (int y = 0; y < MapRows.Count; y++)
             {
                 for (int x = 0; x < MapRows[y].Length; x++)
                 {
                     var key = GetMapKey(MapRows[y][x]);
-                    if (key != null && key.Deposit)
+                    if (key != null && content(key))
                     {
-                        yield return (new Vector2Int(x, y), key.Deposit, key.DepositAsset);
+                        yield return (new Vector2Int(x, y), content(key));
                     }
                 }
             }
