@@ -113,13 +113,30 @@ namespace PC.Host
             }
         }
 
-        public static GameObject Find(string path) => GameObject.Find(path.StartsWith("/") ? path : "/" + path) ?? FindInactive(path);
+        public static GameObject Find(string path) => path.Contains('[') ? FindIndexed(path) : GameObject.Find(path.StartsWith("/") ? path : "/" + path) ?? FindInactive(path);
 
         private static GameObject FindInactive(string path)
         {
             var parts = path.Trim('/').Split('/', 2);
             var root = UnityEngine.Object.FindObjectsOfType<Transform>(true).FirstOrDefault(t => t.parent == null && t.name == parts[0]);
             return parts.Length == 1 ? root?.gameObject : root?.Find(parts[1])?.gameObject;
+        }
+
+        /// <summary>
+        /// A path whose part "NAME[i]" stands for the i-th (from 0) of the children so named.
+        /// </summary>
+        private static GameObject FindIndexed(string path)
+        {
+            var parts = path.Trim('/').Split('/');
+            var current = FindInactive(parts[0])?.transform;
+            foreach (var part in parts.Skip(1))
+            {
+                var open = part.EndsWith("]") ? part.LastIndexOf('[') : -1;
+                var name = open < 0 ? part : part.Substring(0, open);
+                var index = open < 0 ? 0 : int.Parse(part.Substring(open + 1, part.Length - open - 2));
+                current = current?.Cast<Transform>().Where(child => child.name == name).ElementAtOrDefault(index);
+            }
+            return current?.gameObject;
         }
 
         /// <summary>
@@ -145,13 +162,16 @@ namespace PC.Host
                     RunFrames(1);
                     break;
                 case "key":
-                    if (Enum.TryParse<KeyCode>(words[1], true, out var key))
+                    foreach (var name in line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1))
                     {
-                        Input.Press(key);
-                    }
-                    else
-                    {
-                        Rewired.ReInput.PressAction(words[1]);
+                        if (Enum.TryParse<KeyCode>(name, true, out var key))
+                        {
+                            Input.Press(key);
+                        }
+                        else
+                        {
+                            Rewired.ReInput.PressAction(name);
+                        }
                     }
                     RunFrames(1);
                     break;

@@ -114,7 +114,8 @@ namespace PC.Host
                     Fill(component, new HashSet<Type> { component.GetType() });
                 }
             }
-            foreach (var (owner, path, value) in Wires.SelectMany(Expand))
+            for (int i = 0; i < Wires.Count; i++)
+            foreach (var (owner, path, value) in Expand(Wires[i]))
             {
                 var parts = path.Split('/', '.');
                 var holder = parts.SkipLast(1).Aggregate((object)owner, Get);
@@ -127,7 +128,13 @@ namespace PC.Host
                 }
                 else
                 {
-                    Set(holder, parts.Last(), value.Type == JTokenType.String ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value);
+                    var type = Field(holder.GetType(), parts.Last())?.FieldType ?? Property(holder.GetType(), parts.Last()).PropertyType;
+                    var content = value.Type == JTokenType.String && type != typeof(string) ? ((string)value).Split('/', '.').Aggregate((object)owner, Get) : value;
+                    if (content == null && GameTypes.Find((string)value) is Type script && typeof(Component).IsAssignableFrom(type))
+                    {
+                        content = CreateComponent(CreateChild((Component)holder, parts.Last(), IsPrefab(parts.Last())), script, new HashSet<Type> { script });
+                    }
+                    Set(holder, parts.Last(), content);
                 }
             }
         }
@@ -152,7 +159,7 @@ namespace PC.Host
 
         /// <summary>
         /// A list's item, a field's or property's value (a property's backing field too), else the
-        /// script of that name on a component's object.
+        /// script of that name on a component's object ("Type[i]": the i-th of them).
         /// </summary>
         private static object Get(object holder, string member)
         {
@@ -163,7 +170,9 @@ namespace PC.Host
             var field = Field(holder.GetType(), member);
             if (field == null && holder is Component component && holder.GetType().GetProperty(member, Members) == null)
             {
-                return component.GetComponent(ScriptType(member));
+                var open = member.EndsWith("]") ? member.IndexOf('[') : member.Length;
+                var scripts = component.gameObject.GetComponents(ScriptType(member.Substring(0, open)));
+                return open == member.Length ? scripts.FirstOrDefault() : scripts[int.Parse(member.Substring(open + 1, member.Length - open - 2))];
             }
             return field != null ? field.GetValue(holder) : Property(holder.GetType(), member).GetValue(holder);
         }
@@ -306,7 +315,7 @@ namespace PC.Host
                 return null;
             }
             var single = Shared.SelectMany(r => r.GetComponents<Component>()).Where(type.IsInstanceOfType).ToList();
-            if (single.Count == 1 && type.Namespace?.StartsWith(nameof(UnityEngine)) != true)
+            if (single.Count == 1 && type.Namespace?.StartsWith(nameof(UnityEngine)) != true && type.Namespace != nameof(TMPro))
             {
                 return single[0];
             }
@@ -322,8 +331,10 @@ namespace PC.Host
         /// </summary>
         private static string Name(FieldInfo field) => field.Name.StartsWith("<") ? field.Name.Substring(1, field.Name.IndexOf('>') - 1) : field.Name;
 
-        private static bool IsPrefab(FieldInfo field) => field.Name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
-                                                        || field.Name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
+        private static bool IsPrefab(FieldInfo field) => IsPrefab(field.Name);
+
+        private static bool IsPrefab(string name) => name.IndexOf("Prefab", StringComparison.OrdinalIgnoreCase) >= 0
+                                                    || name.IndexOf("Template", StringComparison.OrdinalIgnoreCase) >= 0;
 
         private Component CreateComponent(GameObject child, Type type, HashSet<Type> ancestors)
         {

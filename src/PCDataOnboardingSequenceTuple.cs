@@ -32,6 +32,11 @@ public class PCDataOnboardingSequenceTuple
     public bool LockCamera;
 
     /// <summary>
+    /// The text keys of the steps its window shows, one after the other.
+    /// </summary>
+    public List<string> StepKeys = new List<string>();
+
+    /// <summary>
     /// Content locked while the sequence runs.
     /// </summary>
     public List<PCContentLockManagerState.EContentLockType> ContentLocks = new List<PCContentLockManagerState.EContentLockType>();

@@ -31,6 +31,8 @@ namespace PC
 
         public Color SuggestionColor => SuggestionLeader ? SuggestionLeader.Tribe.MainColor : default;
 
+        [MVVMBiding] public string Text => Model ? Model.Data.TextKey.GetTranslationFromId() : string.Empty;
+
         [MVVMBiding] public List<PCCitizenTribe> TribesSupportingThisChoice { get; private set; } = new List<PCCitizenTribe>();
 
         public override void Set(PCGameEventChoiceAsset model)

@@ -34,10 +34,9 @@ namespace PC.UI
 		private Dictionary<NotificationsLogModel, NotificationsLogViewModel> NotificationLogToGameObjectDictionary = new Dictionary<NotificationsLogModel, NotificationsLogViewModel>();
 
 		/// <summary>
-		/// Keyed by the log the view last showed, so a pooled view is taken out by that old key,
-		/// not by the log it will show next.
+		/// Hidden views free for the next new log, whichever log they showed before.
 		/// </summary>
-		private Dictionary<NotificationsLogModel, NotificationsLogViewModel> UnusedNotificationsPool = new Dictionary<NotificationsLogModel, NotificationsLogViewModel>();
+		private List<NotificationsLogViewModel> UnusedNotificationsPool = new List<NotificationsLogViewModel>();
 
 		private List<NotificationsLogModel> _ActiveNotificationLogs;
 
@@ -97,9 +96,8 @@ namespace PC.UI
 					}
 					else
 					{
-						KeyValuePair<NotificationsLogModel, NotificationsLogViewModel> keyValuePair = UnusedNotificationsPool.FirstOrDefault<KeyValuePair<NotificationsLogModel, NotificationsLogViewModel>>();
-						notificationsLogViewModel = keyValuePair.Value;
-						UnusedNotificationsPool.Remove(keyValuePair.Key);
+						notificationsLogViewModel = UnusedNotificationsPool[0];
+						UnusedNotificationsPool.RemoveAt(0);
 					}
 					SetSiblingIndexAndSetViewModel(notificationsLogViewModel, current, num);
 					num2 = SetPositionInHierarchy(notificationsLogViewModel, num2, isFirstAppear: true);
@@ -150,7 +148,7 @@ namespace PC.UI
 				{
 					// Items are added to the pool here and removed from the map only after the
 					// loop, as removing during the foreach would break the enumeration.
-					UnusedNotificationsPool.Add(item.Key, item.Value);
+					UnusedNotificationsPool.Add(item.Value);
 					item.Value.gameObject.TrySetActive(false);
 					item.Value.InvokeEventKillCurrentAnimation();
 					RectTransform component = item.Value.GetComponent<RectTransform>();
@@ -163,11 +161,9 @@ namespace PC.UI
 
 		private void ClearDictionaryFromNotActiveElements()
 		{
-			// Every pooled key is removed, including ones pooled in earlier rebuilds; Remove
-			// ignores keys already gone.
-			foreach (KeyValuePair<NotificationsLogModel, NotificationsLogViewModel> unusedNotification in UnusedNotificationsPool)
+			foreach (NotificationsLogModel log in NotificationLogToGameObjectDictionary.Keys.Except(ActiveNotificationLogs).ToList())
 			{
-				NotificationLogToGameObjectDictionary.Remove(unusedNotification.Key);
+				NotificationLogToGameObjectDictionary.Remove(log);
 			}
 		}
 	}

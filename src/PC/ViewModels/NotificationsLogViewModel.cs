@@ -8,6 +8,8 @@ namespace PC.ViewModels
     /// </summary>
     public class NotificationsLogViewModel : MVVMGenericDefaultViewModel<NotificationsLogModel>
     {
+        [MVVMBiding] public string Text => Model != null ? Model.Notification.TextKey.GetTranslationFromId() : string.Empty;
+
         public UnityEvent EventBeginAppearAnimation = new UnityEvent();
 
         /// <summary>

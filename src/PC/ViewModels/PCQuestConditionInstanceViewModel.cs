@@ -8,6 +8,10 @@ namespace PC.ViewModels
     /// </summary>
     public class PCQuestConditionInstanceViewModel : MVVMGenericDefaultViewModel<PCQuestConditionInstance>
     {
+        [MVVMBiding] public string Text => Model != null ? Model.DescriptionText : string.Empty;
+
+        [MVVMBiding] public bool IsFulfilled => Model != null && Model.IsFulfilled;
+
         /// <summary>
         /// Reads the same objective again after it changed.
         /// </summary>

@@ -16,6 +16,11 @@ namespace PC.ViewModels
 
         public event Action EventTaskListEmpty;
 
+        /// <summary>
+        /// The open tasks: one log model for each entry of the notification log.
+        /// </summary>
+        [MVVMBiding] public List<NotificationsLogModel> Tasks => Model != null ? Model.Notifications.Select(n => new NotificationsLogModel(n)).ToList() : new List<NotificationsLogModel>();
+
         [MVVMBiding] public int UnseenTasksCount => Model != null ? Model.Notifications.Count(n => !SeenNotifications.Contains(n)) : 0;
 
         public override void Set(PCNotificationManager model)

@@ -8,14 +8,19 @@ namespace VM.MVVM
 {
     /// <summary>
     /// A binding that writes the view model's value into a property of a view component (a
-    /// graphic's colour, an image's sprite...).
+    /// graphic's colour, an image's sprite, a label's text, a view's list...).
     /// </summary>
-    public abstract class MVVMBindViewProperty : MVVMBindAbstract
+    public class MVVMBindViewProperty : MVVMBindAbstract
     {
         [SerializeField] private Component ViewComponentField;
         [SerializeField] private string ViewComponentProperty;
 
         protected Component ViewComponent => ViewComponentField;
+
+        /// <summary>
+        /// Any property suits, as long as the view component's property takes its values.
+        /// </summary>
+        protected override bool CheckPropertyCondition(PropertyInfo propertyInfo) => true;
 
         protected PropertyInfo ViewComponentPropertyInfo =>
             ViewComponentField && !string.IsNullOrEmpty(ViewComponentProperty)
