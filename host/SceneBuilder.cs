@@ -371,7 +371,7 @@ namespace PC.Host
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
+                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), ScriptType((string)token), ancestors);
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null

@@ -91,12 +91,50 @@ namespace PC.Tests
         [Fact]
         public void OnboardingWindowShowsTheStepOfTheSequenceThatStartsAndEndsIt()
         {
+            VM.VMUserPrefsManager.SetValue(PC.PCUserPrefsKeys.OnboardingSkippedKey, false);
             var host = GameHost.Boot(TextWriter.Null);
             host.Execute("key ToggleTechTree");
             Assert.Equal("Research perks in the tech tree.", GameHost.Find("UIRoot/OnboardingWindow").GetComponent<TMP_Text>().text);
             host.Execute("click UIRoot/OnboardingWindow");
             Assert.False(Object.FindObjectOfType<global::UI.PCUIOnboardingWindowController>(true).IsShown);
             Assert.Null(Resolve<PC.Onboarding.PCOnboardingSequenceManager>(host).GetState().CurrentSequence);
+        }
+        [Fact]
+        public void LogisticActionsInUseShowOnTheViewsToolbarAndItsTogglesSwitchTheViewMode()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var logistic = Resolve<PC.Logistics.PCLogisticManager>(host).GetState();
+            var factory = Resolve<VM.VMSerializableScriptableObject.VMGenericFactory>(host);
+            var selection = Object.FindObjectOfType<PC.TerrainGrid.PCExplorationPointsSelectionController>();
+            for (int i = 0; i < 3; i++)
+            {
+                var point = factory.Create<PC.Logistics.PCLogisticExplorationPoint>(logistic);
+                point.Initialize(new Vector2Int(1 + i, 1));
+                selection.SelectExplorationPoint(point);
+            }
+            host.RunFrames(1);
+            Assert.Equal("3/5", GameHost.Find("UIRoot/ViewsView/ScavengeOrExploreHandler/LogisticActionsLeftLabel").GetComponent<TMP_Text>().text);
+            Assert.True(Object.FindObjectOfType<PCUIExploreView>().IsShown);
+
+            host.Execute("click UIRoot/ViewsView/ClustersViewToggle/MyToggle");
+            Assert.True(ViewMode(EViewType.Clusters).IsActiveView());
+            host.Execute("click UIRoot/ViewsView/DepositViewToggle/MyToggle");
+            Assert.True(ViewMode(EViewType.DepositGroup).IsActiveView());
+            Assert.False(ViewMode(EViewType.Clusters).IsActiveView());
+            Assert.False(GameHost.Find("UIRoot/ViewsView/ClustersViewToggle/MyToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+        }
+
+        private static PCUIViewMode ViewMode(EViewType type) => GameHost.Find($"View {type}").GetComponent<PCUIViewMode>();
+
+        [Fact]
+        public void HoveringAResourceShowsItsStockInItsTooltip()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            Resolve<PCResourceManager>(host).GetResource("Scrap").SetAmount(12);
+            const string resource = "UIRoot/PCUIResourceTimeView/ResourceManagerViewModel/ElementPrefab(Clone)[1]";
+            Assert.Equal("12", GameHost.Find(resource).GetComponent<TMP_Text>().text);
+            host.Execute("hover " + resource);
+            Assert.Equal("In Stock: 12", GameHost.Find(resource + "/View/ContentPrefab(Clone)/InStock").GetComponent<TMP_Text>().text);
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using VM.MVVM;
 
 namespace PC.ViewModels.Game
@@ -7,5 +9,6 @@ namespace PC.ViewModels.Game
     /// </summary>
     public class PCResourceManagerViewModel : MVVMGenericDefaultViewModel<PCResourceManager>
     {
+        [MVVMBiding] public List<PCResource> Resources => Model ? Model.Resources.Where(r => r && r.Asset).OrderBy(r => r.SortIndex).ToList() : new List<PCResource>();
     }
 }
