@@ -136,5 +136,103 @@ namespace PC.Tests
             host.Execute("hover " + resource);
             Assert.Equal("In Stock: 12", GameHost.Find(resource + "/View/ContentPrefab(Clone)/InStock").GetComponent<TMP_Text>().text);
         }
+        private const string Transfer = "UIRoot/ClusterTransferView";
+
+        /// <summary>
+        /// Splits the island's district with a wall along x (the game's divider calls) and returns
+        /// the districts.
+        /// </summary>
+        private static System.Collections.Generic.List<PCCluster> Divide(GameHost host, params int[] wallsAtX)
+        {
+            var districts = Resolve<PCClusterManager>(host);
+            var grid = PC.TerrainGrid.PCTerrainGridController.Instance;
+            foreach (var x in wallsAtX)
+            {
+                var divider = districts.GetNewClustersDivider();
+                divider.TryAddDividingPoint(grid.GetTile(x, 0));
+                divider.TryAddDividingPoint(grid.GetTile(x, 15));
+                divider.ApplyWallSegments();
+                districts.ReleaseNewClustersDivider();
+            }
+            return districts.GetClusters();
+        }
+
+        private static void ShowTransfer(GameHost host, PCCluster from, PCCluster to)
+        {
+            Object.FindObjectOfType<PCClusterController>().InvokeEventShowClusterTransfer(from, to);
+            host.RunFrames(1);
+        }
+
+        [Fact]
+        public void MovingOneCitizenOfATribeBetweenTwoDistrictsTransfersIt()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var districts = Divide(host, 8);
+            var builders = districts[0].ClusterCitizenManager.Tribes[0];
+            int before = districts[0].ClusterCitizenManager.GetCitizenOfTribeCount(builders, false);
+            ShowTransfer(host, districts[0], districts[1]);
+            host.Execute($"click {Transfer}/TransferElement/ToClusterAddButton/MyButton");
+            host.Execute($"click {Transfer}/AcceptButton");
+            Assert.Equal(before - 1, districts[0].ClusterCitizenManager.GetCitizenOfTribeCount(builders, false));
+            Assert.Equal(new[] { builders }, districts[1].ClusterCitizenManager.Tribes);
+            Assert.Single(districts[1].ClusterCitizenManager.Citizens);
+        }
+
+        [Fact]
+        public void WindowWithBlockingOverlayPausesWhileShownAndItsPopulatedRowsAreReused()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var districts = Divide(host, 10, 5);
+            var window = Object.FindObjectOfType<PCUIClusterTransferView>(true);
+            ShowTransfer(host, districts[0], districts[1]);
+            int tick = host.TimeManager.GameCurrentTick;
+            host.RunFrames(30);
+            Assert.Equal(tick, host.TimeManager.GameCurrentTick);
+            Assert.True(PCUIBlockingOverlay.IsSomeActive());
+            var rows = window.GetComponentsInChildren<PCUIClusterTransferElement>();
+            Assert.Equal(2, rows.Length);
+
+            host.Execute($"click {Transfer}/CancelButton");
+            host.RunFrames(30);
+            Assert.True(host.TimeManager.GameCurrentTick > tick);
+            Assert.False(PCUIBlockingOverlay.IsSomeActive());
+
+            districts[0].ClusterCitizenManager.TransferCitizens(districts[1], new System.Collections.Generic.List<System.Tuple<PC.Citizens.PCCitizenTribe, int>>
+                { System.Tuple.Create(districts[0].ClusterCitizenManager.Tribes[0], 1) });
+            ShowTransfer(host, districts[1], districts[2]);
+            Assert.Equal(new[] { rows[0] }, window.GetComponentsInChildren<PCUIClusterTransferElement>());
+            Assert.Equal(2, window.GetComponentsInChildren<PCUIClusterTransferElement>(true).Length);
+        }
+
+        [Fact]
+        public void BasicWidgetsShowTheirValuesAndTheirClicksReachTheirHandlers()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var districts = Divide(host, 8);
+            ShowTransfer(host, districts[0], districts[1]);
+            var to = GameHost.Find($"{Transfer}/CitizenClusterTwoLabel").GetComponent<PCUIBasicLabel>();
+            Assert.Equal("0", to.GetValue.text);
+            var from = GameHost.Find($"{Transfer}/TransferElement/FromClusterAddButton").GetComponent<PCUIBasicButton>();
+            Assert.False(from.Button.interactable);
+            Assert.Equal(0.3f, from.GetComponentInChildren<CanvasGroup>().alpha);
+            host.Execute($"click {Transfer}/TransferElement/ToClusterAddButton/MyButton");
+            Assert.Equal("1", to.GetValue.text);
+
+            const string toggle = "UIRoot/NotifiactionToolbar/TaskListViewToggle";
+            host.Execute($"click {toggle}/MyToggle");
+            Assert.True(GameHost.Find(toggle).GetComponent<PCUIBasicToggle>().Toggle.isOn);
+            Assert.True(Object.FindObjectOfType<PCUITaskListView>().IsShown);
+        }
+
+        [Fact]
+        public void ValueAnimatorCountsToItsValueAfterItsTime()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var count = GameHost.Find("UIRoot/NotifiactionToolbar/BottomLeftToolbarViewModel").GetComponent<TMP_Text>();
+            host.RunFrames(2);
+            Assert.Equal("0", count.text);
+            host.RunFrames(40);
+            Assert.Equal("1", count.text);
+        }
     }
 }

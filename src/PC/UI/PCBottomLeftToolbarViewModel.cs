@@ -9,6 +9,8 @@ namespace PC.UI
     /// </summary>
     public class PCBottomLeftToolbarViewModel : MVVMGenericDefaultViewModel<PCTaskListViewModel>
     {
+        [MVVMBiding] public int UnseenTasksCount => Model ? Model.UnseenTasksCount : 0;
+
         public void Initialize(PCTaskListViewModel taskListViewModel)
         {
             if (Model)

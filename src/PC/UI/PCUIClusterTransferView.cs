@@ -107,8 +107,8 @@ namespace PC.UI
             if (!TransferElements.Contains(TransferElement))
                 TransferElements.Add(TransferElement);
 
-            // This takes the manager's list itself and appends the other district's tribes to it.
-            List<PCCitizenTribe> tribesInBothClusters = FromCluster.ClusterCitizenManager.Tribes;
+            // A copy of the manager's list, to which the other district's tribes are appended.
+            List<PCCitizenTribe> tribesInBothClusters = FromCluster.ClusterCitizenManager.Tribes.ToList();
             tribesInBothClusters.AddRange(ToCluster.ClusterCitizenManager.Tribes.Where(tribe => !tribesInBothClusters.Contains(tribe)));
 
             Populate(TransferElement, ElementsRoot, tribesInBothClusters, TransferElements, SetupTransferElement);

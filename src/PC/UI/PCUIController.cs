@@ -86,6 +86,7 @@ namespace PC.UI
 		[SerializeField] private PCUITaskListView TasksAndIssuesView;
 		[SerializeField] private PCUIClusterInfoSidePanelView ClusterInfoSidePanelView;
 		[SerializeField] private PCUIViewsView ViewsView;
+		[SerializeField] private PCUIClusterTransferView ClusterTransferView;
 		
 		[SerializeField] private PCUIPrologueIntroController PrologueIntroController;
 		public bool AnyTransitionWindowToggleActive => BottomToolbarController.AnyTransitionWindowToggleActive;
@@ -246,6 +247,7 @@ namespace PC.UI
 			VMDebug.Try(gameObject, nameof(NotificationContainer), () => NotificationContainer.Initialize());
 			VMDebug.Try(gameObject, nameof(NotifiactionToolbar), () => NotifiactionToolbar.Initialize(NeedFilterView));
 			VMDebug.Try(gameObject, nameof(ViewsView), () => ViewsView.Initialize(NeedFilterView));
+			VMDebug.Try(gameObject, nameof(ClusterTransferView), ClusterTransferView.Initialize);
 			VMDebug.Try(gameObject, nameof(BottomToolbarController), () => BottomToolbarController.Initialize(this));
 			VMDebug.Try(gameObject, nameof(ClusterInfoBillboardsViewManager), ClusterInfoBillboardsViewManager.Initialize);
 			VMDebug.Try(gameObject, nameof(ExpeditionReturnView), ExpeditionReturnView.Initialize);
