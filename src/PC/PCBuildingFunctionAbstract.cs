@@ -66,6 +66,9 @@ namespace PC
                 case PCDataBuildingsModesTuple.EFunctionType.hasStorage:
                     instance = CreateInstance<PCBuildingFunctionAccessPoint>();
                     break;
+                case PCDataBuildingsModesTuple.EFunctionType.Expedition:
+                    instance = CreateInstance<PCBuildingFunctionExpedition>();
+                    break;
                 default:
                     instance = CreateInstance<PCBuildingFunctionWithWorkforces>();
                     break;

@@ -8,5 +8,13 @@ namespace PC
     public class PCBuildingFunctionModuleExpeditionHandler : PCBuildingFunctionModuleAbstract
     {
         public List<PCBuildingFunctionModuleExpeditionHandlerExpeditionSlot> ExpeditionSlots { get; } = new List<PCBuildingFunctionModuleExpeditionHandlerExpeditionSlot>();
+
+        public override void OnTick()
+        {
+            foreach (var slot in ExpeditionSlots)
+            {
+                slot.OnTick();
+            }
+        }
     }
 }

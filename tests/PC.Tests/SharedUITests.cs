@@ -234,5 +234,29 @@ namespace PC.Tests
             host.RunFrames(40);
             Assert.Equal("1", count.text);
         }
+        [Fact]
+        public void ExpeditionSetUpSendsItsCitizensAndItsReturnShowsWhatItBrought()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var buildings = Resolve<PCBuildingManager>(host);
+            var camp = buildings.Buildings.Find(b => b.Asset.Data.ID == "ScavengerCamp");
+            Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(camp, PC.TerrainGrid.PCTerrainGridController.Instance.GetTile(5, 5).CenterPosition, 0, 0, 0, true);
+            var slot = buildings.GetState().CreatedStructures.ExpeditionHandlersInstances[0].ExpeditionSlots[0];
+            var district = Resolve<PCClusterManager>(host).GetClusters()[0].ClusterCitizenManager;
+            int scrap = Resolve<PCResourceManager>(host).GetResourceAmount("Scrap");
+            slot.PrepareExpedition();
+            Resolve<PCEventExpeditionSlot>(host).Invoke(slot);
+            Assert.True(Object.FindObjectOfType<PCUIExpeditionSetupPanel>().IsShown);
+
+            host.Execute("click UIRoot/PCUIExpeditionSetupPanel");
+            host.RunFrames(10);
+            Assert.Equal(2, slot.Members.Count);
+            Assert.Equal(3, district.Citizens.Count);
+            host.RunFrames(130);
+            Assert.Equal(5, district.Citizens.Count);
+            Assert.Equal(scrap + 6, Resolve<PCResourceManager>(host).GetResourceAmount("Scrap"));
+            Assert.True(Object.FindObjectOfType<PCUIExpeditionReturnView>().IsShown);
+            Assert.Equal("6 Scrap", GameHost.Find("UIRoot/ExpeditionReturnView/ExpeditionReturnViewModel").GetComponent<TMP_Text>().text);
+        }
     }
 }

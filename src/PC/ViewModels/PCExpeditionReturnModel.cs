@@ -5,5 +5,14 @@ namespace PC.ViewModels
     /// </summary>
     public class PCExpeditionReturnModel
     {
+        public int MembersCount { get; }
+
+        public PCResourceSet Resources { get; }
+
+        public PCExpeditionReturnModel(int membersCount, PCResourceSet resources)
+        {
+            MembersCount = membersCount;
+            Resources = resources;
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using VM.MVVM;
 
 namespace PC.ViewModels
@@ -9,6 +10,11 @@ namespace PC.ViewModels
     public class PCExpeditionReturnViewModel : MVVMGenericDefaultViewModel<PCExpeditionReturnModel>
     {
         public PCExpeditionReturnTokensController TokensController { get; } = new PCExpeditionReturnTokensController();
+
+        /// <summary>
+        /// The resources brought back, as "6 Scrap", one after another.
+        /// </summary>
+        [MVVMBiding] public string Brought => Model != null ? string.Join(", ", Model.Resources.ValueByResource.Select(pair => $"{pair.Value} {pair.Key.GetName}")) : string.Empty;
 
         public override void Set(PCExpeditionReturnModel model)
         {
