@@ -203,14 +203,17 @@ namespace PC.Host
                     RunFrames(1);
                     break;
                 case "key":
-                    if (Enum.TryParse<KeyCode>(words[1], true, out var key))
+                    foreach (var name in line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1))
                     {
-                        Input.Press(key);
-                        Rewired.ReInput.SetJoystickActive(key.ToString().StartsWith("Joystick"));
-                    }
-                    else
-                    {
-                        Rewired.ReInput.PressAction(words[1]);
+                        if (Enum.TryParse<KeyCode>(name, true, out var key))
+                        {
+                            Input.Press(key);
+                            Rewired.ReInput.SetJoystickActive(key.ToString().StartsWith("Joystick"));
+                        }
+                        else
+                        {
+                            Rewired.ReInput.PressAction(name);
+                        }
                     }
                     RunFrames(1);
                     break;

@@ -199,10 +199,10 @@ namespace PC.Host
         private static bool OwnerHolds(Component owner, string name) =>
             Field(owner.GetType(), name) != null || ScriptType(name) is Type type && owner.GetComponent(type) != null;
 
-        private Component AddScript(GameObject gameObject, Type type)
+        private Component AddScript(GameObject gameObject, Type type, HashSet<Type> ancestors = null)
         {
             var script = gameObject.AddComponent(type);
-            Fill(script, new HashSet<Type> { type });
+            Fill(script, new HashSet<Type>(ancestors ?? Enumerable.Empty<Type>()) { type });
             return script;
         }
 
@@ -226,7 +226,8 @@ namespace PC.Host
 
         /// <summary>
         /// A list's item, a field's or property's value (a property's backing field too), else the
-        /// script of that name on the object, added there if it lacks it.
+        /// script of that name on the object, added there if it lacks it ("Type[i]": the i-th of
+        /// them).
         /// </summary>
         private object Get(object holder, string member)
         {
@@ -238,7 +239,10 @@ namespace PC.Host
             if (field == null && holder.GetType().GetProperty(member, Members) == null)
             {
                 var gameObject = holder as GameObject ?? ((Component)holder).gameObject;
-                return gameObject.GetComponent(ScriptType(member)) ?? AddScript(gameObject, ScriptType(member));
+                var open = member.EndsWith("]") ? member.IndexOf('[') : member.Length;
+                var scripts = gameObject.GetComponents(ScriptType(member.Substring(0, open)));
+                return open < member.Length ? scripts[int.Parse(member.Substring(open + 1, member.Length - open - 2))]
+                    : scripts.FirstOrDefault() ?? AddScript(gameObject, ScriptType(member));
             }
             return field != null ? field.GetValue(holder) : Property(holder.GetType(), member).GetValue(holder);
         }
@@ -335,7 +339,7 @@ namespace PC.Host
             }
             foreach (var name in content.TryGetValue(ComponentsKey, out var components) ? components.Values<string>() : Enumerable.Empty<string>())
             {
-                AddScript(component.gameObject, ScriptType(name));
+                AddScript(component.gameObject, ScriptType(name), ancestors);
             }
             foreach (var wire in content.Where(c => c.Key.IndexOfAny(new[] { '.', '/' }) >= 0))
             {

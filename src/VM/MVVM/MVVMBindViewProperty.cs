@@ -8,7 +8,7 @@ namespace VM.MVVM
 {
     /// <summary>
     /// A binding that writes the view model's value into a property of a view component (a
-    /// graphic's colour, an image's sprite, a label's text...) that takes it.
+    /// graphic's colour, an image's sprite, a label's text, a view's list...).
     /// </summary>
     public class MVVMBindViewProperty : MVVMBindAbstract
     {
@@ -17,6 +17,9 @@ namespace VM.MVVM
 
         protected Component ViewComponent => ViewComponentField;
 
+        /// <summary>
+        /// Any property suits, as long as the view component's property takes its values.
+        /// </summary>
         protected override bool CheckPropertyCondition(PropertyInfo propertyInfo) => true;
 
         protected PropertyInfo ViewComponentPropertyInfo =>
