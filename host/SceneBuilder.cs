@@ -352,15 +352,17 @@ namespace PC.Host
         /// <summary>
         /// A number for a list of scene objects: that many, under a child named after the field
         /// (a row of toggles is one toggle group, as the game's settings rows are); a list of
-        /// names: one object each, so named; a type name for a component: a child holding that
-        /// (derived) script; null: the field stays empty; else the plain value.
+        /// names: one object each, so named; a type name for a component: the script of that
+        /// type the object holds too, else a child holding that (derived) script; null: the field
+        /// stays empty; else the plain value.
         /// </summary>
         private object ContentValue(Component owner, FieldInfo field, JToken token, HashSet<Type> ancestors)
         {
             var type = field.FieldType;
             if (token.Type == JTokenType.String && typeof(Component).IsAssignableFrom(type))
             {
-                return CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
+                return owner.GetComponent(ScriptType((string)token))
+                       ?? CreateComponent(CreateChild(owner, Name(field), IsPrefab(field)), GameTypes.Find((string)token), ancestors);
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
             if (token.Type != JTokenType.Integer && token.Type != JTokenType.Array || elementType == null

@@ -10,7 +10,8 @@ namespace PC.Host
 {
     /// <summary>
     /// The stand-in screen: each active object, indented under its parent, with what it shows; a
-    /// hidden view, a window not shown, a canvas turned off are marked so.
+    /// hidden view, a window not shown, a canvas turned off are marked so; world objects show
+    /// their place, animation, sound and particles.
     /// </summary>
     public static class SceneDump
     {
@@ -80,8 +81,48 @@ namespace PC.Host
                 {
                     yield return "not interactable";
                 }
+                foreach (var detail in WorldDetails(component))
+                {
+                    yield return detail;
+                }
             }
         }
+
+        /// <summary>
+        /// What a world object shows: where it stands, turns and how big it is (when moved from
+        /// its parent's place), its animation, its sound and its particles.
+        /// </summary>
+        private static IEnumerable<string> WorldDetails(Component component)
+        {
+            switch (component)
+            {
+                case Transform transform when !(transform is RectTransform):
+                    if (transform.localPosition != Vector3.zero)
+                    {
+                        yield return $"at {Vector(transform.position)}";
+                    }
+                    if (transform.localRotation != Quaternion.identity)
+                    {
+                        yield return $"turned {Vector(transform.eulerAngles)}";
+                    }
+                    if (transform.localScale != Vector3.one)
+                    {
+                        yield return $"scale {Vector(transform.localScale)}";
+                    }
+                    break;
+                case Animator animator when !string.IsNullOrEmpty(animator.GetCurrentAnimatorStateInfo(0).ToString()):
+                    yield return $"animation {animator.GetCurrentAnimatorStateInfo(0)}";
+                    break;
+                case AudioSource audio when audio.isPlaying:
+                    yield return $"audio {(audio.clip ? audio.clip.name : "none")} volume {audio.volume:0.##} spatial {audio.spatialBlend:0.##}";
+                    break;
+                case ParticleSystem particles:
+                    yield return $"particles rate {particles.emission.rateOverTime.constant:0.##}";
+                    break;
+            }
+        }
+
+        private static string Vector(Vector3 vector) => $"({vector.x:0.##}, {vector.y:0.##}, {vector.z:0.##})";
 
         private static string SpriteName(Sprite sprite) => sprite ? sprite.name : "none";
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PC.Buildings;
 using PC.Citizens;
 using PC.GameEvents;
@@ -154,17 +155,22 @@ namespace PC
             StoryChaptersManager.SetUpNewGame();
             OnboardingSequenceManager.SetUpNewGame();
             TerrainGridManager.SetUpNewGame();
+            BuildingManager.SetUpNewGame();
             LogisticManager.SetUpNewGame();
             DepositGroupManager.SetUpNewGame();
             CitizenManager.SetUpNewGame(ClusterManager.SetUpNewGame());
             CitizenInfluenceManager.SetUpNewGame();
             ResourceManager.SetUpNewGame();
             ResourceDepositManager.SetUpNewGame();
-            BuildingManager.SetUpNewGame();
-            foreach (var (position, deposit) in TerrainGridManager.GetDepositSpots())
+            foreach (var (position, key) in TerrainGridManager.GetDepositSpots())
             {
                 var tile = TerrainGridController.GetTile(position);
-                WorldObjectController.CreateNewStructure(deposit, tile.CenterPosition, 0, 0, 0f, true, deductResources: false);
+                var content = WorldObjectController.CreateNewStructure(key.Deposit, tile.CenterPosition, 0, 0, 0f, !key.UnderConstruction, deductResources: key.UnderConstruction);
+                var workforce = content is PCConstructionProductionCycleCommand construction ? construction.DedicatedWorkforce : (content as PCBuildingInstance)?.GetPrimaryWorkforce();
+                if (workforce && key.Workers > 0)
+                {
+                    workforce.WorkforceSkillsSlots.Last().OpenSlots(key.Workers);
+                }
             }
         }
 

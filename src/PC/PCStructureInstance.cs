@@ -94,6 +94,7 @@ namespace PC
             structure.RequiredLazyInitialization = requiredLazyInitialization;
             structure.StatesManager = PCStructureStatesManager.Create(structure);
             structure.GridCoords = PCWorldObjectGridCoords.Create(structure);
+            structure.LogisticPoint = PCLogisticPoint.Create(centerTile, structure);
             foreach (var tile in structure.OccupiedTiles)
             {
                 tile.Content.TileStructure.Set(structure, structure.OccupiedTiles);

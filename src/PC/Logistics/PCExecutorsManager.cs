@@ -27,11 +27,24 @@ namespace PC.Logistics
         public event Action<PCLogisticRequestExecutor> EventExecutorRequestCanceled;
 
         [Inject]
-        private void RegisterForTicks(ITimeManager timeManager)
+        private void RegisterForTicks(ITimeManager timeManager, IGameManager gameManager)
         {
             timeManager.RegisterClient(this, LogisticManager.TicksPerLogisticTick);
+            gameManager.EventGameStarting += WatchReceivers;
+        }
+
+        /// <summary>
+        /// A game set up has a new logistics state: the carriers are those of its receivers.
+        /// </summary>
+        private void WatchReceivers()
+        {
+            ExecutorsList.Clear();
             LogisticManager.GetState().EventNonSerializedLogisticRequestReceiverAdded += OnReceiverAdded;
             LogisticManager.GetState().EventNonSerializedLogisticRequestReceiverRemoved += OnReceiverRemoved;
+            foreach (var receiver in LogisticManager.GetState().Receivers.ToList())
+            {
+                OnReceiverAdded(receiver);
+            }
         }
 
         private IEnumerable<PCAbstractRequestsManager> RequestsManagers => new PCAbstractRequestsManager[]

@@ -28,11 +28,17 @@ namespace PC.Logistics
         public int MaxPriority = 3;
 
         /// <summary>
+        /// The most of a resource a carrier takes on one trip.
+        /// </summary>
+        public int ResourcesPerTrip = 1;
+
+        /// <summary>
         /// The text key describing a carrier's work, by the kind of request.
         /// </summary>
         public Dictionary<string, string> RequestDescriptionKeys = new Dictionary<string, string>();
 
         [InjectOptional] private PCTechTreeManager InjectedTechTreeManager;
+        [InjectOptional] private PCResourceRequestManager ResourceRequestManager;
 
         private readonly HashSet<PCStructureInstance> PlatformsToRefreshLadders = new HashSet<PCStructureInstance>();
         private int RecalculatePathsLocks;
@@ -79,11 +85,27 @@ namespace PC.Logistics
                 BuildingManager.GetState().EventConstructionCommandCreated += OnConstructionCommandCreated;
                 BuildingManager.GetState().EventConstructionCommandDisposed -= OnRoadsChanged;
                 BuildingManager.GetState().EventConstructionCommandDisposed += OnRoadsChanged;
+                BuildingManager.GetState().EventBuildingInstanceCreated += OnBuildingInstanceCreated;
             }
             if (TechTreeManager)
             {
                 TechTreeManager.GetState().EventPerkUnlocked -= OnPerkUnlocked;
                 TechTreeManager.GetState().EventPerkUnlocked += OnPerkUnlocked;
+            }
+        }
+
+        /// <summary>
+        /// A storage or camp stands: its request handler gets a receiver whose carriers are its
+        /// workers, reaching as far as its function's range.
+        /// </summary>
+        private void OnBuildingInstanceCreated(PCBuildingInstance building)
+        {
+            foreach (var function in building.Functions.Where(f => f is IPCBuildingFunctionModuleRequestHandlerProvider))
+            {
+                var handler = ((IPCBuildingFunctionModuleRequestHandlerProvider)function).RequestHandler;
+                var receiver = PCLogisticRequestReceiver.Create(building.LogisticPoint, handler.Workforce, building.GetRangeByFunction(function.Function));
+                handler.SetLogisticRequestReceiver(receiver);
+                GetState().RegisterReceiver(receiver);
             }
         }
 
@@ -127,16 +149,34 @@ namespace PC.Logistics
             }
         }
 
+        /// <summary>
+        /// A construction placed: a road counts toward the road price; materials taken from the
+        /// stock are asked to be carried to it, a request for each resource.
+        /// </summary>
         private void OnConstructionCommandCreated(PCConstructionCommand command)
         {
             if (command && command.GetBuildableArchetype() is PCLogisticRoad road)
             {
                 GetState().AddToRoadPriceCounter(road, 1);
             }
+            if (command is PCConstructionProductionCycleCommand construction && ResourceRequestManager != null && construction.GetMaterials())
+            {
+                construction.ConstructionRequestProvider = PCLogisticRequestProvider.Create(construction.LogisticPoint, ERequestConstrain.Global);
+                foreach (var pair in construction.GetMaterials().ValueByResource.Where(p => p.Value > 0))
+                {
+                    construction.ConstructionRequestProvider.AddRequest<PCLogisticRequestResource>().Setup(pair.Key, pair.Value, true, ResourcesPerTrip);
+                }
+                ResourceRequestManager.RegisterProvider(construction.ConstructionRequestProvider);
+            }
         }
 
         private void OnRoadsChanged(PCConstructionCommand command)
         {
+            if (command is PCConstructionProductionCycleCommand { ConstructionRequestProvider: { } provider } && ResourceRequestManager != null)
+            {
+                ResourceRequestManager.UnregisterProvider(provider);
+                provider.DisposeRequests();
+            }
             if (command && command.GetBuildableArchetype() is PCLogisticRoad road)
             {
                 if (road.IsPlatform() && command.GetStructureInstance())

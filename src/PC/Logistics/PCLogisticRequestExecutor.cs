@@ -46,14 +46,15 @@ namespace PC.Logistics
         }
 
         /// <summary>
-        /// How the carrier looks at work, from the request it carries out.
+        /// How the carrier looks at work, from the request it carries out: an explorer looking
+        /// for resources shoots a flare, a scavenger works on its knees, a carrier just carries.
         /// </summary>
         public EAnimationType AnimationType
         {
             get
             {
                 var request = RequestExecuteCommand ? RequestExecuteCommand.GetRequest() : null;
-                return request is PCLogisticRequestResource ? EAnimationType.resource
+                return request is PCLogisticRequestExplore ? EAnimationType.resource
                     : request is PCLogisticRequestScavenge ? EAnimationType.WorkingOnKnees
                     : EAnimationType.deafult;
             }
@@ -84,7 +85,7 @@ namespace PC.Logistics
         }
 
         /// <summary>
-        /// Takes the request and sets off along the path; the citizen walks it.
+        /// Takes the request and sets off along the path; the citizen walks it, and back.
         /// </summary>
         public void Execute(PCLogisticRequest request, PCLogisticPath path)
         {
@@ -97,6 +98,7 @@ namespace PC.Logistics
             {
                 var order = PCCitizenPositionChangeOrder.Create(Citizen, path.GetDestination(), path.GetDestination().TilePosIndex, RequestExecuteCommand);
                 var move = Citizen.PositionManager.ChangePosition(order);
+                move.EventCompleted += () => WalkBack(path);
                 move.Start(path, path.GetPathGridTiles(), path.GetLogisticValue(), LogisticManager.LogisticPointsPerTick);
             }
         }
@@ -139,6 +141,21 @@ namespace PC.Logistics
             }
             EventRequestCompleted?.Invoke(this);
             return true;
+        }
+
+        /// <summary>
+        /// The carrier sets off from the provider back to its receiver.
+        /// </summary>
+        private void WalkBack(PCLogisticPath path)
+        {
+            if (!Citizen || Citizen.PositionManager == null || !path || !ExecutorBase || !ExecutorBase.LogisticPoint)
+            {
+                return;
+            }
+            var back = PCLogisticPath.Create(LogisticManager.PathFinding, path.GetDestination(), ExecutorBase.LogisticPoint);
+            back.Calculate(null, false);
+            var order = PCCitizenPositionChangeOrder.Create(Citizen, ExecutorBase.LogisticPoint, ExecutorBase.LogisticPoint.TilePosIndex, RequestExecuteCommand);
+            Citizen.PositionManager.ChangePosition(order).Start(back, back.GetPathGridTiles(), back.GetLogisticValue(), LogisticManager.LogisticPointsPerTick);
         }
 
         /// <summary>

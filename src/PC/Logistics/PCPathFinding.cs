@@ -8,8 +8,9 @@ namespace PC.Logistics
 {
     /// <summary>
     /// Finds the cheapest path over the grid between two tiles (A*), read from data/ for its costs:
-    /// each step costs the logistic value of the tile stepped on, less on roads; climbing costs
-    /// more. A check may ask for free tiles, walkable ground and no walls on the way.
+    /// each half of a step (to the tiles' border, then on to the next centre) costs the logistic
+    /// value of the tile stepped on, less on roads; climbing costs more. A check may ask for free
+    /// tiles, walkable ground and no walls on the way.
     /// </summary>
     public class PCPathFinding : ScriptableObject
     {
@@ -137,12 +138,14 @@ namespace PC.Logistics
                     path.Insert(0, tile);
                 }
                 data.Tiles.AddRange(path);
-                data.Costs.Add(0f);
+                float travelled = 0f;
                 for (int i = 1; i < path.Count; i++)
                 {
-                    data.Costs.Add(StepCost(path[i - 1], path[i]));
+                    float step = StepCost(path[i - 1], path[i]);
+                    data.Costs.Add(travelled += step);
+                    data.Costs.Add(travelled += step);
                 }
-                data.PathValue = costs[end];
+                data.PathValue = travelled;
             }
             data.SetReady();
             return data;

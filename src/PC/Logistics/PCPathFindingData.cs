@@ -5,8 +5,9 @@ using UnityEngine;
 namespace PC.Logistics
 {
     /// <summary>
-    /// The result of one path search: from where to where, the tiles of the path with the cost of
-    /// each step, and its whole cost.
+    /// The result of one path search: from where to where, the tiles of the path with the cost
+    /// travelled at each half step (two a step: to the tiles' border, then to the next centre),
+    /// and its whole cost.
     /// </summary>
     public class PCPathFindingData : ScriptableObject
     {

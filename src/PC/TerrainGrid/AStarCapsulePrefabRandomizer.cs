@@ -12,8 +12,7 @@ namespace PC.TerrainGrid
         private List<GameObject> PrefabsList = new List<GameObject>();
 
         /// <summary>
-        /// The same seed always selects the same entry, so a resident keeps the same look. Draws
-        /// come from indices 1 to Count - 1.
+        /// The same seed always selects the same entry, so a resident keeps the same look.
         /// </summary>
         public void ActivateRandomPrefabWithSeed(int seed)
         {
@@ -23,7 +22,7 @@ namespace PC.TerrainGrid
             }
 
             Random rnd = new Random(seed);
-            PrefabsList[rnd.Next(1, PrefabsList.Count)].gameObject.SetActive(true);
+            PrefabsList[rnd.Next(PrefabsList.Count)].gameObject.SetActive(true);
         }
 
         private void DeactivateAllPrefabs()

@@ -87,10 +87,10 @@ namespace PC.TerrainGrid
                 if (ParentCapsule is PCCitizenAstarCapsule pcCitizenAstarCapsule &&
                     pcCitizenAstarCapsule.ReachedAnimationPoint)
                 {
-                    // A WorkingOnKnees executor plays the flare shot, and every other type plays
+                    // A resource executor plays the flare shot, and every other type plays
                     // kneeling gathering.
                     newAnimationState = pcCitizenAstarCapsule.GetExecutor().AnimationType ==
-                                        PCLogisticRequestExecutor.EAnimationType.WorkingOnKnees
+                                        PCLogisticRequestExecutor.EAnimationType.resource
                         ? ShootingFlareAnimationName
                         : GatheringOnKneesAnimationName;
                 }

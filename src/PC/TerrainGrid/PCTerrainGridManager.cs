@@ -16,7 +16,9 @@ namespace PC.TerrainGrid
     {
         /// <summary>
         /// One key of the map: the tile it places, the closed terrain the tile belongs to (0 is
-        /// open from the start) and the deposit building a new game places on it, if any.
+        /// open from the start) and the building (a deposit, or one of the settlers') a new game
+        /// places on it, if any: built, or under construction with its materials taken from the
+        /// stock, and worked by that many of the settlers.
         /// </summary>
         [Serializable]
         public class MapKey
@@ -25,6 +27,8 @@ namespace PC.TerrainGrid
             public PCTileDefinitionAsset Tile;
             public int TerrainID;
             public PCBuilding Deposit;
+            public bool UnderConstruction;
+            public int Workers;
         }
 
         #region Map
@@ -155,9 +159,9 @@ namespace PC.TerrainGrid
         public MapKey GetMapKey(char key) => MapKeys.Find(k => !string.IsNullOrEmpty(k.Key) && k.Key[0] == key);
 
         /// <summary>
-        /// The tiles of the map where a new game places a deposit building, with the building.
+        /// The tiles of the map where a new game places a building, with their map keys.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots()
+        public IEnumerable<(Vector2Int Position, MapKey Key)> GetDepositSpots()
         {
             for (int y = 0; y < MapRows.Count; y++)
             {
@@ -166,7 +170,7 @@ namespace PC.TerrainGrid
                     var key = GetMapKey(MapRows[y][x]);
                     if (key != null && key.Deposit)
                     {
-                        yield return (new Vector2Int(x, y), key.Deposit);
+                        yield return (new Vector2Int(x, y), key);
                     }
                 }
             }

@@ -78,7 +78,7 @@ namespace PC.UI
                     MovingBuildingCapsules[building] = buildingCapsule;
                     return buildingCapsule;
                 case PCCitizenPositionChangeCommand when command.Order is PCCitizenPositionChangeOrder citizenOrder && citizenOrder.Citizen:
-                    if (CitizenCapsules.TryGetValue(citizenOrder.Citizen, out var existing) && existing)
+                    if (CitizenCapsules.TryGetValue(citizenOrder.Citizen, out var existing) && existing && existing.GetCommand() == command)
                     {
                         return existing;
                     }
