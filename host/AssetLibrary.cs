@@ -105,9 +105,13 @@ namespace PC.Host
         /// <summary>
         /// Unity's serialized fields: public ones and those marked [SerializeField].
         /// </summary>
-        private class SerializedFieldsResolver : DefaultContractResolver
+        internal class SerializedFieldsResolver : DefaultContractResolver
         {
-            protected override List<MemberInfo> GetSerializableMembers(Type objectType) => Fields(objectType).Cast<MemberInfo>().ToList();
+            /// <summary>
+            /// The serialized fields, and an object's name, which Unity keeps with it too.
+            /// </summary>
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
+                Fields(objectType).Cast<MemberInfo>().Concat(typeof(Object).IsAssignableFrom(objectType) ? new[] { objectType.GetProperty(nameof(Object.name)) } : Array.Empty<MemberInfo>()).ToList();
 
             public IEnumerable<FieldInfo> Fields(Type objectType)
             {

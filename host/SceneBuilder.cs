@@ -174,6 +174,12 @@ namespace PC.Host
         private static Type ScriptType(string name) => GameTypes.Find(name) ?? typeof(Button).Assembly.GetTypes().Single(t => t.Name == name);
 
         /// <summary>
+        /// Reads plain values as Unity serializes them: public and [SerializeField] fields.
+        /// </summary>
+        private static readonly Newtonsoft.Json.JsonSerializer Serializer =
+            Newtonsoft.Json.JsonSerializer.Create(new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new AssetLibrary.SerializedFieldsResolver() });
+
+        /// <summary>
         /// Sets a field or property to an object of the scene, or to a plain value from the file.
         /// </summary>
         private static void Set(object holder, string member, object value)
@@ -181,7 +187,7 @@ namespace PC.Host
             var field = Field(holder.GetType(), member);
             var property = field == null ? Property(holder.GetType(), member) : null;
             var type = field?.FieldType ?? property.PropertyType;
-            value = value is JToken token ? token.ToObject(type) : value;
+            value = value is JToken token ? token.ToObject(type, Serializer) : value;
             if (field != null)
             {
                 field.SetValue(holder, value);

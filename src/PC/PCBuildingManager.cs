@@ -196,11 +196,19 @@ namespace PC
         }
 
         /// <summary>
-        /// A construction is built: its building (or road...) takes its place.
+        /// A construction is built: its builders are free again and its building (or road...) takes
+        /// its place.
         /// </summary>
         public void OnConstructionFinished(PCConstructionCommand command)
         {
             RunningCommands.Remove(command);
+            if (command is PCConstructionProductionCycleCommand { DedicatedWorkforce: { } builders })
+            {
+                foreach (var builder in builders.WorkingCitizens.ToList())
+                {
+                    builders.RemoveCitizen(builder);
+                }
+            }
             var structure = command.GetStructureInstance();
             var archetype = command.GetBuildableArchetype();
             if (command.ExistitngInstance is PCBuildingInstance replaced)

@@ -1,10 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using PC.Citizens;
 using PC.Host;
 using PC.TerrainGrid;
 using PC.UI;
+using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -16,15 +18,32 @@ namespace PC.Tests
     /// </summary>
     public class CitizensWorldTests
     {
-        private static PCCitizenAstarCapsule WaitForCarrier(GameHost host)
+        /// <summary>
+        /// Runs frames until the condition holds, for the given seconds at most.
+        /// </summary>
+        private static void RunUntil(GameHost host, System.Func<bool> condition, int seconds = 10)
         {
-            var spawner = Object.FindObjectOfType<CapsuleSpawner>();
-            for (int frame = 0; frame < 600 && !spawner.GetComponentInChildren<PCCitizenAstarCapsule>(); frame++)
+            for (int frame = 0; frame < seconds * 60 && !condition(); frame++)
             {
                 host.RunFrames(1);
             }
+        }
+
+        private static PCCitizenAstarCapsule WaitForCarrier(GameHost host)
+        {
+            var spawner = Object.FindObjectOfType<CapsuleSpawner>();
+            RunUntil(host, () => spawner.GetComponentInChildren<PCCitizenAstarCapsule>());
             return spawner.GetComponentInChildren<PCCitizenAstarCapsule>();
         }
+
+        private static string Animation(Component capsule)
+        {
+            var model = capsule ? capsule.GetComponentInChildren<PCCitizenVisualInventory>() : null;
+            return model ? model.SkinnedMeshAnimator.GetCurrentAnimatorStateInfo(0).ToString() : "";
+        }
+
+        private static PCStructureUserCapsule Figure(PCCitizen citizen) =>
+            Object.FindObjectsOfType<PCStructureUserCapsule>().FirstOrDefault(c => c.GetCitizen() == citizen);
 
         [Fact]
         public void CarrierWalksFromTheStorageAlongThePathTilesAndArrivesAtTheConstruction()
@@ -50,6 +69,43 @@ namespace PC.Tests
             }
             Assert.Equal(tiles.Last(), citizen.PositionManager.LastEnteredTile);
             Assert.True(citizen.PositionManager.IsChangingPosition());
+        }
+
+        [Fact]
+        public void CarrierRunsOnCheapTilesWalksOnDearOnesWithItsBackpackAndShowsItsLoadOverTheSelectedConstruction()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var capsule = WaitForCarrier(host);
+            RunUntil(host, () => Animation(capsule).StartsWith("Free"));
+            Assert.Equal("FreeRun", Animation(capsule));
+            var model = capsule.GetComponentInChildren<PCCitizenVisualInventory>();
+            Assert.True(model.transform.Find("AllCitizenProps/backpack").gameObject.activeSelf);
+            var construction = host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.IsConstructingCommand());
+            Object.FindObjectOfType<PCTerrainGridSelectionController>().SelectStructure(construction);
+            var billboards = (PC.WorldView.PCBillboards)typeof(AStarCapsule).GetField("Billboards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(capsule);
+            Assert.Contains(billboards.Billboards, b => b.LabelString == "3");
+
+            host = GameHost.Build(TextWriter.Null);
+            ((PCTileDefinitionAsset)host.Assets.Find("Tile_Ground")).Data.LogisticValue = 5;
+            host.GameManager.StartNewGame();
+            capsule = WaitForCarrier(host);
+            RunUntil(host, () => Animation(capsule).StartsWith("Free"));
+            Assert.Equal("FreeWalk", Animation(capsule));
+        }
+
+        [Fact]
+        public void TheBuilderHammersAtTheConstructionAndTheStorageKeeperSleepsInTheRestPhase()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var structures = host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures;
+            var builder = ((PCConstructionProductionCycleCommand)structures.First(s => s.IsConstructingCommand()).GetStructureContent()).DedicatedWorkforce.WorkingCitizens.Single();
+            RunUntil(host, () => Animation(Figure(builder)) == "HammerUsingOnKnees");
+            Assert.Equal("HammerUsingOnKnees", Animation(Figure(builder)));
+            var keeper = ((PCBuildingInstance)structures.First(s => s.name == "Building_Storage").GetStructureContent()).GetPrimaryWorkforce().WorkingCitizens.Single();
+            var schedule = host.Context.Container.Resolve<PCCitizenManager>().ScheduleManager;
+            RunUntil(host, () => schedule.Phase == schedule.RestPhaseName);
+            RunUntil(host, () => Animation(Figure(keeper)) == "IdleSleep", 30);
+            Assert.Equal("IdleSleep", Animation(Figure(keeper)));
         }
 
         [Fact]

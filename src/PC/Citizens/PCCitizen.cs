@@ -72,7 +72,10 @@ namespace PC.Citizens
         /// </summary>
         public bool IsIdle() => Alive && !Workplace;
 
-        public bool IsInWorkplace() => Workplace && CurrentWorkforce == Workplace && !PositionManager.IsChangingPosition();
+        /// <summary>
+        /// Whether it is at work: at its workplace while the work there goes on.
+        /// </summary>
+        public bool IsInWorkplace() => Workplace && CurrentWorkforce == Workplace && !Workplace.IsWorkStopped && !PositionManager.IsChangingPosition();
 
         public bool IsGoingToWorkplace() => Workplace && CurrentWorkforce == Workplace && PositionManager.IsChangingPosition();
 

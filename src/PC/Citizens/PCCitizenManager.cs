@@ -96,6 +96,8 @@ namespace PC.Citizens
             if (ScheduleManager)
             {
                 ScheduleManager.SetTick(tick);
+                ScheduleManager.EventPhase -= OnPhase;
+                ScheduleManager.EventPhase += OnPhase;
             }
             if (TimeManager != null)
             {
@@ -296,6 +298,20 @@ namespace PC.Citizens
             }
         }
 
+        /// <summary>
+        /// The rest phase begins: every citizen starts to rest, before anything else hears of it.
+        /// </summary>
+        private void OnPhase(string phase)
+        {
+            if (phase == ScheduleManager.RestPhaseName)
+            {
+                foreach (var citizen in GetState().Citizens)
+                {
+                    citizen.NeedManager.StartActivity(NeedsDataManager.ActivityAssetSet.RestActivityAsset);
+                }
+            }
+        }
+
         private void OnCitizenPositionChangeStarting(PCCitizen citizen)
         {
             var command = citizen.PositionManager.PositionChangeCommand;
@@ -335,7 +351,6 @@ namespace PC.Citizens
         {
             int tick = TimeManager != null ? TimeManager.GameCurrentTick : 0;
             bool wasWorkPhase = ScheduleManager && ScheduleManager.IsWorkPhase();
-            string previousPhase = ScheduleManager ? ScheduleManager.Phase : null;
             if (ScheduleManager)
             {
                 ScheduleManager.SetTick(tick);
@@ -345,13 +360,6 @@ namespace PC.Citizens
                     foreach (var workforce in Workforces.ToList())
                     {
                         workforce.OnWorkPhaseEnded(shiftTicks);
-                    }
-                }
-                if (previousPhase != ScheduleManager.Phase && ScheduleManager.Phase == ScheduleManager.RestPhaseName)
-                {
-                    foreach (var citizen in GetState().Citizens)
-                    {
-                        citizen.NeedManager.StartActivity(NeedsDataManager.ActivityAssetSet.RestActivityAsset);
                     }
                 }
             }

@@ -98,7 +98,7 @@ namespace PC.Logistics
             {
                 var order = PCCitizenPositionChangeOrder.Create(Citizen, path.GetDestination(), path.GetDestination().TilePosIndex, RequestExecuteCommand);
                 var move = Citizen.PositionManager.ChangePosition(order);
-                move.EventCompleted += () => WalkBack(path);
+                move.EventCompleted += () => WalkBack(path.GetDestination());
                 move.Start(path, path.GetPathGridTiles(), path.GetLogisticValue(), LogisticManager.LogisticPointsPerTick);
             }
         }
@@ -144,22 +144,22 @@ namespace PC.Logistics
         }
 
         /// <summary>
-        /// The carrier sets off from the provider back to its receiver.
+        /// The carrier sets off from where it is back to its receiver.
         /// </summary>
-        private void WalkBack(PCLogisticPath path)
+        private void WalkBack(PCLogisticPoint from)
         {
-            if (!Citizen || Citizen.PositionManager == null || !path || !ExecutorBase || !ExecutorBase.LogisticPoint)
+            if (!Citizen || Citizen.PositionManager == null || !from || !ExecutorBase || !ExecutorBase.LogisticPoint)
             {
                 return;
             }
-            var back = PCLogisticPath.Create(LogisticManager.PathFinding, path.GetDestination(), ExecutorBase.LogisticPoint);
+            var back = PCLogisticPath.Create(LogisticManager.PathFinding, from, ExecutorBase.LogisticPoint);
             back.Calculate(null, false);
             var order = PCCitizenPositionChangeOrder.Create(Citizen, ExecutorBase.LogisticPoint, ExecutorBase.LogisticPoint.TilePosIndex, RequestExecuteCommand);
             Citizen.PositionManager.ChangePosition(order).Start(back, back.GetPathGridTiles(), back.GetLogisticValue(), LogisticManager.LogisticPointsPerTick);
         }
 
         /// <summary>
-        /// Gives the request up; it waits for another carrier.
+        /// Gives the request up; it waits for another carrier, and the carrier walks back.
         /// </summary>
         public void Cancel()
         {
@@ -173,9 +173,10 @@ namespace PC.Logistics
             {
                 request.Unassign();
             }
-            if (Citizen && Citizen.PositionManager != null)
+            if (Citizen && Citizen.PositionManager != null && Citizen.PositionManager.IsChangingPosition())
             {
                 Citizen.PositionManager.CancelPositionChange();
+                WalkBack(PCLogisticPoint.Create(Citizen.PositionManager.LastEnteredTile));
             }
             EventRequestCanceled?.Invoke(this);
         }

@@ -14,9 +14,13 @@ namespace PC.Positions
         /// </summary>
         public bool IncreaseOffsetForGroup { get; set; }
 
+        /// <summary>
+        /// A citizen stands still at first: its move is one not started.
+        /// </summary>
         public PCCitizenPositionManager(PCCitizen citizen)
         {
             Citizen = citizen;
+            BeginPositionChange(PCCitizenPositionChangeCommand.Create(this, null));
         }
 
         /// <summary>

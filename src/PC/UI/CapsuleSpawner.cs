@@ -12,14 +12,16 @@ namespace PC.UI
 {
     /// <summary>
     /// Spawns the capsules that show moves in the world (a citizen walking, a moving building, a
-    /// pier transport) from their prefabs when the moves start, keeps them by what they show, and
-    /// gives them the game's managers and views.
+    /// pier transport) from their prefabs when the moves start, and the figure of each worker at
+    /// its workplace when it is given one; keeps them by what they show, and gives them the
+    /// game's managers and views.
     /// </summary>
     public class CapsuleSpawner : MonoBehaviour
     {
         [SerializeField] private PCCitizenAstarCapsule CitizenCapsulePrefab;
         [SerializeField] private PCMovingBuildingCapsule MovingBuildingCapsulePrefab;
         [SerializeField] private PCPierTransportCapsule PierTransportCapsulePrefab;
+        [SerializeField] private PCStructureUserCapsule StructureUserCapsulePrefab;
 
         [Inject] public PCDefaults Defaults { get; private set; }
         [Inject] public IGameManager GameManager { get; private set; }
@@ -40,6 +42,7 @@ namespace PC.UI
 
         private readonly Dictionary<PCCitizen, PCCitizenAstarCapsule> CitizenCapsules = new Dictionary<PCCitizen, PCCitizenAstarCapsule>();
         private readonly Dictionary<PCMovingBuildingInstance, PCMovingBuildingCapsule> MovingBuildingCapsules = new Dictionary<PCMovingBuildingInstance, PCMovingBuildingCapsule>();
+        private readonly Dictionary<PCCitizen, PCStructureUserCapsule> StructureUserCapsules = new Dictionary<PCCitizen, PCStructureUserCapsule>();
         private readonly List<PCBaseCapsule> SpawnedCapsules = new List<PCBaseCapsule>();
 
         public PCCitizenScheduleManager ScheduleManager => CitizenManager.ScheduleManager;
@@ -50,6 +53,8 @@ namespace PC.UI
             {
                 CitizenManager.GetState().EventCitizenPositionChangeStarted -= OnCitizenPositionChangeStarted;
                 CitizenManager.GetState().EventCitizenPositionChangeStarted += OnCitizenPositionChangeStarted;
+                CitizenManager.GetState().EventCitizenAssignmentChanged -= SpawnStructureUserCapsule;
+                CitizenManager.GetState().EventCitizenAssignmentChanged += SpawnStructureUserCapsule;
             }
         }
 
@@ -58,6 +63,7 @@ namespace PC.UI
             if (CitizenManager)
             {
                 CitizenManager.GetState().EventCitizenPositionChangeStarted -= OnCitizenPositionChangeStarted;
+                CitizenManager.GetState().EventCitizenAssignmentChanged -= SpawnStructureUserCapsule;
             }
         }
 
@@ -96,6 +102,22 @@ namespace PC.UI
             }
         }
 
+        /// <summary>
+        /// Spawns the figure of a citizen given a workplace, unless one shows it already; the
+        /// figure goes when the citizen leaves the workforce.
+        /// </summary>
+        public void SpawnStructureUserCapsule(PCCitizen citizen)
+        {
+            if (!citizen.Workplace || !StructureUserCapsulePrefab || StructureUserCapsules.TryGetValue(citizen, out var existing) && existing)
+            {
+                return;
+            }
+            var capsule = Instantiate(StructureUserCapsulePrefab, transform);
+            capsule.gameObject.SetActive(true);
+            StructureUserCapsules[citizen] = capsule;
+            capsule.Initialize(this, citizen, citizen.Workplace);
+        }
+
         public Transform GetCitizenCapsuleTransform(PCCitizen citizen) =>
             citizen && CitizenCapsules.TryGetValue(citizen, out var capsule) && capsule ? capsule.transform : null;
 
@@ -121,18 +143,18 @@ namespace PC.UI
         public void RemoveCapsule(PCBaseCapsule capsule)
         {
             SpawnedCapsules.Remove(capsule);
-            foreach (var pair in new List<KeyValuePair<PCCitizen, PCCitizenAstarCapsule>>(CitizenCapsules))
+            Forget(CitizenCapsules, capsule);
+            Forget(MovingBuildingCapsules, capsule);
+            Forget(StructureUserCapsules, capsule);
+        }
+
+        private static void Forget<TKey, TCapsule>(Dictionary<TKey, TCapsule> capsules, PCBaseCapsule capsule) where TCapsule : PCBaseCapsule
+        {
+            foreach (var pair in new List<KeyValuePair<TKey, TCapsule>>(capsules))
             {
                 if (pair.Value == capsule)
                 {
-                    CitizenCapsules.Remove(pair.Key);
-                }
-            }
-            foreach (var pair in new List<KeyValuePair<PCMovingBuildingInstance, PCMovingBuildingCapsule>>(MovingBuildingCapsules))
-            {
-                if (pair.Value == capsule)
-                {
-                    MovingBuildingCapsules.Remove(pair.Key);
+                    capsules.Remove(pair.Key);
                 }
             }
         }

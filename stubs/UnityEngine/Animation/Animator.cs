@@ -18,7 +18,8 @@ namespace UnityEngine
     /// into the state of that name over <see cref="TransitionDuration"/> seconds of animator time
     /// (game time times <see cref="speed"/>, or the time given to <see cref="Update"/>); during the
     /// blend that state is the next state, after it the current one. Nothing moves while the
-    /// animator is off or its object inactive: a request made then waits for it.
+    /// animator is off or its object inactive: a request made then waits for it. It starts in its
+    /// controller's default state, that of the first clip, and again when switched back on.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -140,6 +141,17 @@ namespace UnityEngine
         /// </summary>
         public void Update(float deltaTime) => Advance(deltaTime * Speed);
 
+        /// <summary>
+        /// Switched off, it forgets its state and requests, as Unity's animator does: it starts
+        /// again in its default state.
+        /// </summary>
+        private void OnDisable()
+        {
+            CurrentState = string.Empty;
+            NextState = null;
+            RequestedState = null;
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Advance(0f);
@@ -172,8 +184,12 @@ namespace UnityEngine
             {
                 return;
             }
+            if (CurrentState.Length == 0 && NextState == null && Controller != null && Controller.AnimationClips.Length > 0)
+            {
+                CurrentState = Controller.AnimationClips[0].name;
+            }
             Blend(elapsed);
-            if (RequestedState != null && RequestedState != CurrentState && RequestedState != NextState)
+            if (RequestedState != null && RequestedState != (NextState ?? CurrentState))
             {
                 NextState = RequestedState;
                 TransitionTime = 0f;

@@ -241,6 +241,10 @@ namespace UnityEngine
 
         #endregion
 
+        /// <summary>
+        /// Its components go first (its transform last of them), so a child they take out of the
+        /// tree while going (a pooled part put back) is kept; the children still under it go with it.
+        /// </summary>
         internal override void DestroyNow()
         {
             if (IsDestroyed)
@@ -251,13 +255,13 @@ namespace UnityEngine
             {
                 Messages.DeactivateTree(this);
             }
+            foreach (var component in Components.OrderBy(c => c is Transform).ToList())
+            {
+                component.DestroyComponent();
+            }
             foreach (var child in transform.Children.ToList())
             {
                 child.gameObject.DestroyNow();
-            }
-            foreach (var component in Components.ToList())
-            {
-                component.DestroyComponent();
             }
             transform.SetParentInternal(null);
             SceneRegistry.Roots.Remove(this);
