@@ -124,5 +124,34 @@ namespace PC.Tests
             Assert.Equal(new[] { 0, 1 }, picked.OrderBy(i => i));
             Assert.Equal(12, citizen.Inventory.Length);
         }
+
+        [Fact]
+        public void WaterHitHalfwayThroughTheRaycastersRangeFadesTheWaterAmbientToHalfVolume()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.RunFrames(10);
+            host.Execute("key UpArrow");
+            var water = Object.FindObjectOfType<PCWaterAmbientSounds>().GetComponentInChildren<AudioSource>();
+            host.RunFrames(60);
+            Assert.True(water.isPlaying);
+            Assert.InRange(water.volume, 0.15f, 0.25f);
+            host.RunFrames(180);
+            Assert.Equal(0.5f, water.volume, 0.011f);
+        }
+
+        [Fact]
+        public void TheEffectsQualityLevelSetsTheParticlesRate()
+        {
+            GameHost.Boot(TextWriter.Null);
+            var modifier = Object.FindObjectOfType<PCParticlesQualityModifier>();
+            var qualityChanged = (PCCoreEventIntParameter)typeof(PCParticlesQualityModifier).GetField("CoreEventFXQualitySettingChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(modifier);
+            var particles = modifier.GetComponent<ParticleSystem>();
+            qualityChanged.Invoke(0);
+            Assert.Equal(2f, particles.emission.rateOverTime.constant);
+            qualityChanged.Invoke(1);
+            Assert.Equal(5f, particles.emission.rateOverTime.constant);
+            qualityChanged.Invoke(2);
+            Assert.Equal(10f, particles.emission.rateOverTime.constant);
+        }
     }
 }

@@ -132,7 +132,8 @@ namespace PC.TerrainGrid
         }
 
         /// <summary>
-        /// Creates the water under the section's terrain, once; returns whether it was created now.
+        /// Creates the water under the section's terrain, once, its surface on the water layer
+        /// across the section; returns whether it was created now.
         /// </summary>
         public bool CreateWater()
         {
@@ -140,9 +141,17 @@ namespace PC.TerrainGrid
             {
                 return false;
             }
-            Water = new GameObject("Water");
+            Water = new GameObject("Water") { layer = LayerMask.NameToLayer("Water") };
             Water.transform.SetParent(transform, false);
             Water.AddComponent<PCWaterObject>();
+            if (Controller)
+            {
+                float size = Controller.SectionSize * Controller.UnitsPerTile;
+                var surface = Water.AddComponent<BoxCollider>();
+                surface.size = new Vector3(size, 0f, size);
+                surface.center = new Vector3(SectionIndex.x * size + (size - Controller.UnitsPerTile) / 2f,
+                    Controller.WaterManager ? Controller.WaterManager.ShallowWaterLevel : 0f, SectionIndex.y * size + (size - Controller.UnitsPerTile) / 2f);
+            }
             WaterShorelineTexture = new Texture2D(Controller ? Controller.SectionSize : 1, Controller ? Controller.SectionSize : 1);
             if (!WaterUnderTerrainMaterial && Controller && Controller.WaterManager && Controller.WaterManager.DefaultWaterMaterial)
             {
