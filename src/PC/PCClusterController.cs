@@ -838,9 +838,8 @@ namespace PC
       {
         // Keys are shifted so that the index held in ClusterReconstructingColorIndex maps to bit
         // 0. Example: InactiveClusterColorIndex 48 becomes 3, giving mask bit 1 << 3 = 8, and
-        // SpecialSelectionColorIndex 49 becomes 4, giving bit 16. A key below 45 gives a negative
-        // shift, and C# masks the shift count to its low five bits for Int32, so -1 becomes 1 <<
-        // 31.
+        // SpecialSelectionColorIndex 49 becomes 4, giving bit 16. A district's own colour, below
+        // 45, sets no bit.
         Int32 colorIndex = keyValuePair.Key - ClusterReconstructingColorIndex;
         IClusterData[] clusters = keyValuePair.Value.ToArray();
         for (Int32 i = 0, max = clusters.Length; i < max; i++)
@@ -860,9 +859,9 @@ namespace PC
               }
               switch (colorIndex)
               {
-                // Shifted indices above 16 set no bit, so clusters with such keys still get tiles
-                // drawn but add nothing to the mask.
-                case >16:
+                // Shifted indices below 0 or above 16 set no bit, so clusters with such keys
+                // still get tiles drawn but add nothing to the mask.
+                case < 0 or > 16:
                   break;
                 default:
                   Int32 i1 = 1 << colorIndex;

@@ -153,5 +153,33 @@ namespace PC.Tests
             qualityChanged.Invoke(2);
             Assert.Equal(10f, particles.emission.rateOverTime.constant);
         }
+        [Fact]
+        public void TwoDistrictsGetTwoViewsAndInConstructionModeTheirTilesTakeTheirOwnColours()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var clusters = host.Context.Container.Resolve<PCClusterManager>();
+            var grid = PCTerrainGridController.Instance;
+            var divider = clusters.GetNewClustersDivider();
+            divider.TryAddDividingPoint(grid.GetTile(8, 1));
+            divider.TryAddDividingPoint(grid.GetTile(8, 14));
+            divider.ApplyWallSegments();
+            host.RunFrames(1);
+            var views = Object.FindObjectOfType<PCClusterController>().CurrentClustersWorldViewList;
+            Assert.Equal(2, views.Count);
+            var building = host.Context.Container.Resolve<PCBuildingManager>().GetAllBuildings()["Shack"];
+            host.Context.Container.Resolve<PCBuildingManager>().GetState().NotifyConstructionModeOn(building, null);
+            host.RunFrames(2);
+            var west = grid.GetTile(4, 8);
+            var east = grid.GetTile(12, 8);
+            foreach (var tile in new[] { west, east })
+            {
+                var district = tile.GetClusterOnTile();
+                int colour = district.Active ? district.ColorIndex : PCClusterController.InactiveClusterColorIndex;
+                Assert.Equal(colour / 256f, tile.ClusterHighlightCacheData.InteractionPixelColor.r);
+            }
+            Assert.NotEqual(west.GetClusterOnTile(), east.GetClusterOnTile());
+            Assert.NotEqual(west.ClusterHighlightCacheData.InteractionPixelColor.r, east.ClusterHighlightCacheData.InteractionPixelColor.r);
+            Assert.Equal(0f, west.ClusterHighlightCacheData.InteractionPixelColor.a);
+        }
     }
 }
