@@ -72,6 +72,25 @@ namespace PC.Tests
         }
 
         [Fact]
+        public void TheCarrierClimbsTheStepUpToTheHutOnTheRockButNotOnTheFlatGround()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var capsule = WaitForCarrier(host);
+            var tiles = capsule.PathGridTiles;
+            var climbingOnStep = new bool[tiles.Count];
+            var command = capsule.GetCommand();
+            while (command.IsRunning)
+            {
+                host.RunFrames(1);
+                climbingOnStep[capsule.CurrentPathTileIndex] |= capsule.ClimbingController.IsClimbing;
+            }
+            var step = tiles.Count - 2;
+            Assert.Equal(5f, tiles[step + 1].GroundHeight - tiles[step].GroundHeight);
+            Assert.True(climbingOnStep[step]);
+            Assert.DoesNotContain(true, climbingOnStep.Take(3));
+        }
+
+        [Fact]
         public void CarrierRunsOnCheapTilesWalksOnDearOnesWithItsBackpackAndShowsItsLoadOverTheSelectedConstruction()
         {
             var host = GameHost.Boot(TextWriter.Null);
