@@ -205,6 +205,13 @@ namespace PC.TerrainGrid
         {
             DefaultVisualization = new GameObject("Travelers");
             DefaultVisualization.transform.SetParent(transform, false);
+            foreach (var citizen in Citizens)
+            {
+                var animatedCitizen = new PCAstarCapsuleCitizen();
+                animatedCitizen.Initialize(CapsuleSpawner, this, citizen);
+                animatedCitizen.AddToRenderersHolder(RenderersHolder);
+                AnimatedCitizens.Add(animatedCitizen);
+            }
 
             base.InitializeVisuals();
         }

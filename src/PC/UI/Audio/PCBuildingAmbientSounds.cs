@@ -745,11 +745,10 @@ namespace PC.UI.Audio
 			if (!AmbientIndexByPhase.ContainsKey(phaseName))
 			{
 				float x = transform.position.x;
-				// Position y, not z, is read here, and it feeds the seed.
-				float z = transform.position.y;
+				float z = transform.position.z;
 				float posNumber = (x - z) * 7;
 				// Seeding from the current millisecond plus a position term spreads the first
-				// picks. For x=10 and y=3 the position term is 49. The call reseeds Unity's global
+				// picks. For x=10 and z=3 the position term is 49. The call reseeds Unity's global
 				// Random.
 				Random.InitState(Mathf.RoundToInt(System.DateTime.Now.Millisecond + posNumber));
 

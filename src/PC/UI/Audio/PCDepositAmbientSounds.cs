@@ -76,7 +76,7 @@ namespace PC.UI.Audio
 				AudibilityHandler = gameObject.GetOrAddComponent<PCStructureAmbientAudibilityHandler>();
 				AudibilityHandler.Initialize(
 					AudioManager,
-					transform.TransformPoint(transform.localPosition),
+					transform.position,
 					new List<AudioSource>
 						{
 							AudioSource
