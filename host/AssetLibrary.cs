@@ -63,7 +63,7 @@ namespace PC.Host
 
         /// <summary>
         /// Art is not part of data/: each prefab an asset names gets a blank template, kept under
-        /// an inactive root, and each sprite a blank sprite of its own.
+        /// an inactive root, and each sprite or material a blank one of its own.
         /// </summary>
         private void AddPlaceholderPrefabs()
         {
@@ -75,15 +75,15 @@ namespace PC.Host
                 {
                     var type = field.FieldType;
                     if (field.GetValue(asset) is Object existing && existing
-                        || !(type == typeof(GameObject) || type == typeof(Sprite) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
+                        || !(type == typeof(GameObject) || type == typeof(Sprite) || type == typeof(Material) || typeof(Component).IsAssignableFrom(type) && !type.IsAbstract))
                     {
                         continue;
                     }
-                    if (type == typeof(Sprite))
+                    if (type == typeof(Sprite) || type == typeof(Material))
                     {
-                        var sprite = Sprite.Create(null, default, default);
-                        sprite.name = $"{asset.name}.{field.Name}";
-                        field.SetValue(asset, sprite);
+                        var art = type == typeof(Sprite) ? (Object)Sprite.Create(null, default, default) : new Material((Shader)null);
+                        art.name = $"{asset.name}.{field.Name}";
+                        field.SetValue(asset, art);
                         continue;
                     }
                     var template = new GameObject($"{asset.name}.{field.Name}");
@@ -118,9 +118,13 @@ namespace PC.Host
         /// <summary>
         /// Unity's serialized fields: public ones and those marked [SerializeField].
         /// </summary>
-        private class SerializedFieldsResolver : DefaultContractResolver
+        internal class SerializedFieldsResolver : DefaultContractResolver
         {
-            protected override List<MemberInfo> GetSerializableMembers(Type objectType) => Fields(objectType).Cast<MemberInfo>().ToList();
+            /// <summary>
+            /// The serialized fields, and an object's name, which Unity keeps with it too.
+            /// </summary>
+            protected override List<MemberInfo> GetSerializableMembers(Type objectType) =>
+                Fields(objectType).Cast<MemberInfo>().Concat(typeof(Object).IsAssignableFrom(objectType) ? new[] { objectType.GetProperty(nameof(Object.name)) } : Array.Empty<MemberInfo>()).ToList();
 
             public IEnumerable<FieldInfo> Fields(Type objectType)
             {
@@ -153,8 +157,20 @@ namespace PC.Host
 
             public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
 
-            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) =>
-                reader.Value is string name ? Library.Find(name) : null;
+            /// <summary>
+            /// A string names an asset; an object is a new one of the type with those values (a
+            /// clip, a sprite...).
+            /// </summary>
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                if (reader.TokenType != JsonToken.StartObject)
+                {
+                    return reader.Value is string name ? Library.Find(name) : null;
+                }
+                var value = typeof(ScriptableObject).IsAssignableFrom(objectType) ? ScriptableObject.CreateInstance(objectType) : (Object)Activator.CreateInstance(objectType, true);
+                serializer.Populate(reader, value);
+                return value;
+            }
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) => writer.WriteValue(((Object)value).name);
         }

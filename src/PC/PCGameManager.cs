@@ -235,9 +235,15 @@ namespace PC
                 DepositSpawnersManager.CreateSpawner(spawner, tile);
                 PlaceDeposit(BuildingManager.GetAllBuildings()[spawner.DepositAsset.Data.ID], tile);
             }
-            foreach (var (position, building) in TerrainGridManager.GetBuildingSpots())
+            foreach (var (position, key) in TerrainGridManager.GetBuildingSpots())
             {
-                WorldObjectController.CreateNewStructure(building, TerrainGridController.GetTile(position).CenterPosition, 0, 0, 0f, true, deductResources: false);
+                var content = WorldObjectController.CreateNewStructure(key.Building, TerrainGridController.GetTile(position).CenterPosition, 0, 0, 0f, !key.UnderConstruction,
+                    deductResources: key.UnderConstruction);
+                var workforce = content is PCConstructionProductionCycleCommand construction ? construction.DedicatedWorkforce : (content as PCBuildingInstance)?.GetPrimaryWorkforce();
+                if (workforce && key.Workers > 0)
+                {
+                    workforce.WorkforceSkillsSlots.Last().OpenSlots(key.Workers);
+                }
             }
         }
 

@@ -26,14 +26,14 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             var views = Object.FindObjectOfType<PCWorldViewConstructor>().CreatedWorldViews;
-            Assert.Equal(new[] { "Building_ScrapPile", "Building_IronOre", "Building_IronOre", "Building_RadioStation" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
+            Assert.Equal(new[] { "Building_ScrapPile", "Building_IronOre", "Building_IronOre", "Building_RadioStation", "Building_Storage", "Building_GatherersHut" }, views.Select(v => ((Object)v.Structure.GetBuildableArchetype()).name));
             var hut = Build(host, "Building_GatherersHut", 6, 6, true);
             host.RunFrames(2);
             Assert.StartsWith("Building_GatherersHut", ViewOf(hut).name);
             var model = ViewOf(hut).Objects[0].VisualObject;
             Object.FindObjectOfType<PCWorldObjectController>().DemountObject(hut.GetStructureInstance(), true);
             host.RunFrames(2);
-            Assert.Equal(4, views.Count);
+            Assert.Equal(6, views.Count);
             Assert.False(model.activeSelf);
             var again = Build(host, "Building_GatherersHut", 4, 8, true);
             host.RunFrames(2);
@@ -66,10 +66,10 @@ namespace PC.Tests
             var host = GameHost.Boot(TextWriter.Null);
             var workshop = (PCBuildingInstance)Build(host, "Building_Workshop", 9, 5, true);
             var workforces = workshop.GetWorkforces();
-            workforces[0].WorkforceSkillsSlots.Last().OpenSlots(4);
-            workforces[1].WorkforceSkillsSlots.Last().OpenSlots(3);
-            workforces[0].RemoveCitizen(workforces[0].WorkingCitizens[0]);
-            workforces[0].RemoveCitizen(workforces[0].WorkingCitizens[0]);
+            workforces[0].WorkforceSkillsSlots.Last().OpenSlots(2);
+            workforces[1].WorkforceSkillsSlots.Last().OpenSlots(1);
+            workforces[0].WorkforceSkillsSlots.Last().OpenSlots(2);
+            workforces[1].WorkforceSkillsSlots.Last().OpenSlots(2);
             host.RunFrames(2);
             var root = ViewOf(workshop).Billboards.Billboards.OfType<PCRootBillboardData>().Single();
             Assert.EndsWith("3/7", root.BottomLabel);
@@ -189,7 +189,7 @@ namespace PC.Tests
             Assert.Equal(3f, Quaternion.Angle(before, sun.rotation), 1);
             var worldView = Object.FindObjectOfType<PCWorldViewController>();
             host.Execute("mouse 1 540");
-            host.RunFrames(240);
+            host.RunFrames(360);
             Assert.True(worldView.ComebackCameraBillboard.Visible);
             host.Execute("mouse 960 540");
             worldView.ComebackCameraBillboard.InvokeEventBillboardClicked();

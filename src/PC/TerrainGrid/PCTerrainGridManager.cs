@@ -16,8 +16,9 @@ namespace PC.TerrainGrid
     {
         /// <summary>
         /// One key of the map: the tile it places, the closed terrain the tile belongs to (0 is
-        /// open from the start) and the deposit building, the deposit spawner or the built
-        /// building a new game places on it, if any.
+        /// open from the start) and the deposit building, the deposit spawner or the building a
+        /// new game places on it, if any: built, or under construction with its materials taken
+        /// from the stock, and worked by that many of the settlers.
         /// </summary>
         [Serializable]
         public class MapKey
@@ -28,6 +29,8 @@ namespace PC.TerrainGrid
             public PCBuilding Deposit;
             public PCResourceDepositSpawnerAsset Spawner;
             public PCBuilding Building;
+            public bool UnderConstruction;
+            public int Workers;
         }
 
         #region Map
@@ -160,19 +163,19 @@ namespace PC.TerrainGrid
         /// <summary>
         /// The tiles of the map where a new game places a deposit building, with the building.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots() => GetSpots(key => key.Deposit);
+        public IEnumerable<(Vector2Int Position, PCBuilding Deposit)> GetDepositSpots() => GetSpots(key => key.Deposit, key => key.Deposit);
 
         /// <summary>
         /// The tiles of the map where a new game places a deposit spawner, with its kind.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCResourceDepositSpawnerAsset Spawner)> GetSpawnerSpots() => GetSpots(key => key.Spawner);
+        public IEnumerable<(Vector2Int Position, PCResourceDepositSpawnerAsset Spawner)> GetSpawnerSpots() => GetSpots(key => key.Spawner, key => key.Spawner);
 
         /// <summary>
-        /// The tiles of the map where a new game places a built building, with the building.
+        /// The tiles of the map where a new game places a building, with their map keys.
         /// </summary>
-        public IEnumerable<(Vector2Int Position, PCBuilding Building)> GetBuildingSpots() => GetSpots(key => key.Building);
+        public IEnumerable<(Vector2Int Position, MapKey Key)> GetBuildingSpots() => GetSpots(key => key.Building, key => key);
 
-        private IEnumerable<(Vector2Int, T)> GetSpots<T>(Func<MapKey, T> content) where T : UnityEngine.Object
+        private IEnumerable<(Vector2Int, T)> GetSpots<T>(Func<MapKey, UnityEngine.Object> content, Func<MapKey, T> value)
         {
             for (int y = 0; y < MapRows.Count; y++)
             {
@@ -181,7 +184,7 @@ namespace PC.TerrainGrid
                     var key = GetMapKey(MapRows[y][x]);
                     if (key != null && content(key))
                     {
-                        yield return (new Vector2Int(x, y), content(key));
+                        yield return (new Vector2Int(x, y), value(key));
                     }
                 }
             }

@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using PC.Citizens;
+using PC.Host;
+using PC.TerrainGrid;
+using PC.UI;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace PC.Tests
+{
+    /// <summary>
+    /// Group D: the citizens' capsules in the world, their looks, the district overlay,
+    /// decorations, the ambient sounds and the effect setters.
+    /// </summary>
+    public class CitizensWorldTests
+    {
+        /// <summary>
+        /// Runs frames until the condition holds, for the given seconds at most.
+        /// </summary>
+        private static void RunUntil(GameHost host, System.Func<bool> condition, int seconds = 10)
+        {
+            for (int frame = 0; frame < seconds * 60 && !condition(); frame++)
+            {
+                host.RunFrames(1);
+            }
+        }
+
+        private static PCCitizenAstarCapsule WaitForCarrier(GameHost host)
+        {
+            var spawner = Object.FindObjectOfType<CapsuleSpawner>();
+            RunUntil(host, () => spawner.GetComponentInChildren<PCCitizenAstarCapsule>());
+            return spawner.GetComponentInChildren<PCCitizenAstarCapsule>();
+        }
+
+        private static string Animation(Component capsule)
+        {
+            var model = capsule ? capsule.GetComponentInChildren<PCCitizenVisualInventory>() : null;
+            return model ? model.SkinnedMeshAnimator.GetCurrentAnimatorStateInfo(0).ToString() : "";
+        }
+
+        private static PCStructureUserCapsule Figure(PCCitizen citizen) =>
+            Object.FindObjectsOfType<PCStructureUserCapsule>().FirstOrDefault(c => c.GetCitizen() == citizen);
+
+        [Fact]
+        public void CarrierWalksFromTheStorageAlongThePathTilesAndArrivesAtTheConstruction()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var capsule = WaitForCarrier(host);
+            var command = capsule.GetCommand();
+            var tiles = capsule.PathGridTiles;
+            while (command.GetTraveledLogisticDistance() < 2)
+            {
+                host.RunFrames(1);
+            }
+            host.RunFrames(5);
+            Assert.Equal(tiles[1].CenterPosition.x, capsule.PositionWithoutOffset.x, 3);
+            Assert.Equal(tiles[1].CenterPosition.z, capsule.PositionWithoutOffset.z, 3);
+            var citizen = capsule.GetCitizen();
+            float x = capsule.PositionWithoutOffset.x;
+            while (command.IsRunning)
+            {
+                host.RunFrames(1);
+                Assert.True(capsule.PositionWithoutOffset.x >= x);
+                x = capsule.PositionWithoutOffset.x;
+            }
+            Assert.Equal(tiles.Last(), citizen.PositionManager.LastEnteredTile);
+            Assert.True(citizen.PositionManager.IsChangingPosition());
+        }
+
+        [Fact]
+        public void TheCarrierClimbsTheStepUpToTheHutOnTheRockButNotOnTheFlatGround()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var capsule = WaitForCarrier(host);
+            var tiles = capsule.PathGridTiles;
+            var climbingOnStep = new bool[tiles.Count];
+            var command = capsule.GetCommand();
+            while (command.IsRunning)
+            {
+                host.RunFrames(1);
+                climbingOnStep[capsule.CurrentPathTileIndex] |= capsule.ClimbingController.IsClimbing;
+            }
+            var step = tiles.Count - 2;
+            Assert.Equal(5f, tiles[step + 1].GroundHeight - tiles[step].GroundHeight);
+            Assert.True(climbingOnStep[step]);
+            Assert.DoesNotContain(true, climbingOnStep.Take(3));
+        }
+
+        [Fact]
+        public void CarrierRunsOnCheapTilesWalksOnDearOnesWithItsBackpackAndShowsItsLoadOverTheSelectedConstruction()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var capsule = WaitForCarrier(host);
+            RunUntil(host, () => Animation(capsule).StartsWith("Free"));
+            Assert.Equal("FreeRun", Animation(capsule));
+            var model = capsule.GetComponentInChildren<PCCitizenVisualInventory>();
+            Assert.True(model.transform.Find("AllCitizenProps/backpack").gameObject.activeSelf);
+            var construction = host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.IsConstructingCommand());
+            Object.FindObjectOfType<PCTerrainGridSelectionController>().SelectStructure(construction);
+            var billboards = (PC.WorldView.PCBillboards)typeof(AStarCapsule).GetField("Billboards", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(capsule);
+            Assert.Contains(billboards.Billboards, b => b.LabelString == "3");
+
+            host = GameHost.Build(TextWriter.Null);
+            ((PCTileDefinitionAsset)host.Assets.Find("Tile_Ground")).Data.LogisticValue = 5;
+            host.GameManager.StartNewGame();
+            capsule = WaitForCarrier(host);
+            RunUntil(host, () => Animation(capsule).StartsWith("Free"));
+            Assert.Equal("FreeWalk", Animation(capsule));
+        }
+
+        [Fact]
+        public void TheBuilderHammersAtTheConstructionAndTheStorageKeeperSleepsInTheRestPhase()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var structures = host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures;
+            var builder = ((PCConstructionProductionCycleCommand)structures.First(s => s.IsConstructingCommand()).GetStructureContent()).DedicatedWorkforce.WorkingCitizens.Single();
+            RunUntil(host, () => Animation(Figure(builder)) == "HammerUsingOnKnees");
+            Assert.Equal("HammerUsingOnKnees", Animation(Figure(builder)));
+            var keeper = ((PCBuildingInstance)structures.First(s => s.name == "Building_Storage").GetStructureContent()).GetPrimaryWorkforce().WorkingCitizens.Single();
+            var schedule = host.Context.Container.Resolve<PCCitizenManager>().ScheduleManager;
+            RunUntil(host, () => schedule.Phase == schedule.RestPhaseName);
+            RunUntil(host, () => Animation(Figure(keeper)) == "IdleSleep", 30);
+            Assert.Equal("IdleSleep", Animation(Figure(keeper)));
+        }
+
+        [Fact]
+        public void ANewFemaleCitizenGetsEitherFemaleModelAndAnOutfitSlotPerCategory()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var views = Object.FindObjectOfType<PCCitizensViewController>();
+            var citizen = host.Context.Container.Resolve<PCCitizenManager>().GetState().Citizens.First(c => c.Gender == PCCitizen.EGender.Female);
+            var picked = new HashSet<int>();
+            for (int i = 0; i < 40; i++)
+            {
+                citizen.VisualModelIndex = -1;
+                views.PutBackToHashSet(views.CreateCitizenView(citizen, views.gameObject));
+                picked.Add(citizen.VisualModelIndex);
+            }
+            Assert.Equal(new[] { 0, 1 }, picked.OrderBy(i => i));
+            Assert.Equal(12, citizen.Inventory.Length);
+        }
+
+        [Fact]
+        public void WaterHitHalfwayThroughTheRaycastersRangeFadesTheWaterAmbientToHalfVolume()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.RunFrames(10);
+            host.Execute("key UpArrow");
+            var water = Object.FindObjectOfType<PCWaterAmbientSounds>().GetComponentInChildren<AudioSource>();
+            host.RunFrames(60);
+            Assert.True(water.isPlaying);
+            Assert.InRange(water.volume, 0.15f, 0.25f);
+            host.RunFrames(180);
+            Assert.Equal(0.5f, water.volume, 0.011f);
+        }
+
+        [Fact]
+        public void TheEffectsQualityLevelSetsTheParticlesRate()
+        {
+            GameHost.Boot(TextWriter.Null);
+            var modifier = Object.FindObjectOfType<PCParticlesQualityModifier>();
+            var qualityChanged = (PCCoreEventIntParameter)typeof(PCParticlesQualityModifier).GetField("CoreEventFXQualitySettingChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(modifier);
+            var particles = modifier.GetComponent<ParticleSystem>();
+            qualityChanged.Invoke(0);
+            Assert.Equal(2f, particles.emission.rateOverTime.constant);
+            qualityChanged.Invoke(1);
+            Assert.Equal(5f, particles.emission.rateOverTime.constant);
+            qualityChanged.Invoke(2);
+            Assert.Equal(10f, particles.emission.rateOverTime.constant);
+        }
+        [Fact]
+        public void TwoDistrictsGetTwoViewsAndInConstructionModeTheirTilesTakeTheirOwnColours()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var clusters = host.Context.Container.Resolve<PCClusterManager>();
+            var grid = PCTerrainGridController.Instance;
+            var divider = clusters.GetNewClustersDivider();
+            divider.TryAddDividingPoint(grid.GetTile(8, 1));
+            divider.TryAddDividingPoint(grid.GetTile(8, 14));
+            divider.ApplyWallSegments();
+            host.RunFrames(1);
+            var views = Object.FindObjectOfType<PCClusterController>().CurrentClustersWorldViewList;
+            Assert.Equal(2, views.Count);
+            var building = host.Context.Container.Resolve<PCBuildingManager>().GetAllBuildings()["Shack"];
+            host.Context.Container.Resolve<PCBuildingManager>().GetState().NotifyConstructionModeOn(building, null);
+            host.RunFrames(2);
+            var west = grid.GetTile(4, 8);
+            var east = grid.GetTile(12, 8);
+            foreach (var tile in new[] { west, east })
+            {
+                var district = tile.GetClusterOnTile();
+                int colour = district.Active ? district.ColorIndex : PCClusterController.InactiveClusterColorIndex;
+                Assert.Equal(colour / 256f, tile.ClusterHighlightCacheData.InteractionPixelColor.r);
+            }
+            Assert.NotEqual(west.GetClusterOnTile(), east.GetClusterOnTile());
+            Assert.NotEqual(west.ClusterHighlightCacheData.InteractionPixelColor.r, east.ClusterHighlightCacheData.InteractionPixelColor.r);
+            Assert.Equal(0f, west.ClusterHighlightCacheData.InteractionPixelColor.a);
+        }
+    }
+}
