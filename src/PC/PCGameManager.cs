@@ -122,6 +122,10 @@ namespace PC
             {
                 saveData.AddState(managerState);
             }
+            foreach (var resource in ResourceManager.Resources.Where(r => r && r.Asset))
+            {
+                saveData.Resources[resource.GetId()] = resource.Amount;
+            }
             saveData.Structures.AddRange(BuildingManager.GetState().CreatedStructures.Structures.Where(s => s && !s.WasDisposed()).Select(PCStructureSaveData.Create));
             saveData.Write(saveId);
             yield return null;
@@ -222,6 +226,10 @@ namespace PC
                     var archetype = Resources.Load<ScriptableObject>(structure.Archetype) as IBuildableArchetype;
                     WorldObjectController.CreateNewStructure(archetype, structure.GetPosition(), structure.RotationIndex, structure.ScaleBonus, structure.VisualScaleBonus,
                         structure.Built, deductResources: false);
+                }
+                foreach (var resource in saveData.Resources)
+                {
+                    ResourceManager.GetResource(resource.Key)?.SetAmount(resource.Value);
                 }
                 return;
             }

@@ -71,9 +71,13 @@ namespace PC.Tests
             Assert.True(GameHost.Find("UIRoot/PCUISaveIndicatorActivator/SaveAnimationObject").activeSelf);
             host.Execute("frames 2");
             Assert.False(GameHost.Find("UIRoot/PCUISaveIndicatorActivator/SaveAnimationObject").activeSelf);
+            var wood = host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood");
+            int stock = wood.Amount;
             BuildStructure(host);
+            wood.SetAmount(stock - 5);
             host.Execute($"click {PauseMenu}QuickLoad");
             Assert.Equal(structures, StructureCount(host));
+            Assert.Equal(stock, host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood").Amount);
             host.Execute($"click {PauseMenu}Resume");
             host.Execute("set PCUserPrefsKeys.GameplayEnabledAutoSaves true");
             Object.FindObjectOfType<PCSaveSlotsManager>().GetState().QueuedAutoSave = true;

@@ -11,7 +11,7 @@ namespace PC.SaveLoad
 {
     /// <summary>
     /// What a save file holds of a game, written as JSON under the player's data folder: the time,
-    /// the plain values that the managers' state objects hold, and the structures standing.
+    /// the plain values that the managers' state objects hold, the stock and the structures standing.
     /// </summary>
     public class PCGameSaveData
     {
@@ -23,6 +23,11 @@ namespace PC.SaveLoad
         /// text or choice.
         /// </summary>
         public Dictionary<string, Dictionary<string, JToken>> States = new Dictionary<string, Dictionary<string, JToken>>();
+
+        /// <summary>
+        /// The amount in stock of each resource, by its id.
+        /// </summary>
+        public Dictionary<string, int> Resources = new Dictionary<string, int>();
 
         public List<PCStructureSaveData> Structures = new List<PCStructureSaveData>();
 
