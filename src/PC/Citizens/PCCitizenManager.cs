@@ -292,6 +292,7 @@ namespace PC.Citizens
 
         private void OnCitizenStatusChanged(PCCitizenStatusManager statusManager, PCCitizenStatusInstance status)
         {
+            GetState().RaiseCitizenStatusChanged(statusManager.Owner.Tribe);
             if (status.CategoryAsset && status.CategoryAsset == NeedsDataManager.StatusCategoriesAssetSet.SicknessCategory)
             {
                 GetState().RaiseSickCitizenChanged();

@@ -29,6 +29,11 @@ namespace PC.Citizens
         public event Action EventSickCitizenChanged;
         public event Action EventSkillLevelChanged;
 
+        /// <summary>
+        /// Raised with the tribe of a citizen who got or lost a status.
+        /// </summary>
+        public event Action<PCCitizenTribe> EventCitizenStatusChanged;
+
         public void RaiseCitizenBorn(PCCitizen citizen)
         {
             EventCitizenBorn?.Invoke(citizen);
@@ -55,5 +60,7 @@ namespace PC.Citizens
         public void RaiseSickCitizenChanged() => EventSickCitizenChanged?.Invoke();
 
         public void RaiseSkillLevelChanged() => EventSkillLevelChanged?.Invoke();
+
+        public void RaiseCitizenStatusChanged(PCCitizenTribe tribe) => EventCitizenStatusChanged?.Invoke(tribe);
     }
 }

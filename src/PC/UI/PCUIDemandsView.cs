@@ -33,8 +33,22 @@ namespace PC.UI
 		
 		private System.Action ActionAtEndOfFrame;
 
+		/// <summary>
+		/// Rebuilds the elements at the end of each frame in which a citizen's status changed, and
+		/// once the game is ready.
+		/// </summary>
+		[Inject]
 		public void Initialize()
 		{
+			CitizenManager.GetState().EventCitizenStatusChanged += CitizenStatusChanged;
+			if (GameManager.IsGameReadyToPlay())
+			{
+				OnGameReadyToPlay();
+			}
+			else
+			{
+				GameManager.EventGameReadyToPlay += OnGameReadyToPlay;
+			}
 		}
 
 		protected override void OnDestroy()
@@ -126,6 +140,7 @@ namespace PC.UI
 				else
 				{
 					notification = Factory.Create(NotificationPrefab, NotificationRoot);
+					InitializeNotification(notification);
 					Notifications.Add(notification);
 				}
 				notification.Show();

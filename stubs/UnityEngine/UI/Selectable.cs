@@ -119,6 +119,19 @@ namespace UnityEngine.UI
             return true;
         }
 
+        /// <summary>
+        /// Without a target graphic set, the graphic on the same object is the one it tints and
+        /// the pointer hits, as in Unity.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+            if (TargetGraphic == null)
+            {
+                TargetGraphic = GetComponent<Graphic>();
+            }
+        }
+
         protected override void OnEnable()
         {
             base.OnEnable();

@@ -1,0 +1,51 @@
+using System.IO;
+using System.Linq;
+using PC.Citizens;
+using PC.Host;
+using Xunit;
+
+namespace PC.Tests
+{
+    /// <summary>
+    /// What the first wave left of groups A, F and G, driven from the start as the host drives it.
+    /// </summary>
+    public class LeftoversTests
+    {
+        private const string DebugTable = "UIRoot/DebugTribeDynamicTableView/";
+        private const string Demand = "UIRoot/PCUIDemandsView/NotificationRoot/NotificationPrefab(Clone)/";
+
+        private static string Text(string path) => GameHost.Find(path).GetComponent<TMPro.TMP_Text>().text;
+
+        /// <summary>
+        /// GAMEPAD: with the cursor mode on, submit clicks the button the cursor is over (the debug
+        /// table's header at the screen's middle), which shows the population rows.
+        /// </summary>
+        [Fact]
+        public void GamepadCursorClicksTheButtonItIsOver()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("key JoystickButton0");
+            host.Execute("key ToggleGamepadCursor");
+            host.Execute("frames 2");
+            host.Execute("key UISubmit");
+            Assert.Equal("2", Text(DebugTable + "RowsRoot/RowPrefab(Clone)[0]/RowElementPrefab(Clone)/PlaceholderText"));
+        }
+
+        /// <summary>
+        /// NEEDS: the demands show how many citizens are hungry, follow a citizen's status change
+        /// the frame after, and a click opens the needs filter.
+        /// </summary>
+        [Fact]
+        public void DemandsCountTheHungryCitizensAndOpenTheNeedsFilter()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("frames 1");
+            Assert.Equal("5", Text(Demand + "Text"));
+            host.Context.Container.Resolve<PCCitizenManager>().GetAllCitizens().First().Die();
+            host.Execute("frames 1");
+            Assert.Equal("4", Text(Demand + "Text"));
+            host.Execute($"click {Demand}Button");
+            Assert.True(GameHost.Find("UIRoot/NeedFilterView").activeInHierarchy);
+        }
+    }
+}
