@@ -300,7 +300,8 @@ namespace PC.Host
         /// "Method(2)", "Method()", "Method(Type)" for a script, "Method(Type.Member)" for what that
         /// member of the nearest such script holds when the call runs: a public method of the owner,
         /// or of the nearest script (the game's or the engine's) of that type (on the owner, up its
-        /// parents, down its children, else the scene's one), or of the owner's GameObject.
+        /// parents, down its children, else the scene's one, else one of the scenes loaded), or of
+        /// the owner's GameObject.
         /// </summary>
         private void AddCall(Component owner, UnityEventBase unityEvent, string call)
         {
@@ -326,7 +327,7 @@ namespace PC.Host
 
         private Component Nearest(Component owner, Type type) =>
             owner.GetComponentsInParent<Component>(true).Concat(owner.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType)
-            ?? Shared.SelectMany(r => r.GetComponents<Component>()).Single(type.IsInstanceOfType);
+            ?? Shared.SelectMany(r => r.GetComponents<Component>()).SingleOrDefault(type.IsInstanceOfType) ?? (Component)Object.FindObjectOfType(type);
 
         public void Activate()
         {

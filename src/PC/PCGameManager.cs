@@ -122,6 +122,7 @@ namespace PC
             {
                 saveData.AddState(managerState);
             }
+            saveData.Mods.AddRange(PC.Mods.PCModsManager.Instance.ModNames);
             saveData.Structures.AddRange(BuildingManager.GetState().CreatedStructures.Structures.Where(s => s && !s.WasDisposed()).Select(PCStructureSaveData.Create));
             saveData.Write(saveId);
             yield return null;

@@ -11,10 +11,37 @@ namespace PC.Tests
     /// </summary>
     public class LeftoversTests
     {
+        private const string PauseMenu = "UIRoot/PasueMenuController/Buttons/";
         private const string DebugTable = "UIRoot/DebugTribeDynamicTableView/";
         private const string Demand = "UIRoot/PCUIDemandsView/NotificationRoot/NotificationPrefab(Clone)/";
 
         private static string Text(string path) => GameHost.Find(path).GetComponent<TMPro.TMP_Text>().text;
+
+        /// <summary>
+        /// CREDITS: the main menu's mods window lists the mods of the player's Mods folder; the load
+        /// window that the pause menu opens shows a popup, instead of loading, for a save made with
+        /// a mod that is gone; cancel closes the popup.
+        /// </summary>
+        [Fact]
+        public void ModsWindowListsTheModsAndASaveNeedingAMissingOneShowsThePopup()
+        {
+            var mod = Directory.CreateDirectory(Path.Combine(UnityEngine.Application.persistentDataPath, "Mods", "Sample"));
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("key PauseMenu");
+            host.Execute($"click {PauseMenu}QuickSave");
+            host.Execute("frames 2");
+            host.Execute($"click {PauseMenu}MainMenu");
+            Assert.Equal("Sample", Text("MainMenu/PCModsSelectionView"));
+            mod.Delete();
+            host = GameHost.Boot(TextWriter.Null);
+            host.Execute("key PauseMenu");
+            host.Execute($"click {PauseMenu}Load");
+            host.Execute("click UIRoot/LoadMenuController/SlotsContainer/QuickSave/MyButton");
+            const string popup = "UIRoot/LoadMenuController/Popups/MissingModsPopup";
+            Assert.Contains("Sample - Sample", Text(popup));
+            host.Execute("key UICancel");
+            Assert.False(GameHost.Find(popup).activeSelf);
+        }
 
         /// <summary>
         /// GAMEPAD: with the cursor mode on, submit clicks the button the cursor is over (the debug

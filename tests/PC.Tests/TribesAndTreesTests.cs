@@ -23,7 +23,8 @@ namespace PC.Tests
 
         /// <summary>
         /// CLAN: the tribes toggle opens the window on the first tribe with citizens, with its
-        /// leader, traits and needs; a leader change shows the new leader; the toggle closes it.
+        /// leader, traits and needs; a candidate accepted in its leader change shows as the new
+        /// leader; the toggle closes it.
         /// </summary>
         [Fact]
         public void TribeWindowShowsTheFirstTribesLeaderTraitsAndNeeds()
@@ -38,8 +39,10 @@ namespace PC.Tests
             Assert.Equal("Diligent", Text(summary + "TraitsView/TraitIcons/0/Label"));
             Assert.Equal("Hungry", Text(summary + "IssuesView/NeedElementPrefab/StatusPrefab/Title"));
             Assert.Equal("2", Text(summary + "IssuesView/NeedElementPrefab/StatusPrefab/Value"));
-            var leaders = window.TribeSelected.TribeLeaderManager;
-            leaders.TryChangeTribeLeader(leaders.GetLeadersPool(false)[0]);
+            host.Execute($"click {summary}ChangeLeaderButton/MyButton");
+            Assert.Equal("Oskar", Text(summary + "LeaderSelect/LeaderSelectToggles/ElementPrefab(Clone)[1]"));
+            host.Execute($"click {summary}LeaderSelect/LeaderSelectToggles/ElementPrefab(Clone)[1]");
+            host.Execute($"click {summary}LeaderSelect/AcceptChangeButton");
             Assert.Equal("Oskar", Text(summary + "BasicInfo/Title"));
             host.Execute(Toolbar + "TribeInfoWindowToggle/MyToggle");
             Assert.False(window.IsShown);

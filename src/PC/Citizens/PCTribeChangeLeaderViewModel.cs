@@ -11,7 +11,7 @@ namespace PC.Citizens
     {
         public PCCitizenTribe Tribe => Model;
 
-        public List<PCCitizenLeader> LeaderCandidates { get; private set; } = new List<PCCitizenLeader>();
+        [MVVMBiding] public List<PCCitizenLeader> LeaderCandidates { get; private set; } = new List<PCCitizenLeader>();
 
         public PCCitizenLeader CandidateSelectedOnCarousel { get; set; }
 

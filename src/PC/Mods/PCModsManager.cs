@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ModsToolkit;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -20,6 +21,16 @@ namespace PC.Mods
         public event Action<ModBuildingData> BuildingModDataLoaded;
 
         public bool IsAnyModAvailable => ModFolders.Count > 0;
+
+        /// <summary>
+        /// The names of the mods found: their folders' names.
+        /// </summary>
+        public IEnumerable<string> ModNames => ModFolders.Select(Path.GetFileName);
+
+        /// <summary>
+        /// The names of the mods found, one a line, as the mods window lists them.
+        /// </summary>
+        public string ModsList => string.Join("\n", ModNames);
 
         private void Awake()
         {

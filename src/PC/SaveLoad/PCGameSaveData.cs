@@ -26,6 +26,11 @@ namespace PC.SaveLoad
 
         public List<PCStructureSaveData> Structures = new List<PCStructureSaveData>();
 
+        /// <summary>
+        /// The mods the game ran with.
+        /// </summary>
+        public List<string> Mods = new List<string>();
+
         public static string GetPath(string saveId) => Path.Combine(Application.persistentDataPath, "Saves", saveId + ".json");
 
         public void Write(string saveId)

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using PC.Mods;
 using PC.SaveLoad;
 using UnityEngine;
 using Zenject;
@@ -7,7 +10,7 @@ namespace PC.UI
 {
     /// <summary>
     /// The save slots of a load window: one button a save, newest first, named and labelled by the
-    /// save's id; a click loads that save.
+    /// save's id; a click loads that save, or lists the mods it needs that aren't found.
     /// </summary>
     public class PCUISaveSlotsView : MonoBehaviour
     {
@@ -17,6 +20,7 @@ namespace PC.UI
 
         [SerializeField] private PCUIBasicButton SlotButtonPrefab;
         [SerializeField] private RectTransform SlotsContainer;
+        [SerializeField] private PCUIPopupController MissingModsPopup;
 
         private readonly List<PCUIBasicButton> SlotButtons = new List<PCUIBasicButton>();
 
@@ -40,9 +44,25 @@ namespace PC.UI
                     string saveId = saveIds[i];
                     SlotButtons[i].name = saveId;
                     SlotButtons[i].SetText(saveId);
-                    SlotButtons[i].SimpleClickAction = () => GameManager.Load(saveId);
+                    SlotButtons[i].SimpleClickAction = () => LoadUnlessModsMissing(saveId);
                 }
             }
+        }
+
+        /// <summary>
+        /// A mod missing has no workshop id to download it by.
+        /// </summary>
+        private void LoadUnlessModsMissing(string saveId)
+        {
+            var missingMods = PCGameSaveData.Read(saveId).Mods.Except(PCModsManager.Instance.ModNames)
+                .ToDictionary(mod => mod, mod => Tuple.Create(mod, string.Empty));
+            if (missingMods.Count == 0)
+            {
+                GameManager.Load(saveId);
+                return;
+            }
+            MissingModsPopup.gameObject.SetActive(true);
+            MissingModsPopup.SetPopupContentForMissingMods(missingMods);
         }
     }
 }
