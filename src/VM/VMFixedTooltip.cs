@@ -93,7 +93,7 @@ namespace VM
             }
             var view = GetOrCreateView();
             ContentInstance = ContentPrefab
-                ? Instantiate(ContentPrefab, view.transform)
+                ? VMFixedTooltipController.Get().CreateContent(ContentPrefab, view.transform)
                 : view.GetComponentInChildren<VMFixedTooltipContent>(true);
             if (!ContentInstance)
             {

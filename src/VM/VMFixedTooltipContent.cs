@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -24,11 +25,11 @@ namespace VM
         }
 
         /// <summary>
-        /// An empty content is not shown.
+        /// An empty content, one whose texts (its own and its fields') show nothing, is not shown.
         /// </summary>
         public virtual bool IsEmpty()
         {
-            return !TextLabel || string.IsNullOrEmpty(TextLabel.text);
+            return !GetComponentsInChildren<TMP_Text>(true).Any(text => text.gameObject.activeSelf && !string.IsNullOrEmpty(text.text));
         }
     }
 }

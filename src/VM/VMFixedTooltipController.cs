@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Zenject;
 
 namespace VM
 {
@@ -15,6 +16,8 @@ namespace VM
         private static VMFixedTooltipController Instance;
 
         [SerializeField] private VMFixedTooltipPositionGetter PositionGetter;
+
+        [Inject] private GenericMonoFactory Factory;
 
         /// <summary>
         /// Distance in pixels from the cursor to a tooltip's corner.
@@ -46,6 +49,11 @@ namespace VM
             }
             return Instance;
         }
+
+        /// <summary>
+        /// A copy of a tooltip's content prefab in its panel, injected as the scene's objects are.
+        /// </summary>
+        internal VMFixedTooltipContent CreateContent(VMFixedTooltipContent prefab, Transform panel) => Factory.Create(prefab, panel);
 
         private void Awake()
         {

@@ -44,6 +44,47 @@ namespace PC.Tests
         }
 
         /// <summary>
+        /// TOOLTIPS: in flag mode the exploration tooltip tells the terrain under the cursor, and
+        /// over a deposit the deposit group tooltip lists the amounts of its resources.
+        /// </summary>
+        [Fact]
+        public void FlagModeTooltipsShowTheTerrainAndTheDepositsResources()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("world 9 9");
+            host.Execute("key MassGathering");
+            host.Execute("frames 1");
+            const string exploration = "PCExplorationPointsSelectionController/ExplorationSelectionTooltip/View";
+            Assert.True(GameHost.Find(exploration).activeInHierarchy);
+            Assert.Contains("Terrain: Ground", Text(exploration + "/ContentPrefab(Clone)/DescriptionText"));
+            host.Execute("world 21 17");
+            host.Execute("frames 1");
+            const string resources = "PCDepositGroupSelectionController/DepositGroupTooltip/View/ContentPrefab(Clone)/ResourcesRoot/ResourceIconLabelPrefab(Clone)";
+            Assert.True(GameHost.Find(resources).activeInHierarchy);
+            Assert.Equal("60", Text(resources + "[0]/Value"));
+            Assert.Equal("ResourceAsset_Scrap.Icon", GameHost.Find(resources + "[0]/Icon").GetComponent<UnityEngine.UI.Image>().sprite.name);
+        }
+
+        /// <summary>
+        /// WIDGETS: the tooltip of a relation line shows the relation before and after its change on
+        /// the double slider, with a bar at each of the relation brackets.
+        /// </summary>
+        [Fact]
+        public void RelationTooltipsDoubleSliderShowsTheChangeAndTheBrackets()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("click UIRoot/DebugTribeDynamicTableView");
+            host.Execute($"click {DebugTable}UpdateRelationsChanges");
+            host.Execute("hover UIRoot/PCUITribesRelationsView/RelationsLinesRoot/RelationLine(Clone)");
+            host.Execute("frames 60");
+            const string slider = "UIRoot/PCUITribesRelationsView/OverHoverRelationRoot/RelationLine(Clone)/View/ContentPrefab(Clone)/ProgressBar/";
+            Assert.True(GameHost.Find(slider).activeInHierarchy);
+            Assert.Equal(0.5f, GameHost.Find(slider + "MainSlider").GetComponent<UnityEngine.UI.Slider>().value);
+            Assert.Equal(0.53f, GameHost.Find(slider + "SecondarySlider").GetComponent<UnityEngine.UI.Slider>().value, 3);
+            Assert.Equal(4, GameHost.Find(slider + "BarsRoot").transform.childCount);
+        }
+
+        /// <summary>
         /// GAMEPAD: with the cursor mode on, submit clicks the button the cursor is over (the debug
         /// table's header at the screen's middle), which shows the population rows.
         /// </summary>
