@@ -46,13 +46,14 @@ namespace PC.Tests
             Object.FindObjectsOfType<PCStructureUserCapsule>().FirstOrDefault(c => c.GetCitizen() == citizen);
 
         [Fact]
-        public void CarrierWalksFromTheStorageAlongThePathTilesAndArrivesAtTheConstruction()
+        public void CarrierWalksFromTheStorageAlongThePathTilesAroundOtherStructuresAndArrivesAtTheConstruction()
         {
-            var host = GameHost.Boot(TextWriter.Null);
+            var log = new StringWriter();
+            var host = GameHost.Boot(log);
             var capsule = WaitForCarrier(host);
             var command = capsule.GetCommand();
             var tiles = capsule.PathGridTiles;
-            while (command.GetTraveledLogisticDistance() < 2)
+            while (command.GetTraveledLogisticDistance() < command.LogisticPath.GetPathCosts()[1])
             {
                 host.RunFrames(1);
             }
@@ -60,15 +61,24 @@ namespace PC.Tests
             Assert.Equal(tiles[1].CenterPosition.x, capsule.PositionWithoutOffset.x, 3);
             Assert.Equal(tiles[1].CenterPosition.z, capsule.PositionWithoutOffset.z, 3);
             var citizen = capsule.GetCitizen();
-            float x = capsule.PositionWithoutOffset.x;
+            var walked = new List<PCTerrainGridTile> { tiles[0], tiles[1] };
             while (command.IsRunning)
             {
                 host.RunFrames(1);
-                Assert.True(capsule.PositionWithoutOffset.x >= x);
-                x = capsule.PositionWithoutOffset.x;
+                var tile = PCTerrainGridController.Instance.GetTileAtPos(capsule.PositionWithoutOffset);
+                if (tile != walked.Last())
+                {
+                    walked.Add(tile);
+                }
             }
+            Assert.Equal(tiles.Take(walked.Count), walked);
+            Assert.True(walked.Count >= tiles.Count - 1);
+            Assert.DoesNotContain(walked.Skip(1), t => t.TryGetStructure(out _));
             Assert.Equal(tiles.Last(), citizen.PositionManager.LastEnteredTile);
             Assert.True(citizen.PositionManager.IsChangingPosition());
+            host.RunFrames(1);
+            Assert.False(capsule);
+            Assert.DoesNotContain("Exception", log.ToString());
         }
 
         [Fact]

@@ -48,11 +48,13 @@ namespace PC.Logistics
 
         /// <summary>
         /// The path a carrier walks between two tiles: over ground, platforms and roads, and over
-        /// water where a road joins regions.
+        /// water where a road joins regions; around the other structures, whose tiles it enters
+        /// only at its ends.
         /// </summary>
         public PCPathFindingData FindLogisticPath(PCTerrainGridTile start, PCTerrainGridTile end)
         {
-            return Search(start, end, tile => tile == start || tile == end || tile.IsGroundOrPlatformTile() || tile.HasRegionConnector(false) || tile.IsShallowWater());
+            return Search(start, end, tile => tile == start || tile == end || (tile.IsGroundOrPlatformTile() || tile.HasRegionConnector(false) || tile.IsShallowWater())
+                && IsPassable(tile, tile.DefinitionAsset.Data.Type, EPathCheckType.TileObstacleCheck, null));
         }
 
         private static bool IsPassable(PCTerrainGridTile tile, PCDataTilesTuple.EType requiredTileTypes, EPathCheckType checkType, PCLogisticRoad road)
