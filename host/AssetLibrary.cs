@@ -158,8 +158,8 @@ namespace PC.Host
             public override bool CanConvert(Type objectType) => typeof(Object).IsAssignableFrom(objectType);
 
             /// <summary>
-            /// A string names an asset; an object is a new one of the type with those values (a
-            /// clip, a sprite...).
+            /// A string names an asset; an object is a new one of the type with those values of its
+            /// serialized fields (a clip, a sprite...).
             /// </summary>
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
@@ -168,7 +168,7 @@ namespace PC.Host
                     return reader.Value is string name ? Library.Find(name) : null;
                 }
                 var value = typeof(ScriptableObject).IsAssignableFrom(objectType) ? ScriptableObject.CreateInstance(objectType) : (Object)Activator.CreateInstance(objectType, true);
-                serializer.Populate(reader, value);
+                JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new SerializedFieldsResolver(), Converters = { this } }).Populate(reader, value);
                 return value;
             }
 

@@ -448,7 +448,8 @@ namespace PC.Host
         /// (a row of toggles is one toggle group with its first toggle on, as the game's settings
         /// rows are); a list of names: one object each, so named (holding the script of that name where one derives
         /// from the list's type; for a list of plain entries holding a GameObject, one entry each
-        /// pointing at that child); a type name for a component: the object's own script of that
+        /// pointing at that child); names of scripts by key, for a dictionary of scripts: one
+        /// object each, named after its key; a type name for a component: the object's own script of that
         /// type, else a child holding that (derived) script; a name for an asset: that asset of
         /// data/; null: the field stays empty; else the plain value.
         /// </summary>
@@ -462,6 +463,15 @@ namespace PC.Host
             if (token.Type == JTokenType.String && typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 return Assets.Find((string)token);
+            }
+            if (token.Type == JTokenType.Object && typeof(IDictionary).IsAssignableFrom(type) && typeof(Component).IsAssignableFrom(type.GetGenericArguments()[1]))
+            {
+                var dictionary = (IDictionary)Activator.CreateInstance(type);
+                foreach (var entry in ((JObject)token).Properties())
+                {
+                    dictionary[new JValue(entry.Name).ToObject(type.GetGenericArguments()[0])] = CreateComponent(CreateChild(owner, entry.Name, IsPrefab(field)), ScriptType((string)entry.Value), ancestors);
+                }
+                return dictionary;
             }
             var elementType = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
             bool holdsObjects = elementType != null && !typeof(Object).IsAssignableFrom(elementType) && elementType.IsDefined(typeof(SerializableAttribute))

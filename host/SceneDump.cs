@@ -90,11 +90,21 @@ namespace PC.Host
                     case PC.WorldView.PCWorldViewController worldView when worldView.ComebackCameraBillboard is { Visible: true }:
                         yield return "billboard come back";
                         break;
+                    case PCUIFlagMaterialController flag when FlagMaterial.GetValue(flag) is Material material && material.GetVector("TextureAtlasData") != default(Vector4):
+                        var atlas = material.GetVector("TextureAtlasData");
+                        yield return $"flag atlas ({atlas.x:0.##}, {atlas.y:0.##}, {atlas.z:0.##}, {atlas.w:0.##})";
+                        break;
                     case PC.WorldView.PCWorldViewBuilding building:
                         yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
                         break;
                     case PC.WorldView.PCWorldViewBase view:
                         foreach (var detail in WorldViewDetails(view))
+                        {
+                            yield return detail;
+                        }
+                        break;
+                    case PC.TerrainGrid.AStarCapsule capsule:
+                        foreach (var detail in BillboardDetails(CapsuleBillboards.GetValue(capsule) as PC.WorldView.PCBillboards))
                         {
                             yield return detail;
                         }
@@ -124,6 +134,16 @@ namespace PC.Host
         }
 
         /// <summary>
+        /// The billboards over a capsule walking in the world.
+        /// </summary>
+        private static readonly System.Reflection.FieldInfo CapsuleBillboards = typeof(PC.TerrainGrid.AStarCapsule).GetField("Billboards", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+        /// <summary>
+        /// The shared material a flag puts its emblem on.
+        /// </summary>
+        private static readonly System.Reflection.FieldInfo FlagMaterial = typeof(PCUIFlagMaterialController).GetField("FlagMaterial", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+
+        /// <summary>
         /// The size a new rectangle has; a rectangle is shown with its place and size once either changed.
         /// </summary>
         private static readonly Vector2 DefaultSize = new Vector2(100f, 100f);
@@ -132,7 +152,7 @@ namespace PC.Host
 
         /// <summary>
         /// A world view shows its model's tint (the channels its shader reads; none while its own
-        /// colours show) and its billboards' labels.
+        /// colours show) and its billboards' labels, as a walking capsule shows its billboards.
         /// </summary>
         private static IEnumerable<string> WorldViewDetails(PC.WorldView.PCWorldViewBase view)
         {
@@ -141,7 +161,18 @@ namespace PC.Host
             {
                 yield return $"colour {colour.r:0.###} {colour.g:0.###} {colour.b:0.###}";
             }
-            foreach (var billboard in view.Billboards?.Billboards.Where(b => b.Visible) ?? Enumerable.Empty<PC.WorldView.PCBillboardData>())
+            foreach (var detail in BillboardDetails(view.Billboards))
+            {
+                yield return detail;
+            }
+        }
+
+        /// <summary>
+        /// The labels and icons of the billboards shown.
+        /// </summary>
+        private static IEnumerable<string> BillboardDetails(PC.WorldView.PCBillboards billboards)
+        {
+            foreach (var billboard in billboards?.Billboards.Where(b => b.Visible) ?? Enumerable.Empty<PC.WorldView.PCBillboardData>())
             {
                 var label = billboard is PC.WorldView.PCRootBillboardData root && root.LabelString.Length == 0 ? root.BottomLabel : billboard.LabelString;
                 yield return $"billboard \"{label}\" {SpriteName(billboard.IconSprite)}";
@@ -150,7 +181,7 @@ namespace PC.Host
 
         /// <summary>
         /// What a world object shows: where it stands, turns and how big it is (when moved from
-        /// its parent's place), its animation, its sound and its particles.
+        /// its parent's place), its animation, its sound, its line's points and its particles.
         /// </summary>
         private static IEnumerable<string> WorldDetails(Component component)
         {
@@ -175,6 +206,9 @@ namespace PC.Host
                     break;
                 case AudioSource audio when audio.isPlaying:
                     yield return $"audio {(audio.clip ? audio.clip.name : "none")} volume {audio.volume:0.##} spatial {audio.spatialBlend:0.##}";
+                    break;
+                case LineRenderer line when line.positionCount > 0:
+                    yield return $"line {line.positionCount} points";
                     break;
                 case ParticleSystem particles:
                     yield return $"particles rate {particles.emission.rateOverTime.constant:0.##}";

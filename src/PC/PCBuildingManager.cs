@@ -189,6 +189,10 @@ namespace PC
                     building.OnTick();
                 }
             }
+            foreach (var movingBuilding in GetState().CreatedStructures.MovingBuildings.ToList())
+            {
+                movingBuilding.PositionManager.Tick();
+            }
             foreach (var building in Buildings.Where(b => b && b.Manager == this))
             {
                 building.RefreshPerkLock();

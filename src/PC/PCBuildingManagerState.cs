@@ -7,7 +7,7 @@ namespace PC
     /// <summary>
     /// The buildings' part of the game state: the structures in the world, the construction
     /// mode, the categories still locked; raises the events of constructions and demolitions
-    /// started and ended.
+    /// started and ended, and of moving buildings setting off.
     /// </summary>
     public class PCBuildingManagerState : ScriptableObject
     {
@@ -30,6 +30,7 @@ namespace PC
         public event Action<PCConstructionCommand> EventConstructionCommandDisposed;
         public event Action<PCDeconstructionCommand> EventDeconstructionCommandCreated;
         public event Action<PCDeconstructionCommand> EventDeconstructionCommandDisposed;
+        public event Action<PCMovingBuildingInstance, Positions.PCAbstractPositionChangeCommand> EventMovingBuildingPositionChangeStarted;
 
         /// <summary>
         /// The player is placing the building (or the upgrade of the instance).
@@ -67,5 +68,8 @@ namespace PC
         public void RaiseDeconstructionCommandCreated(PCDeconstructionCommand command) => EventDeconstructionCommandCreated?.Invoke(command);
 
         public void RaiseDeconstructionCommandDisposed(PCDeconstructionCommand command) => EventDeconstructionCommandDisposed?.Invoke(command);
+
+        public void RaiseMovingBuildingPositionChangeStarted(PCMovingBuildingInstance building, Positions.PCAbstractPositionChangeCommand command) =>
+            EventMovingBuildingPositionChangeStarted?.Invoke(building, command);
     }
 }

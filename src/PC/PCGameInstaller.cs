@@ -109,6 +109,7 @@ namespace PC
             Container.Bind<PCUIBottomLeftToolbar>().FromComponentInHierarchy().AsSingle();
             Container.Bind<PCUIBottomToolbarController>().FromComponentInHierarchy().AsSingle();
             Container.Bind<PCUIBuildingsToolbarView>().FromComponentInHierarchy().AsSingle();
+            Container.Bind<PCUICitizenView>().FromComponentInHierarchy().AsSingle();
             Container.Bind<PCUIClustersView>().FromComponentInHierarchy().AsSingle();
             Container.Bind<PCUICursorSimulator>().FromComponentInHierarchy().AsSingle();
             Container.Bind<PCUIGamepadCursor>().FromComponentInHierarchy().AsSingle();

@@ -6,6 +6,7 @@ using PC.Logistics;
 using PC.Positions;
 using UnityEngine;
 using VM;
+using Zenject;
 
 namespace PC
 {
@@ -15,6 +16,8 @@ namespace PC
     /// </summary>
     public class PCMovingBuildingInstance : VMSerializableScriptableObject, IPCMovableBuilding, IStructureDetailsProvider, IWorkforceProvider
     {
+        [Inject] private PCLogisticManager LogisticManager;
+
         private PCBuildingInstance SourceBuilding;
         private bool Moving;
         private bool Stopped = true;
@@ -76,7 +79,8 @@ namespace PC
         public PCCitizenWorkforce GetPrimaryWorkforce() => SourceBuilding ? SourceBuilding.GetPrimaryWorkforce() : null;
 
         /// <summary>
-        /// Sets off to the new place: the unpacking there is the content given.
+        /// Sets off to the new place: the unpacking there is the content given. Its travelers
+        /// carry it along the path from where it stood, and it stops on arrival.
         /// </summary>
         public void Move(PCStructureContent target)
         {
@@ -84,6 +88,15 @@ namespace PC
             Moving = true;
             Stopped = false;
             IsVisible = true;
+            var from = ProvideStructureInstance;
+            var to = target.GetStructureInstance();
+            PositionManager.SetTile(from.CenterTile);
+            var path = PCLogisticPath.Create(LogisticManager.PathFinding, PCLogisticPoint.Create(from.CenterTile, from), PCLogisticPoint.Create(to.CenterTile, to));
+            path.Calculate(null, false);
+            var move = PositionManager.ChangePosition(null);
+            move.EventCompleted += Stop;
+            move.Start(path, path.GetPathGridTiles(), path.GetLogisticValue(), LogisticManager.LogisticPointsPerTick);
+            Building.Manager.GetState().RaiseMovingBuildingPositionChangeStarted(this, move);
         }
 
         /// <summary>

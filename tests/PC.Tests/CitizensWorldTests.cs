@@ -169,6 +169,63 @@ namespace PC.Tests
         }
 
         [Fact]
+        public void AWorkerAtTheRadioStationInTheWorkPhasePlaysTheWorkAmbientWhichTurnsNonSpatialWhileTheStationIsSelected()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var radio = (PCBuildingInstance)host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.name == "Building_RadioStation").GetStructureContent();
+            host.RunFrames(10);
+            Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
+            radio.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(1);
+            host.RunFrames(10);
+            Assert.Single(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
+            Assert.Contains("RadioStation.Prefab(Clone) | at (26, 2, 34) | built | audio WorkAmbient volume 1 spatial 1", host.Dump("PCWorldViewConstructor"));
+            host.Execute("world 13 17");
+            host.Execute("key Mouse0");
+            host.RunFrames(40);
+            Assert.Contains("audio WorkAmbient volume 1 spatial 0", host.Dump("PCWorldViewConstructor"));
+            var schedule = host.Context.Container.Resolve<PCCitizenManager>().ScheduleManager;
+            RunUntil(host, () => !schedule.IsWorkPhase(), 30);
+            host.RunFrames(1);
+            Assert.Empty(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
+            Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
+        }
+
+        [Fact]
+        public void WithAModInstalledTheMainMenusModsWindowPutsTheModFlagsAtlasRectangleOnTheFlagMaterial()
+        {
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Mods", "Flags"));
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("key PauseMenu");
+            host.RunFrames(2);
+            host.Execute("click UIRoot/PasueMenuController/Buttons/MainMenu");
+            host.RunFrames(2);
+            Assert.Contains("PCModsSelectionView | flag atlas (0.25, 0.25, 0.25, 0)", host.Dump("MainMenu"));
+        }
+
+        [Fact]
+        public void AScavengerCampMovedAcrossTheIslandTravelsThereShowingOneRationsWarningAndStopsOnArrival()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var camp = (PCBuildingInstance)Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(host.Assets.All.OfType<PCBuilding>().Single(b => b.name == "Building_ScavengerCamp"),
+                PCTerrainGridController.Instance.GetTile(6, 5).CenterPosition, 0, 0, 0f, true);
+            host.RunFrames(2);
+            Object.FindObjectOfType<PCTerrainGridSelectionController>().StartMovingBuildingMode(camp);
+            host.Execute("world 21 9");
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            var moving = host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.MovingBuildings.Single();
+            Assert.True(moving.IsMoving());
+            Assert.True(moving.DayRations < ((PCDefaults)host.Assets.Find("Defaults")).Data.RationWarningAmount);
+            var capsule = Object.FindObjectOfType<PCMovingBuildingCapsule>();
+            Assert.Same(moving, capsule.GetMovingBuildingInstance);
+            Assert.Single(host.Dump("CapsuleSpawner").Split('\n'), line => line.Contains("billboard \"\" StructureState_NotEnoughRations.Icon"));
+            RunUntil(host, () => !moving.IsMoving());
+            Assert.Same(moving.ConstructionCommand.GetStructureInstance(), moving.PositionManager.TryGetStructureInstanceUnder());
+            host.RunFrames(1);
+            Assert.False(capsule);
+        }
+
+        [Fact]
         public void TheEffectsQualityLevelSetsTheParticlesRate()
         {
             GameHost.Boot(TextWriter.Null);

@@ -17,6 +17,7 @@ namespace PC.Citizens
         private IWorkforceProvider WorkforceProvider;
         private bool EmergencyShiftEnabled;
         private int EmergencyShiftTicksLeft;
+        private PCStructureContentUsageSlots UsageSlots;
 
         public PCBuildingFunctionAbstract CurrentFunction { get; private set; }
 
@@ -55,6 +56,7 @@ namespace PC.Citizens
             workforce.WorkforceProvider = provider;
             workforce.CurrentFunction = currentFunction;
             workforce.AffectsOtherStructures = affectsOtherStructures;
+            workforce.UsageSlots = PCStructureContentUsageSlots.Create(provider as PCStructureContent, slotsPerSkill.Sum(s => s.slots));
             foreach (var (skill, slots) in slotsPerSkill)
             {
                 workforce.WorkforceSkillsSlots.Add(PCCitizenWorkforceSkillSlots.Create(workforce, skill ? citizenManager.GetSkill(skill) : null, slots));
@@ -67,7 +69,10 @@ namespace PC.Citizens
 
         public IWorkforceProvider GetWorkforceProvider() => WorkforceProvider;
 
-        public PCStructureContentUsageSlots GetUsageSlots() => (WorkforceProvider as IPCUsageSlotsProvider)?.GetUsageSlots();
+        /// <summary>
+        /// The places of its workers at the workplace: who of them is there at work.
+        /// </summary>
+        public PCStructureContentUsageSlots GetUsageSlots() => UsageSlots;
 
         /// <summary>
         /// The open slots.
@@ -187,6 +192,7 @@ namespace PC.Citizens
                 slots.Unassign(citizen);
             }
             citizen.SetWorkplace(null);
+            UsageSlots.RemoveUser(citizen);
             EventCitizenRemoved?.Invoke(this, citizen);
             EventWorkforceValueChanged?.Invoke(this);
             CitizenManager.OnCitizenAssignmentChanged(citizen);
@@ -213,11 +219,26 @@ namespace PC.Citizens
             }
         }
 
+        /// <summary>
+        /// A tick: the emergency shift runs down, and the workers at work use their places while
+        /// the others leave them.
+        /// </summary>
         public void OnTick()
         {
             if (IsEmergencyShiftActive && --EmergencyShiftTicksLeft == 0)
             {
                 FinishEmergencyShift();
+            }
+            foreach (var citizen in WorkingCitizens)
+            {
+                if (citizen.IsInWorkplace())
+                {
+                    UsageSlots.SetUserActive(citizen);
+                }
+                else
+                {
+                    UsageSlots.RemoveUser(citizen);
+                }
             }
         }
 

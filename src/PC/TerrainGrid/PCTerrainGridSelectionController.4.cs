@@ -723,7 +723,12 @@ namespace PC.TerrainGrid
 			{
 				if (IsCitizenSelected(out var visibleCitizen))
 				{
-					if (!visibleCitizen.GetCitizen() && !PCArchTestController.Instance)
+					if (visibleCitizen.GetCitizen())
+					{
+						CitizenView.Value.Initialize();
+						CitizenView.Value.ShowCitizen(visibleCitizen);
+					}
+					else if (!PCArchTestController.Instance)
 					{
 						Debug.LogWarning(visibleCitizen + " hasn't citizen!");
 					}

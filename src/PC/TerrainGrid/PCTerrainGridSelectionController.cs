@@ -502,6 +502,9 @@ namespace PC.TerrainGrid
         
         [Inject(Id = EViewType.NeedsFilter)]
         private LazyInject<IView> NeedsFilterView;
+
+        [Inject]
+        private LazyInject<PCUICitizenView> CitizenView;
         
         public float DoubleClickDelay => _DoubleClickDelay;
         

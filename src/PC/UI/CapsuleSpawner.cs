@@ -28,6 +28,7 @@ namespace PC.UI
         [Inject] public PCTimeManager TimeManager { get; private set; }
         [Inject] public PCInput.IInputManager InputManager { get; private set; }
         [Inject] public PCCitizenManager CitizenManager { get; private set; }
+        [Inject] public PCBuildingManager BuildingManager { get; private set; }
         [Inject] public PCCitizenNeedsDataManager NeedsDataManager { get; private set; }
         [Inject] public PCCitizensViewController CitizensViewController { get; private set; }
         [Inject] public PCTerrainGridController TerrainGridController { get; private set; }
@@ -56,6 +57,20 @@ namespace PC.UI
                 CitizenManager.GetState().EventCitizenAssignmentChanged -= SpawnStructureUserCapsule;
                 CitizenManager.GetState().EventCitizenAssignmentChanged += SpawnStructureUserCapsule;
             }
+            if (GameManager != null)
+            {
+                GameManager.EventGameStarting -= WatchMovingBuildings;
+                GameManager.EventGameStarting += WatchMovingBuildings;
+            }
+        }
+
+        /// <summary>
+        /// Watches the game's moving buildings setting off; a game's buildings start anew with it.
+        /// </summary>
+        private void WatchMovingBuildings()
+        {
+            BuildingManager.GetState().EventMovingBuildingPositionChangeStarted -= OnMovingBuildingPositionChangeStarted;
+            BuildingManager.GetState().EventMovingBuildingPositionChangeStarted += OnMovingBuildingPositionChangeStarted;
         }
 
         private void OnDisable()
@@ -64,6 +79,11 @@ namespace PC.UI
             {
                 CitizenManager.GetState().EventCitizenPositionChangeStarted -= OnCitizenPositionChangeStarted;
                 CitizenManager.GetState().EventCitizenAssignmentChanged -= SpawnStructureUserCapsule;
+            }
+            if (GameManager != null)
+            {
+                GameManager.EventGameStarting -= WatchMovingBuildings;
+                BuildingManager.GetState().EventMovingBuildingPositionChangeStarted -= OnMovingBuildingPositionChangeStarted;
             }
         }
 
@@ -169,5 +189,7 @@ namespace PC.UI
         }
 
         private void OnCitizenPositionChangeStarted(PCCitizen citizen, PCAbstractPositionChangeCommand command) => SpawnCapsule(command);
+
+        private void OnMovingBuildingPositionChangeStarted(PCMovingBuildingInstance building, PCAbstractPositionChangeCommand command) => SpawnCapsule(command);
     }
 }

@@ -11,7 +11,12 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
+        [SerializeField]
         private Keyframe[] Keys;
+
+        public AnimationCurve() : this(Array.Empty<Keyframe>())
+        {
+        }
 
         public AnimationCurve(params Keyframe[] keys)
         {

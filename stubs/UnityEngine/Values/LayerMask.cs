@@ -23,6 +23,7 @@ namespace UnityEngine
 
         private static int NextFreeLayer = 6;
 
+        [SerializeField]
         private int Mask;
 
         public int value

@@ -69,6 +69,8 @@ namespace UnityEngine
 
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
 
+        public Vector4 GetVector(string name) => Properties.TryGetValue(Shader.PropertyToID(name), out var value) && value is Vector4 v ? v : default;
+
         public void SetTexture(int nameID, Texture value) => Properties[nameID] = value;
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);

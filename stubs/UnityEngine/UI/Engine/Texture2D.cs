@@ -12,6 +12,13 @@ namespace UnityEngine
     /// </summary>
     public class Texture2D : Texture
     {
+        /// <summary>
+        /// A texture asset as it is read from its data, sized there.
+        /// </summary>
+        private Texture2D()
+        {
+        }
+
         public Texture2D(int width, int height)
         {
             Width = width;
