@@ -46,13 +46,14 @@ namespace PC.Tests
             Object.FindObjectsOfType<PCStructureUserCapsule>().FirstOrDefault(c => c.GetCitizen() == citizen);
 
         [Fact]
-        public void CarrierWalksFromTheStorageAlongThePathTilesAndArrivesAtTheConstruction()
+        public void CarrierWalksFromTheStorageAlongThePathTilesAroundOtherStructuresAndArrivesAtTheConstruction()
         {
-            var host = GameHost.Boot(TextWriter.Null);
+            var log = new StringWriter();
+            var host = GameHost.Boot(log);
             var capsule = WaitForCarrier(host);
             var command = capsule.GetCommand();
             var tiles = capsule.PathGridTiles;
-            while (command.GetTraveledLogisticDistance() < 2)
+            while (command.GetTraveledLogisticDistance() < command.LogisticPath.GetPathCosts()[1])
             {
                 host.RunFrames(1);
             }
@@ -60,15 +61,24 @@ namespace PC.Tests
             Assert.Equal(tiles[1].CenterPosition.x, capsule.PositionWithoutOffset.x, 3);
             Assert.Equal(tiles[1].CenterPosition.z, capsule.PositionWithoutOffset.z, 3);
             var citizen = capsule.GetCitizen();
-            float x = capsule.PositionWithoutOffset.x;
+            var walked = new List<PCTerrainGridTile> { tiles[0], tiles[1] };
             while (command.IsRunning)
             {
                 host.RunFrames(1);
-                Assert.True(capsule.PositionWithoutOffset.x >= x);
-                x = capsule.PositionWithoutOffset.x;
+                var tile = PCTerrainGridController.Instance.GetTileAtPos(capsule.PositionWithoutOffset);
+                if (tile != walked.Last())
+                {
+                    walked.Add(tile);
+                }
             }
+            Assert.Equal(tiles.Take(walked.Count), walked);
+            Assert.True(walked.Count >= tiles.Count - 1);
+            Assert.DoesNotContain(walked.Skip(1), t => t.TryGetStructure(out _));
             Assert.Equal(tiles.Last(), citizen.PositionManager.LastEnteredTile);
             Assert.True(citizen.PositionManager.IsChangingPosition());
+            host.RunFrames(1);
+            Assert.False(capsule);
+            Assert.DoesNotContain("Exception", log.ToString());
         }
 
         [Fact]
@@ -156,6 +166,63 @@ namespace PC.Tests
             Assert.InRange(water.volume, 0.15f, 0.25f);
             host.RunFrames(180);
             Assert.Equal(0.5f, water.volume, 0.011f);
+        }
+
+        [Fact]
+        public void AWorkerAtTheRadioStationInTheWorkPhasePlaysTheWorkAmbientWhichTurnsNonSpatialWhileTheStationIsSelected()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var radio = (PCBuildingInstance)host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.name == "Building_RadioStation").GetStructureContent();
+            host.RunFrames(10);
+            Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
+            radio.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(1);
+            host.RunFrames(10);
+            Assert.Single(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
+            Assert.Contains("RadioStation.Prefab(Clone) | at (26, 2, 34) | built | audio WorkAmbient volume 1 spatial 1", host.Dump("PCWorldViewConstructor"));
+            host.Execute("world 13 17");
+            host.Execute("key Mouse0");
+            host.RunFrames(40);
+            Assert.Contains("audio WorkAmbient volume 1 spatial 0", host.Dump("PCWorldViewConstructor"));
+            var schedule = host.Context.Container.Resolve<PCCitizenManager>().ScheduleManager;
+            RunUntil(host, () => !schedule.IsWorkPhase(), 30);
+            host.RunFrames(1);
+            Assert.Empty(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
+            Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
+        }
+
+        [Fact]
+        public void WithAModInstalledTheMainMenusModsWindowPutsTheModFlagsAtlasRectangleOnTheFlagMaterial()
+        {
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Mods", "Flags"));
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("key PauseMenu");
+            host.RunFrames(2);
+            host.Execute("click UIRoot/PasueMenuController/Buttons/MainMenu");
+            host.RunFrames(2);
+            Assert.Contains("flag atlas (0.25, 0.25, 0.25, 0)", host.Dump("MainMenu/PCModsSelectionView"));
+        }
+
+        [Fact]
+        public void AScavengerCampMovedAcrossTheIslandTravelsThereShowingOneRationsWarningAndStopsOnArrival()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var camp = (PCBuildingInstance)Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(host.Assets.All.OfType<PCBuilding>().Single(b => b.name == "Building_ScavengerCamp"),
+                PCTerrainGridController.Instance.GetTile(6, 5).CenterPosition, 0, 0, 0f, true);
+            host.RunFrames(2);
+            Object.FindObjectOfType<PCTerrainGridSelectionController>().StartMovingBuildingMode(camp);
+            host.Execute("world 21 9");
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            var moving = host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.MovingBuildings.Single();
+            Assert.True(moving.IsMoving());
+            Assert.True(moving.DayRations < ((PCDefaults)host.Assets.Find("Defaults")).Data.RationWarningAmount);
+            var capsule = Object.FindObjectOfType<PCMovingBuildingCapsule>();
+            Assert.Same(moving, capsule.GetMovingBuildingInstance);
+            Assert.Single(host.Dump("CapsuleSpawner").Split('\n'), line => line.Contains("billboard \"\" StructureState_NotEnoughRations.Icon"));
+            RunUntil(host, () => !moving.IsMoving());
+            Assert.Same(moving.ConstructionCommand.GetStructureInstance(), moving.PositionManager.TryGetStructureInstanceUnder());
+            host.RunFrames(1);
+            Assert.False(capsule);
         }
 
         [Fact]
