@@ -226,6 +226,25 @@ namespace PC.Host
                     Input.mousePosition = camera.WorldToScreenPoint(new Vector3(Number(words[1]), 0f, Number(words[2])));
                     RunFrames(1);
                     break;
+                case "scroll":
+                    Input.mouseScrollDelta = new Vector2(0f, Number(words[1]));
+                    RunFrames(1);
+                    Input.mouseScrollDelta = Vector2.zero;
+                    break;
+                case "drag":
+                    var points = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(Number).ToArray();
+                    Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(points[0], 0f, points[1]));
+                    Input.Press(KeyCode.Mouse0);
+                    EngineLoop.RunFrame(FrameTime);
+                    for (int step = 1; step <= 10; step++)
+                    {
+                        Input.Hold();
+                        Input.mousePosition = Camera.main.WorldToScreenPoint(Vector3.Lerp(new Vector3(points[0], 0f, points[1]), new Vector3(points[2], 0f, points[3]), step / 10f));
+                        EngineLoop.RunFrame(FrameTime);
+                    }
+                    Input.ReleaseAll();
+                    RunFrames(1);
+                    break;
                 case "type":
                     var dropdown = Require(words[1]).GetComponent<TMPro.TMP_Dropdown>();
                     var slider = Require(words[1]).GetComponent<UnityEngine.UI.Slider>();

@@ -57,6 +57,9 @@ namespace PC.Host
                     case TMP_Text label when label.enabled:
                         yield return $"text \"{label.text}\"";
                         break;
+                    case TextMesh mesh:
+                        yield return $"text \"{mesh.text}\"";
+                        break;
                     case Image image when image.enabled:
                         yield return image.fillAmount < 1f ? $"image {SpriteName(image.sprite)} fill {image.fillAmount:0.##}" : $"image {SpriteName(image.sprite)}";
                         break;

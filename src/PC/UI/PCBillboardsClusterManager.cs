@@ -43,11 +43,11 @@ namespace PC.UI
         [Inject] private PCTerrainGridManager TerrainGridManager = default;
 
         /// <summary>
-        /// Keyed by the icon/color grouping, then by the cell hash. A rebuild creates new grouping
+        /// Keyed by the icon/color grouping, then by the cell. A rebuild creates new grouping
         /// keys, so entries from an earlier build are never reused.
         /// </summary>
-        public Dictionary<IGrouping<Color, PCBillboardLabel>, Dictionary<int, Group>> Groups
-            = new Dictionary<IGrouping<Color, PCBillboardLabel>, Dictionary<int, Group>>();
+        public Dictionary<IGrouping<Color, PCBillboardLabel>, Dictionary<Vector2Int, Group>> Groups
+            = new Dictionary<IGrouping<Color, PCBillboardLabel>, Dictionary<Vector2Int, Group>>();
 
         private bool IsAnyGroup => Groups != null && Groups.Count > 0;
         /// <summary>
@@ -85,17 +85,15 @@ namespace PC.UI
             {
                 foreach (var colorGroup in spriteGroup.ColorGroups)
                 {
-                    var groups = new Dictionary<int, Group>();
+                    var groups = new Dictionary<Vector2Int, Group>();
                     Groups.Add(colorGroup, groups);
 
                     foreach (var data in colorGroup)
                     {
                         var position = data.ParentTransform.position;
                         // Casting to int truncates toward zero, so cells either side of 0 merge.
-                        // For example, x=-5 and x=5 with size 10 both give 0. Distinct cells can
-                        // also collide: (137,0) and (0,137)·… such as x-cell 197 with z-cell 0 and
-                        // x-cell 0 with z-cell 137 both give 26989.
-                        var hash = ((int) position.x / clusterSize) * 137 + ((int) position.z / clusterSize) * 197;
+                        // For example, x=-5 and x=5 with size 10 both give 0.
+                        var hash = new Vector2Int((int) position.x / clusterSize, (int) position.z / clusterSize);
                         
                         if(groups.TryGetValue(hash, out var group))
                             group?.labels.Add(data);

@@ -108,10 +108,10 @@ public class PCUIBillboard : SerializedMonoBehaviour, IPointerEnterHandler, IEve
     float LastClickTimestamp;
 
     /// <summary>
-    /// Runs when the component object is created, before any serialized field has been assigned;
-    /// keeps the blinking icon cleared and hidden whenever a reference is already present.
+    /// Runs once the serialized fields are assigned; keeps the blinking icon cleared and hidden
+    /// whenever a reference is present.
     /// </summary>
-    public PCUIBillboard() {
+    void Awake() {
         IsBlinkingIcon = !BlinkingIcon.SafeIsUnityNull();
         if (IsBlinkingIcon) {
             BlinkingIcon.sprite = null;

@@ -152,6 +152,21 @@ namespace PC.UI
 		{
 			WasAnyWindowActiveThisFrame = AnyWindowActive();
 			WasAnySettingsWindowActiveThisFrame = AnySettingsWindowActive();
+			if (Instance == this)
+			{
+				BillboardsView.PCUpdate();
+			}
+		}
+
+		/// <summary>
+		/// The billboards follow the world after every update of the frame has moved it.
+		/// </summary>
+		private void LateUpdate()
+		{
+			if (Instance == this)
+			{
+				BillboardsView.PCLateUpdate();
+			}
 		}
 		
 		/// <summary>

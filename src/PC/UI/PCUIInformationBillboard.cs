@@ -26,19 +26,15 @@ namespace PC.UI
 
         public override void Setup(PCBillboardData informationBillboardData)
         {
-            if (InformationBillboardData != null)
-            {
-                // Unsubscribes from the previous data before the equality check, so even a
-                // same-data call leaves the handler detached until the next Setup with different
-                // data re-adds it.
-                InformationBillboardData.EventRefreshBillboardTooltip -= RefreshStructureStateTooltipContent;
-            }
-            // Returning early on the same data skips the resubscription below, leaving the tooltip
-            // refresh event unsubscribed for that data.
+            // Returning early on the same data keeps its tooltip refresh subscription.
             if (InformationBillboardData == informationBillboardData)
             {
                 // Same value as before, do nothing;
                 return;
+            }
+            if (InformationBillboardData != null)
+            {
+                InformationBillboardData.EventRefreshBillboardTooltip -= RefreshStructureStateTooltipContent;
             }
 
             base.Setup(informationBillboardData);

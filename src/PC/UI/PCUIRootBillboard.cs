@@ -106,16 +106,16 @@ namespace PC.UI
                     OuterFillerActionRef += OnUpdateOuterFiller;
                 }
 
-                if (data.OuterFillerChangeActionRef != null)
+                if (data.InnerFillerChangeActionRef != null)
                 {
-                    InnerFillerActionRef = data.OuterFillerChangeActionRef;
+                    InnerFillerActionRef = data.InnerFillerChangeActionRef;
                     InnerFillerActionRef += OnUpdateInnerFiller;
                 }
 
                 if (data.SecondaryInnerFillerChangeActionRef != null)
                 {
                     SecondaryInnerFillerActionRef = data.SecondaryInnerFillerChangeActionRef;
-                    SecondaryInnerFillerActionRef += OnUpdateInnerFiller;
+                    SecondaryInnerFillerActionRef += OnUpdateSecondaryInnerFiller;
                 }
 
                 OuterFillerFunc = data.OuterFillerFunc;

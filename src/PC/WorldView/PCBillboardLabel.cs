@@ -742,7 +742,7 @@ namespace PC.WorldView
             }
         }
 
-        protected string GetWorkforceLabel()
+        public string GetWorkforceLabel()
         {
             if (IsDepositGroupBillboard && DepositGroup != null)
             {

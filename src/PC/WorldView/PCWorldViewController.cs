@@ -1323,6 +1323,10 @@ namespace PC.WorldView
             {
                 DepositGroupSelectionController.SelectDepositGroup(group);
             };
+            flag.EventBillboardMoved += () =>
+            {
+                DepositGroupSelectionController.MoveDepositGroup(group as PCDepositGroup);
+            };
 
             SetFlagText(group, flag);
 
@@ -1431,7 +1435,7 @@ namespace PC.WorldView
                 return;
             }
 
-            flag.Refresh("");
+            flag.Refresh(flag.GetWorkforceLabel());
         }
 
         void ReturnFlagToPool(PCBillboardLabel flag)

@@ -73,6 +73,11 @@ namespace UnityEngine
             Pressed.Add(key);
         }
 
+        /// <summary>
+        /// Keeps the keys down after this frame, held and no longer pressed.
+        /// </summary>
+        public static void Hold() => Pressed.Clear();
+
         public static void ReleaseAll()
         {
             Held.Clear();
