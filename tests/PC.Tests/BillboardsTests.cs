@@ -45,5 +45,70 @@ namespace PC.Tests
             host.RunFrames(240);
             Assert.DoesNotContain(radio.Billboards.Billboards, b => b.BillboardType == EBillboardType.Feedback);
         }
+
+        [Fact]
+        public void MarkersSitAtTheirScreenPointTurnToMiniIconsFarAndTheSelectedOnePinsToTheEdge()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var radio = ViewAt(6, 8);
+            radio.Structure.StatesManager.AddState(PCStructureStateData.StructureState.NotEnoughBricks);
+            host.RunFrames(2);
+            var widget = WidgetOf(radio);
+            var pivot = radio.transform.position + Vector3.up * (2f + radio.GetHeight());
+            Assert.Equal((Vector2)Camera.main.WorldToScreenPoint(pivot), widget.ThisTransform.anchoredPosition);
+            Assert.True(widget.InformationBillboardsRoot.gameObject.activeSelf);
+            host.Execute("scroll -10");
+            host.RunFrames(120);
+            Assert.False(widget.InformationBillboardsRoot.gameObject.activeSelf);
+            Assert.True(widget.MiniWarningBillboardsIcon.gameObject.activeSelf);
+            host.Execute("scroll 10");
+            host.Execute("mouse 1 540");
+            host.RunFrames(720);
+            var comeBack = Screen.ActiveBillboardHandlers[GameHost.Find("PCWorldViewController/CameraLastViewTargetTransform").transform];
+            Assert.True(comeBack.FixToEdgePointerArea.gameObject.activeSelf);
+            Assert.True(Camera.main.WorldToScreenPoint(comeBack.GetLastPivotPosFromTransform()).x > 1920f, Camera.main.WorldToScreenPoint(comeBack.GetLastPivotPosFromTransform()) + " " + comeBack.ThisTransform.anchoredPosition);
+            Assert.InRange(comeBack.ThisTransform.anchoredPosition.x, 960f, 1920f);
+        }
+
+        [Fact]
+        public void HoveredWidgetShowsItsTooltipAClickSelectsItsStructureAndASecondClickSoonAfterIsSwallowed()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var radio = ViewAt(6, 8);
+            radio.Structure.StatesManager.AddState(PCStructureStateData.StructureState.NotEnoughBricks);
+            host.RunFrames(30);
+            var record = radio.Billboards.Billboards.Single(b => b.Visible);
+            var widget = WidgetOf(radio).InformationBillboards.Single(b => b.gameObject.activeInHierarchy);
+            host.EventSystem.Hover(widget.gameObject);
+            host.RunFrames(1);
+            Assert.Contains("Title | text \"Radio Station\"", SceneDump.Write(widget.gameObject));
+            host.Execute("key Mouse0");
+            host.RunFrames(1);
+            Assert.Same(radio, Object.FindObjectOfType<PCTerrainGridSelectionController>().SelectedViewBase);
+            int clicks = 0;
+            record.EventBillboardClicked += () => clicks++;
+            host.EventSystem.Click(widget.gameObject);
+            host.RunFrames(6);
+            host.EventSystem.Click(widget.gameObject);
+            host.RunFrames(1);
+            Assert.Equal(1, clicks);
+            record.SetBlinkingIcon(record.IconSprite);
+            host.RunFrames(1);
+            Assert.Same(record.IconSprite, widget.BlinkingIcon.sprite);
+        }
+
+        [Fact]
+        public void ConstructionRingFillsWithItsProgress()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var site = ViewAt(9, 10);
+            var construction = (PCConstructionProductionCycleCommand)site.Structure.GetStructureContent();
+            while (construction.GetProductionProgress() < 0.4f)
+            {
+                host.RunFrames(1);
+            }
+            host.RunFrames(1);
+            Assert.Equal(0.4f, WidgetOf(site).RootBillboard.HorizontalProgressFillerImage.fillAmount, 2);
+        }
     }
 }
