@@ -23,14 +23,24 @@ namespace PC.Tests
         private static PCUIBillboardHandler WidgetOf(PCWorldViewBase view) =>
             Screen.ActiveBillboardHandlers.TryGetValue(view.Billboards.GetTargetTransform(), out var handler) ? handler : null;
 
+        /// <summary>
+        /// The radio station once the game notes it lacks bricks, a warning its view shows.
+        /// </summary>
+        private static PCWorldViewStructure RadioStationWarned(GameHost host)
+        {
+            host.RunFrames(30);
+            var radio = ViewAt(6, 8);
+            radio.Structure.StatesManager.AddState(PCStructureStateData.StructureState.NotEnoughBricks);
+            host.RunFrames(2);
+            return radio;
+        }
+
         [Fact]
         public void WarningAddsOneRecordAndWidgetUntilClearedAndFeedbackExpires()
         {
             var host = GameHost.Boot(TextWriter.Null);
-            var radio = ViewAt(6, 8);
             host.Context.Container.Resolve<PCStructureStatesDataManager>().TryGetStateData(PCStructureStateData.StructureState.NotEnoughBricks, out var state);
-            radio.Structure.StatesManager.AddState(PCStructureStateData.StructureState.NotEnoughBricks);
-            host.RunFrames(2);
+            var radio = RadioStationWarned(host);
             var record = Assert.Single(radio.Billboards.Billboards, b => b.Visible);
             Assert.Same(state.Icon, record.IconSprite);
             var widget = Assert.Single(WidgetOf(radio).InformationBillboards, b => b.gameObject.activeInHierarchy);
@@ -50,9 +60,7 @@ namespace PC.Tests
         public void MarkersSitAtTheirScreenPointTurnToMiniIconsFarAndTheSelectedOnePinsToTheEdge()
         {
             var host = GameHost.Boot(TextWriter.Null);
-            var radio = ViewAt(6, 8);
-            radio.Structure.StatesManager.AddState(PCStructureStateData.StructureState.NotEnoughBricks);
-            host.RunFrames(2);
+            var radio = RadioStationWarned(host);
             var widget = WidgetOf(radio);
             var pivot = radio.transform.position + Vector3.up * (2f + radio.GetHeight());
             Assert.Equal((Vector2)Camera.main.WorldToScreenPoint(pivot), widget.ThisTransform.anchoredPosition);
@@ -74,9 +82,7 @@ namespace PC.Tests
         public void HoveredWidgetShowsItsTooltipAClickSelectsItsStructureAndASecondClickSoonAfterIsSwallowed()
         {
             var host = GameHost.Boot(TextWriter.Null);
-            var radio = ViewAt(6, 8);
-            radio.Structure.StatesManager.AddState(PCStructureStateData.StructureState.NotEnoughBricks);
-            host.RunFrames(30);
+            var radio = RadioStationWarned(host);
             var record = radio.Billboards.Billboards.Single(b => b.Visible);
             var widget = WidgetOf(radio).InformationBillboards.Single(b => b.gameObject.activeInHierarchy);
             host.EventSystem.Hover(widget.gameObject);
