@@ -232,18 +232,8 @@ namespace PC.Host
                     Input.mouseScrollDelta = Vector2.zero;
                     break;
                 case "drag":
-                    var points = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(Number).ToArray();
-                    Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(points[0], 0f, points[1]));
-                    Input.Press(KeyCode.Mouse0);
-                    EngineLoop.RunFrame(FrameTime);
-                    for (int step = 1; step <= 10; step++)
-                    {
-                        Input.Hold();
-                        Input.mousePosition = Camera.main.WorldToScreenPoint(Vector3.Lerp(new Vector3(points[0], 0f, points[1]), new Vector3(points[2], 0f, points[3]), step / 10f));
-                        EngineLoop.RunFrame(FrameTime);
-                    }
-                    Input.ReleaseAll();
-                    RunFrames(1);
+                    var to = words[2].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
+                    Drag(Require(words[1]), new Vector3(to[0], 0f, to[1]));
                     break;
                 case "type":
                     var dropdown = Require(words[1]).GetComponent<TMPro.TMP_Dropdown>();
@@ -297,6 +287,26 @@ namespace PC.Host
             Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
             Input.Press(KeyCode.Mouse0);
             RunFrames(2);
+        }
+
+        /// <summary>
+        /// The mouse over the world object's collider, the left button pressed, then held while the
+        /// cursor moves over ten frames to the world point, let go the next frame.
+        /// </summary>
+        private void Drag(GameObject target, Vector3 to)
+        {
+            var collider = target.GetComponent<Collider>();
+            var from = Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
+            Input.Press(KeyCode.Mouse0);
+            EngineLoop.RunFrame(FrameTime);
+            for (int step = 1; step <= 10; step++)
+            {
+                Input.Hold();
+                Input.mousePosition = Vector3.Lerp(from, Camera.main.WorldToScreenPoint(to), step / 10f);
+                EngineLoop.RunFrame(FrameTime);
+            }
+            Input.ReleaseAll();
+            RunFrames(1);
         }
 
         /// <summary>

@@ -116,5 +116,28 @@ namespace PC.Tests
             host.RunFrames(1);
             Assert.Equal(0.4f, WidgetOf(site).RootBillboard.HorizontalProgressFillerImage.fillAmount, 2);
         }
+
+        [Fact]
+        public void FlagShowsItsGroupsWorkersAClickSelectsTheGroupAndADragMovesIt()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.RunFrames(30);
+            foreach (var line in new[] { "world 21 17", "key MassGathering", "key Mouse0", "frames 30", "key Mouse1", "frames 30" })
+            {
+                host.Execute(line);
+            }
+            var group = (PC.Buildings.PCDepositGroup)host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups.Single();
+            var flag = Object.FindObjectOfType<PCWorldViewController>().ActiveDepositGroupFlags[group];
+            Assert.Equal("0/1", flag.GetCurrentString);
+            var deposits = Object.FindObjectOfType<PCDepositGroupSelectionController>();
+            host.Execute("click PCWorldViewController/ResourcesContainer/DepositGroupFlagBillboardLabelPrefab(Clone)");
+            Assert.Same(group, deposits.SelectedDepositGroup);
+            host.Execute("key MassGathering");
+            host.Execute("drag PCWorldViewController/ResourcesContainer/DepositGroupFlagBillboardLabelPrefab(Clone) 21 9");
+            host.RunFrames(10);
+            var moved = host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups.Single();
+            Assert.True(group.WasDisposed());
+            Assert.Same(PCTerrainGridController.Instance.GetTile(10, 4), moved.SelectedArea.GetCenterTile());
+        }
     }
 }
