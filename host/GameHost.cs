@@ -52,6 +52,7 @@ namespace PC.Host
         public static GameHost Build(TextWriter output)
         {
             EngineLoop.ResetScene();
+            Input.mousePosition = Vector3.zero;
             var dataFolder = AssetLibrary.FindDataFolder();
             I2.Loc.LocalizationManager.LoadTerms(Path.Combine(dataFolder, "Localization"));
             var host = new GameHost(output) { Assets = AssetLibrary.Load(dataFolder), SceneFile = Path.Combine(dataFolder, "Scene.json") };
