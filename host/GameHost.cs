@@ -52,6 +52,7 @@ namespace PC.Host
         public static GameHost Build(TextWriter output)
         {
             EngineLoop.ResetScene();
+            Input.mousePosition = Vector3.zero;
             var dataFolder = AssetLibrary.FindDataFolder();
             I2.Loc.LocalizationManager.LoadTerms(Path.Combine(dataFolder, "Localization"));
             var host = new GameHost(output) { Assets = AssetLibrary.Load(dataFolder), SceneFile = Path.Combine(dataFolder, "Scene.json") };
@@ -226,6 +227,15 @@ namespace PC.Host
                     Input.mousePosition = camera.WorldToScreenPoint(new Vector3(Number(words[1]), 0f, Number(words[2])));
                     RunFrames(1);
                     break;
+                case "scroll":
+                    Input.mouseScrollDelta = new Vector2(0f, Number(words[1]));
+                    RunFrames(1);
+                    Input.mouseScrollDelta = Vector2.zero;
+                    break;
+                case "drag":
+                    var to = words[2].Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(Number).ToArray();
+                    Drag(Require(words[1]), new Vector3(to[0], 0f, to[1]));
+                    break;
                 case "type":
                     var dropdown = Require(words[1]).GetComponent<TMPro.TMP_Dropdown>();
                     var slider = Require(words[1]).GetComponent<UnityEngine.UI.Slider>();
@@ -278,6 +288,26 @@ namespace PC.Host
             Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
             Input.Press(KeyCode.Mouse0);
             RunFrames(2);
+        }
+
+        /// <summary>
+        /// The mouse over the world object's collider, the left button pressed, then held while the
+        /// cursor moves over ten frames to the world point, let go the next frame.
+        /// </summary>
+        private void Drag(GameObject target, Vector3 to)
+        {
+            var collider = target.GetComponent<Collider>();
+            var from = Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
+            Input.Press(KeyCode.Mouse0);
+            EngineLoop.RunFrame(FrameTime);
+            for (int step = 1; step <= 10; step++)
+            {
+                Input.Hold();
+                Input.mousePosition = Vector3.Lerp(from, Camera.main.WorldToScreenPoint(to), step / 10f);
+                EngineLoop.RunFrame(FrameTime);
+            }
+            Input.ReleaseAll();
+            RunFrames(1);
         }
 
         /// <summary>
