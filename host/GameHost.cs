@@ -325,10 +325,19 @@ namespace PC.Host
                 typeof(VM.VMUserPrefsManager).GetMethod(nameof(VM.VMUserPrefsManager.SetValue)).MakeGenericMethod(valueType).Invoke(null, new[] { key, token.ToObject(valueType) });
                 return;
             }
-            var asset = Assets.Find(parts[0]) ?? throw new ArgumentException($"no asset {parts[0]}");
-            var field = asset.GetType().GetField(parts[1], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-                        ?? throw new ArgumentException($"{parts[0]} has no field {parts[1]}");
-            field.SetValue(asset, token.ToObject(field.FieldType));
+            object target = Assets.Find(parts[0]) ?? throw new ArgumentException($"no asset {parts[0]}");
+            var names = parts[1].Split('.');
+            for (int i = 0; ; i++)
+            {
+                var field = target.GetType().GetField(names[i], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                            ?? throw new ArgumentException($"{path} has no field {names[i]}");
+                if (i == names.Length - 1)
+                {
+                    field.SetValue(target, token.ToObject(field.FieldType));
+                    return;
+                }
+                target = field.GetValue(target);
+            }
         }
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
@@ -337,7 +346,7 @@ namespace PC.Host
 
         public string Dump(string path = null)
         {
-            var header = $"frame {Time.frameCount} | time {Time.time:F2}s | game tick {TimeManager.GameCurrentTick} | game time {TimeManager.GetCurrentTime():F2}s | speed {TimeManager.GetState().TimeScaleIndex}"
+            var header = $"frame {Time.frameCount} | time {Time.time:F2}s | game tick {TimeManager.GameCurrentTick} | game time {TimeManager.GetCurrentTime():F2}s | speed {TimeManager.GetState().TimeScaleIndex} (x{TimeManager.TickDeltaTime / Mathf.Max(Time.deltaTime, 1e-6f):0.#})"
                          + $" | ready {GameManager.IsGameReadyToPlay()}{Environment.NewLine}";
             return header + SceneDump.Write(path == null ? null : Require(path));
         }

@@ -130,7 +130,7 @@ namespace PC
         /// <summary>
         /// Whether its prefab is modelled at the old world scale and needs the world rescaler.
         /// </summary>
-        public bool PrefabUseLegacyWorldScale() => false;
+        public bool PrefabUseLegacyWorldScale() => Asset.PrefabUseLegacyWorldScale;
 
         public Color GetPrimitiveColor() => Asset.Data.PrimitiveColor;
 

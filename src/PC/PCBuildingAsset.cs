@@ -16,6 +16,11 @@ namespace PC
         public List<GameObject> PrefabVariants = new List<GameObject>();
 
         /// <summary>
+        /// Whether its prefab is modelled at the old world scale and needs the world rescaler.
+        /// </summary>
+        public bool PrefabUseLegacyWorldScale;
+
+        /// <summary>
         /// For a model of several parts, the share of the construction at which each is complete.
         /// </summary>
         public float[] ConstructionPercentLimits;

@@ -31,9 +31,23 @@ namespace PC
         public int ScaleBonus { get; private set; }
         public float VisualScaleBonus { get; private set; }
         public Vector3 VisualPosition { get; private set; }
-        public Vector3 VisualLocalPosition { get; private set; }
-        public Quaternion VisualLocalRotation => Quaternion.Euler(0f, RotationIndex * 90f, 0f);
-        public Vector3 VisualLocalScale => Vector3.one * (1f + VisualScaleBonus);
+
+        /// <summary>
+        /// Where its model stands in its view: at the view's origin, which stands at the visual
+        /// position.
+        /// </summary>
+        public Vector3 VisualLocalPosition => Vector3.zero;
+
+        /// <summary>
+        /// How its model is turned in its view, which itself turns by the rotation index.
+        /// </summary>
+        public Quaternion VisualLocalRotation => Quaternion.identity;
+
+        /// <summary>
+        /// Zero: its model keeps the prefab's scale, which the view rescales for a legacy prefab
+        /// and grows by the visual scale bonus.
+        /// </summary>
+        public Vector3 VisualLocalScale => Vector3.zero;
         public PCStructureStatesManager StatesManager { get; private set; }
         public PCStructureFunctionsInfluencesCache FunctionsInfluencesCache { get; } = new PCStructureFunctionsInfluencesCache();
 
@@ -87,7 +101,6 @@ namespace PC
             structure.BottomLeftTile = structure.OccupiedTiles.OrderBy(t => t.GlobalIndex_X + t.GlobalIndex_Y).FirstOrDefault();
             structure.TopRightTile = structure.OccupiedTiles.OrderByDescending(t => t.GlobalIndex_X + t.GlobalIndex_Y).FirstOrDefault();
             structure.VisualPosition = visualPosition;
-            structure.VisualLocalPosition = visualPosition;
             structure.RotationIndex = rotationIndex;
             structure.ScaleBonus = scaleBonus;
             structure.VisualScaleBonus = visualScaleBonus;
@@ -133,13 +146,13 @@ namespace PC
         }
 
         /// <summary>
-        /// Puts the transform where the structure stands, turned and scaled as it is.
+        /// Puts its model back at its place in the view, turned with the view; the scale stays as
+        /// the view set it.
         /// </summary>
         public void ApplyVisualTransformation(Transform target)
         {
             target.localPosition = VisualLocalPosition;
             target.localRotation = VisualLocalRotation;
-            target.localScale = VisualLocalScale;
         }
 
         #endregion

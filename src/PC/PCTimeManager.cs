@@ -7,7 +7,8 @@ namespace PC
 {
     /// <summary>
     /// Advances the game time each frame at the chosen speed, counts the ticks and calls the
-    /// registered clients on theirs. Speed indices: 0 pause, 1 play, 2 and 3 the fast-forward levels.
+    /// registered clients on theirs. Speed indices: -2 pause, -1 play, 0 and up the fast-forward levels
+    /// (the fast-forward button's click index is one of them).
     /// </summary>
     public class PCTimeManager : MonoBehaviour, ITimeManager
     {
@@ -15,7 +16,7 @@ namespace PC
         [Inject] private Citizens.PCCitizenScheduleManager ScheduleManager;
 
         /// <summary>
-        /// Game speed for each speed index.
+        /// Game speed for each speed index, from the pause index up.
         /// </summary>
         [SerializeField] private List<float> TimeScaleMultipliers = new List<float> { 0f, 1f, 2f, 3f };
 
@@ -30,10 +31,10 @@ namespace PC
         private int MaxForwardUntilTick = -1;
         private bool IsSkipping;
 
-        public int GetPauseTimeScale => 0;
-        public int GetPlayTimeScale => 1;
-        public int GetFastForwardLevel1Scale => 2;
-        public int GetFastForwardLevel2Scale => 3;
+        public int GetPauseTimeScale => -2;
+        public int GetPlayTimeScale => -1;
+        public int GetFastForwardLevel1Scale => 0;
+        public int GetFastForwardLevel2Scale => 1;
         public int GetBeforePauseTimeScale => GetState().BeforePauseTimeScaleIndex;
 
         public int GameCurrentTick => GetState().CurrentTick;
@@ -131,7 +132,7 @@ namespace PC
         private void SetTimeScale(int timeScaleIndex, bool notify)
         {
             var state = GetState();
-            timeScaleIndex = Mathf.Clamp(timeScaleIndex, 0, TimeScaleMultipliers.Count - 1);
+            timeScaleIndex = Mathf.Clamp(timeScaleIndex, GetPauseTimeScale, GetPauseTimeScale + TimeScaleMultipliers.Count - 1);
             int oldTimeScaleIndex = state.TimeScaleIndex;
             bool wasPaused = GetTimePaused;
             state.TimeScaleIndex = timeScaleIndex;
@@ -168,7 +169,7 @@ namespace PC
                 return;
             }
             var state = GetState();
-            float multiplier = TimeScaleMultipliers[state.TimeScaleIndex];
+            float multiplier = TimeScaleMultipliers[state.TimeScaleIndex - GetPauseTimeScale];
             TickDeltaTime = Time.deltaTime * (MaxForwardUntilTick >= 0 && multiplier > 0f ? TimeScaleMultipliers.Max() : multiplier);
             state.CurrentTime += TickDeltaTime;
             TickAccumulator += TickDeltaTime;

@@ -169,25 +169,58 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void AWorkerAtTheRadioStationInTheWorkPhasePlaysTheWorkAmbientWhichTurnsNonSpatialWhileTheStationIsSelected()
+        public void AWorkerAtTheRadioStationInTheWorkPhasePlaysTheWorkAmbientWhichIsNonSpatialWhileTheStationIsSelected()
         {
             var host = GameHost.Boot(TextWriter.Null);
             var radio = (PCBuildingInstance)host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.name == "Building_RadioStation").GetStructureContent();
             host.RunFrames(10);
             Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
-            radio.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(1);
-            host.RunFrames(10);
-            Assert.Single(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
-            Assert.Contains("RadioStation.Prefab(Clone) | at (26, 2, 34) | built | audio WorkAmbient volume 1 spatial 1", host.Dump("PCWorldViewConstructor"));
+            // Selected before its worker comes, whose figure would stand in the way of the click.
             host.Execute("world 13 17");
             host.Execute("key Mouse0");
+            host.RunFrames(1);
+            radio.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(1);
             host.RunFrames(40);
+            Assert.Single(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
             Assert.Contains("audio WorkAmbient volume 1 spatial 0", host.Dump("PCWorldViewConstructor"));
+            host.Execute("key UICancel");
+            host.RunFrames(40);
+            Assert.Contains("audio WorkAmbient volume 1 spatial 1", host.Dump("PCWorldViewConstructor"));
             var schedule = host.Context.Container.Resolve<PCCitizenManager>().ScheduleManager;
             RunUntil(host, () => !schedule.IsWorkPhase(), 30);
             host.RunFrames(1);
             Assert.Empty(radio.GetPrimaryWorkforce().GetUsageSlots().ActiveUsers);
             Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
+        }
+
+        [Fact]
+        public void ABuildingTurnedThreeTimesUnderRescalerTwoIsPreviewedAndPlacedTurned270AtScale2()
+        {
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => exceptions.Add(type == LogType.Exception ? text : null);
+            var host = GameHost.Build(TextWriter.Null);
+            Application.logMessageReceived += onLog;
+            host.Execute("set TerrainGridManager.LegacyWorldRescaler 2");
+            host.Execute("set BuildingAsset_Shack.PrefabUseLegacyWorldScale true");
+            host.GameManager.StartNewGame();
+            var shack = (PCBuilding)host.Assets.Find("Building_Shack");
+            host.Context.Container.Resolve<PCBuildingManager>().ChooseBuildingToBuild(shack);
+            Object.FindObjectOfType<PCTerrainGridSelectionController>().SetObjectToBuild(shack.GetPrefab(), 1, 1, shack.GetPrimitiveColor(), true);
+            host.Execute("world 7 7");
+            host.Execute("world 13 13");
+            for (int i = 0; i < 3; i++)
+            {
+                host.Execute("key RotateBuilding");
+                host.RunFrames(1);
+            }
+            Assert.Contains("BuildingAsset_Shack.Prefab(Clone)(Clone) | at (13, 1, 13) | turned (0, 270, 0) | scale (2, 2, 2)", host.Dump("PCTerrainGridSelectionController"));
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            var view = host.Dump("PCWorldViewConstructor");
+            Assert.Contains("Building_Shack Building_Shack (PC.PCBuilding) [6, 6] | at (13, 1, 13) | turned (0, 270, 0)", view);
+            Assert.Contains("InGame BuildingAsset_Shack.Prefab(Clone) | scale (2, 2, 2) | progress 0", view);
+            Application.logMessageReceived -= onLog;
+            Assert.Empty(exceptions.Where(e => e != null));
         }
 
         [Fact]

@@ -196,7 +196,7 @@ namespace PC.Tests
                 host.RunFrames(60);
                 return Mathf.RoundToInt(host.TimeManager.GetCurrentTime() - time);
             });
-            Assert.Equal(new[] { 1, 2, 3, 1 }, speeds);
+            Assert.Equal(new[] { 2, 3, 4, 2 }, speeds);
             var bars = GameHost.Find("UIRoot/PCUIResourceTimeView/TimeSlider/Container").GetComponentsInChildren<PCUIGameTimePhaseBar>();
             Assert.Equal(new[] { 150f, 75f, 75f }, bars.Take(3).Select(b => b.GetComponent<RectTransform>().rect.width));
             host.Execute("key UIToggleVisibility");

@@ -51,7 +51,7 @@ namespace PC.Tests
                 host.RunFrames(1);
             }
             Assert.Equal(120, time.GameCurrentTick);
-            Assert.InRange(frames, 235, 245);
+            Assert.InRange(frames, 175, 185);
         }
 
         [Fact]

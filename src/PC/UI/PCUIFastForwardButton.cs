@@ -6,8 +6,8 @@ using Zenject;
 namespace PC.UI
 {
     /// <summary>
-    /// Cycles the fast-forward level on each click and mirrors it in the graphics; index 0 is
-    /// regular speed, the levels above it the time manager's speeds above play.
+    /// Cycles the fast-forward level on each click and mirrors it in the graphics; index 0 is the
+    /// first fast-forward level, not regular speed.
     /// </summary>
     public class PCUIFastForwardButton : MonoBehaviour
     {
@@ -61,7 +61,7 @@ namespace PC.UI
         
         public void SetTimeScale()
         {
-            TimeManager.SetFastForward(TimeManager.GetPlayTimeScale + ClickIndex, true);
+            TimeManager.SetFastForward(ClickIndex, true);
             NoFastForwardGraphic.gameObject.SetActive(false);
             for (int index = 0; index < FastForwardGraphics.Count; index++)
             {

@@ -250,12 +250,12 @@ namespace PC.UI
                 
                 ToggleGroup.allowSwitchOff = false;
                 // For fast-forward scales, both pause and play are cleared. The button receives
-                // the level above play as its click index, which is clamped to its maximum.
+                // the raw time-scale index as its click index, which is clamped to its maximum.
                 PlayToggle.SetIsOnWithoutNotify(false);
                 PauseToggle.SetIsOnWithoutNotify(false);
                 if (FastForwardButton)
                 {
-                    FastForwardButton.SetTimeScaleWithoutNotify(timeScaleIndex - TimeManager.GetPlayTimeScale);
+                    FastForwardButton.SetTimeScaleWithoutNotify(timeScaleIndex);
                 }
             }
         }
