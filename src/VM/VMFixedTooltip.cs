@@ -23,6 +23,8 @@ namespace VM
         [SerializeField] private bool IsNestable;
         [SerializeField] private bool IsVisible = true;
 
+        [Zenject.InjectOptional] private GenericMonoFactory Factory;
+
         private VMFixedTooltipContent ContentInstance;
         private string Text;
         private Action OnShowAction;
@@ -82,8 +84,9 @@ namespace VM
         #region Content
 
         /// <summary>
-        /// The content, copied into the panel from the content prefab on first use (or the one the
-        /// panel holds when there is no prefab); null when there is none.
+        /// The content, copied into the panel from the content prefab on first use (through the
+        /// factory, which injects the copy, where the tooltip was injected), or the one the panel
+        /// holds when there is no prefab; null when there is none.
         /// </summary>
         public VMFixedTooltipContent Content()
         {
@@ -93,7 +96,7 @@ namespace VM
             }
             var view = GetOrCreateView();
             ContentInstance = ContentPrefab
-                ? Instantiate(ContentPrefab, view.transform)
+                ? Factory != null ? Factory.Create(ContentPrefab, view.transform) : Instantiate(ContentPrefab, view.transform)
                 : view.GetComponentInChildren<VMFixedTooltipContent>(true);
             if (!ContentInstance)
             {

@@ -17,6 +17,8 @@ namespace PC.Tests
     {
         private const string Panel = "UIRoot/StructureDetailsView4K";
 
+        private const string Toolbar = "UIRoot/BottomToolbarController/BuildingsToolbarView";
+
         private static PCTerrainGridSelectionController Selection => Object.FindObjectOfType<PCTerrainGridSelectionController>();
 
         private static PCStructureContent Build(GameHost host, string building, int x, int y) =>
@@ -71,6 +73,48 @@ namespace PC.Tests
             Assert.False(PCTerrainGridController.Instance.GetTile(8, 10).Content.IsStructure);
             Assert.Equal(stock + 8, wood.Amount);
             Assert.Contains("StructureDetailsView4K | not shown", host.Dump(Panel));
+        }
+    
+        [Fact]
+        public void ToolbarOpensOnACategoryWhoseBuildingStartsPlacementRoadsStartARoadAndWithoutStorageItIsLocked()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var buildings = host.Context.Container.Resolve<PCBuildingManager>();
+            host.Execute($"click {Toolbar}/BuildingCategoryToggle");
+            Assert.Contains("ElementPrefab(Clone) | toggle on | text \"Storage\"", host.Dump(Toolbar + "/CategoriesListViewModel"));
+            host.Execute($"click {Toolbar}/CategoriesListViewModel/ElementPrefab(Clone)[2]");
+            Assert.Equal(new[] { "Gatherers Hut", "Workshop", "Mine", "Scavenger Camp" },
+                GameHost.Find(Toolbar + "/ToolbarViewModel").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
+            host.Execute($"click {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)[2]");
+            Assert.Equal("Building_Mine", buildings.ChosenBuildingToBuild.name);
+            Assert.True(Selection.IsDuringBuilding());
+            host.Execute("key Mouse1");
+            host.Execute($"click {Toolbar}/BuildingCategoryToggle");
+            host.Execute("click UIRoot/BottomToolbarController/GameFunctionsToolbar/RoadBuildingToggle/MyToggle");
+            host.Execute($"click {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)");
+            Assert.Equal("Road_Path", host.Context.Container.Resolve<PC.Logistics.PCLogisticManager>().ChosenLogisticRoadToBuild.name);
+            host.Execute("key Mouse1");
+            host.Execute("click UIRoot/BottomToolbarController/GameFunctionsToolbar/RoadBuildingToggle/MyToggle");
+            Object.FindObjectOfType<PCWorldObjectController>().DemountObject(PCTerrainGridController.Instance.GetTile(4, 10).Content.GetStructure(), true);
+            host.RunFrames(2);
+            host.Execute($"click {Toolbar}/BuildingCategoryToggle");
+            Assert.Contains("BuildingCategoryToggle | toggle off | not interactable", host.Dump(Toolbar));
+            Assert.Contains("CategoriesListViewModel | canvas off", host.Dump(Toolbar));
+        }
+
+        [Fact]
+        public void BuildingTooltipShowsItsSizeAndFlashesTheCostTheStockLacks()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood").SetAmount(3);
+            host.Execute($"click {Toolbar}/BuildingCategoryToggle");
+            host.Execute($"hover {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)");
+            host.RunFrames(10);
+            var details = host.Dump($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)/View");
+            Assert.Contains("Value | text \"2x2\"", details);
+            Assert.Contains("Value | text \"10\"", details);
+            var cost = GameHost.Find($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)/View/ContentPrefab(Clone)/ResourceNeedElementPrefab(Clone)/Value").GetComponent<TMPro.TMP_Text>();
+            Assert.NotEqual(Color.white, cost.color);
         }
     }
 }

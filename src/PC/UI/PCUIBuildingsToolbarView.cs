@@ -891,7 +891,7 @@ namespace PC.UI
                             {
                                 if (BuildingManager.TryGetBuilding(nextLvl2Building, out lvl3Building))
                                 {
-                                    lvl2IDs.Add(nextLevelBuilding);
+                                    lvl2IDs.Add(nextLvl2Building);
                                 }
                             }
                         }

@@ -490,7 +490,7 @@ namespace PC.UI
                                 {
                                     if (BuildingManager.TryGetBuilding(nextLevelId2, out structureLevel3))
                                     {
-                                        buildingsToIgnore.Add(nextLevelId);
+                                        buildingsToIgnore.Add(nextLevelId2);
                                     }
                                 }
                             }

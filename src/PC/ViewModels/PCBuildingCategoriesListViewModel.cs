@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using VM.MVVM;
 
 namespace PC.ViewModels
@@ -21,6 +22,12 @@ namespace PC.ViewModels
         /// The list it was set with, so categories added to it later are shown too.
         /// </summary>
         public List<PCBuldingsCategoryModel> CategoriesList => Model;
+
+        /// <summary>
+        /// The categories the display mode shows: the building categories, or the roads category.
+        /// </summary>
+        [MVVMBiding] public IEnumerable<PCBuldingsCategoryModel> ShownCategories =>
+            Model?.Where(category => category.IsRoadCategory == (CategoryDisplayMode == ECategoryDisplayMode.Roads)).ToList();
 
         public ECategoryDisplayMode CategoryDisplayMode
         {

@@ -12,8 +12,8 @@ namespace PC.ViewModels
     {
         private bool _TribesToolbarEnabled;
         private bool _BuildingsToolbarEnabled;
-        private bool _BuildingsToolbarInteractable;
-        private bool _AnyStorageAvailable;
+        private bool _BuildingsToolbarInteractable = true;
+        private bool _AnyStorageAvailable = true;
         private PCBuldingsCategoryModel _SelectedCategory;
 
         public event Action EventModelChanged;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using PC.Logistics;
 using UnityEngine;
 using VM.MVVM;
@@ -13,6 +15,21 @@ namespace PC.ViewModels
         [field: SerializeField] public string CategoryNameKeyForRoads { get; private set; }
 
         [field: SerializeField] public PCLogisticRoad LogisticRoadToBuild { get; private set; }
+
+        /// <summary>
+        /// Whether the buildings part is open.
+        /// </summary>
+        [MVVMBiding] public bool BuildingsToolbarEnabled => Model != null && Model.BuildingsToolbarEnabled;
+
+        /// <summary>
+        /// Whether the buildings part can be opened: a storage stands.
+        /// </summary>
+        [MVVMBiding] public bool BuildingsToolbarInteractable => Model != null && Model.BuildingsToolbarInteractable;
+
+        /// <summary>
+        /// The items of the chosen category that can be built.
+        /// </summary>
+        [MVVMBiding] public IEnumerable<PCBuldingToolbarItemModel> UnlockedBuildings => Model?.BuildingsList.Where(item => item.IsUnlocked).ToList();
 
         public override void Set(PCToolbarTribesAndBuildingsModel model)
         {
