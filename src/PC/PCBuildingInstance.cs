@@ -14,7 +14,8 @@ namespace PC
     /// workforces, residents and usage slots, its district, its heaps and its derelict modules;
     /// raises events as these change. Upgrades and demolitions start from here.
     /// </summary>
-    public class PCBuildingInstance : PCStructureContent, IStructureDetailsProvider, IPCMovableBuilding, IWorkforceProvider, IPCUsageSlotsProvider, IBuildableInstance
+    public class PCBuildingInstance : PCStructureContent, IStructureDetailsProvider, IPCMovableBuilding, IWorkforceProvider, IPCUsageSlotsProvider, IBuildableInstance,
+        IPCLogisticPriorityProvider
     {
         private PCStructureContentUsageSlots UsageSlots;
         private bool CollectionAreaManaging;
@@ -27,6 +28,11 @@ namespace PC
         public PCBuildingClusterInfo ClusterInfo { get; private set; }
         public PCBuildingDerelictModulesController DerelictModulesController { get; private set; }
         public PCResourceHeapManager HeapManager { get; private set; }
+
+        /// <summary>
+        /// The priority the player gives its requests; the buildings of its kind form its group.
+        /// </summary>
+        public PCLogisticPriority LogisticPriority { get; private set; }
 
         /// <summary>
         /// The share of the construction at which each part of its model is complete; none for a
@@ -65,6 +71,8 @@ namespace PC
             instance.UsageSlots = PCStructureContentUsageSlots.Create(instance, usage ? usage.Capacity : 0);
             var firstFunction = building.GetFunction();
             instance.HeapManager = PCResourceHeapManager.Create(firstFunction ? firstFunction.Resources : null, building.Manager.Defaults.HeapCapacity);
+            var logistics = building.Manager.LogisticManager;
+            instance.LogisticPriority = PCLogisticPriority.Create(building, logistics ? logistics.DefaultPriority : 1, logistics ? logistics.MaxPriority : 3);
             if (building.IsDerelict)
             {
                 instance.DerelictModulesController = PCBuildingDerelictModulesController.Create(instance);

@@ -24,6 +24,7 @@ namespace PC
         public PCResourceDepositManager DepositManager;
         public PCDefaults Defaults;
         public PCCitizenManager CitizenManager;
+        public Logistics.PCLogisticManager LogisticManager;
 
         [Inject] private ITimeManager TimeManager;
         [InjectOptional] private PCTechTreeManager InjectedTechTreeManager;

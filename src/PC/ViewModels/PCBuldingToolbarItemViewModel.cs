@@ -23,23 +23,13 @@ namespace PC.ViewModels
 
         public override void Set(PCBuldingToolbarItemModel model)
         {
-            Bind(false);
-            StructureViewModel.Set(model?.StructureInstanceLvl1);
+            if (Model != null)
+            {
+                Model.EventForceToggleOnSpecificBuildingLevel -= ForceToggle;
+            }
+            StructureViewModel.Set(model.StructureInstanceLvl1);
             base.Set(model);
-            Bind(true);
-        }
-
-        private void Bind(bool bind)
-        {
-            if (Model == null)
-            {
-                return;
-            }
-            Model.EventForceToggleOnSpecificBuildingLevel -= ForceToggle;
-            if (bind)
-            {
-                Model.EventForceToggleOnSpecificBuildingLevel += ForceToggle;
-            }
+            model.EventForceToggleOnSpecificBuildingLevel += ForceToggle;
         }
 
         private void ForceToggle(IBuildableArchetype level)
@@ -51,7 +41,10 @@ namespace PC.ViewModels
 
         private void OnDestroy()
         {
-            Bind(false);
+            if (Model != null)
+            {
+                Model.EventForceToggleOnSpecificBuildingLevel -= ForceToggle;
+            }
         }
     }
 }

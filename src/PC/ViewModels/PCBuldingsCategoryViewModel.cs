@@ -18,23 +18,18 @@ namespace PC.ViewModels
 
         public override void Set(PCBuldingsCategoryModel model)
         {
-            Bind(false);
+            Unbind();
             base.Set(model);
-            Bind(true);
+            model.EventModelChanged += OnModelChanged;
+            model.EventForceToggleCategory += ForceToggle;
         }
 
-        private void Bind(bool bind)
+        private void Unbind()
         {
-            if (Model == null)
+            if (Model != null)
             {
-                return;
-            }
-            Model.EventModelChanged -= OnModelChanged;
-            Model.EventForceToggleCategory -= ForceToggle;
-            if (bind)
-            {
-                Model.EventModelChanged += OnModelChanged;
-                Model.EventForceToggleCategory += ForceToggle;
+                Model.EventModelChanged -= OnModelChanged;
+                Model.EventForceToggleCategory -= ForceToggle;
             }
         }
 
@@ -50,7 +45,7 @@ namespace PC.ViewModels
 
         private void OnDestroy()
         {
-            Bind(false);
+            Unbind();
         }
     }
 }
