@@ -196,10 +196,10 @@ namespace PC.Host
                     RunFrames(int.Parse(words[1]));
                     break;
                 case "click":
-                    Click(Require(words[1]));
+                    Click(Require(string.Join(' ', words.Skip(1))));
                     break;
                 case "hover":
-                    EventSystem.Hover(Require(words[1]));
+                    EventSystem.Hover(Require(string.Join(' ', words.Skip(1))));
                     RunFrames(1);
                     break;
                 case "key":
@@ -281,8 +281,9 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// Sets a field of a data asset, as an edited file in data/ would (PATH is ASSET.FIELD),
-        /// or the player's preference that PCUserPrefsKeys.KEY names; VALUE is JSON.
+        /// Sets a field of a data asset, as an edited file in data/ would (PATH is ASSET.FIELD; a
+        /// string where an asset is expected names it), or the player's preference that
+        /// PCUserPrefsKeys.KEY names; VALUE is JSON.
         /// </summary>
         private void SetAssetValue(string path, string value)
         {
@@ -298,7 +299,7 @@ namespace PC.Host
             var asset = Assets.Find(parts[0]) ?? throw new ArgumentException($"no asset {parts[0]}");
             var field = asset.GetType().GetField(parts[1], System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
                         ?? throw new ArgumentException($"{parts[0]} has no field {parts[1]}");
-            field.SetValue(asset, token.ToObject(field.FieldType));
+            field.SetValue(asset, Assets.ToValue(token, field.FieldType));
         }
 
         private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);

@@ -326,9 +326,10 @@ namespace PC
             }
             var command = PCConstructionProductionCycleCommand.Create(this, nextLevel, PCResourceSet.Create(cost), building);
             structure.IsThisBuildingOverrideCommand = true;
-            WorldObjectController.ReplaceContent(structure, command);
+            command.SetStructureInstance(structure);
             RunningCommands.Add(command);
             GetState().RaiseConstructionCommandCreated(command);
+            WorldObjectController.ReplaceContent(structure, command);
             if (instant || GetState().InstantConstruction)
             {
                 command.Finish();

@@ -83,7 +83,7 @@ namespace PC.Tests
             host.Execute($"click {Toolbar}/BuildingCategoryToggle");
             Assert.Contains("ElementPrefab(Clone) | toggle on | text \"Storage\"", host.Dump(Toolbar + "/CategoriesListViewModel"));
             host.Execute($"click {Toolbar}/CategoriesListViewModel/ElementPrefab(Clone)[2]");
-            Assert.Equal(new[] { "Gatherers Hut", "Workshop", "Mine", "Scavenger Camp" },
+            Assert.Equal(new[] { "Gatherers Hut", "Workshop", "Mine", "Scavenger Camp", "Sawmill" },
                 GameHost.Find(Toolbar + "/ToolbarViewModel").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
             host.Execute($"click {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)[2]");
             Assert.Equal("Building_Mine", buildings.ChosenBuildingToBuild.name);
@@ -115,6 +115,132 @@ namespace PC.Tests
             Assert.Contains("Value | text \"10\"", details);
             var cost = GameHost.Find($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)/View/ContentPrefab(Clone)/ResourceNeedElementPrefab(Clone)/Value").GetComponent<TMPro.TMP_Text>();
             Assert.NotEqual(Color.white, cost.color);
+        }
+    
+        [Fact]
+        public void TwoNextLevelsGiveTwoUpgradeButtonsAndAClickStartsTheUpgrade()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var wood = ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood");
+            int stock = wood.Amount;
+            var shack = Build(host, "Building_Shack", 6, 6);
+            host.RunFrames(2);
+            Select(host, 6, 6);
+            var buttons = GameHost.Find(Panel + "/UpgradeViewModel/ButtonsRoot").GetComponentsInChildren<PCUIBuildingUpgradeButton>();
+            Assert.Equal(new[] { "House", "Hostel" }, buttons.Select(b => b.GetComponentInChildren<TMPro.TMP_Text>().text));
+            host.Execute($"click {Panel}/UpgradeViewModel/ButtonsRoot/ButtonPrefab(Clone)/MyButton");
+            var upgrade = Assert.IsType<PCConstructionProductionCycleCommand>(shack.GetStructureInstance().GetStructureContent());
+            Assert.Equal("Building_House", ((Object)upgrade.GetBuildableArchetype()).name);
+            Assert.Equal(stock - 6, wood.Amount);
+            Assert.Contains("Text | text \"Cancel upgrade\"", host.Dump(Panel + "/ConstructionView"));
+        }
+
+        [Fact]
+        public void HomeShowsItsOccupiedBedsAndShelterItsResidents()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var house = (PCBuildingInstance)Build(host, "Building_House", 6, 6);
+            var hostel = (PCBuildingInstance)Build(host, "Building_Hostel", 9, 6);
+            var citizens = host.Context.Container.Resolve<PC.Citizens.PCCitizenManager>().GetAllCitizens().ToList();
+            var home = house.GetModules<PCBuildingFunctionModuleCitizensHolder>().Single();
+            citizens.Take(3).ToList().ForEach(c => home.AddCitizen(c));
+            hostel.GetModules<PCBuildingFunctionModuleCitizensHolder>().Single().AddCitizen(citizens.Last());
+            host.RunFrames(2);
+            Select(host, 6, 6);
+            Assert.Contains("ValueText | text \"3/5\"", host.Dump(Panel + "/ShackView"));
+            Assert.Contains("ShelterView | not shown", host.Dump(Panel));
+            home.AddCitizen(citizens[3]);
+            Assert.Contains("ValueText | text \"4/5\"", host.Dump(Panel + "/ShackView"));
+            host.Execute("key UICancel");
+            host.RunFrames(30);
+            Select(host, 9, 6);
+            Assert.Contains("ShackView | not shown", host.Dump(Panel));
+            Assert.Equal("4", GameHost.Find(Panel + "/ShelterView/MaxCitizensCount").GetComponent<TMPro.TMP_Text>().text);
+        }
+    
+        [Fact]
+        public void FiveSlotsWithTwoOpenShowThreeLockedAndAClickOnOneOpensItForAThirdWorker()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var sawmill = (PCBuildingInstance)Build(host, "Building_Sawmill", 6, 5);
+            var slots = sawmill.GetPrimaryWorkforce().WorkforceSkillsSlots.Last();
+            slots.OpenSlots(2);
+            host.RunFrames(2);
+            Select(host, 6, 5);
+            var buttons = GameHost.Find(Panel + "/WorkforceViewModel").GetComponentsInChildren<PCUICitizenButton>().Where(b => b.name.EndsWith("(Clone)")).ToList();
+            Assert.Equal(5, buttons.Count);
+            Assert.Equal(3, buttons.Count(b => b.IsLocked()));
+            host.Execute($"click {Panel}/WorkforceViewModel/SkillRow(Clone)/Root/SlotButton(Clone)[4]/MyButton");
+            Assert.Equal(3, slots.AssignedCitizens.Count);
+            Assert.Equal(2, buttons.Count(b => b.IsLocked()));
+        }
+
+        [Fact]
+        public void ProductionCycleShowsItsProductsProgressAndThreeWorkersOfFourAsSeventyFivePercent()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var workshop = (PCBuildingInstance)Build(host, "Building_Workshop", 6, 5);
+            var workforce = workshop.GetPrimaryWorkforce();
+            workforce.WorkforceSkillsSlots.Last().OpenSlots(4);
+            Select(host, 6, 5);
+            for (int i = 0; i < 600 && workforce.GetWorkingWorkforceCount() < 3; i++)
+            {
+                host.RunFrames(1);
+            }
+            host.RunFrames(2);
+            var cycle = host.Dump(Panel + "/ProductionCycleView");
+            Assert.Contains("Header | text \"Workshop\"", cycle);
+            Assert.Contains("Productivity | text \"75%\"", cycle);
+        }
+    
+        [Fact]
+        public void BuildingListsItsHeapsTheThirdPriorityToggleSetsPriorityTwoAndAConstructionSiteListsItsSupplies()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var sawmill = (PCBuildingInstance)Build(host, "Building_Sawmill", 7, 4);
+            sawmill.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(1);
+            host.RunFrames(2);
+            Select(host, 7, 4);
+            Assert.Equal(new[] { "ResourceAsset_Wood.Icon", "ResourceAsset_Scrap.Icon" }, Labels("HeapView").Select(l => l.GetIcon.sprite.name));
+            host.Execute($"click {Panel}/PriorityView/ToggleGroup/PCUIBasicToggle High/MyToggle");
+            Assert.Equal(2, sawmill.LogisticPriority.GetPriority());
+            host.Execute("key UICancel");
+            host.RunFrames(30);
+            Select(host, 8, 10);
+            var supplies = Labels("SupplyView").Select(l => l.GetValue.text).ToList();
+            Assert.Equal(2, supplies.Count);
+            Assert.EndsWith("/8", supplies[0]);
+            Assert.EndsWith("/5", supplies[1]);
+        }
+
+        private static System.Collections.Generic.IEnumerable<PCUIResourceRequestStateLabel> Labels(string view) =>
+            GameHost.Find(Panel + "/" + view).GetComponentsInChildren<PCUIResourceRequestStateLabel>().Where(l => l.gameObject.activeSelf);
+    
+        [Fact]
+        public void RadioStationWithAWorkerBroadcastsAndLetsTheJoiningGroupIn()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            var citizens = host.Context.Container.Resolve<PC.Citizens.PCCitizenManager>();
+            int population = citizens.GetAllCitizens().Count();
+            var radio = PCTerrainGridController.Instance.GetTile(6, 8).Content.GetStructure().BuildingInstance;
+            var immigration = radio.GetModules<PCBuildingFunctionModuleImmigrationHandler>().Single();
+            Select(host, 6, 8);
+            host.Execute($"click {Panel}/WorkforceViewModel/SkillRow(Clone)/Root/SlotButton(Clone)/MyButton");
+            for (int i = 0; i < 1500 && immigration.CurrentStatus == PCBuildingFunctionModuleImmigrationHandler.ImmigrantsStatus.Searching; i++)
+            {
+                host.RunFrames(1);
+            }
+            host.RunFrames(2);
+            var station = host.Dump(Panel + "/ImmigrationViewModel");
+            Assert.Contains("Header | text \"Broadcasting\"", station);
+            Assert.Contains("Text | text \"Let In\"", station);
+            host.Execute($"click {Panel}/ImmigrationViewModel/AcceptButton/MyButton");
+            Assert.Equal(PCBuildingFunctionModuleImmigrationHandler.ImmigrantsStatus.CreationEnding, immigration.CurrentStatus);
+            for (int i = 0; i < 1500 && citizens.GetAllCitizens().Count() == population; i++)
+            {
+                host.RunFrames(1);
+            }
+            Assert.Equal(population + 2, citizens.GetAllCitizens().Count());
         }
     }
 }

@@ -31,6 +31,7 @@ namespace PC.UI
         /// </summary>
         public void Set(PCBuildingUpgradeViewModel viewModel)
         {
+            ThisBuildingInstance = viewModel.Model;
             foreach(KeyValuePair<PCResource, int> keyValuePair in ThisBuildingInstance.Building.GetValuesByResourcesNeedForUpgrade())
             {
                 keyValuePair.Key.EventNonSerializedValueChanged -= ResourceValueChanged;

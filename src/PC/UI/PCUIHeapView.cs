@@ -56,7 +56,6 @@ namespace PC.UI
                                 LabelsByRequests.Add(heap.Requests[0], label);
                                 heap.GetCurrentlyExecutedRequest();
                             }
-                            currentLabelIndex++;
                         }
                     }
                 }
