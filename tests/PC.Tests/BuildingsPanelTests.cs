@@ -21,9 +21,9 @@ namespace PC.Tests
 
         private static PCTerrainGridSelectionController Selection => Object.FindObjectOfType<PCTerrainGridSelectionController>();
 
-        private static PCStructureContent Build(GameHost host, string building, int x, int y) =>
+        private static PCStructureContent Build(GameHost host, string building, int x, int y, bool built = true) =>
             Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure((PCBuilding)host.Assets.Find(building),
-                PCTerrainGridController.Instance.GetTile(new Vector2Int(x, y)).CenterPosition, 0, 0, 0f, true);
+                PCTerrainGridController.Instance.GetTile(new Vector2Int(x, y)).CenterPosition, 0, 0, 0f, built);
 
         private static Transform ViewOf(PCStructureContent content) =>
             Object.FindObjectOfType<PCWorldViewConstructor>().GetViewForStructure(content.GetStructureInstance()).transform;
@@ -241,6 +241,55 @@ namespace PC.Tests
                 host.RunFrames(1);
             }
             Assert.Equal(population + 2, citizens.GetAllCitizens().Count());
+        }
+    
+        [Fact]
+        public void StorageTasksListTheConstructionsInTheStoragesRangeOnly()
+        {
+            var host = GameHost.Build(TextWriter.Null);
+            ((PCDefaults)host.Assets.Find("Defaults")).Data.WarehouseRange = 7;
+            host.GameManager.StartNewGame();
+            Build(host, "Building_Shack", 11, 5, false);
+            host.RunFrames(2);
+            Assert.Contains("StorageTasksView | not shown", host.Dump("UIRoot/StorageTasksView"));
+            host.Execute("click UIRoot/NotifiactionToolbar/StorageTasksInfoToggle/MyToggle");
+            Assert.Equal(new[] { "Gatherers Hut" }, GameHost.Find("UIRoot/StorageTasksView/StorageTasksViewModel")
+                .GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.gameObject.activeSelf).Select(t => t.text));
+        }
+    
+        [Fact]
+        public void EachGameFunctionToggleOpensItsOwnPartAndClosesItAgainTheTechTreeKeyOpensTheTreeAndTheRadialMenuHasTenPieces()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            const string functions = "UIRoot/BottomToolbarController/GameFunctionsToolbar/";
+            var windows = new[]
+            {
+                ("TechTreeViewToggle", "UIRoot/PCUITechTreeManager"), ("LawTreeViewToggle", "UIRoot/PCUILawTreeManager"),
+                ("TribeInfoWindowToggle", "UIRoot/PCUITribesInfoAndRelationsView"), ("TribeRelationsViewToggle", "UIRoot/PCUITribesInfoAndRelationsView"),
+                ("DistrictsViewToggle", "UIRoot/ClusterInfoView"), ("RoadBuildingToggle", Toolbar + "/CategoriesListViewModel")
+            };
+            foreach (var (toggle, window) in windows)
+            {
+                host.Execute($"click {functions}{toggle}/MyToggle");
+                host.RunFrames(20);
+                Assert.DoesNotMatch("not shown|canvas off", host.Dump(window).Split('\n')[1]);
+                host.Execute($"click {functions}{toggle}/MyToggle");
+                host.RunFrames(20);
+                Assert.Matches("not shown|canvas off", host.Dump(window).Split('\n')[1]);
+            }
+            host.Execute($"click {functions}ScavengeOrExploreToggle/MyToggle");
+            Assert.True(Selection.ExplorationFlagMode || Object.FindObjectOfType<PCDepositGroupSelectionController>().IsActiveView);
+            host.Execute($"click {functions}ScavengeOrExploreToggle/MyToggle");
+            Assert.False(Selection.ExplorationFlagMode || Object.FindObjectOfType<PCDepositGroupSelectionController>().IsActiveView);
+            host.Execute("key ToggleTechTree");
+            host.RunFrames(60);
+            Assert.DoesNotContain("not shown", host.Dump("UIRoot/PCUITechTreeManager").Split('\n')[1]);
+            var radial = Object.FindObjectOfType<PCUIRadialMenu>(true);
+            radial.CreateRadialMenu();
+            host.Execute("key ToolbarSelectionToggle");
+            var pieces = host.Dump("UIRoot/PCUIToolbarSelectionController/SelectionCenter");
+            Assert.Equal(10, pieces.Split('\n').Count(l => l.TrimStart().StartsWith("piece")));
+            Assert.Equal(20, pieces.Split('\n').Count(l => l.EndsWith("fill 0.19")));
         }
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using VM.MVVM;
 
 namespace PC.ViewModels
@@ -7,6 +9,11 @@ namespace PC.ViewModels
     /// </summary>
     public class PCStorageTasksViewModel : MVVMGenericDefaultViewModel<PCStorageTasksModel>
     {
+        /// <summary>
+        /// The structures being built or taken down in the storage's range.
+        /// </summary>
+        [MVVMBiding] public IEnumerable<IStructureDetailsProvider> Constructions => Model?.ConstructionCommandStructureInstances.Values.ToList();
+
         public override void Set(PCStorageTasksModel model)
         {
             if (Model != null)
