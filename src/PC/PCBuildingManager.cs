@@ -270,9 +270,10 @@ namespace PC
             }
             var products = content is PCBuildingInstance building ? building.GetDeconstructionProducts() : PCResourceSet.Create();
             var command = PCDeconstructionProductionCycleCommand.Create(this, content, products);
-            WorldObjectController.ReplaceContent(structure, command);
+            command.SetStructureInstance(structure);
             RunningCommands.Add(command);
             GetState().RaiseDeconstructionCommandCreated(command);
+            WorldObjectController.ReplaceContent(structure, command);
             if (instant || GetState().InstantConstruction)
             {
                 command.Finish();

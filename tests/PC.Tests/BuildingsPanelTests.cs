@@ -61,7 +61,7 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void CancelOnABuildingUnderConstructionDemountsItAndReturnsItsCost()
+        public void CancelOnAConstructionDemountsItReturningItsCostAndOnADemolitionKeepsTheBuilding()
         {
             var host = GameHost.Boot(TextWriter.Null);
             var wood = ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood");
@@ -73,6 +73,11 @@ namespace PC.Tests
             Assert.False(PCTerrainGridController.Instance.GetTile(8, 10).Content.IsStructure);
             Assert.Equal(stock + 8, wood.Amount);
             Assert.Contains("StructureDetailsView4K | not shown", host.Dump(Panel));
+            Select(host, 6, 8);
+            host.Execute($"click {Panel}/DeconstructViewModel/DemountButton/MyButton");
+            Assert.Contains("Text | text \"Cancel deconstruction\"", host.Dump(Panel + "/ConstructionView"));
+            host.Execute($"click {Panel}/ConstructionView/CancelButton/MyButton");
+            Assert.IsType<PCBuildingInstance>(PCTerrainGridController.Instance.GetTile(6, 8).Content.GetStructure().GetStructureContent());
         }
     
         [Fact]
@@ -176,7 +181,7 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void ProductionCycleShowsItsProductsProgressAndThreeWorkersOfFourAsSeventyFivePercent()
+        public void ProductionCycleShowsThreeWorkersOfFourAsSeventyFivePercentItsTooltipTheirPointsAndADepositItsPile()
         {
             var host = GameHost.Boot(TextWriter.Null);
             var workshop = (PCBuildingInstance)Build(host, "Building_Workshop", 6, 5);
@@ -188,9 +193,16 @@ namespace PC.Tests
                 host.RunFrames(1);
             }
             host.RunFrames(2);
+            host.Execute($"hover {Panel}/ProductionCycleView/BuildingProductivityTooltip");
             var cycle = host.Dump(Panel + "/ProductionCycleView");
             Assert.Contains("Header | text \"Workshop\"", cycle);
             Assert.Contains("Productivity | text \"75%\"", cycle);
+            Assert.Contains("ProductionLabel\n", cycle);
+            Assert.Contains("Value | text \"3 points\"", cycle);
+            host.Execute("key UICancel");
+            host.RunFrames(30);
+            Select(host, 10, 8);
+            Assert.Contains("Value | text \"60\"", host.Dump(Panel + "/ResourcePileView"));
         }
     
         [Fact]

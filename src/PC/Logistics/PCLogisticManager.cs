@@ -83,6 +83,8 @@ namespace PC.Logistics
             {
                 BuildingManager.GetState().EventConstructionCommandCreated -= OnConstructionCommandCreated;
                 BuildingManager.GetState().EventConstructionCommandCreated += OnConstructionCommandCreated;
+                BuildingManager.GetState().EventDeconstructionCommandCreated -= OnDeconstructionCommandCreated;
+                BuildingManager.GetState().EventDeconstructionCommandCreated += OnDeconstructionCommandCreated;
                 BuildingManager.GetState().EventConstructionCommandDisposed -= OnRoadsChanged;
                 BuildingManager.GetState().EventConstructionCommandDisposed += OnRoadsChanged;
                 BuildingManager.GetState().EventBuildingInstanceCreated -= OnBuildingInstanceCreated;
@@ -173,6 +175,18 @@ namespace PC.Logistics
                     construction.ConstructionRequestProvider.AddRequest<PCLogisticRequestResource>().Setup(pair.Key, pair.Value, true, ResourcesPerTrip);
                 }
                 ResourceRequestManager.RegisterProvider(construction.ConstructionRequestProvider);
+            }
+        }
+
+        /// <summary>
+        /// A demolition started: its products go back to the stock when it ends, so the carriers
+        /// taking them report to a provider of no requests.
+        /// </summary>
+        private void OnDeconstructionCommandCreated(PCDeconstructionCommand command)
+        {
+            if (command is PCDeconstructionProductionCycleCommand deconstruction)
+            {
+                deconstruction.ConstructionRequestProvider = PCLogisticRequestProvider.Create(deconstruction.LogisticPoint, ERequestConstrain.Global);
             }
         }
 
