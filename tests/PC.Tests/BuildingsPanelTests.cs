@@ -141,7 +141,7 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void HomeShowsItsOccupiedBedsAndShelterItsResidents()
+        public void HomeShowsItsOccupiedBedsShelterItsResidentsAndAWatchPostItsVisitorsAndWatchmen()
         {
             var host = GameHost.Boot(TextWriter.Null);
             var house = (PCBuildingInstance)Build(host, "Building_House", 6, 6);
@@ -161,6 +161,16 @@ namespace PC.Tests
             Select(host, 9, 6);
             Assert.Contains("ShackView | not shown", host.Dump(Panel));
             Assert.Equal("4", GameHost.Find(Panel + "/ShelterView/MaxCitizensCount").GetComponent<TMPro.TMP_Text>().text);
+            var post = (PCBuildingInstance)Build(host, "Building_WatchPost", 7, 4);
+            post.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(2);
+            citizens.Take(2).ToList().ForEach(c => post.GetUsageSlots().AddIncomingUser(c));
+            post.GetUsageSlots().SetUserActive(citizens[0]);
+            host.Execute("key UICancel");
+            host.RunFrames(30);
+            Select(host, 7, 4);
+            post.GetUsageSlots().SetUserActive(citizens[1]);
+            Assert.Contains("Value | text \"2 / 5\"", host.Dump(Panel + "/UsageSlotsView"));
+            Assert.Equal(2, GameHost.Find(Panel + "/PolicePointViewModel").GetComponentsInChildren<PCUIBasicSlider>().Count(b => b.gameObject.activeSelf));
         }
     
         [Fact]

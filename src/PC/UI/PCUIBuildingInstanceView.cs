@@ -22,6 +22,7 @@ namespace PC.UI
         [SerializeField] private PCBuildingShortInfoViewModel ShortInfoViewModel;
         [SerializeField] private PCBuildingWorkforceViewModel WorkforceViewModel;
         [SerializeField] private PCFunctionImmigrationViewModel ImmigrationViewModel;
+        [SerializeField] private PCFunctionPolicePointViewModel PolicePointViewModel;
         [SerializeField] private PCClusterCrimeManagerViewModel CrimeViewModel;
         [SerializeField] private PCUIProductionCycleView ProductionCycleView;
         [SerializeField] private PCUIBuildingActivityDetailsResourcePileView ResourcePileView;
@@ -65,6 +66,8 @@ namespace PC.UI
             SetViewModel(ShortInfoViewModel, shown != null && shown.ProvideBuilding ? shown : null);
             SetViewModel(WorkforceViewModel, built ? built.GetPrimaryWorkforce() : null);
             SetViewModel(ImmigrationViewModel, built ? built.GetFunctionInstanceByType<PCBuildingFunctionCitizenImmigration>() : null);
+            var service = built ? built.ActiveFunction as PCBuildingFunctionWithWorkforces : null;
+            SetViewModel(PolicePointViewModel, service && service.Function.Type == PCDataBuildingsModesTuple.EFunctionType.Service ? service : null);
             SetViewModel(CrimeViewModel, built && built.ClusterInfo.Cluster ? built.ClusterInfo.Cluster.ClusterCitizenManager.ClusterCrimeManager : null);
             RefreshProduction(built ? built.ActiveFunction as PCBuildingFunctionResourceProduction : null);
             RefreshResidents(built);
