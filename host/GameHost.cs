@@ -197,10 +197,10 @@ namespace PC.Host
                     RunFrames(int.Parse(words[1]));
                     break;
                 case "click":
-                    Click(Require(words[1]));
+                    Click(Require(string.Join(' ', words.Skip(1))));
                     break;
                 case "hover":
-                    EventSystem.Hover(Require(words[1]));
+                    EventSystem.Hover(Require(string.Join(' ', words.Skip(1))));
                     RunFrames(1);
                     break;
                 case "key":
@@ -311,8 +311,9 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// Sets a field of a data asset, as an edited file in data/ would (PATH is ASSET.FIELD),
-        /// or the player's preference that PCUserPrefsKeys.KEY names; VALUE is JSON.
+        /// Sets a field of a data asset, as an edited file in data/ would (PATH is ASSET.FIELD; a
+        /// string where an asset is expected names it), or the player's preference that
+        /// PCUserPrefsKeys.KEY names; VALUE is JSON.
         /// </summary>
         private void SetAssetValue(string path, string value)
         {
@@ -333,7 +334,7 @@ namespace PC.Host
                             ?? throw new ArgumentException($"{path} has no field {names[i]}");
                 if (i == names.Length - 1)
                 {
-                    field.SetValue(target, token.ToObject(field.FieldType));
+                    field.SetValue(target, Assets.ToValue(token, field.FieldType));
                     return;
                 }
                 target = field.GetValue(target);

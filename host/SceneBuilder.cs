@@ -156,8 +156,13 @@ namespace PC.Host
         /// </summary>
         private void Apply(Component owner, string[] path, JToken value)
         {
-            var holder = path.SkipLast(1).Aggregate((object)owner, Get);
+            var holder = path.SkipLast(1).Aggregate((object)owner, (h, m) => h == null ? null : Get(h, m));
             var member = path.Last();
+            if (holder == null)
+            {
+                // A field that the scene leaves empty (as a derived script's own key may) holds nothing.
+                return;
+            }
             var holderObject = holder as GameObject ?? ((Component)holder).gameObject;
             if (member == ActiveKey)
             {

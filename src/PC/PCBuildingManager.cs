@@ -24,6 +24,7 @@ namespace PC
         public PCResourceDepositManager DepositManager;
         public PCDefaults Defaults;
         public PCCitizenManager CitizenManager;
+        public Logistics.PCLogisticManager LogisticManager;
 
         [Inject] private ITimeManager TimeManager;
         [InjectOptional] private PCTechTreeManager InjectedTechTreeManager;
@@ -273,9 +274,10 @@ namespace PC
             }
             var products = content is PCBuildingInstance building ? building.GetDeconstructionProducts() : PCResourceSet.Create();
             var command = PCDeconstructionProductionCycleCommand.Create(this, content, products);
-            WorldObjectController.ReplaceContent(structure, command);
+            command.SetStructureInstance(structure);
             RunningCommands.Add(command);
             GetState().RaiseDeconstructionCommandCreated(command);
+            WorldObjectController.ReplaceContent(structure, command);
             if (instant || GetState().InstantConstruction)
             {
                 command.Finish();
@@ -329,9 +331,10 @@ namespace PC
             }
             var command = PCConstructionProductionCycleCommand.Create(this, nextLevel, PCResourceSet.Create(cost), building);
             structure.IsThisBuildingOverrideCommand = true;
-            WorldObjectController.ReplaceContent(structure, command);
+            command.SetStructureInstance(structure);
             RunningCommands.Add(command);
             GetState().RaiseConstructionCommandCreated(command);
+            WorldObjectController.ReplaceContent(structure, command);
             if (instant || GetState().InstantConstruction)
             {
                 command.Finish();
