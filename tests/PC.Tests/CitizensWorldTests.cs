@@ -220,7 +220,7 @@ namespace PC.Tests
             Assert.Contains("Building_Shack Building_Shack (PC.PCBuilding) [6, 6] | at (13, 1, 13) | turned (0, 270, 0)", view);
             Assert.Contains("InGame BuildingAsset_Shack.Prefab(Clone) | scale (2, 2, 2) | progress 0", view);
             Application.logMessageReceived -= onLog;
-            Assert.Empty(exceptions.Where(e => e != null));
+            Assert.DoesNotContain(exceptions, e => e != null);
         }
 
         [Fact]
