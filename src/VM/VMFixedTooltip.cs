@@ -84,9 +84,9 @@ namespace VM
         #region Content
 
         /// <summary>
-        /// The content, copied into the panel from the content prefab on first use (through the
-        /// factory, which injects the copy, where the tooltip was injected), or the one the panel
-        /// holds when there is no prefab; null when there is none.
+        /// The content, copied into the panel from the content prefab on first use (injected through
+        /// the tooltip's factory, or the tooltip controller's where the tooltip was not injected),
+        /// or the one the panel holds when there is no prefab; null when there is none.
         /// </summary>
         public VMFixedTooltipContent Content()
         {
@@ -96,7 +96,7 @@ namespace VM
             }
             var view = GetOrCreateView();
             ContentInstance = ContentPrefab
-                ? Factory != null ? Factory.Create(ContentPrefab, view.transform) : Instantiate(ContentPrefab, view.transform)
+                ? Factory != null ? Factory.Create(ContentPrefab, view.transform) : VMFixedTooltipController.Get().CreateContent(ContentPrefab, view.transform)
                 : view.GetComponentInChildren<VMFixedTooltipContent>(true);
             if (!ContentInstance)
             {

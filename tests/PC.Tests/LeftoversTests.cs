@@ -82,6 +82,7 @@ namespace PC.Tests
             Assert.Equal(0.5f, GameHost.Find(slider + "MainSlider").GetComponent<UnityEngine.UI.Slider>().value);
             Assert.Equal(0.53f, GameHost.Find(slider + "SecondarySlider").GetComponent<UnityEngine.UI.Slider>().value, 3);
             Assert.Equal(4, GameHost.Find(slider + "BarsRoot").transform.childCount);
+            Assert.Contains("LastChange | text \"Projected change: +3\"", host.Dump("UIRoot/PCUITribesRelationsView/OverHoverRelationRoot"));
         }
 
         /// <summary>
