@@ -180,8 +180,9 @@ namespace PC.Tests
             var clusters = host.Context.Container.Resolve<PCClusterManager>().GetState().Clusters;
             host.Context.Container.Resolve<PCLawManager>().TryGetLawById("Law_DistrictAdministration", out var law);
             law.TryToEstablish(new System.Collections.Generic.List<PC.Citizens.PCCitizenTribe>(), true, true);
-            Object.FindObjectsOfType<PCUIViewMode>().First(v => v.Type == EViewType.Clusters).Show();
-            Object.FindObjectOfType<PCClusterDivideSelectionController>().OnToggleClusterDividingModeButtonDown();
+            host.Execute("key ToggleDistricts");
+            host.Execute("key ToggleClusterDivideMode");
+            host.RunFrames(2);
             foreach (var point in new[] { "16 4", "16 28" })
             {
                 host.Execute("world " + point);
