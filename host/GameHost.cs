@@ -78,7 +78,7 @@ namespace PC.Host
             typeof(PC.Audio.PCAudioManager), typeof(PC.Mods.PCModsManager), typeof(PCRenderingVolumeHandler), typeof(VM.VMFixedTooltipController),
             typeof(PC.UI.PCUITextStylesController), typeof(PC.UI.PCUIBlockingOverlay), typeof(PC.UI.PCUICursorSimulator), typeof(PC.UI.PCUIGamepadCursor),
             typeof(PC.UI.PCUIRegionNavigationController), typeof(PC.UI.PCUIBackgroundBlurController), typeof(PCVideoSettingsExecutor),
-            typeof(PC.WorldView.PCSunLight), typeof(PC.WorldView.PCRainController), typeof(UnityEngine.Rendering.HighDefinition.PlanarReflectionProbe)
+            typeof(PC.WorldView.PCRainController), typeof(UnityEngine.Rendering.HighDefinition.PlanarReflectionProbe)
         };
 
         private void BuildScene(string sceneFile)
