@@ -25,6 +25,7 @@ namespace PC.Tests
         private static GameHost BootWithPauseMenu()
         {
             var host = GameHost.Boot(TextWriter.Null);
+            host.Execute("frames 60");
             host.Execute("key PauseMenu");
             return host;
         }
@@ -46,17 +47,19 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void PauseKeyPausesTwoDownsSelectTheThirdButtonAndASaveKeepsItShut()
+        public void PauseKeyPausesAndBlursTwoDownsSelectTheThirdButtonAndASaveKeepsItShut()
         {
             var host = BootWithPauseMenu();
             var menu = Object.FindObjectOfType<PCUIPauseMenuController>();
             Assert.True(menu.IsShown && host.TimeManager.GetTimePaused);
             host.Execute("frames 1");
+            Assert.Contains("BlurCamera", host.Dump("PCUIBackgroundBlurController"));
             host.Execute("key LowerSelectable");
             host.Execute("frames 1");
             host.Execute("key LowerSelectable");
             Assert.Equal("QuickLoad", EventSystem.current.currentSelectedGameObject.name);
             host.Execute($"click {PauseMenu}Resume");
+            Assert.DoesNotContain("BlurCamera", host.Dump("PCUIBackgroundBlurController"));
             Object.FindObjectOfType<PCSaveSlotsManager>().SaveQuickSave();
             host.Execute("key PauseMenu");
             Assert.False(menu.IsShown);
@@ -134,7 +137,7 @@ namespace PC.Tests
             host.Execute($"click {Settings}VideoSettingsController/PresetToggles/0");
             Assert.Equal(1, VMUserPrefsManager.GetValue(PCUserPrefsKeys.VideoGroupAntiAliasing));
             Assert.True(GameHost.Find(Settings + "VideoSettingsController/TerrainQualityToggles/0").GetComponent<Toggle>().isOn);
-            Assert.Equal(1, (int)Object.FindObjectOfType<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>().antialiasing);
+            Assert.Equal(1, (int)PC.WorldView.RTS_Camera.Instance.GetComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>().antialiasing);
         }
 
         [Fact]
