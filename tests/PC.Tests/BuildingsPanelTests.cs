@@ -123,6 +123,21 @@ namespace PC.Tests
         }
     
         [Fact]
+        public void AConstructionPlacedFromTheToolbarStandsOnceItsBuilderSlotIsOpened()
+        {
+            var host = GameHost.Boot(TextWriter.Null);
+            host.Execute($"click {Toolbar}/BuildingCategoryToggle");
+            host.Execute($"click {Toolbar}/CategoriesListViewModel/ElementPrefab(Clone)[1]");
+            host.Execute($"click {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)");
+            Select(host, 6, 6);
+            host.Execute("key Mouse1");
+            Select(host, 6, 6);
+            host.Execute($"click {Panel}/WorkforceViewModel/SkillRow(Clone)/Root/SlotButton(Clone)/MyButton");
+            host.RunFrames(600);
+            Assert.IsType<PCBuildingInstance>(PCTerrainGridController.Instance.GetTile(6, 6).Content.GetStructure().GetStructureContent());
+        }
+
+        [Fact]
         public void TwoNextLevelsGiveTwoUpgradeButtonsAndAClickStartsTheUpgrade()
         {
             var host = GameHost.Boot(TextWriter.Null);

@@ -64,7 +64,7 @@ namespace PC.UI
             SetViewModel(UpgradeViewModel, built && built.Building.GetUnlockedNextLevelBuildings().Any() ? built : null);
             var shown = structure ? built : MainView.CurrentObject as IStructureDetailsProvider;
             SetViewModel(ShortInfoViewModel, shown != null && shown.ProvideBuilding ? shown : null);
-            SetViewModel(WorkforceViewModel, built ? built.GetPrimaryWorkforce() : null);
+            SetViewModel(WorkforceViewModel, built ? built.GetPrimaryWorkforce() : (content as PCConstructionProductionCycleCommand)?.DedicatedWorkforce);
             SetViewModel(ImmigrationViewModel, built ? built.GetFunctionInstanceByType<PCBuildingFunctionCitizenImmigration>() : null);
             var service = built ? built.ActiveFunction as PCBuildingFunctionWithWorkforces : null;
             SetViewModel(PolicePointViewModel, service && service.Function.Type == PCDataBuildingsModesTuple.EFunctionType.Service ? service : null);

@@ -64,7 +64,7 @@ namespace PC.UI
                 return;
             }
 
-            Setup(ViewModel.BuildingInstance, WorkforceType.Workers, ViewModel.Workforce, showSkillSlots: ViewModel.BuildingInstance.GetFunctionInstanceByType<PCBuildingFunctionResourceWarehouse>() == null);
+            Setup(ViewModel.BuildingInstance, WorkforceType.Workers, ViewModel.Workforce, showSkillSlots: !ViewModel.BuildingInstance || ViewModel.BuildingInstance.GetFunctionInstanceByType<PCBuildingFunctionResourceWarehouse>() == null);
         }
 
         public void Setup(
@@ -169,7 +169,7 @@ namespace PC.UI
                 }
             }
 
-            if (MiniatureSkillSlots)
+            if (MiniatureSkillSlots && BuildingInstance)
             {
                 MiniatureSkillSlots.Setup(BuildingInstance.Building);
             }
