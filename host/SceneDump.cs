@@ -97,6 +97,9 @@ namespace PC.Host
                         var atlas = material.GetVector("TextureAtlasData");
                         yield return $"flag atlas ({atlas.x:0.##}, {atlas.y:0.##}, {atlas.z:0.##}, {atlas.w:0.##})";
                         break;
+                    case Assets.Scripts.UI.PCTerrainGridVisualisation grid when grid.TerrainGridManager.GridMaterialRangesCount > 0:
+                        yield return "ranges " + string.Join(" ", grid.TerrainGridManager.GridMaterialRanges.Take(grid.TerrainGridManager.GridMaterialRangesCount).Select(r => $"({r.x:0.##}, {r.y:0.##}, {r.z:0.##}, {r.w:0.##})"));
+                        break;
                     case PC.WorldView.PCWorldViewBuilding building:
                         yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
                         break;
