@@ -119,7 +119,7 @@ namespace PC.Host
         /// Plays a scene load. The main menu's scene is built as the game's is, a root holding its
         /// view with the windows that data/Scene.json lists, injected from the game's container;
         /// the game's UI is hidden meanwhile. The game's scene stays built, so loading it takes
-        /// the menu down and shows the game's UI again.
+        /// the menu down and shows the game's UI again, its windows hidden.
         /// </summary>
         private void LoadScene(string sceneName)
         {
@@ -131,6 +131,11 @@ namespace PC.Host
             Find("UIRoot").SetActive(!mainMenu);
             if (!mainMenu)
             {
+                // The game's scene loads with its windows hidden, the pause menu that left it too.
+                foreach (var window in Find("UIRoot").GetComponentsInChildren<PC.UI.PCUIViewExpanded>().Where(window => window.IsShown))
+                {
+                    window.Hide();
+                }
                 return;
             }
             var scene = new SceneBuilder(Assets, SceneFile);

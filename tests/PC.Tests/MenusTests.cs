@@ -89,7 +89,7 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void MainMenuListsTheQuickSaveLoadsItAndClosesOnThePauseKey()
+        public void MainMenuListsTheQuickSaveLoadsItWithThePauseMenuHiddenAndClosesOnThePauseKey()
         {
             var host = BootWithPauseMenu();
             host.Execute($"click {PauseMenu}QuickSave");
@@ -100,6 +100,8 @@ namespace PC.Tests
             host.Execute("click MainMenu/PCUILoadGameWindowControllerForMainMenu/SlotsContainer/QuickSave/MyButton");
             Assert.True(host.GameManager.IsGameReadyToPlay() && GameHost.Find("UIRoot").activeSelf);
             Assert.Null(GameHost.Find("MainMenu"));
+            Assert.False(Object.FindObjectOfType<PCUIPauseMenuController>(true).IsShown);
+            host.Execute("key PauseMenu");
             host.Execute($"click {PauseMenu}MainMenu");
             host.Execute("key PauseMenu");
             Assert.False(GameHost.Find("MainMenu").activeSelf);
