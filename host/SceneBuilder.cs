@@ -232,7 +232,8 @@ namespace PC.Host
         /// <summary>
         /// A list's item, a field's or property's value (a property's backing field too), else the
         /// script of that name on the object, added there if it lacks it ("Type[i]": the i-th of
-        /// them).
+        /// them); a name that is no script's: the object's child of that name, made if missing (a
+        /// control that no field holds, as a handler's toggle).
         /// </summary>
         private object Get(object holder, string member)
         {
@@ -245,6 +246,10 @@ namespace PC.Host
             {
                 var gameObject = holder as GameObject ?? ((Component)holder).gameObject;
                 var open = member.EndsWith("]") ? member.IndexOf('[') : member.Length;
+                if (ScriptType(member.Substring(0, open)) == null)
+                {
+                    return gameObject.transform.Find(member)?.gameObject ?? CreateChild(gameObject.transform, member, false, true);
+                }
                 var scripts = gameObject.GetComponents(ScriptType(member.Substring(0, open)));
                 return open < member.Length ? scripts[int.Parse(member.Substring(open + 1, member.Length - open - 2))]
                     : scripts.FirstOrDefault() ?? AddScript(gameObject, ScriptType(member));

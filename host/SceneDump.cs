@@ -97,8 +97,11 @@ namespace PC.Host
                         var atlas = material.GetVector("TextureAtlasData");
                         yield return $"flag atlas ({atlas.x:0.##}, {atlas.y:0.##}, {atlas.z:0.##}, {atlas.w:0.##})";
                         break;
-                    case Assets.Scripts.UI.PCTerrainGridVisualisation grid when grid.TerrainGridManager.GridMaterialRangesCount > 0:
-                        yield return "ranges " + string.Join(" ", grid.TerrainGridManager.GridMaterialRanges.Take(grid.TerrainGridManager.GridMaterialRangesCount).Select(r => $"({r.x:0.##}, {r.y:0.##}, {r.z:0.##}, {r.w:0.##})"));
+                    case Assets.Scripts.UI.PCTerrainGridVisualisation grid:
+                        foreach (var detail in GridDetails(grid))
+                        {
+                            yield return detail;
+                        }
                         break;
                     case PC.WorldView.PCWorldViewBuilding building:
                         yield return building.IsBuilt ? "built" : $"progress {building.Progress:0.##}";
@@ -170,6 +173,29 @@ namespace PC.Host
             foreach (var detail in BillboardDetails(view.Billboards))
             {
                 yield return detail;
+            }
+        }
+
+        /// <summary>
+        /// The grid overlay's ranges and the tiles it marks for the building being placed, by the
+        /// marking colour (free, no materials, blocked).
+        /// </summary>
+        private static IEnumerable<string> GridDetails(Assets.Scripts.UI.PCTerrainGridVisualisation grid)
+        {
+            var manager = grid.TerrainGridManager;
+            if (manager.GridMaterialRangesCount > 0)
+            {
+                yield return "ranges " + string.Join(" ", manager.GridMaterialRanges.Take(manager.GridMaterialRangesCount).Select(r => $"({r.x:0.##}, {r.y:0.##}, {r.z:0.##}, {r.w:0.##})"));
+            }
+            var marks = new[] { ("free", manager.BuildingAvailableTile), ("no materials", manager.BuildingAvailableButNoMaterialsTile), ("blocked", manager.BuildingUnavailableTile) };
+            var tiles = PC.TerrainGrid.PCTerrainGridController.Instance.AllTiles().Where(t => t.HighlightedByEditingMode == PC.TerrainGrid.PCTerrainGridTile.EHighlightByEditingModeType.CanHighlightInEditMode).ToList();
+            foreach (var (name, mark) in marks)
+            {
+                var marked = tiles.Where(t => t.LastInteractionTexturePixelColor == mark.GetColorForShader()).Select(t => $"[{t.GlobalIndex_X}, {t.GlobalIndex_Y}]").ToList();
+                if (marked.Count > 0)
+                {
+                    yield return $"tiles {name} {string.Join(" ", marked)}";
+                }
             }
         }
 

@@ -122,7 +122,7 @@ namespace PC.Tests
             DragRoad(host, "7 15", "13 15");
             host.Execute("key Mouse1");
             host.RunFrames(2);
-            Selection.SetRoadDeconstructionMode(true);
+            host.Execute("click UIRoot/BottomToolbarController/BuildingsToolbarView/RoadDeconstructionToggle");
             host.Execute("world 9 15");
             host.Execute("key Mouse0");
             host.RunFrames(2);
