@@ -255,6 +255,7 @@ namespace PC.Tests
             host.Execute("key Mouse0");
             host.RunFrames(2);
             Assert.Equal(1, failed);
+            Assert.StartsWith("No more scavenging", GameHost.Find("UIRoot/PCUIScreenInfo/InfoLabel").GetComponent<TMPro.TMP_Text>().text);
         }
     }
 }
