@@ -46,6 +46,22 @@ namespace PC
             return true;
         }
 
+        /// <summary>
+        /// Homeless citizens of the building's district move into its free beds.
+        /// </summary>
+        public override void OnTick()
+        {
+            var clusterInfo = RootFunction.BuildingInstance.ClusterInfo;
+            var district = clusterInfo && clusterInfo.Cluster ? clusterInfo.Cluster.ClusterCitizenManager : null;
+            foreach (var citizen in district ? district.HomelessCitizens : new List<PCCitizen>())
+            {
+                if (!AddCitizen(citizen))
+                {
+                    break;
+                }
+            }
+        }
+
         public void RemoveCitizen(PCCitizen citizen)
         {
             if (!AccommodatedCitizens.Remove(citizen))

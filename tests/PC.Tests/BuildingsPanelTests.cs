@@ -159,20 +159,16 @@ namespace PC.Tests
         public void HomeShowsItsOccupiedBedsShelterItsResidentsAndAWatchPostItsVisitorsAndWatchmen()
         {
             var host = GameHost.Boot(TextWriter.Null);
-            var house = (PCBuildingInstance)Build(host, "Building_House", 6, 6);
-            var hostel = (PCBuildingInstance)Build(host, "Building_Hostel", 9, 6);
+            Build(host, "Building_House", 6, 6);
             var citizens = host.Context.Container.Resolve<PC.Citizens.PCCitizenManager>().GetAllCitizens().ToList();
-            var home = house.GetModules<PCBuildingFunctionModuleCitizensHolder>().Single();
-            citizens.Take(3).ToList().ForEach(c => home.AddCitizen(c));
-            hostel.GetModules<PCBuildingFunctionModuleCitizensHolder>().Single().AddCitizen(citizens.Last());
-            host.RunFrames(2);
             Select(host, 6, 6);
-            Assert.Contains("ValueText | text \"3/5\"", host.Dump(Panel + "/ShackView"));
+            host.RunFrames(10);
+            // The new game's five homeless citizens move in.
+            Assert.Contains("ValueText | text \"5/5\"", host.Dump(Panel + "/ShackView"));
             Assert.Contains("ShelterView | not shown", host.Dump(Panel));
-            home.AddCitizen(citizens[3]);
-            Assert.Contains("ValueText | text \"4/5\"", host.Dump(Panel + "/ShackView"));
             host.Execute("key UICancel");
             host.RunFrames(30);
+            Build(host, "Building_Hostel", 9, 6);
             Select(host, 9, 6);
             Assert.Contains("ShackView | not shown", host.Dump(Panel));
             Assert.Equal("4", GameHost.Find(Panel + "/ShelterView/MaxCitizensCount").GetComponent<TMPro.TMP_Text>().text);
