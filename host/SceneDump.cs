@@ -113,6 +113,10 @@ namespace PC.Host
                         }
                         break;
                     case PC.TerrainGrid.AStarCapsule capsule:
+                        if (capsule.ClimbingController.IsClimbing)
+                        {
+                            yield return "climbing";
+                        }
                         foreach (var detail in BillboardDetails(CapsuleBillboards.GetValue(capsule) as PC.WorldView.PCBillboards))
                         {
                             yield return detail;
@@ -177,8 +181,8 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// The grid overlay's ranges and the tiles it marks for the building being placed, by the
-        /// marking colour (free, no materials, blocked).
+        /// The grid overlay's ranges, its districts' colours and the tiles it marks for the building
+        /// being placed, by the marking colour (free, no materials, blocked).
         /// </summary>
         private static IEnumerable<string> GridDetails(Assets.Scripts.UI.PCTerrainGridVisualisation grid)
         {
@@ -186,6 +190,12 @@ namespace PC.Host
             if (manager.GridMaterialRangesCount > 0)
             {
                 yield return "ranges " + string.Join(" ", manager.GridMaterialRanges.Take(manager.GridMaterialRangesCount).Select(r => $"({r.x:0.##}, {r.y:0.##}, {r.z:0.##}, {r.w:0.##})"));
+            }
+            var districtTiles = PC.TerrainGrid.PCTerrainGridController.Instance.AllTiles().Where(t => t.GetClusterOnTile()).ToList();
+            var districts = districtTiles.Select(t => $"{t.GetClusterOnTile().GetClusterName()} {t.ClusterHighlightCacheData.InteractionPixelColor.r * 256:0}").Distinct().ToList();
+            if (districtTiles.Any(t => t.ClusterHighlightCacheData.InteractionPixelColor.r > 0))
+            {
+                yield return "district colours " + string.Join(", ", districts);
             }
             var marks = new[] { ("free", manager.BuildingAvailableTile), ("no materials", manager.BuildingAvailableButNoMaterialsTile), ("blocked", manager.BuildingUnavailableTile) };
             var tiles = PC.TerrainGrid.PCTerrainGridController.Instance.AllTiles().Where(t => t.HighlightedByEditingMode == PC.TerrainGrid.PCTerrainGridTile.EHighlightByEditingModeType.CanHighlightInEditMode).ToList();
