@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PC.Citizens;
 using PC.Logistics;
 using PC.ViewModels;
 using UnityEngine;
@@ -64,7 +65,7 @@ namespace PC.UI
             SetViewModel(UpgradeViewModel, built && built.Building.GetUnlockedNextLevelBuildings().Any() ? built : null);
             var shown = structure ? built : MainView.CurrentObject as IStructureDetailsProvider;
             SetViewModel(ShortInfoViewModel, shown != null && shown.ProvideBuilding ? shown : null);
-            SetViewModel(WorkforceViewModel, built ? built.GetPrimaryWorkforce() : (content as PCConstructionProductionCycleCommand)?.DedicatedWorkforce);
+            SetViewModel(WorkforceViewModel, built ? built.GetPrimaryWorkforce() : (content as IPCDedicatedCitizenWorkforceProvider)?.DedicatedWorkforce);
             SetViewModel(ImmigrationViewModel, built ? built.GetFunctionInstanceByType<PCBuildingFunctionCitizenImmigration>() : null);
             var service = built ? built.ActiveFunction as PCBuildingFunctionWithWorkforces : null;
             SetViewModel(PolicePointViewModel, service && service.Function.Type == PCDataBuildingsModesTuple.EFunctionType.Service ? service : null);
