@@ -11,10 +11,10 @@ public class PCDataHyperlinksTuple
         PC_StorageTaskView,
         PC_TribeView,
         TribeTable,
-        ActionPanel,
         CitizenNeed,
-        Task,
-        Law
+        Task = PC_StorageTaskView,
+        Law = PC_LawTreeView,
+        ActionPanel = PC_BuildingMenuView
     }
 
     public enum EChildDestination

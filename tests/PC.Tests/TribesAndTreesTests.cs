@@ -167,6 +167,7 @@ namespace PC.Tests
             host.RunFrames(60);
             Assert.True(techTree.IsShown);
             Follow("Hyperlink_Law", "Law_RestDays");
+            Assert.Contains("text \"Go to Laws\"", host.Dump(link));
             Assert.True(host.Context.Container.Resolve<PCUILawTreeManager>().IsShown);
             Assert.False(techTree.IsShown);
             Assert.True(GameHost.Find(LawTree + "Law_RestDays").GetComponent<UnityEngine.UI.Toggle>().isOn);
