@@ -113,12 +113,15 @@ namespace PC.Tests
             var host = GameHost.Boot(TextWriter.Null);
             ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood").SetAmount(3);
             host.Execute($"click {Toolbar}/BuildingCategoryToggle");
-            host.Execute($"hover {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)");
+            host.Execute($"click {Toolbar}/CategoriesListViewModel/ElementPrefab(Clone)[2]");
+            host.Execute($"hover {Toolbar}/ToolbarViewModel/ElementPrefab(Clone)[4]");
             host.RunFrames(10);
-            var details = host.Dump($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)/View");
-            Assert.Contains("Value | text \"2x2\"", details);
-            Assert.Contains("Value | text \"10\"", details);
-            var cost = GameHost.Find($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)/View/ContentPrefab(Clone)/ResourceNeedElementPrefab(Clone)/Value").GetComponent<TMPro.TMP_Text>();
+            var details = host.Dump($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)[4]/View");
+            Assert.Contains("Value | text \"2x3\"", details);
+            Assert.Contains("Value | text \"8\"", details);
+            // The sawmill's production chain: two wood for one scrap.
+            Assert.Contains("Value | text \"2.0\"", details);
+            var cost = GameHost.Find($"{Toolbar}/ToolbarViewModel/ElementPrefab(Clone)[4]/View/ContentPrefab(Clone)/ResourceNeedElementPrefab(Clone)/Value").GetComponent<TMPro.TMP_Text>();
             Assert.NotEqual(Color.white, cost.color);
         }
     
