@@ -56,6 +56,10 @@ namespace PC.Host
                 {
                     case TMP_Text label when label.enabled:
                         yield return $"text \"{label.text}\"";
+                        if (label.color != Color.white)
+                        {
+                            yield return $"colour {label.color.r:0.###} {label.color.g:0.###} {label.color.b:0.###}";
+                        }
                         break;
                     case TextMesh mesh:
                         yield return $"text \"{mesh.text}\"";
