@@ -20,7 +20,8 @@ public class PCDataOnboardingSequenceTuple
         firstFacilityShown,
         newBuildingUnderConstruction,
         SocialHallDerelict,
-        HELP_EXPLORE
+        HELP_EXPLORE,
+        IntroFinished
     }
 
     public string ID;

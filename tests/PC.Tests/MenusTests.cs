@@ -152,8 +152,17 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void IntroHidesTheUiAndLocksInputUntilItsDelayHasPassed()
+        public void IntroHidesTheUiAndLocksInputUntilItsDelayHasPassedWithTutorialsOnUntilTheTimeStepIsDone()
         {
+            var tutorial = GameHost.Build(TextWriter.Null);
+            tutorial.Execute("set Defaults.IntroDelay 100");
+            tutorial.GameManager.StartNewGame();
+            tutorial.RunFrames(620);
+            Assert.False(GameHost.Find("UIRoot").GetComponent<Canvas>().enabled);
+            Assert.True(Object.FindObjectOfType<global::UI.PCUIOnboardingWindowController>(true).IsShown);
+            tutorial.Execute("click UIRoot/OnboardingWindow");
+            Assert.True(GameHost.Find("UIRoot").GetComponent<Canvas>().enabled);
+            Assert.Equal(EInputContext.Gameplay, Object.FindObjectOfType<PCInputManager>().CurrentContext);
             var host = GameHost.Build(TextWriter.Null);
             host.Execute("set Defaults.IntroDelay 100");
             host.Execute("set PCUserPrefsKeys.OnboardingSkippedKey true");

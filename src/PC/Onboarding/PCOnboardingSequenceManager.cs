@@ -9,10 +9,11 @@ namespace PC.Onboarding
 {
     /// <summary>
     /// Holds the onboarding sequences of a new game and tells when one starts and finishes; a
-    /// running sequence locks the content its data names.
+    /// running sequence locks the content its data names. A game started before its intro's end
+    /// starts the sequence of that moment once the intro delay has passed.
     /// </summary>
     [CreateAssetMenu(fileName = "PCOnboardingSequenceManager", menuName = "PC/Onboarding/OnboardingSequenceManager")]
-    public class PCOnboardingSequenceManager : ScriptableObject
+    public class PCOnboardingSequenceManager : ScriptableObject, ITimeClient
     {
         /// <summary>
         /// Event asset carrying an onboarding sequence instance.
@@ -22,6 +23,8 @@ namespace PC.Onboarding
         }
 
         [Inject] private PCContentLockManager ContentLockManager;
+        [Inject] private ITimeManager TimeManager;
+        [Inject] private PCDefaults Defaults;
 
         [SerializeField] private PCAssetSet<PCOnboardingSequenceAsset> SequenceSet = new PCAssetSet<PCOnboardingSequenceAsset>();
 
@@ -43,13 +46,26 @@ namespace PC.Onboarding
 
         /// <summary>
         /// Makes every sequence of the sequence set available again, none running (the scenario's
-        /// set-up clears the content locks).
+        /// set-up clears the content locks), and waits for the intro's end while it is ahead.
         /// </summary>
         public void SetUpNewGame()
         {
             var state = GetState();
             state.Clear();
             state.Sequences.AddRange(SequenceSet.GetAssets().Select(PCOnboardingSequence.Create));
+            if (TimeManager.GameCurrentTick < Defaults.IntroDelayTicks())
+            {
+                TimeManager.RegisterClient(this, 1);
+            }
+        }
+
+        public void OnTick(int tickFrequency)
+        {
+            if (TimeManager.GameCurrentTick > Defaults.IntroDelayTicks())
+            {
+                TimeManager.UnregisterClient(this);
+                GetState().TryTriggerSequenceById(PCDataOnboardingSequenceTuple.EStartingIDKey.IntroFinished);
+            }
         }
 
         public bool IsOnboardingSkipped() =>
