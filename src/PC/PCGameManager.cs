@@ -22,7 +22,8 @@ namespace PC
 {
     /// <summary>
     /// Sets up a game, new or from a save, raises the game's life-cycle events in order
-    /// (starting, loaded, ready to play) and saves, loads and leaves it.
+    /// (starting, loaded, ready to play; game over when its last citizen dies) and saves, loads
+    /// and leaves it.
     /// </summary>
     public class PCGameManager : IGameManager
     {
@@ -189,6 +190,16 @@ namespace PC
             ReadyToPlay = true;
             EventGameReadyToPlay?.Invoke();
             LoadingFromSave = false;
+            CitizenManager.GetState().EventCitizenDied -= OnCitizenDied;
+            CitizenManager.GetState().EventCitizenDied += OnCitizenDied;
+        }
+
+        private void OnCitizenDied(PCCitizen citizen)
+        {
+            if (ReadyToPlay && CitizenManager.GetState().Citizens.Count == 0)
+            {
+                EventGameOver?.Invoke();
+            }
         }
 
         /// <summary>
