@@ -143,12 +143,17 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void ScaleLevelOneScalesTheReferenceResolutionByItsModifier()
+        public void ScaleLevelOneScalesTheReferenceResolutionByItsModifierAndTheAutosaveSliderStoresWholeMinutes()
         {
             var host = BootWithSettings();
             host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 0");
             host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 1");
             Assert.Equal(new Vector2(2400f, 1350f), GameHost.Find("UIRoot/CanvasScalers/PCUIDynamicMatchModeCanvasScaler").GetComponent<CanvasScaler>().referenceResolution);
+            var autosave = GameHost.Find(Settings + "GameplaySettingsController/AutosaveFrequencySlider").GetComponent<Slider>();
+            Assert.Equal(5f, autosave.value);
+            host.Execute($"type {Settings}GameplaySettingsController/AutosaveFrequencySlider 10.4");
+            Assert.Equal(10, VMUserPrefsManager.GetValue(PCUserPrefsKeys.AutoSaveFrequencyKey));
+            Assert.Equal("10 min", GameHost.Find(Settings + "GameplaySettingsController/AutosaveFrequencyTextValue").GetComponent<TMPro.TMP_Text>().text);
         }
 
         [Fact]
