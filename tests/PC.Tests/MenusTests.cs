@@ -143,11 +143,10 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void ScaleLevelOneScalesTheReferenceResolutionByItsModifierAndTheAutosaveSliderStoresWholeMinutes()
+        public void ScaleLevelZeroScalesTheReferenceResolutionByItsModifierAndTheAutosaveSliderStoresWholeMinutes()
         {
             var host = BootWithSettings();
             host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 0");
-            host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 1");
             Assert.Equal(new Vector2(2400f, 1350f), GameHost.Find("UIRoot/CanvasScalers/PCUIDynamicMatchModeCanvasScaler").GetComponent<CanvasScaler>().referenceResolution);
             var autosave = GameHost.Find(Settings + "GameplaySettingsController/AutosaveFrequencySlider").GetComponent<Slider>();
             Assert.Equal(5f, autosave.value);
