@@ -89,7 +89,7 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void MainMenuListsTheQuickSaveLoadsItWithThePauseMenuHiddenAndClosesOnThePauseKey()
+        public void MainMenuListsTheQuickSaveLoadsItWithThePauseMenuHiddenAndThePauseKeyClosesOnlyTheLoadWindow()
         {
             var host = BootWithPauseMenu();
             host.Execute($"click {PauseMenu}QuickSave");
@@ -104,7 +104,9 @@ namespace PC.Tests
             host.Execute("key PauseMenu");
             host.Execute($"click {PauseMenu}MainMenu");
             host.Execute("key PauseMenu");
-            Assert.False(GameHost.Find("MainMenu").activeSelf);
+            Assert.False(GameHost.Find("MainMenu/PCUILoadGameWindowControllerForMainMenu").activeSelf);
+            host.Execute("key PauseMenu");
+            Assert.True(GameHost.Find("MainMenu").activeSelf);
         }
 
         [Fact]
