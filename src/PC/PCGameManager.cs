@@ -147,10 +147,14 @@ namespace PC
 
         /// <summary>
         /// Leaves the running game, or the main menu for the game's scene, and sets up the game
-        /// saved under the given id.
+        /// saved under the given id; with no such save the game stays as it is.
         /// </summary>
         public void Load(string saveId)
         {
+            if (!System.IO.File.Exists(PCGameSaveData.GetPath(saveId)))
+            {
+                return;
+            }
             var saveData = PCGameSaveData.Read(saveId);
             EndGame();
             SceneManager.LoadScene(GameScene);
