@@ -337,7 +337,8 @@ namespace PC.Host
 
         private Component Nearest(Component owner, Type type) =>
             owner.GetComponentsInParent<Component>(true).Concat(owner.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType)
-            ?? Shared.SelectMany(r => r.GetComponents<Component>()).SingleOrDefault(type.IsInstanceOfType) ?? (Component)Object.FindObjectOfType(type);
+            ?? Shared.SelectMany(r => r.GetComponents<Component>()).SingleOrDefault(type.IsInstanceOfType)
+            ?? (Object.FindObjectsOfType(type, true) is { Length: 1 } single ? (Component)single[0] : (Component)Object.FindObjectOfType(type));
 
         public void Activate()
         {

@@ -294,6 +294,9 @@ namespace PC.Tests
             host.Execute("click UIRoot/NotifiactionToolbar/StorageTasksInfoToggle/MyToggle");
             Assert.Equal(new[] { "Gatherers Hut" }, GameHost.Find("UIRoot/StorageTasksView/StorageTasksViewModel")
                 .GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.gameObject.activeSelf).Select(t => t.text));
+            host.Execute("click UIRoot/StorageTasksView/NextStorageButton");
+            host.RunFrames(60);
+            Assert.InRange(Vector3.Distance(GameHost.Find("CameraTarget").transform.position, new Vector3(9f, 1f, 21f)), 0f, 0.5f);
         }
     
         [Fact]

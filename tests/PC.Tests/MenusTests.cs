@@ -116,6 +116,10 @@ namespace PC.Tests
             host.Execute($"click {PauseMenu}MainMenu");
             var credits = GameHost.Find("MainMenu/PCUICreditsController/VMCreditsTextBox").GetComponent<TMPro.TMP_Text>().text;
             Assert.Contains("<color=#F2EFE9>Ada Novak</font", credits);
+            var scroll = GameHost.Find("MainMenu/PCUICreditsController/CreditsScrollRect").GetComponent<ScrollRect>();
+            Object.FindObjectOfType<PCUICreditsController>().ActivateCredits();
+            host.RunFrames(120);
+            Assert.Equal(Vector2.zero, scroll.velocity);
         }
 
         [Fact]
@@ -140,6 +144,9 @@ namespace PC.Tests
             Assert.Equal(1, VMUserPrefsManager.GetValue(PCUserPrefsKeys.VideoGroupAntiAliasing));
             Assert.True(GameHost.Find(Settings + "VideoSettingsController/TerrainQualityToggles/0").GetComponent<Toggle>().isOn);
             Assert.Equal(1, (int)PC.WorldView.RTS_Camera.Instance.GetComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>().antialiasing);
+            host.Execute($"click {Settings}VideoSettingsController/TerrainQualityToggles/2");
+            host.Execute($"click {Settings}VideoSettingsController/RestoreDefaultsButton");
+            Assert.True(GameHost.Find(Settings + "VideoSettingsController/TerrainQualityToggles/0").GetComponent<Toggle>().isOn);
         }
 
         [Fact]
@@ -148,7 +155,11 @@ namespace PC.Tests
             var host = BootWithSettings();
             host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 0");
             host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 1");
-            Assert.Equal(new Vector2(2400f, 1350f), GameHost.Find("UIRoot/CanvasScalers/PCUIDynamicMatchModeCanvasScaler").GetComponent<CanvasScaler>().referenceResolution);
+            var scaler = GameHost.Find("UIRoot/CanvasScalers/PCUIDynamicMatchModeCanvasScaler").GetComponent<CanvasScaler>();
+            Assert.Equal(new Vector2(2400f, 1350f), scaler.referenceResolution);
+            host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 0");
+            host.Execute($"click {Settings}GameplaySettingsController/RestoreDefaultsButton");
+            Assert.Equal(new Vector2(2400f, 1350f), scaler.referenceResolution);
         }
 
         [Fact]

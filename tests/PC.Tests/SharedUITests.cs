@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using PC.GameEvents;
 using PC.Host;
 using PC.Quests;
@@ -71,6 +72,11 @@ namespace PC.Tests
             var objective = GameHost.Find("UIRoot/ActiveQuestsView/ElementPrefab(Clone)/ObjectToCreatePrefab(Clone)");
             Assert.Equal("First Steps Newcomers", objective.GetComponent<TMP_Text>().text);
             Assert.True(objective.GetComponent<UnityEngine.UI.Toggle>().isOn);
+            var camera = GameHost.Find("CameraTarget").transform;
+            var start = camera.position;
+            host.Execute("click UIRoot/ActiveQuestsView/ElementPrefab(Clone)/ShowOnMapButton");
+            host.RunFrames(60);
+            Assert.NotEqual(start, camera.position);
 
             Resolve<PCTechTreeManager>(host).GetPerkById("Sonar_Node").Unlock();
             host.RunFrames(5);
@@ -257,6 +263,8 @@ namespace PC.Tests
             Assert.Equal(scrap + 6, Resolve<PCResourceManager>(host).GetResourceAmount("Scrap"));
             Assert.True(Object.FindObjectOfType<PCUIExpeditionReturnView>().IsShown);
             Assert.Equal("6 Scrap", GameHost.Find("UIRoot/ExpeditionReturnView/ExpeditionReturnViewModel").GetComponent<TMP_Text>().text);
+            host.Execute("click UIRoot/ExpeditionReturnView/DistrictsButton");
+            Assert.True(Object.FindObjectsOfType<PCUIViewMode>().First(view => view.Type == EViewType.Clusters).IsActiveView());
         }
     }
 }

@@ -44,6 +44,10 @@ namespace PC.Tests
             host.Execute($"click {summary}LeaderSelect/LeaderSelectToggles/ElementPrefab(Clone)[1]");
             host.Execute($"click {summary}LeaderSelect/AcceptChangeButton");
             Assert.Equal("Oskar", Text(summary + "BasicInfo/Title"));
+            host.Execute("click UIRoot/PCUITribesInfoAndRelationsView/NextClanButton");
+            Assert.Equal("Ilse", Text(summary + "BasicInfo/Title"));
+            host.Execute("click UIRoot/PCUITribesInfoAndRelationsView/PreviousClanButton");
+            Assert.Equal("Oskar", Text(summary + "BasicInfo/Title"));
             host.Execute(Toolbar + "TribeInfoWindowToggle/MyToggle");
             Assert.False(window.IsShown);
         }
@@ -91,9 +95,11 @@ namespace PC.Tests
             node.EventLawEstablished.AddListener(() => established++);
             var label = GameHost.Find("UIRoot/PCUILawTreeManager/InfluenceLabel").GetComponent<TMPro.TMP_Text>();
             Assert.Equal("Influence: 10", label.text);
+            Assert.True(Shown("UIRoot/PCUILawTreeManager/LawTreeProperties"));
             host.Execute($"click {LawTree}Law_DistrictAdministration/Available");
             host.RunFrames(10);
             Assert.Equal("Influence: 5", label.text);
+            Assert.InRange(GameHost.Find(LawTree + "Law_DistrictAdministration/ImageToAnimateFillAmount").GetComponent<UnityEngine.UI.Image>().fillAmount, 0.01f, 0.99f);
             Assert.True(Shown(LawTree + "Law_DistrictAdministration/Owned"));
             Assert.Equal(1, established);
             host.Execute($"click {LawTree}Law_DistrictAdministration/Owned");
