@@ -118,6 +118,10 @@ namespace PC.Tests
             host.Execute($"click {PauseMenu}MainMenu");
             var credits = GameHost.Find("MainMenu/PCUICreditsController/VMCreditsTextBox").GetComponent<TMPro.TMP_Text>().text;
             Assert.Contains("<color=#F2EFE9>Ada Novak</font", credits);
+            var scroll = GameHost.Find("MainMenu/PCUICreditsController/CreditsScrollRect").GetComponent<ScrollRect>();
+            Object.FindObjectOfType<PCUICreditsController>().ActivateCredits();
+            host.RunFrames(120);
+            Assert.Equal(Vector2.zero, scroll.velocity);
         }
 
         [Fact]
@@ -142,6 +146,9 @@ namespace PC.Tests
             Assert.Equal(1, VMUserPrefsManager.GetValue(PCUserPrefsKeys.VideoGroupAntiAliasing));
             Assert.True(GameHost.Find(Settings + "VideoSettingsController/TerrainQualityToggles/0").GetComponent<Toggle>().isOn);
             Assert.Equal(1, (int)PC.WorldView.RTS_Camera.Instance.GetComponent<UnityEngine.Rendering.HighDefinition.HDAdditionalCameraData>().antialiasing);
+            host.Execute($"click {Settings}VideoSettingsController/TerrainQualityToggles/2");
+            host.Execute($"click {Settings}VideoSettingsController/RestoreDefaultsButton");
+            Assert.True(GameHost.Find(Settings + "VideoSettingsController/TerrainQualityToggles/0").GetComponent<Toggle>().isOn);
         }
 
         [Fact]
@@ -149,12 +156,15 @@ namespace PC.Tests
         {
             var host = BootWithSettings();
             host.Execute($"type {Settings}GameplaySettingsController/UIScaleLevelDropdown 0");
-            Assert.Equal(new Vector2(2400f, 1350f), GameHost.Find("UIRoot/CanvasScalers/PCUIDynamicMatchModeCanvasScaler").GetComponent<CanvasScaler>().referenceResolution);
+            var scaler = GameHost.Find("UIRoot/CanvasScalers/PCUIDynamicMatchModeCanvasScaler").GetComponent<CanvasScaler>();
+            Assert.Equal(new Vector2(2400f, 1350f), scaler.referenceResolution);
             var autosave = GameHost.Find(Settings + "GameplaySettingsController/AutosaveFrequencySlider").GetComponent<Slider>();
             Assert.Equal(5f, autosave.value);
             host.Execute($"type {Settings}GameplaySettingsController/AutosaveFrequencySlider 10.4");
             Assert.Equal(10, VMUserPrefsManager.GetValue(PCUserPrefsKeys.AutoSaveFrequencyKey));
             Assert.Equal("10 min", GameHost.Find(Settings + "GameplaySettingsController/AutosaveFrequencyTextValue").GetComponent<TMPro.TMP_Text>().text);
+            host.Execute($"click {Settings}GameplaySettingsController/RestoreDefaultsButton");
+            Assert.Equal(new Vector2(1920f, 1080f), scaler.referenceResolution);
         }
 
         [Fact]
