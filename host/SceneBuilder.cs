@@ -337,7 +337,7 @@ namespace PC.Host
 
         private Component Nearest(Component owner, Type type) =>
             owner.GetComponentsInParent<Component>(true).Concat(owner.GetComponentsInChildren<Component>(true)).FirstOrDefault(type.IsInstanceOfType)
-            ?? Shared.SelectMany(r => r.GetComponents<Component>()).SingleOrDefault(type.IsInstanceOfType) ?? (Component)Object.FindObjectOfType(type);
+            ?? Shared.SelectMany(r => r.GetComponents<Component>()).SingleOrDefault(type.IsInstanceOfType) ?? (Component)Object.FindObjectsOfType(type, true).FirstOrDefault();
 
         public void Activate()
         {

@@ -23,8 +23,9 @@ namespace PC.Tests
 
         /// <summary>
         /// CLAN: the tribes toggle opens the window on the first tribe with citizens, with its
-        /// leader, traits and needs; a candidate accepted in its leader change shows as the new
-        /// leader; the toggle closes it.
+        /// leader, traits and needs; its view button switches to the relations and back, its
+        /// leader toggle to the leader change and back; a declined leader change keeps the
+        /// leader, a candidate accepted shows as the new leader; the toggle closes it.
         /// </summary>
         [Fact]
         public void TribeWindowShowsTheFirstTribesLeaderTraitsAndNeeds()
@@ -39,8 +40,22 @@ namespace PC.Tests
             Assert.Equal("Diligent", Text(summary + "TraitsView/TraitIcons/0/Label"));
             Assert.Equal("Hungry", Text(summary + "IssuesView/NeedElementPrefab/StatusPrefab/Title"));
             Assert.Equal("2", Text(summary + "IssuesView/NeedElementPrefab/StatusPrefab/Value"));
+            const string header = "UIRoot/PCUITribesInfoAndRelationsView/WindowHeader";
+            host.Execute("click UIRoot/PCUITribesInfoAndRelationsView/ChangeWindowViewButton");
+            Assert.Equal("Community", Text(header));
+            host.Execute("click UIRoot/PCUITribesInfoAndRelationsView/ChangeWindowViewButton");
+            Assert.Equal("Clan summary", Text(header));
+            host.Execute("click UIRoot/PCUITribesInfoAndRelationsView/ChangeLeaderToggle");
+            Assert.Equal("Change leader", Text(header));
+            host.Execute("click UIRoot/PCUITribesInfoAndRelationsView/ChangeLeaderToggle");
+            Assert.Equal("Clan summary", Text(header));
             host.Execute($"click {summary}ChangeLeaderButton/MyButton");
             Assert.Equal("Oskar", Text(summary + "LeaderSelect/LeaderSelectToggles/ElementPrefab(Clone)[1]"));
+            host.Execute($"click {summary}LeaderSelect/LeaderSelectToggles/ElementPrefab(Clone)[1]");
+            host.Execute($"click {summary}LeaderSelect/DeclineChangeButton");
+            Assert.False(Shown(summary + "LeaderSelect"));
+            Assert.Equal("Mara", Text(summary + "BasicInfo/Title"));
+            host.Execute($"click {summary}ChangeLeaderButton/MyButton");
             host.Execute($"click {summary}LeaderSelect/LeaderSelectToggles/ElementPrefab(Clone)[1]");
             host.Execute($"click {summary}LeaderSelect/AcceptChangeButton");
             Assert.Equal("Oskar", Text(summary + "BasicInfo/Title"));
@@ -182,9 +197,11 @@ namespace PC.Tests
         }
 
         /// <summary>
-        /// LEADERS: a portrait for each active tribe; a click on one shows its leader's comment on
-        /// the bottom toolbar, with the link the comment carries, until its time is up; in the law
-        /// tree the leader comments on the chosen law.
+        /// LEADERS: a portrait for each active tribe, whose comment indicator shows while hovered;
+        /// a click on one shows its leader's comment on the bottom toolbar, with the link the
+        /// comment carries, until its time is up or a second click; in the law tree the leader
+        /// comments on the chosen law, unasked on the law a link opens; a tribe gone from a
+        /// loaded game takes its portrait away.
         /// </summary>
         [Fact]
         public void LeaderPortraitsShowTheirLeadersCommentsForTheirTime()
@@ -193,6 +210,10 @@ namespace PC.Tests
             const string portraits = "UIRoot/BottomToolbarController/HUDTribeButtons/InstantiateTransform/";
             const string comment = "UIRoot/BottomToolbarController/LeaderCommentViewModel";
             Assert.True(Shown(portraits + "Fishers"));
+            host.Execute("hover " + portraits + "Builders");
+            Assert.True(Shown(portraits + "Builders/CommentButtonIndicator"));
+            host.Execute("hover " + portraits + "Fishers");
+            Assert.False(Shown(portraits + "Builders/CommentButtonIndicator"));
             host.Execute("click " + portraits + "Builders");
             Assert.True(Shown(portraits + "Builders/TribeLeaderCommentView"));
             Assert.False(Shown(portraits + "Fishers/TribeLeaderCommentView"));
@@ -201,10 +222,31 @@ namespace PC.Tests
             Assert.True(GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
             host.RunFrames(400);
             Assert.False(Shown(portraits + "Builders/TribeLeaderCommentView"));
+            host.Execute("click " + portraits + "Builders");
+            host.Execute("click " + portraits + "Builders");
+            Assert.False(Shown(portraits + "Builders/TribeLeaderCommentView"));
             host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
             host.Execute($"click {LawTree}Law_ExtendedShift");
             host.Execute("click " + portraits + "Builders");
             Assert.Equal("Longer shifts will raise the walls faster.", Text(comment));
+            host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
+            Assert.False(Shown(portraits + "Builders/TribeLeaderCommentView"));
+            GameHost.Find("UIRoot/BottomToolbarController/Hyperlink").GetComponent<PCUIHyperlink>()
+                .SetupHyperlink((PC.Hyperlinks.PCHyperlinkAsset)host.Assets.Find("Hyperlink_Law"), "Law_ExtendedShift");
+            host.Execute("click UIRoot/BottomToolbarController/Hyperlink");
+            Assert.True(Shown(portraits + "Builders/TribeLeaderCommentView"));
+            host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
+            host.Execute("set Need_Food.Data.Lethal true");
+            host.Execute("set Need_Food.Data.DecayPerTick 1");
+            host.RunFrames(30);
+            host.Execute("key PauseMenu");
+            host.Execute("click UIRoot/PasueMenuController/Buttons/QuickSave");
+            host.RunFrames(2);
+            host.Execute("click UIRoot/PasueMenuController/Buttons/MainMenu");
+            host.Execute("click MainMenu/PCUILoadGameWindowControllerForMainMenu/SlotsContainer/QuickSave/MyButton");
+            Assert.True(Shown(portraits + "Builders"));
+            host.RunFrames(200);
+            Assert.Null(GameHost.Find(portraits + "Builders"));
         }
 
         /// <summary>
