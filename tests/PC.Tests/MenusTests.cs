@@ -58,6 +58,8 @@ namespace PC.Tests
             host.Execute("frames 1");
             host.Execute("key LowerSelectable");
             Assert.Equal("QuickLoad", EventSystem.current.currentSelectedGameObject.name);
+            host.Execute($"hover {PauseMenu}Exit");
+            Assert.Null(EventSystem.current.currentSelectedGameObject);
             host.Execute($"click {PauseMenu}Resume");
             Assert.DoesNotContain("BlurCamera", host.Dump("PCUIBackgroundBlurController"));
             Object.FindObjectOfType<PCSaveSlotsManager>().SaveQuickSave();
@@ -116,6 +118,9 @@ namespace PC.Tests
             host.Execute($"click {PauseMenu}MainMenu");
             var credits = GameHost.Find("MainMenu/PCUICreditsController/VMCreditsTextBox").GetComponent<TMPro.TMP_Text>().text;
             Assert.Contains("<color=#F2EFE9>Ada Novak</font", credits);
+            var scroll = (RectTransform)GameHost.Find("MainMenu/PCUICreditsController/CreditsRectTransform").transform;
+            host.Execute("frames 60");
+            Assert.True(scroll.anchoredPosition.y > 30f);
         }
 
         [Fact]
