@@ -31,17 +31,24 @@ namespace PC.Tests
         private static T Resolve<T>(GameHost host) => host.Context.Container.Resolve<T>();
 
         [Theory]
-        [InlineData("click " + Choices + "[1]")]
-        [InlineData("key SecondEventChoice ConfirmEventChoice")]
-        public void EventShowsItsChoicesWhenDueAndTheSecondIsApplied(string command)
+        [InlineData("click " + Choices + "[1]", "Choice_Newcomers_Refuse")]
+        [InlineData("key SecondEventChoice ConfirmEventChoice", "Choice_Newcomers_Refuse")]
+        [InlineData("click UIRoot/EventView/CloseButton")]
+        public void EventShowsItsChoicesWhenDueAndTheSecondIsAppliedOrItIsClosed(string command, params string[] choices)
         {
             var host = BootUntilEvent();
             var window = Object.FindObjectOfType<PCUIEventView>();
             Assert.True(window.IsShown);
             Assert.Equal("Newcomers Refuse", GameHost.Find(Choices + "[1]").GetComponent<TMP_Text>().text);
+            host.Execute("key JoystickButton0");
+            host.Execute("key SecondEventChoice");
+            Assert.Equal(GameHost.Find(Choices + "[1]"), UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+            host.Execute($"hover {Choices}[1]");
+            host.Execute("hover UIRoot/EventView/WindowAnimator/MainTextCanvas1");
+            Assert.Null(UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
             host.Execute(command);
             host.RunFrames(30);
-            Assert.Equal(new[] { "Choice_Newcomers_Refuse" }, Resolve<PCGameEventsManager>(host).GetState().SelectedChoiceIds);
+            Assert.Equal(choices, Resolve<PCGameEventsManager>(host).GetState().SelectedChoiceIds);
             Assert.False(window.IsShown);
         }
 
