@@ -33,12 +33,14 @@ namespace PC.Tests
         [Theory]
         [InlineData("click " + Choices + "[1]", "Choice_Newcomers_Refuse")]
         [InlineData("key SecondEventChoice ConfirmEventChoice", "Choice_Newcomers_Refuse")]
-        [InlineData("click UIRoot/EventView/CloseButton")]
+        [InlineData("click UIRoot/EventView/DefaultGenericButtons/CloseButton/MyButton")]
         public void EventShowsItsChoicesWhenDueAndTheSecondIsAppliedOrItIsClosed(string command, params string[] choices)
         {
             var host = BootUntilEvent();
             var window = Object.FindObjectOfType<PCUIEventView>();
             Assert.True(window.IsShown);
+            var buildings = GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>();
+            Assert.False(buildings.interactable);
             Assert.Equal("Newcomers Refuse", GameHost.Find(Choices + "[1]").GetComponent<TMP_Text>().text);
             host.Execute("key JoystickButton0");
             host.Execute("key SecondEventChoice");
@@ -49,6 +51,8 @@ namespace PC.Tests
             host.Execute(command);
             host.RunFrames(30);
             Assert.Equal(choices, Resolve<PCGameEventsManager>(host).GetState().SelectedChoiceIds);
+            Assert.Empty(Resolve<PCGameEventsManager>(host).GetState().ActiveEventInstances);
+            Assert.True(buildings.interactable);
             Assert.False(window.IsShown);
         }
 
