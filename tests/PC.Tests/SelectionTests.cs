@@ -228,6 +228,15 @@ namespace PC.Tests
             var group = (PC.Buildings.PCDepositGroup)Assert.Single(host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups);
             Assert.Equal(5, group.SelectedArea.CircleRange);
             Assert.Contains(Tile(10, 8).Content.GetResource(), group.DepositInstances);
+            host.Execute("key UICancel");
+            host.RunFrames(2);
+            host.Execute("world 19 23");
+            host.Execute("key Mouse0");
+            host.RunFrames(2);
+            host.Execute("click UIRoot/StructureDetailsView4K/CreateGatheringAreaButton");
+            var groups = host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups;
+            Assert.Equal(2, groups.Count);
+            Assert.Contains(Tile(9, 11).Content.GetResource(), ((PC.Buildings.PCDepositGroup)groups[1]).DepositInstances);
         }
 
         [Fact]
