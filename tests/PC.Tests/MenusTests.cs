@@ -58,6 +58,8 @@ namespace PC.Tests
             host.Execute("frames 1");
             host.Execute("key LowerSelectable");
             Assert.Equal("QuickLoad", EventSystem.current.currentSelectedGameObject.name);
+            host.Execute($"hover {PauseMenu}Exit");
+            Assert.Null(EventSystem.current.currentSelectedGameObject);
             host.Execute($"click {PauseMenu}Resume");
             Assert.DoesNotContain("BlurCamera", host.Dump("PCUIBackgroundBlurController"));
             Object.FindObjectOfType<PCSaveSlotsManager>().SaveQuickSave();
@@ -119,8 +121,9 @@ namespace PC.Tests
             var credits = GameHost.Find("MainMenu/PCUICreditsController/VMCreditsTextBox").GetComponent<TMPro.TMP_Text>().text;
             Assert.Contains("<color=#F2EFE9>Ada Novak</font", credits);
             var scroll = GameHost.Find("MainMenu/PCUICreditsController/CreditsScrollRect").GetComponent<ScrollRect>();
-            Object.FindObjectOfType<PCUICreditsController>().ActivateCredits();
-            host.RunFrames(120);
+            host.Execute("frames 60");
+            Assert.True(((RectTransform)scroll.content).anchoredPosition.y > 30f);
+            host.RunFrames(1200);
             Assert.Equal(Vector2.zero, scroll.velocity);
         }
 
