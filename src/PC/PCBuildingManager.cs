@@ -117,8 +117,11 @@ namespace PC
 
         #region Structures
 
+        /// <summary>
+        /// The buildings' structures, built or under construction (no roads).
+        /// </summary>
         public List<PCStructureInstance> GetBuiltOrUnderConstructionStructureInstances() =>
-            GetState().CreatedStructures.Structures.Where(s => s && !s.WasDisposed() && (s.IsBuiltStructure() || s.IsConstructingCommand())).ToList();
+            GetState().CreatedStructures.Structures.Where(s => s && !s.WasDisposed() && s.IsOrWillBeBuilding() && (s.IsBuiltStructure() || s.IsConstructingCommand())).ToList();
 
         /// <summary>
         /// The structures a storage may serve: built or under construction, not storages themselves.

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -136,13 +137,23 @@ namespace PC.Tests
         public void RangesGoIntoTheGridMaterialFromHalfTilesAndAChosenWarehouseShowsItsRange()
         {
             var host = GameHost.Boot(TextWriter.Null);
+            var exceptions = new List<string>();
+            Application.LogCallback onLog = (text, stack, type) => exceptions.Add(type == LogType.Exception ? text : null);
+            Application.logMessageReceived += onLog;
             var grid = (PCTerrainGridManager)host.Assets.Find("TerrainGridManager");
             Object.FindObjectOfType<PCTerrainGridVisualisation>().AddVisualRange(4, 6, 3, 10);
             host.RunFrames(1);
             Assert.Contains(new Vector4(4, 6, 3.5f, 10), grid.GridMaterialRanges.Take(grid.GridMaterialRangesCount));
+            DragRoad(host, "7 15", "13 15");
+            host.Execute("key Mouse1");
+            host.RunFrames(2);
             ChooseBuilding(host, "Building_Storage");
             host.Execute("world 13 13");
             Assert.Contains(new Vector4(14, 14, 9.5f, grid.BuildingServiceReadyToSet.ColorIndex), grid.GridMaterialRanges.Take(grid.GridMaterialRangesCount));
+            ChooseBuilding(host, "Building_Shack");
+            host.Execute("world 13 13");
+            Application.logMessageReceived -= onLog;
+            Assert.DoesNotContain(exceptions, e => e != null);
         }
 
         [Fact]
