@@ -197,6 +197,10 @@ namespace PC.Tests
             var island = GameHost.Find("PCWorldViewController/CameraLastViewTargetTransform").transform.position;
             Assert.InRange(Vector3.Distance(island, PC.WorldView.RTS_Camera.Instance.TargetTransform.position), 0f, 0.5f);
             Assert.False(worldView.ComebackCameraBillboard.Visible);
+            host.GameManager.Save("Camera");
+            host.RunFrames(2);
+            host.GameManager.Load("Camera");
+            Assert.Equal(PC.WorldView.RTS_Camera.Instance.TargetTransform.position, host.Context.Container.Resolve<PC.TerrainGrid.PCTerrainGridManager>().GetState().CameraTargetPosition);
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace PC.SaveLoad
@@ -20,7 +21,7 @@ namespace PC.SaveLoad
 
         /// <summary>
         /// For each state object, by its type's name, its public fields that hold a number, flag,
-        /// text or choice.
+        /// text, choice or an engine value such as a position or turn.
         /// </summary>
         public Dictionary<string, Dictionary<string, JToken>> States = new Dictionary<string, Dictionary<string, JToken>>();
 
@@ -50,7 +51,7 @@ namespace PC.SaveLoad
         public void AddState(ScriptableObject state)
         {
             States[state.GetType().Name] = PlainFields(state.GetType()).ToDictionary(field => field.Name,
-                field => field.GetValue(state) is object value ? JToken.FromObject(value) : JValue.CreateNull());
+                field => field.GetValue(state) is object value ? JToken.FromObject(value, FieldsSerializer) : JValue.CreateNull());
         }
 
         /// <summary>
@@ -72,6 +73,12 @@ namespace PC.SaveLoad
         }
 
         private static IEnumerable<FieldInfo> PlainFields(Type type) => type.GetFields(BindingFlags.Instance | BindingFlags.Public)
-            .Where(field => !field.IsInitOnly && (field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string)));
+            .Where(field => !field.IsInitOnly && (field.FieldType.IsValueType || field.FieldType == typeof(string)));
+
+        /// <summary>
+        /// Writes an engine value by its fields, as the engine's serializer does, not by its
+        /// computed members.
+        /// </summary>
+        private static readonly JsonSerializer FieldsSerializer = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new DefaultContractResolver { IgnoreSerializableAttribute = false } });
     }
 }
