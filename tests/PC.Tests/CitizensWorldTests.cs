@@ -175,6 +175,13 @@ namespace PC.Tests
             var radio = (PCBuildingInstance)host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.name == "Building_RadioStation").GetStructureContent();
             host.RunFrames(10);
             Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
+            var post = (PCConstructionProductionCycleCommand)Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(
+                host.Assets.All.OfType<PCBuilding>().Single(b => b.name == "Building_WatchPost"), PCTerrainGridController.Instance.GetTile(new Vector2Int(6, 6)).CenterPosition, 0, 0, 0f, false);
+            host.RunFrames(10);
+            post.DedicatedWorkforce.WorkforceSkillsSlots.Last().OpenSlots(1);
+            RunUntil(host, () => post.GetProductionProgress() > 0.5f);
+            Assert.Contains("audio ConstructionAmbient", host.Dump("PCWorldViewConstructor"));
+            RunUntil(host, () => post.GetStructureInstance().BuildingInstance);
             // Selected before its worker comes, whose figure would stand in the way of the click.
             host.Execute("world 13 17");
             host.Execute("key Mouse0");

@@ -34,7 +34,7 @@ namespace PC.Tests
             Object.FindObjectOfType<PCWorldObjectController>().DemountObject(hut.GetStructureInstance(), true);
             host.RunFrames(2);
             Assert.Equal(6, views.Count);
-            Assert.False(model.activeSelf);
+            Assert.True(model.transform.position.y < 0f);
             var again = Build(host, "Building_GatherersHut", 4, 8, true);
             host.RunFrames(2);
             Assert.Same(model, ViewOf(again).Objects[0].VisualObject);
