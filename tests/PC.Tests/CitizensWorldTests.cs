@@ -97,7 +97,7 @@ namespace PC.Tests
             var step = tiles.Count - 2;
             Assert.Equal(5f, tiles[step + 1].GroundHeight - tiles[step].GroundHeight);
             Assert.True(climbingOnStep[step]);
-            Assert.DoesNotContain(true, climbingOnStep.Take(3));
+            Assert.DoesNotContain(true, climbingOnStep.Take(step));
         }
 
         [Fact]

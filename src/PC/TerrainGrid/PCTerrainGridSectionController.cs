@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using PC.WorldView;
 using UnityEngine;
 
@@ -25,8 +26,9 @@ namespace PC.TerrainGrid
         public float HeightmapPixelError = 5f;
 
         private PCTerrainGridController Controller;
-        private bool GroundChanged;
+        private bool GroundChanged = true;
         private GameObject Water;
+        private GameObject Ground;
 
         public Vector2Int SectionIndex { get; private set; }
 
@@ -129,6 +131,35 @@ namespace PC.TerrainGrid
             GroundChanged = false;
             GroundVersion++;
             doCreateGround = true;
+            CreateGround();
+        }
+
+        /// <summary>
+        /// Builds the section's ground for the walkers' rays: a box a tile, from its height down to
+        /// its lowest neighbour's, so a step between tiles has a face; on the layer that only the
+        /// rays asking for it meet, so the pointer and the selection pass through as before.
+        /// </summary>
+        private void CreateGround()
+        {
+            if (Ground)
+            {
+                Destroy(Ground);
+            }
+            Ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ignore Raycast") };
+            Ground.transform.SetParent(transform, false);
+            for (int x = SectionIndex.x * Controller.SectionSize; x < (SectionIndex.x + 1) * Controller.SectionSize; x++)
+            {
+                for (int y = SectionIndex.y * Controller.SectionSize; y < (SectionIndex.y + 1) * Controller.SectionSize; y++)
+                {
+                    if (Controller.GetTile(x, y) is { } tile)
+                    {
+                        float bottom = tile.GetNeighborTiles((-1, 0), (1, 0), (0, -1), (0, 1)).Where(PCTerrainGridTile.Exist).Select(t => t.GroundHeight).Append(tile.GroundHeight).Min();
+                        var box = Ground.AddComponent<BoxCollider>();
+                        box.center = new Vector3(tile.GroundCenterPosition.x, (tile.GroundHeight + bottom) / 2f, tile.GroundCenterPosition.z);
+                        box.size = new Vector3(Controller.UnitsPerTile, tile.GroundHeight - bottom, Controller.UnitsPerTile);
+                    }
+                }
+            }
         }
 
         /// <summary>
