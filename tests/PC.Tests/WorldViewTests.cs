@@ -34,7 +34,7 @@ namespace PC.Tests
             Object.FindObjectOfType<PCWorldObjectController>().DemountObject(hut.GetStructureInstance(), true);
             host.RunFrames(2);
             Assert.Equal(6, views.Count);
-            Assert.False(model.activeSelf);
+            Assert.True(model.transform.position.y < 0f);
             var again = Build(host, "Building_GatherersHut", 4, 8, true);
             host.RunFrames(2);
             Assert.Same(model, ViewOf(again).Objects[0].VisualObject);
@@ -197,6 +197,10 @@ namespace PC.Tests
             var island = GameHost.Find("PCWorldViewController/CameraLastViewTargetTransform").transform.position;
             Assert.InRange(Vector3.Distance(island, PC.WorldView.RTS_Camera.Instance.TargetTransform.position), 0f, 0.5f);
             Assert.False(worldView.ComebackCameraBillboard.Visible);
+            host.GameManager.Save("Camera");
+            host.RunFrames(2);
+            host.GameManager.Load("Camera");
+            Assert.Equal(PC.WorldView.RTS_Camera.Instance.TargetTransform.position, host.Context.Container.Resolve<PC.TerrainGrid.PCTerrainGridManager>().GetState().CameraTargetPosition);
         }
     }
 }
