@@ -294,6 +294,9 @@ namespace PC.Tests
             host.Execute("click UIRoot/NotifiactionToolbar/StorageTasksInfoToggle/MyToggle");
             Assert.Equal(new[] { "Gatherers Hut" }, GameHost.Find("UIRoot/StorageTasksView/StorageTasksViewModel")
                 .GetComponentsInChildren<TMPro.TMP_Text>().Where(t => t.gameObject.activeSelf).Select(t => t.text));
+            host.Execute("click UIRoot/NotifiactionToolbar/StorageTasksInfoToggle/MyToggle");
+            host.RunFrames(120);
+            Assert.Contains("StorageTasksView | not shown", host.Dump("UIRoot/StorageTasksView"));
         }
     
         [Fact]

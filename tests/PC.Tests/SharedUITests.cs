@@ -114,7 +114,11 @@ namespace PC.Tests
             }
             host.RunFrames(1);
             Assert.Equal("3/5", GameHost.Find("UIRoot/ViewsView/ScavengeOrExploreHandler/LogisticActionsLeftLabel").GetComponent<TMP_Text>().text);
-            Assert.True(Object.FindObjectOfType<PCUIExploreView>().IsShown);
+            var explore = Object.FindObjectOfType<PCUIExploreView>();
+            Assert.True(explore.IsShown);
+            selection.SelectExplorationPoint(null);
+            host.RunFrames(120);
+            Assert.False(explore.gameObject.activeSelf);
 
             host.Execute("click UIRoot/ViewsView/ClustersViewToggle/MyToggle");
             Assert.True(ViewMode(EViewType.Clusters).IsActiveView());
@@ -182,6 +186,10 @@ namespace PC.Tests
         public void WindowWithBlockingOverlayPausesWhileShownAndItsPopulatedRowsAreReused()
         {
             var host = GameHost.Boot(TextWriter.Null);
+            Assert.Contains("ClusterInfoSidePanelView | not shown", host.Dump("UIRoot/ClusterInfoSidePanelView"));
+            host.Execute("mouse 1919 500");
+            host.RunFrames(30);
+            Assert.True(GameHost.Find("CameraTarget").transform.position.x > 1f);
             var districts = Divide(host, 10, 5);
             var window = Object.FindObjectOfType<PCUIClusterTransferView>(true);
             ShowTransfer(host, districts[0], districts[1]);
