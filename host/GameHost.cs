@@ -296,13 +296,19 @@ namespace PC.Host
         }
 
         /// <summary>
-        /// The mouse over the world object's collider, the left button pressed, then held while the
-        /// cursor moves over ten frames to the world point, let go the next frame.
+        /// The mouse over the world object's collider (a UI object: on it, dragged through the event
+        /// system), the left button pressed, then held while the cursor moves over ten frames to
+        /// the world point, let go the next frame.
         /// </summary>
         private void Drag(GameObject target, Vector3 to)
         {
+            bool ui = target.transform is RectTransform;
             var collider = target.GetComponent<Collider>();
-            var from = Input.mousePosition = Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
+            if (ui)
+            {
+                EventSystem.BeginDrag(target);
+            }
+            var from = Input.mousePosition = ui ? Input.mousePosition : Camera.main.WorldToScreenPoint(collider ? collider.bounds.center : target.transform.position);
             Input.Press(KeyCode.Mouse0);
             EngineLoop.RunFrame(FrameTime);
             for (int step = 1; step <= 10; step++)
@@ -310,8 +316,16 @@ namespace PC.Host
                 Input.Hold();
                 Input.mousePosition = Vector3.Lerp(from, Camera.main.WorldToScreenPoint(to), step / 10f);
                 EngineLoop.RunFrame(FrameTime);
+                if (ui)
+                {
+                    EventSystem.DragTo(Input.mousePosition);
+                }
             }
             Input.ReleaseAll();
+            if (ui)
+            {
+                EventSystem.EndDrag();
+            }
             RunFrames(1);
         }
 

@@ -340,6 +340,7 @@ namespace PC
       if (ViewClusters.Value.IsActiveView())
       {
         cluster.SelectCluster();
+        view.ShowClusterBillboard();
       }
     }
 
@@ -361,6 +362,7 @@ namespace PC
 
     public void ShowClustersBillboards()
     {
+      CurrentClustersWorldViewList.ForEach(clusterView => clusterView.ShowClusterBillboard());
       EventClusterRangesActivated?.Invoke();
     }
 
@@ -392,6 +394,7 @@ namespace PC
     public void HideClustersBillboards()
     {
       UnsetCurrentlyManagedCluster();
+      CurrentClustersWorldViewList.ForEach(clusterView => clusterView.HideClusterBillboard());
       EventClusterRangesDeactivated?.Invoke();
     }
 

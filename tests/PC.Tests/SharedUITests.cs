@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using PC.GameEvents;
 using PC.Host;
 using PC.Quests;
@@ -174,7 +175,13 @@ namespace PC.Tests
             var districts = Divide(host, 8);
             var builders = districts[0].ClusterCitizenManager.Tribes[0];
             int before = districts[0].ClusterCitizenManager.GetCitizenOfTribeCount(builders, false);
-            ShowTransfer(host, districts[0], districts[1]);
+            host.Execute("key ToggleDistricts");
+            var from = Object.FindObjectsOfType<PC.WorldView.PCWorldViewCluster>().First(view => view.Cluster == districts[0]).transform;
+            var billboard = Object.FindObjectsOfType<PCUIRootBillboard>().First(b => b.BillboardData?.TransformToFollow == from).ParentBillboardHandler.transform;
+            int index = billboard.parent.Cast<Transform>().Where(t => t.name == billboard.name).ToList().IndexOf(billboard);
+            var to = districts[1].CenterTile.CenterPosition;
+            host.Execute(System.FormattableString.Invariant($"drag UIRoot/BillboardsView/{billboard.name}[{index}]/RootBillboard {to.x} {to.z}"));
+            Assert.Equal(new[] { "Harbour", "Hill" }, new[] { "ClusterOneNameHeader", "ClusterTwoNameHeader" }.Select(header => GameHost.Find($"{Transfer}/{header}").GetComponent<TMP_Text>().text));
             host.Execute($"click {Transfer}/TransferElement/ToClusterAddButton/MyButton");
             host.Execute($"click {Transfer}/AcceptButton");
             Assert.Equal(before - 1, districts[0].ClusterCitizenManager.GetCitizenOfTribeCount(builders, false));

@@ -272,9 +272,21 @@ namespace PC.WorldView
             RefreshCitizensCountBillboard();
         }
 
+        public void HideClusterBillboard()
+        {
+            Cluster.ClusterCitizenManager.EventIdleCitizenCountChanged -= RefreshCitizensCountBillboard;
+            QuestEventBillboards.RemoveBillboard(EBillboardType.Root, ClusterController.ClusterTransferIcon);
+        }
+
         void RefreshCitizensCountBillboard()
         {
             var citizenCount = Cluster.ClusterCitizenManager.GetCitizenCount(true);
+            var transferBillboard = QuestEventBillboards.AddOrRefreshBillboard(EBillboardType.Root, citizenCount.ToString(), ClusterController.ClusterTransferIcon, TerrainGridManager.ColorSwatches[Cluster.ColorIndex].Color);
+            transferBillboard.DragAndDropVisualization = true;
+            transferBillboard.EventBillboardHoverChanged = OnTransferBillboardHoverChanged;
+            transferBillboard.EventBillboardDrag = OnTransferBillboardDrag;
+            transferBillboard.EventBillboardEndDrag = OnTransferBillboardEndDrag;
+            transferBillboard.EventBillboardCancelDrag = OnTransferBillboardCancelDrag;
         }
 
         void OnTransferBillboardHoverChanged(bool hovered)

@@ -8,8 +8,8 @@ namespace UnityEngine.EventSystems
 {
     /// <summary>
     /// Holds the selected object and sends pointer, selection and navigation events. The host plays
-    /// the player through <see cref="Click"/>, <see cref="Hover"/>, <see cref="Submit"/>,
-    /// <see cref="Move"/> and <see cref="PointerAt"/>.
+    /// the player through <see cref="Click"/>, <see cref="Hover"/>, <see cref="BeginDrag"/>,
+    /// <see cref="Submit"/>, <see cref="Move"/> and <see cref="PointerAt"/>.
     /// </summary>
     public class EventSystem : UIBehaviour
     {
@@ -23,6 +23,12 @@ namespace UnityEngine.EventSystems
 
         [System.NonSerialized]
         private PointerEventData Pointer;
+
+        [System.NonSerialized]
+        private GameObject Pressed;
+
+        [System.NonSerialized]
+        private GameObject Dragged;
 
         /// <summary>
         /// The first enabled event system.
@@ -206,6 +212,15 @@ namespace UnityEngine.EventSystems
                 pointer.position = RectTransformUtility.ScreenCenter(target);
                 Input.mousePosition = pointer.position;
             }
+            Enter(target);
+        }
+
+        /// <summary>
+        /// Exit to what the pointer leaves and enter to what it reaches, where the pointer is.
+        /// </summary>
+        private void Enter(GameObject target)
+        {
+            var pointer = PointerData();
             if (pointer.pointerEnter == target)
             {
                 return;
@@ -252,6 +267,43 @@ namespace UnityEngine.EventSystems
             {
                 ExecuteEvents.Execute(pressed, pointer, ExecuteEvents.pointerClickHandler);
             }
+        }
+
+        /// <summary>
+        /// A left-button drag from the target as the input module makes it: the pointer enters it,
+        /// pointer-down and begin-drag go to the first handlers up its parents.
+        /// </summary>
+        public void BeginDrag(GameObject target)
+        {
+            Hover(target);
+            var pointer = PointerData();
+            pointer.button = PointerEventData.InputButton.Left;
+            Pressed = ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.pointerDownHandler);
+            Dragged = ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.beginDragHandler);
+        }
+
+        /// <summary>
+        /// The dragging pointer moved to a screen point: exit and enter as it passes over objects,
+        /// then OnDrag to the object dragged.
+        /// </summary>
+        public void DragTo(Vector2 screenPoint)
+        {
+            var pointer = PointerData();
+            pointer.position = screenPoint;
+            Enter(PointerAt(screenPoint));
+            ExecuteEvents.Execute(Dragged, pointer, ExecuteEvents.dragHandler);
+        }
+
+        /// <summary>
+        /// The button let go: pointer-up to the object pressed, end-drag to the object dragged.
+        /// </summary>
+        public void EndDrag()
+        {
+            var pointer = PointerData();
+            ExecuteEvents.Execute(Pressed, pointer, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.Execute(Dragged, pointer, ExecuteEvents.endDragHandler);
+            Pressed = null;
+            Dragged = null;
         }
 
         /// <summary>
