@@ -61,6 +61,16 @@ namespace PC.Tests
             Assert.Equal(0f, fade.alpha);
             host.Execute("click UIRoot/NotifiactionToolbar/TaskListViewToggle/MyToggle");
             Assert.Equal("First Steps", GameHost.Find("UIRoot/TasksAndIssuesView/ElementPrefab(Clone)").GetComponent<TMP_Text>().text);
+
+            host.Execute("click UIRoot/PCUIResourceTimeView/PlayFastForwardLevel2");
+            host.RunFrames(600);
+            host.Execute("click " + Choices + "[0]");
+            host.RunFrames(30);
+            Resolve<PCTechTreeManager>(host).GetPerkById("Rubbish_Node").Unlock();
+            Resolve<PCTechTreeManager>(host).GetPerkById("Sonar_Node").Unlock();
+            host.RunFrames(1);
+            Assert.Equal(new[] { "Newcomers", "Rubbish", "Sonar", "Experience Academy", "First Steps", "District Promise" },
+                GameHost.Find("UIRoot/TasksAndIssuesView").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
         }
 
         [Fact]

@@ -47,8 +47,12 @@ namespace PC.Notifications
         {
             TimeManager = timeManager;
             questManager.GetState().EventQuestStarted += quest => Add(ECategory.QuestStarted, quest.Quest.Asset.Data.NameKey);
-            questManager.GetState().EventQuestSucceeded += quest => Add(ECategory.QuestSucceeded, quest.Quest.Asset.Data.NameKey);
-            techTreeManager.GetState().EventPerkUnlocked += perk => Add(ECategory.PerkUnlocked, perk.Asset.Data.Name);
+            questManager.GetState().EventQuestSucceeded += quest =>
+            {
+                Dismiss(Notifications.Find(n => n.Category == ECategory.QuestStarted && n.TextKey == quest.Quest.Asset.Data.NameKey));
+                Add(ECategory.QuestSucceeded, quest.Quest.Asset.Data.NameKey);
+            };
+            techTreeManager.GetState().EventPerkUnlocked += perk => Add(ECategory.PerkUnlocked, perk.Asset.Data.NameKey);
             lawManager.GetState().EventLawEstablished += law => Add(ECategory.LawEstablished, law.Asset.Data.NameKey);
             gameEventsManager.GetState().EventGameEventActivated += gameEvent => Add(ECategory.GameEvent, gameEvent.HubAsset.Data.TitleKey);
         }

@@ -15,6 +15,7 @@ namespace PC.TechTree
         {
             public string ID;
             public string Name;
+            public string NameKey;
             public string DescriptionKey;
             public string TreeCategory;
             public int Cost;
