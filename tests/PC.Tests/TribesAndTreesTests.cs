@@ -151,7 +151,8 @@ namespace PC.Tests
         public void HyperlinksOpenTheWindowsOfTheirDestinations()
         {
             var host = GameHost.Boot(TextWriter.Null);
-            const string link = "UIRoot/BottomToolbarController/Hyperlink";
+            host.Execute("click UIRoot/BottomToolbarController/HUDTribeButtons/InstantiateTransform/Builders");
+            const string link = "UIRoot/BottomToolbarController/HyperlinkContainer/Hyperlink";
             var hyperlink = GameHost.Find(link).GetComponent<PCUIHyperlink>();
             void Follow(string asset, string id)
             {
@@ -193,11 +194,12 @@ namespace PC.Tests
             const string portraits = "UIRoot/BottomToolbarController/HUDTribeButtons/InstantiateTransform/";
             const string comment = "UIRoot/BottomToolbarController/LeaderCommentViewModel";
             Assert.True(Shown(portraits + "Fishers"));
+            Assert.False(Shown("UIRoot/BottomToolbarController/HyperlinkContainer"));
             host.Execute("click " + portraits + "Builders");
             Assert.True(Shown(portraits + "Builders/TribeLeaderCommentView"));
             Assert.False(Shown(portraits + "Fishers/TribeLeaderCommentView"));
             Assert.Equal("We will build this place up, stone by stone.", Text(comment));
-            host.Execute("click UIRoot/BottomToolbarController/Hyperlink");
+            host.Execute("click UIRoot/BottomToolbarController/HyperlinkContainer/Hyperlink");
             Assert.True(GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
             host.RunFrames(400);
             Assert.False(Shown(portraits + "Builders/TribeLeaderCommentView"));
