@@ -1,3 +1,4 @@
+using System.Linq;
 using PC.Citizens;
 
 namespace PC
@@ -34,6 +35,38 @@ namespace PC
             {
                 BuildingRange.SetActiveRadius(BuildingInstance.GetServiceActiveRangeValue(Function.ServiceId));
             }
+            if (Function.Type == PCDataBuildingsModesTuple.EFunctionType.Service)
+            {
+                UpdateVisitors();
+            }
+        }
+
+        /// <summary>
+        /// In the day's free phase the citizens of the service's district come to use its places,
+        /// a tick on their way, as long as places are free and they use none elsewhere; when the
+        /// phase ends they leave.
+        /// </summary>
+        private void UpdateVisitors()
+        {
+            var usageSlots = BuildingInstance.GetUsageSlots();
+            var citizenManager = BuildingInstance.Building.Manager.CitizenManager;
+            var schedule = citizenManager.ScheduleManager;
+            if (schedule.IsWorkPhase() || schedule.Phase == schedule.RestPhaseName)
+            {
+                usageSlots.ActiveUsers.Concat(usageSlots.IncomingUsers).ToList().ForEach(usageSlots.RemoveUser);
+                return;
+            }
+            usageSlots.IncomingUsers.ToList().ForEach(usageSlots.SetUserActive);
+            var district = BuildingInstance.ClusterInfo.Cluster;
+            var places = BuildingInstance.Building.Manager.GetState().CreatedStructures.BuildingInstances.Select(b => b.GetUsageSlots()).ToList();
+            foreach (var citizen in district ? district.ClusterCitizenManager.Citizens.ToList() : Enumerable.Empty<PCCitizen>())
+            {
+                if (citizen.IsAlive() && !Workforces.Contains(citizen.Workplace) && !places.Any(p => p.ContainsActiveUser(citizen) || p.ContainsIncomingUser(citizen))
+                    && usageSlots.AddIncomingUser(citizen))
+                {
+                    citizenManager.GetState().RaiseCitizenVisitStarted(usageSlots, citizen);
+                }
+            }
         }
 
         protected override void Setup()
@@ -50,7 +83,7 @@ namespace PC
                     skilled += pair.Value;
                 }
                 slots.Add((null, Function.GetWorkforceSlots() - skilled));
-                Workforce = PCCitizenWorkforce.Create(citizenManager, BuildingInstance, this, false, slots);
+                Workforce = PCCitizenWorkforce.Create(citizenManager, BuildingInstance, this, Function.Type == PCDataBuildingsModesTuple.EFunctionType.Service, slots);
                 Workforces.Add(Workforce);
             }
         }

@@ -163,7 +163,6 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             Build(host, "Building_House", 6, 6);
-            var citizens = host.Context.Container.Resolve<PC.Citizens.PCCitizenManager>().GetAllCitizens().ToList();
             Select(host, 6, 6);
             host.RunFrames(10);
             // The new game's five homeless citizens move in.
@@ -177,17 +176,24 @@ namespace PC.Tests
             Assert.Equal("4", GameHost.Find(Panel + "/ShelterView/MaxCitizensCount").GetComponent<TMPro.TMP_Text>().text);
             var post = (PCBuildingInstance)Build(host, "Building_WatchPost", 7, 4);
             post.GetPrimaryWorkforce().WorkforceSkillsSlots.Last().OpenSlots(2);
-            citizens.Take(2).ToList().ForEach(c => post.GetUsageSlots().AddIncomingUser(c));
-            post.GetUsageSlots().SetUserActive(citizens[0]);
             host.Execute("key UICancel");
             host.RunFrames(30);
             // The post's corner: its users stand in the middle.
             host.Execute("world 14.2 8.2");
             host.Execute("key Mouse0");
             host.RunFrames(2);
-            post.GetUsageSlots().SetUserActive(citizens[1]);
-            Assert.Contains("Value | text \"2 / 5\"", host.Dump(Panel + "/UsageSlotsView"));
             Assert.Equal(2, GameHost.Find(Panel + "/PolicePointViewModel").GetComponentsInChildren<PCUIBasicSlider>().Count(b => b.gameObject.activeSelf));
+            // The watchmen take their share off the district's crime.
+            Assert.Contains("PoliceLabelRect | at 0,-66 ", host.Dump(Panel + "/CrimeViewModel"));
+            Assert.Contains("Value | text \"0 / 5\"", host.Dump(Panel + "/UsageSlotsView"));
+            var schedule = host.Context.Container.Resolve<PC.Citizens.PCCitizenManager>().ScheduleManager;
+            while (schedule.Phase != "Phase_Leisure")
+            {
+                host.RunFrames(10);
+            }
+            host.RunFrames(10);
+            // In the free phase the district's three citizens who are not watchmen come by.
+            Assert.Contains("Value | text \"3 / 5\"", host.Dump(Panel + "/UsageSlotsView"));
         }
     
         [Fact]

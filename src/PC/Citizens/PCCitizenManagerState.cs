@@ -24,6 +24,11 @@ namespace PC.Citizens
         public event Action<PCCitizen> EventCitizenDied;
         public event Action<PCCitizen> EventCitizenAssignmentChanged;
         public event Action<PCCitizen, PCAbstractPositionChangeCommand> EventCitizenPositionChangeStarted;
+
+        /// <summary>
+        /// A citizen sets out to use a place of a structure (a service's visitor).
+        /// </summary>
+        public event Action<PCStructureContentUsageSlots, PCCitizen> EventCitizenVisitStarted;
         public event Action EventTotalCitizenCountChanged;
         public event Action EventFreeCitizenCountChanged;
         public event Action EventSickCitizenChanged;
@@ -56,6 +61,9 @@ namespace PC.Citizens
 
         public void RaiseCitizenPositionChangeStarted(PCCitizen citizen, PCAbstractPositionChangeCommand command) =>
             EventCitizenPositionChangeStarted?.Invoke(citizen, command);
+
+        public void RaiseCitizenVisitStarted(PCStructureContentUsageSlots usageSlots, PCCitizen citizen) =>
+            EventCitizenVisitStarted?.Invoke(usageSlots, citizen);
 
         public void RaiseSickCitizenChanged() => EventSickCitizenChanged?.Invoke();
 

@@ -12,9 +12,9 @@ namespace PC.UI
 {
     /// <summary>
     /// Spawns the capsules that show moves in the world (a citizen walking, a moving building, a
-    /// pier transport) from their prefabs when the moves start, and the figure of each worker at
-    /// its workplace when it is given one; keeps them by what they show, and gives them the
-    /// game's managers and views.
+    /// pier transport) from their prefabs when the moves start, the figure of each worker at
+    /// its workplace when it is given one and of each visitor at the place it uses; keeps them by
+    /// what they show, and gives them the game's managers and views.
     /// </summary>
     public class CapsuleSpawner : MonoBehaviour
     {
@@ -44,6 +44,7 @@ namespace PC.UI
         private readonly Dictionary<PCCitizen, PCCitizenAstarCapsule> CitizenCapsules = new Dictionary<PCCitizen, PCCitizenAstarCapsule>();
         private readonly Dictionary<PCMovingBuildingInstance, PCMovingBuildingCapsule> MovingBuildingCapsules = new Dictionary<PCMovingBuildingInstance, PCMovingBuildingCapsule>();
         private readonly Dictionary<PCCitizen, PCStructureUserCapsule> StructureUserCapsules = new Dictionary<PCCitizen, PCStructureUserCapsule>();
+        private readonly Dictionary<PCCitizen, PCStructureUserCapsule> VisitorCapsules = new Dictionary<PCCitizen, PCStructureUserCapsule>();
         private readonly List<PCBaseCapsule> SpawnedCapsules = new List<PCBaseCapsule>();
 
         public PCCitizenScheduleManager ScheduleManager => CitizenManager.ScheduleManager;
@@ -56,6 +57,8 @@ namespace PC.UI
                 CitizenManager.GetState().EventCitizenPositionChangeStarted += OnCitizenPositionChangeStarted;
                 CitizenManager.GetState().EventCitizenAssignmentChanged -= SpawnStructureUserCapsule;
                 CitizenManager.GetState().EventCitizenAssignmentChanged += SpawnStructureUserCapsule;
+                CitizenManager.GetState().EventCitizenVisitStarted -= SpawnVisitorCapsule;
+                CitizenManager.GetState().EventCitizenVisitStarted += SpawnVisitorCapsule;
             }
             if (GameManager != null)
             {
@@ -79,6 +82,7 @@ namespace PC.UI
             {
                 CitizenManager.GetState().EventCitizenPositionChangeStarted -= OnCitizenPositionChangeStarted;
                 CitizenManager.GetState().EventCitizenAssignmentChanged -= SpawnStructureUserCapsule;
+                CitizenManager.GetState().EventCitizenVisitStarted -= SpawnVisitorCapsule;
             }
             if (GameManager != null)
             {
@@ -138,6 +142,22 @@ namespace PC.UI
             capsule.Initialize(this, citizen, citizen.Workplace);
         }
 
+        /// <summary>
+        /// Spawns the figure of a citizen coming to use a place of a structure; the figure goes
+        /// when the citizen leaves the place.
+        /// </summary>
+        public void SpawnVisitorCapsule(PCStructureContentUsageSlots usageSlots, PCCitizen citizen)
+        {
+            if (!StructureUserCapsulePrefab || VisitorCapsules.TryGetValue(citizen, out var existing) && existing)
+            {
+                return;
+            }
+            var capsule = Instantiate(StructureUserCapsulePrefab, transform);
+            capsule.gameObject.SetActive(true);
+            VisitorCapsules[citizen] = capsule;
+            capsule.Initialize(this, citizen, usageSlots);
+        }
+
         public Transform GetCitizenCapsuleTransform(PCCitizen citizen) =>
             citizen && CitizenCapsules.TryGetValue(citizen, out var capsule) && capsule ? capsule.transform : null;
 
@@ -166,6 +186,7 @@ namespace PC.UI
             Forget(CitizenCapsules, capsule);
             Forget(MovingBuildingCapsules, capsule);
             Forget(StructureUserCapsules, capsule);
+            Forget(VisitorCapsules, capsule);
         }
 
         private static void Forget<TKey, TCapsule>(Dictionary<TKey, TCapsule> capsules, PCBaseCapsule capsule) where TCapsule : PCBaseCapsule
