@@ -16,6 +16,8 @@ namespace PC.ViewModels
 
         public PCCluster ClusterModel => Model;
 
+        [MVVMBiding] public string Name => Model ? Model.GetClusterName() : string.Empty;
+
         public List<PCCitizenTribeInfoInClusterModel> TribesInDistrict { get; private set; } = new List<PCCitizenTribeInfoInClusterModel>();
 
         public override void Set(PCCluster model)
