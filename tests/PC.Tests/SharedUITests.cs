@@ -72,6 +72,16 @@ namespace PC.Tests
             Assert.Equal(0f, fade.alpha);
             host.Execute("click UIRoot/NotifiactionToolbar/TaskListViewToggle/MyToggle");
             Assert.Equal("First Steps", GameHost.Find("UIRoot/TasksAndIssuesView/ElementPrefab(Clone)").GetComponent<TMP_Text>().text);
+
+            host.Execute("click UIRoot/PCUIResourceTimeView/PlayFastForwardLevel2");
+            host.RunFrames(600);
+            host.Execute("click " + Choices + "[0]");
+            host.RunFrames(30);
+            Resolve<PCTechTreeManager>(host).GetPerkById("Rubbish_Node").Unlock();
+            Resolve<PCTechTreeManager>(host).GetPerkById("Sonar_Node").Unlock();
+            host.RunFrames(1);
+            Assert.Equal(new[] { "Newcomers", "Rubbish", "Sonar", "Experience Academy", "First Steps", "District Promise" },
+                GameHost.Find("UIRoot/TasksAndIssuesView").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
         }
 
         [Fact]
@@ -131,7 +141,11 @@ namespace PC.Tests
             }
             host.RunFrames(1);
             Assert.Equal("3/5", GameHost.Find("UIRoot/ViewsView/ScavengeOrExploreHandler/LogisticActionsLeftLabel").GetComponent<TMP_Text>().text);
-            Assert.True(Object.FindObjectOfType<PCUIExploreView>().IsShown);
+            var explore = Object.FindObjectOfType<PCUIExploreView>();
+            Assert.True(explore.IsShown);
+            selection.SelectExplorationPoint(null);
+            host.RunFrames(120);
+            Assert.False(explore.gameObject.activeSelf);
 
             host.Execute("click UIRoot/ViewsView/ClustersViewToggle/MyToggle");
             Assert.True(ViewMode(EViewType.Clusters).IsActiveView());
@@ -187,7 +201,13 @@ namespace PC.Tests
             var districts = Divide(host, 8);
             var builders = districts[0].ClusterCitizenManager.Tribes[0];
             int before = districts[0].ClusterCitizenManager.GetCitizenOfTribeCount(builders, false);
-            ShowTransfer(host, districts[0], districts[1]);
+            host.Execute("key ToggleDistricts");
+            var from = Object.FindObjectsOfType<PC.WorldView.PCWorldViewCluster>().First(view => view.Cluster == districts[0]).transform;
+            var billboard = Object.FindObjectsOfType<PCUIRootBillboard>().First(b => b.BillboardData?.TransformToFollow == from).ParentBillboardHandler.transform;
+            int index = billboard.parent.Cast<Transform>().Where(t => t.name == billboard.name).ToList().IndexOf(billboard);
+            var to = districts[1].CenterTile.CenterPosition;
+            host.Execute(System.FormattableString.Invariant($"drag UIRoot/BillboardsView/{billboard.name}[{index}]/RootBillboard {to.x} {to.z}"));
+            Assert.Equal(new[] { "Harbour", "Hill" }, new[] { "ClusterOneNameHeader", "ClusterTwoNameHeader" }.Select(header => GameHost.Find($"{Transfer}/{header}").GetComponent<TMP_Text>().text));
             host.Execute($"click {Transfer}/TransferElement/ToClusterAddButton/MyButton");
             host.Execute($"click {Transfer}/AcceptButton");
             Assert.Equal(before - 1, districts[0].ClusterCitizenManager.GetCitizenOfTribeCount(builders, false));
@@ -199,6 +219,10 @@ namespace PC.Tests
         public void WindowWithBlockingOverlayPausesWhileShownAndItsPopulatedRowsAreReused()
         {
             var host = GameHost.Boot(TextWriter.Null);
+            Assert.Contains("ClusterInfoSidePanelView | not shown", host.Dump("UIRoot/ClusterInfoSidePanelView"));
+            host.Execute("mouse 1919 500");
+            host.RunFrames(30);
+            Assert.True(GameHost.Find("CameraTarget").transform.position.x > 1f);
             var districts = Divide(host, 10, 5);
             var window = Object.FindObjectOfType<PCUIClusterTransferView>(true);
             ShowTransfer(host, districts[0], districts[1]);
