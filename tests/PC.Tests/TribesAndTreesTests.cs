@@ -239,10 +239,11 @@ namespace PC.Tests
             Assert.Equal("Longer shifts will raise the walls faster.", Text(comment));
             host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
             Assert.False(Shown(portraits + "Builders/TribeLeaderCommentView"));
-            GameHost.Find("UIRoot/BottomToolbarController/Hyperlink").GetComponent<PCUIHyperlink>()
+            host.Execute("click " + portraits + "Builders");
+            GameHost.Find("UIRoot/BottomToolbarController/HyperlinkContainer/Hyperlink").GetComponent<PCUIHyperlink>()
                 .SetupHyperlink((PC.Hyperlinks.PCHyperlinkAsset)host.Assets.Find("Hyperlink_Law"), "Law_ExtendedShift");
-            host.Execute("click UIRoot/BottomToolbarController/Hyperlink");
-            Assert.True(Shown(portraits + "Builders/TribeLeaderCommentView"));
+            host.Execute("click UIRoot/BottomToolbarController/HyperlinkContainer/Hyperlink");
+            Assert.Equal("Longer shifts will raise the walls faster.", Text(comment));
             host.Execute(Toolbar + "LawTreeViewToggle/MyToggle");
             host.Execute("set Need_Food.Data.Lethal true");
             host.Execute("set Need_Food.Data.DecayPerTick 1");
