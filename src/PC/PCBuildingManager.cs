@@ -238,13 +238,13 @@ namespace PC
         }
 
         /// <summary>
-        /// A construction is called off: its materials go back and what it replaced stands again,
-        /// or the ground is free.
+        /// A construction is called off: the materials it took go back and what it replaced stands
+        /// again, or the ground is free.
         /// </summary>
         public void OnConstructionCanceled(PCConstructionCommand command)
         {
             RunningCommands.Remove(command);
-            ResourceManager.ReturnResources(command.GetMaterials() ? command.GetMaterials().ValueByResource : null);
+            ResourceManager.ReturnResources(command.HasMaterials && command.GetMaterials() ? command.GetMaterials().ValueByResource : null);
             var structure = command.GetStructureInstance();
             if (structure)
             {
@@ -316,7 +316,8 @@ namespace PC
         }
 
         /// <summary>
-        /// Starts building the next level over the building, paying the difference of the costs.
+        /// Starts building the next level over the building; the construction needs the difference
+        /// of the costs.
         /// </summary>
         public void StartUpgrade(PCBuildingInstance building, PCBuilding nextLevel, bool instant)
         {
@@ -328,10 +329,6 @@ namespace PC
             var cost = nextLevel.GetConstructionMaterials().GetValueByResourceData();
             cost.SubFromAnother(building.GetUpgradeProducts().ValueByResource);
             cost.RemoveAllEmpty();
-            if (!instant && !ResourceManager.TryTakeResources(cost))
-            {
-                return;
-            }
             var command = PCConstructionProductionCycleCommand.Create(this, nextLevel, PCResourceSet.Create(cost), building);
             structure.IsThisBuildingOverrideCommand = true;
             command.SetStructureInstance(structure);

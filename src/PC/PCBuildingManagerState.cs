@@ -7,7 +7,7 @@ namespace PC
     /// <summary>
     /// The buildings' part of the game state: the structures in the world, the construction
     /// mode, the categories still locked; raises the events of constructions and demolitions
-    /// started and ended, and of moving buildings setting off.
+    /// started and ended, of constructions taking their materials, and of moving buildings setting off.
     /// </summary>
     public class PCBuildingManagerState : ScriptableObject
     {
@@ -28,6 +28,7 @@ namespace PC
         public event Action EventNonSerializedConstructionModeOff;
         public event Action<PCConstructionCommand> EventConstructionCommandCreated;
         public event Action<PCConstructionCommand> EventConstructionCommandDisposed;
+        public event Action<PCConstructionCommand> EventConstructionMaterialsTaken;
         public event Action<PCDeconstructionCommand> EventDeconstructionCommandCreated;
         public event Action<PCDeconstructionCommand> EventDeconstructionCommandDisposed;
         public event Action<PCMovingBuildingInstance, Positions.PCAbstractPositionChangeCommand> EventMovingBuildingPositionChangeStarted;
@@ -64,6 +65,8 @@ namespace PC
         public void RaiseConstructionCommandCreated(PCConstructionCommand command) => EventConstructionCommandCreated?.Invoke(command);
 
         public void RaiseConstructionCommandDisposed(PCConstructionCommand command) => EventConstructionCommandDisposed?.Invoke(command);
+
+        public void RaiseConstructionMaterialsTaken(PCConstructionCommand command) => EventConstructionMaterialsTaken?.Invoke(command);
 
         public void RaiseDeconstructionCommandCreated(PCDeconstructionCommand command) => EventDeconstructionCommandCreated?.Invoke(command);
 

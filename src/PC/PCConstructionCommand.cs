@@ -32,6 +32,11 @@ namespace PC
         /// </summary>
         public bool NeedDeconstructionAfterCancel => GetProductionProgress() > 0f && ExistitngInstance == null;
 
+        /// <summary>
+        /// Whether it has taken its materials from the stock; it is worked on only then.
+        /// </summary>
+        public bool HasMaterials { get; protected set; }
+
         public PCResourceSet GetMaterials() => Materials;
 
         public List<GameObject> GetAllAvailablePrefabs() =>
@@ -46,7 +51,7 @@ namespace PC
         public bool IsConstructionRunning => IsRunning();
 
         /// <summary>
-        /// The player asked to stop it: it ends cancelled and its materials go back.
+        /// The player asked to stop it: it ends cancelled and the materials it took go back.
         /// </summary>
         public virtual void RequestCancel()
         {

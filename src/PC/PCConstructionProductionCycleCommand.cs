@@ -65,11 +65,12 @@ namespace PC
         public override bool IsRunning() => base.IsRunning() && ProductionCycle.IsRunning();
 
         /// <summary>
-        /// A tick of work: the builders' points go into the cycle; at its end the building stands.
+        /// A tick of work once it has its materials: the builders' points go into the cycle; at its
+        /// end the building stands.
         /// </summary>
         public void OnTick()
         {
-            if (Canceled || Finished)
+            if (Canceled || Finished || !TakeMaterials())
             {
                 return;
             }
@@ -89,6 +90,19 @@ namespace PC
             {
                 Finish();
             }
+        }
+
+        /// <summary>
+        /// Takes its materials from the stock once the stock holds them; true once it has them.
+        /// </summary>
+        private bool TakeMaterials()
+        {
+            if (!HasMaterials && BuildingManager.ResourceManager.TryTakeResources(Materials.ValueByResource))
+            {
+                HasMaterials = true;
+                BuildingManager.GetState().RaiseConstructionMaterialsTaken(this);
+            }
+            return HasMaterials;
         }
 
         /// <summary>

@@ -8,14 +8,13 @@ namespace PC
 {
     /// <summary>
     /// Places and takes down the objects of the world: a new structure on the tiles under it
-    /// with a construction (its materials taken from the stock) or, built at once, its
+    /// with a construction (which takes its materials from the stock) or, built at once, its
     /// building; the content changes of structures; demolitions. Raises the events the world
     /// view follows.
     /// </summary>
     public class PCWorldObjectController : MonoBehaviour
     {
         [Inject] private PCBuildingManager BuildingManager;
-        [Inject] private PCResourceManager ResourceManager;
 
         public event Action<PCStructureInstance> StructureCreated;
         public event Action<PCStructureContent, PCStructureContent> StructureContentReplaced;
@@ -26,8 +25,8 @@ namespace PC
         private void RegisterToBuildingManager() => BuildingManager.WorldObjectController = this;
 
         /// <summary>
-        /// Places a structure of the archetype at the position: a construction whose materials
-        /// are taken from the stock when asked to, or the built content at once. An existing
+        /// Places a structure of the archetype at the position: a construction that needs its
+        /// materials when asked to, or the built content at once. An existing
         /// structure given is built over (its content is what the construction replaces).
         /// </summary>
         public PCStructureContent CreateNewStructure(IBuildableArchetype archetype, Vector3 position, int rotationIndex, int scaleBonus, float visualScaleBonus,
@@ -40,11 +39,7 @@ namespace PC
             var tiles = grid ? grid.GetTileListForNewObject(archetype, position, swap, scaleBonus, rotationIndex) : new System.Collections.Generic.List<PCTerrainGridTile>();
             var existingContent = existingStructure ? existingStructure.GetStructureContent() : null;
 
-            var materials = archetype.GetConstructionMaterials();
-            if (!deductResources || instantConstruction || !ResourceManager.TryTakeResources(materials.ValueByResource))
-            {
-                materials = PCResourceSet.Create();
-            }
+            var materials = deductResources && !instantConstruction ? archetype.GetConstructionMaterials() : PCResourceSet.Create();
 
             var structure = existingStructure ? existingStructure : PCStructureInstance.Create(archetype, centerTile, tiles, position, rotationIndex, scaleBonus, visualScaleBonus);
             PCStructureContent content;

@@ -65,6 +65,7 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             var wood = ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood");
+            host.RunFrames(10);
             int stock = wood.Amount;
             Select(host, 8, 10);
             Assert.Contains("Text | text \"Cancel construction\"", host.Dump(Panel + "/ConstructionView"));
@@ -145,6 +146,7 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             var wood = ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood");
+            host.RunFrames(10);
             int stock = wood.Amount;
             var shack = Build(host, "Building_Shack", 6, 6);
             host.RunFrames(2);
@@ -154,6 +156,7 @@ namespace PC.Tests
             host.Execute($"click {Panel}/UpgradeViewModel/ButtonsRoot/ButtonPrefab(Clone)/MyButton");
             var upgrade = Assert.IsType<PCConstructionProductionCycleCommand>(shack.GetStructureInstance().GetStructureContent());
             Assert.Equal("Building_House", ((Object)upgrade.GetBuildableArchetype()).name);
+            host.RunFrames(10);
             Assert.Equal(stock - 6, wood.Amount);
             Assert.Contains("Text | text \"Cancel upgrade\"", host.Dump(Panel + "/ConstructionView"));
         }

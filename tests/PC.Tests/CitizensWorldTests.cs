@@ -173,7 +173,7 @@ namespace PC.Tests
         {
             var host = GameHost.Boot(TextWriter.Null);
             var radio = (PCBuildingInstance)host.Context.Container.Resolve<PCBuildingManager>().GetState().CreatedStructures.Structures.First(s => s.name == "Building_RadioStation").GetStructureContent();
-            host.RunFrames(10);
+            host.RunFrames(20);
             Assert.DoesNotContain("audio", host.Dump("PCWorldViewConstructor"));
             var post = (PCConstructionProductionCycleCommand)Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(
                 host.Assets.All.OfType<PCBuilding>().Single(b => b.name == "Building_WatchPost"), PCTerrainGridController.Instance.GetTile(new Vector2Int(6, 6)).CenterPosition, 0, 0, 0f, false);

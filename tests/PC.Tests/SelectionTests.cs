@@ -77,17 +77,19 @@ namespace PC.Tests
         }
 
         [Fact]
-        public void ChosenBuildingIsBuiltWithItsCostTakenRightClickCancelsAndDeleteDemountsIt()
+        public void ChosenBuildingTakesItsCostOnceTheStockHoldsItRightClickCancelsAndDeleteDemountsIt()
         {
-            var host = GameHost.Boot(TextWriter.Null);
+            var host = GameHost.Build(TextWriter.Null);
+            host.Execute("set ResourceAsset_Wood.Data.StartingAmount 12");
+            host.GameManager.StartNewGame();
             var wood = ((PCResourceManager)host.Assets.Find("ResourceManager")).GetResource("Wood");
-            int stock = wood.Amount;
             ChooseBuilding(host, "Building_Shack");
             host.Execute("world 13 13");
             host.Execute("key Mouse0");
             host.RunFrames(2);
             Assert.IsType<PCConstructionProductionCycleCommand>(Tile(6, 6).Content.GetStructure().GetStructureContent());
-            Assert.Equal(stock - 5, wood.Amount);
+            host.RunFrames(30);
+            Assert.Equal(4, wood.Amount);
             host.Execute("world 21 17");
             Assert.False(Selection.GetObjectToBuildList[0].CanBuild);
             int canceled = 0;
@@ -96,12 +98,13 @@ namespace PC.Tests
             host.RunFrames(2);
             Assert.Equal(1, canceled);
             Assert.False(Selection.IsDuringBuilding());
-            host.Execute("world 13 13");
+            host.Execute("world 17 21");
             host.Execute("key Mouse0");
             host.RunFrames(2);
             host.Execute("key DeleteSelected");
-            host.RunFrames(2);
-            Assert.False(Tile(6, 6).Content.IsStructure);
+            host.RunFrames(30);
+            Assert.False(Tile(8, 10).Content.IsStructure);
+            Assert.Equal(7, wood.Amount);
         }
 
         [Fact]
@@ -169,19 +172,26 @@ namespace PC.Tests
         [Fact]
         public void ThirdBlueprintPastTheStockRaisesTheWarning()
         {
-            var host = GameHost.Boot(TextWriter.Null);
-            ChooseBuilding(host, "Building_GatherersHut");
+            var host = GameHost.Build(TextWriter.Null);
+            host.Execute("set ResourceAsset_Wood.Data.StartingAmount 33");
+            host.Execute("set BuildingAsset_WatchPost.Data.ConstructionMaterials { \"Wood\": 10 }");
+            host.GameManager.StartNewGame();
+            host.RunFrames(30);
+            ChooseBuilding(host, "Building_WatchPost");
             foreach (var z in new[] { 11, 15 })
             {
                 host.Execute($"world 15 {z}");
                 host.Execute("key Mouse0");
                 host.RunFrames(2);
+                Assert.DoesNotContain("Too many blueprints", host.Dump("UIRoot/PCUIBlueprintSpamWarningController"));
             }
-            Assert.DoesNotContain("Too many blueprints", host.Dump("UIRoot/PCUIBlueprintSpamWarningController"));
             host.Execute("world 15 19");
             host.Execute("key Mouse0");
             host.RunFrames(2);
             Assert.Contains("Title | text \"Too many blueprints\"", host.Dump("UIRoot/PCUIBlueprintSpamWarningController"));
+            host.Execute("key Mouse1");
+            host.RunFrames(2);
+            Assert.DoesNotContain("Too many blueprints", host.Dump("UIRoot/PCUIBlueprintSpamWarningController"));
         }
 
         [Fact]

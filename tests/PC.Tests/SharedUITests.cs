@@ -113,6 +113,8 @@ namespace PC.Tests
             Assert.False(chapter.IsShown);
             Assert.False(quests.QuestsBlocked);
             Assert.True(host.TimeManager.GameCurrentTick > tick);
+            host.Execute("click UIRoot/BottomToolbarController/GameFunctionsToolbar/LawTreeViewToggle/MyToggle");
+            Assert.True(Object.FindObjectOfType<PCUILawTreeManager>(true).IsShown);
         }
 
         [Fact]
@@ -279,6 +281,7 @@ namespace PC.Tests
         public void ExpeditionSetUpSendsItsCitizensAndItsReturnShowsWhatItBrought()
         {
             var host = GameHost.Boot(TextWriter.Null);
+            host.RunFrames(10);
             var buildings = Resolve<PCBuildingManager>(host);
             var camp = buildings.Buildings.Find(b => b.Asset.Data.ID == "ScavengerCamp");
             Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(camp, PC.TerrainGrid.PCTerrainGridController.Instance.GetTile(5, 5).CenterPosition, 0, 0, 0, true);

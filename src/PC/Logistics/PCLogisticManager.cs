@@ -83,6 +83,8 @@ namespace PC.Logistics
             {
                 BuildingManager.GetState().EventConstructionCommandCreated -= OnConstructionCommandCreated;
                 BuildingManager.GetState().EventConstructionCommandCreated += OnConstructionCommandCreated;
+                BuildingManager.GetState().EventConstructionMaterialsTaken -= OnConstructionMaterialsTaken;
+                BuildingManager.GetState().EventConstructionMaterialsTaken += OnConstructionMaterialsTaken;
                 BuildingManager.GetState().EventDeconstructionCommandCreated -= OnDeconstructionCommandCreated;
                 BuildingManager.GetState().EventDeconstructionCommandCreated += OnDeconstructionCommandCreated;
                 BuildingManager.GetState().EventConstructionCommandDisposed -= OnRoadsChanged;
@@ -158,8 +160,8 @@ namespace PC.Logistics
         }
 
         /// <summary>
-        /// A construction placed: a road counts toward the road price; materials taken from the
-        /// stock are asked to be carried to it, a request for each resource.
+        /// A construction placed: a road counts toward the road price; the carriers bringing its
+        /// materials will report to its provider.
         /// </summary>
         private void OnConstructionCommandCreated(PCConstructionCommand command)
         {
@@ -170,11 +172,22 @@ namespace PC.Logistics
             if (command is PCConstructionProductionCycleCommand construction && ResourceRequestManager != null && construction.GetMaterials())
             {
                 construction.ConstructionRequestProvider = PCLogisticRequestProvider.Create(construction.LogisticPoint, ERequestConstrain.Global);
+                ResourceRequestManager.RegisterProvider(construction.ConstructionRequestProvider);
+            }
+        }
+
+        /// <summary>
+        /// A construction took its materials from the stock: they are asked to be carried to it,
+        /// a request for each resource.
+        /// </summary>
+        private void OnConstructionMaterialsTaken(PCConstructionCommand command)
+        {
+            if (command is PCConstructionProductionCycleCommand { ConstructionRequestProvider: { } provider } construction)
+            {
                 foreach (var pair in construction.GetMaterials().ValueByResource.Where(p => p.Value > 0))
                 {
-                    construction.ConstructionRequestProvider.AddRequest<PCLogisticRequestResource>().Setup(pair.Key, pair.Value, true, ResourcesPerTrip);
+                    provider.AddRequest<PCLogisticRequestResource>().Setup(pair.Key, pair.Value, true, ResourcesPerTrip);
                 }
-                ResourceRequestManager.RegisterProvider(construction.ConstructionRequestProvider);
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Animator and UnityEngine.AnimatorCullingMode (Unity engine), written for
 // this project's stand-in engine. The stand-in poses nothing: an animator holds the state it is in
-// and moves to the states that its triggers and bools name.
+// and moves to the states that its triggers and bools name, and calls the events of the clip it plays.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,13 +19,17 @@ namespace UnityEngine
     /// (game time times <see cref="speed"/>, or the time given to <see cref="Update"/>); during the
     /// blend that state is the next state, after it the current one. Nothing moves while the
     /// animator is off or its object inactive: a request made then waits for it. It starts in its
-    /// controller's default state, that of the first clip, and again when switched back on.
+    /// controller's default state, that of the first clip, and again when switched back on. Each
+    /// frame it moves on, and the clip of its current state calls the events it passes (a state
+    /// reached by a blend starts its clip when the blend ends; clips do not loop).
     /// </summary>
     public class Animator : Behaviour
     {
         private const float TransitionDuration = 0.25f;
 
         private static readonly Dictionary<int, string> HashedNames = new Dictionary<int, string>();
+
+        private static readonly List<Animator> Enabled = new List<Animator>();
 
         [SerializeField]
         private RuntimeAnimatorController Controller;
@@ -50,6 +54,9 @@ namespace UnityEngine
 
         [NonSerialized]
         private float LastTime = float.NaN;
+
+        [NonSerialized]
+        private float StateTime;
 
         public RuntimeAnimatorController runtimeAnimatorController
         {
@@ -123,14 +130,15 @@ namespace UnityEngine
         #region States
 
         /// <summary>
-        /// Goes straight to the state. The stand-in has one layer and keeps no time within a state,
-        /// so the layer and the start time are not looked at.
+        /// Goes straight to the state, its clip at the start time (a share of its length). The
+        /// stand-in has one layer, so the layer is not looked at.
         /// </summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
             Advance(0f);
             CurrentState = stateName;
             NextState = null;
+            StateTime = normalizedTime * (Clip(stateName)?.length ?? 0f);
         }
 
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) =>
@@ -142,14 +150,34 @@ namespace UnityEngine
         public void Update(float deltaTime) => Advance(deltaTime * Speed);
 
         /// <summary>
+        /// Moves each animator that is on up to the frame's time: the engine's loop calls it after Update.
+        /// </summary>
+        internal static void UpdateAll()
+        {
+            Enabled.RemoveAll(a => a.IsDestroyed);
+            foreach (var animator in Enabled.ToList())
+            {
+                animator.Advance(0f);
+            }
+        }
+
+        private void OnEnable()
+        {
+            LastTime = float.NaN;
+            Enabled.Add(this);
+        }
+
+        /// <summary>
         /// Switched off, it forgets its state and requests, as Unity's animator does: it starts
         /// again in its default state.
         /// </summary>
         private void OnDisable()
         {
+            Enabled.Remove(this);
             CurrentState = string.Empty;
             NextState = null;
             RequestedState = null;
+            StateTime = 0f;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -167,7 +195,7 @@ namespace UnityEngine
         public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex)
         {
             Advance(0f);
-            var clip = NextState == null ? null : Controller?.AnimationClips.FirstOrDefault(c => c != null && c.name == NextState);
+            var clip = NextState == null ? null : Clip(NextState);
             return clip == null ? Array.Empty<AnimatorClipInfo>() : new[] { new AnimatorClipInfo(clip) };
         }
 
@@ -198,8 +226,21 @@ namespace UnityEngine
             Blend(extraTime);
         }
 
+        /// <summary>
+        /// Moves the current state's clip on by the time, calling the events it passes, and the blend.
+        /// </summary>
         private void Blend(float time)
         {
+            float from = StateTime;
+            StateTime += time;
+            var passed = Clip(CurrentState)?.Events.Where(e => e.Time >= from && e.Time < StateTime).ToList();
+            foreach (var clipEvent in passed ?? new List<AnimationEvent>())
+            {
+                foreach (var script in GetComponents<MonoBehaviour>())
+                {
+                    Messages.Send(script, clipEvent.FunctionName);
+                }
+            }
             if (NextState == null)
             {
                 return;
@@ -209,8 +250,11 @@ namespace UnityEngine
             {
                 CurrentState = NextState;
                 NextState = null;
+                StateTime = 0f;
             }
         }
+
+        private AnimationClip Clip(string state) => Controller?.AnimationClips.FirstOrDefault(c => c != null && c.name == state);
 
         #endregion
     }

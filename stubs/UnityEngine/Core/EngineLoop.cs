@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     /// <summary>
     /// Runs frames as Unity's player loop does: Start for new scripts, the mouse messages, Update,
-    /// tweens, coroutines and delayed calls, LateUpdate, then the objects destroyed during the frame.
+    /// tweens, coroutines and delayed calls, animators, LateUpdate, then the objects destroyed during the frame.
     /// </summary>
     public static class EngineLoop
     {
@@ -61,6 +61,7 @@ namespace UnityEngine
                 }
             }
             RunInvocations();
+            Animator.UpdateAll();
             foreach (var behaviour in LiveBehaviours())
             {
                 if (behaviour.Started && behaviour.isActiveAndEnabled)
