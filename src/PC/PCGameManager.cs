@@ -210,7 +210,8 @@ namespace PC
         /// Each manager sets up its part of a game from data/: progression first, then the island,
         /// the buildings (whose state the others then watch), its first district with the tribes'
         /// citizens, resources; then what a save holds is put back (the values of the managers'
-        /// states and the structures standing), or in a new game the deposits, deposit spawners
+        /// states and the structures standing, a construction that had not taken its materials
+        /// waiting for them again), or in a new game the deposits, deposit spawners
         /// and buildings the map places.
         /// </summary>
         private void SetUpContent(PCGameSaveData saveData)
@@ -241,7 +242,7 @@ namespace PC
                 {
                     var archetype = Resources.Load<ScriptableObject>(structure.Archetype) as IBuildableArchetype;
                     WorldObjectController.CreateNewStructure(archetype, structure.GetPosition(), structure.RotationIndex, structure.ScaleBonus, structure.VisualScaleBonus,
-                        structure.Built, deductResources: false);
+                        structure.Built, deductResources: !structure.HasMaterials);
                 }
                 foreach (var resource in saveData.Resources)
                 {

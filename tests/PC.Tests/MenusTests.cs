@@ -71,19 +71,26 @@ namespace PC.Tests
         public void QuickSaveShowsTheIndicatorAndQuickLoadTakesAwayWhatWasBuiltSince()
         {
             var host = BootWithPauseMenu();
+            var wood = host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood");
+            wood.SetAmount(4);
+            var shack = host.Context.Container.Resolve<PCBuildingManager>().GetAllBuildings()["Shack"];
+            Object.FindObjectOfType<PCWorldObjectController>().CreateNewStructure(shack, new Vector3(11f, 0f, 11f), 0, 0, 0f, false);
             int structures = StructureCount(host);
             host.Execute($"click {PauseMenu}QuickSave");
             Assert.True(GameHost.Find("UIRoot/PCUISaveIndicatorActivator/SaveAnimationObject").activeSelf);
             host.Execute("frames 2");
             Assert.False(GameHost.Find("UIRoot/PCUISaveIndicatorActivator/SaveAnimationObject").activeSelf);
-            var wood = host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood");
             int stock = wood.Amount;
             BuildStructure(host);
             wood.SetAmount(stock - 5);
             host.Execute($"click {PauseMenu}QuickLoad");
             Assert.Equal(structures, StructureCount(host));
-            Assert.Equal(stock, host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood").Amount);
             host.Execute($"click {PauseMenu}Resume");
+            host.Execute("click UIRoot/PCUIResourceTimeView/PlayToggle");
+            host.Execute("frames 30");
+            Assert.Equal(stock, host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood").Amount);
+            Assert.Contains(host.Context.Container.Resolve<PCBuildingManager>().GetBuiltOrUnderConstructionStructureInstances(),
+                s => s.GetStructureContent() is PCConstructionCommand construction && construction.GetBuildableArchetype() == shack && !construction.HasMaterials);
             host.Execute("set PCUserPrefsKeys.GameplayEnabledAutoSaves true");
             Object.FindObjectOfType<PCSaveSlotsManager>().GetState().QueuedAutoSave = true;
             host.Execute("frames 1");

@@ -3,8 +3,9 @@ using UnityEngine;
 namespace PC.SaveLoad
 {
     /// <summary>
-    /// One structure standing in a saved game: the asset it is built from, where it stands and
-    /// whether it is built or still under construction.
+    /// One structure standing in a saved game: the asset it is built from, where it stands,
+    /// whether it is built or still under construction and whether its construction has taken
+    /// its materials.
     /// </summary>
     public class PCStructureSaveData
     {
@@ -16,6 +17,7 @@ namespace PC.SaveLoad
         public int ScaleBonus;
         public float VisualScaleBonus;
         public bool Built;
+        public bool HasMaterials;
 
         public static PCStructureSaveData Create(PCStructureInstance structure)
         {
@@ -29,7 +31,8 @@ namespace PC.SaveLoad
                 RotationIndex = structure.RotationIndex,
                 ScaleBonus = structure.ScaleBonus,
                 VisualScaleBonus = structure.VisualScaleBonus,
-                Built = structure.IsBuiltStructure()
+                Built = structure.IsBuiltStructure(),
+                HasMaterials = structure.GetStructureContent() is PCConstructionCommand construction && construction.HasMaterials
             };
         }
 
