@@ -90,7 +90,7 @@ namespace PC.Tests
             host.Execute("frames 30");
             Assert.Equal(stock, host.Context.Container.Resolve<PCResourceManager>().GetResource("Wood").Amount);
             Assert.Contains(host.Context.Container.Resolve<PCBuildingManager>().GetBuiltOrUnderConstructionStructureInstances(),
-                s => s.GetStructureContent() is PCConstructionCommand construction && construction.GetBuildableArchetype() == shack && !construction.HasMaterials);
+                s => s.GetStructureContent() is PCConstructionCommand construction && (Object)construction.GetBuildableArchetype() == shack && !construction.HasMaterials);
             host.Execute("set PCUserPrefsKeys.GameplayEnabledAutoSaves true");
             Object.FindObjectOfType<PCSaveSlotsManager>().GetState().QueuedAutoSave = true;
             host.Execute("frames 1");
