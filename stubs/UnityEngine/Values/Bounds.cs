@@ -74,8 +74,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Whether the ray meets the box. distance is how far along the ray it enters the box or,
-        /// when the ray starts inside, how far along it leaves it.
+        /// Whether the ray meets the box. distance is how far along the ray it enters the box:
+        /// negative when the ray starts inside, as Unity gives it.
         /// </summary>
         public bool IntersectRay(Ray ray, out float distance)
         {
@@ -106,7 +106,7 @@ namespace UnityEngine
                 distance = 0f;
                 return false;
             }
-            distance = (float)(enter >= 0 ? enter : exit);
+            distance = (float)enter;
             return true;
         }
 

@@ -879,8 +879,8 @@ namespace Assets.Scripts.UI
             float additionalOffset = leaveGapSize * unitsPerTile;
             Vector3 sourceHidingOffset = sourcePositionVector, destinationHidingOffset = destinationPositionVector;
             // Direction runs from destination toward source. The source ray is cast along it and
-            // the destination ray along its opposite, so each ray leaves its own building's
-            // footprint on the side facing away from the other end.
+            // the destination ray along its opposite, so each ray enters its own building's
+            // footprint, behind its start, on the side facing the other end.
             Vector3 direction = (sourcePositionVector - destinationPositionVector).normalized;
             if (sourceSize.IsNotZero())
             {
@@ -892,9 +892,9 @@ namespace Assets.Scripts.UI
                 Bounds bounds = new Bounds(sourcePositionVector, new Vector3(sourcePositionStretchedToWorldSize.x, 10000.0f, sourcePositionStretchedToWorldSize.y));
                 if (bounds.IntersectRay(ray, out float distance))
                 {
-                    // A ray that starts inside the Bounds reports the distance to where it exits
-                    // the box. Each endpoint is moved to 0.2 tile short of that point. Example:
-                    // UnitsPerTile 2 gives a 0.4 unit gap.
+                    // A ray that starts inside the Bounds reports a negative distance, back to where
+                    // it enters the box. Each endpoint is moved 0.2 tile past that point, out of
+                    // the footprint. Example: UnitsPerTile 2 gives a 0.4 unit gap.
                     Vector3 offsetBeforeIntersection = direction * (distance - additionalOffset);
                     sourceHidingOffset += offsetBeforeIntersection;
                 }
