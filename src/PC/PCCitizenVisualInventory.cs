@@ -432,7 +432,8 @@ namespace PC
 					var potentialItems = category.InventoryItems.Where(invItem => !incompatibleItems.Contains(invItem.Item))
 						.ToList();
 
-					UnityEngine.Random.InitState(DateTime.Now.Millisecond);
+					if (potentialItems.Count == 0)
+						continue;
 					
 					var pickedItem = potentialItems.GetRandomElement();
 
