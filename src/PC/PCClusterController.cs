@@ -734,6 +734,7 @@ namespace PC
           // is the Int32 mask converted to Single, so a tile in the inactive group alone gets
           // alpha 8.
           pixelColor.a = data.ClusterBitMask;
+          pixelColor.b = precalculatedColor.b;
           // A tile highlighted by editing mode keeps its current pixel. Its colour is still stored
           // in the cache and the tile is queued for later refresh.
           if (tile.HighlightedByEditingMode != PCTerrainGridTile.EHighlightByEditingModeType.Highlight)
