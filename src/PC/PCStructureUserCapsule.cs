@@ -1144,6 +1144,8 @@ namespace PC
                 return;
             }
 
+            ShouldGoToInitialPositionAndEndTheDay = false;
+
             if (Citizen.NeedManager.CurrentExecutionCommand != null
                 && Citizen.NeedManager.CurrentExecutionCommand.ActivityInstance.Asset == NeedsDataManager.ActivityAssetSet.RestActivityAsset && phase == "Phase_Rest")
             {
