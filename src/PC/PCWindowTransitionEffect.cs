@@ -67,6 +67,7 @@ namespace PC
         }
         
         private IEnumerator ChangeTargetCoroutine;
+        private float? FrozenMaskSpeed;
         private Vector2Int DefaultMapViewRTSize;
         
         private void UpdateRTSize()
@@ -106,6 +107,11 @@ namespace PC
             {
                 StopCoroutine(ChangeTargetCoroutine);
                 ChangeTargetCoroutine = null;
+                if (FrozenMaskSpeed.HasValue)
+                {
+                    AnimatedMask.speed = FrozenMaskSpeed.Value;
+                    FrozenMaskSpeed = null;
+                }
             }
 
             StartCoroutine(ChangeTargetCoroutine = ChangeBackCameraTarget());
@@ -118,6 +124,7 @@ namespace PC
             yield return new WaitForEndOfFrame();
             MainCamera.GetThisCamera.targetTexture = null;
             float prevSpeed = AnimatedMask.speed;
+            FrozenMaskSpeed = prevSpeed;
             // Freezes the mask for four frames, then restarts it from the beginning, so the
             // visible animation starts only after the captured image is in place.
             AnimatedMask.speed = 0;
@@ -128,6 +135,7 @@ namespace PC
 
             AnimatedMask.Play(MaskAnimationId, -1, 0f);
             AnimatedMask.speed = prevSpeed;
+            FrozenMaskSpeed = null;
             ChangeTargetCoroutine = null;
         }
 

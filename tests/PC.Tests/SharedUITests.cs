@@ -113,6 +113,10 @@ namespace PC.Tests
             Assert.False(chapter.IsShown);
             Assert.False(quests.QuestsBlocked);
             Assert.True(host.TimeManager.GameCurrentTick > tick);
+            PCWindowTransitionEffect.Instance.ToggleWindowTransition(true);
+            host.RunFrames(2);
+            PCWindowTransitionEffect.Instance.ToggleWindowTransition(false);
+            host.RunFrames(120);
             host.Execute("click UIRoot/BottomToolbarController/GameFunctionsToolbar/LawTreeViewToggle/MyToggle");
             Assert.True(Object.FindObjectOfType<PCUILawTreeManager>(true).IsShown);
         }
