@@ -305,11 +305,11 @@ namespace PC.TerrainGrid
                 // Horizontally, the ladder start and end are pulled to 45% and 55% of the way
                 // between the tile centers, so the climb stays near the middle.
                 Vector3 ladderPosition = Vector3.Lerp(startPosition, endPosition, 0.45f);
+                Vector3 ladderEndPosition = Vector3.Lerp(startPosition, endPosition, 0.55f);
                 startPosition.x = ladderPosition.x;
                 startPosition.z = ladderPosition.z;
-                ladderPosition = Vector3.Lerp(startPosition, endPosition, 0.55f);
-                endPosition.x = ladderPosition.x;
-                endPosition.z = ladderPosition.z;
+                endPosition.x = ladderEndPosition.x;
+                endPosition.z = ladderEndPosition.z;
             }
 
             RayCastLocalVariables rayCastLocalVariables = new RayCastLocalVariables
@@ -343,7 +343,7 @@ namespace PC.TerrainGrid
             int subdivisionsWithouLast = subdivisions - 1;
             for (int i = 0; i < subdivisions; i++)
             {
-                float t = (float)i / subdivisionsWithouLast;
+                float t = subdivisionsWithouLast > 0 ? (float)i / subdivisionsWithouLast : 0f;
 
                 if (isMovingTroughLadder)
                 {
