@@ -202,9 +202,8 @@ namespace PC.TerrainGrid
         }
 
         /// <summary>
-        /// Returns false when the state is already current. The parameter type comes from the new
-        /// state and is also used to unset the old one. If the two differ, for example a Bool and a
-        /// Trigger, the old parameter is cleared with the wrong call.
+        /// Returns false when the state is already current. The new state is set and the old one
+        /// unset, each with the call that matches its own parameter type.
         /// </summary>
         public bool SetAnimatorState(string newState)
         {
@@ -226,7 +225,7 @@ namespace PC.TerrainGrid
 
             if (!CurrentAnimatorState.IsNullOrEmpty())
             {
-                UnsetAnimatorParameter(parameterType, CurrentAnimatorState);
+                UnsetAnimatorParameter(GetParameterType(CurrentAnimatorState), CurrentAnimatorState);
             }
 
             CurrentAnimatorState = newState;
@@ -248,8 +247,8 @@ namespace PC.TerrainGrid
         }
 
         /// <summary>
-        /// Call once the animator is active again. The pending state is always replayed as a
-        /// trigger, even for Bool parameters.
+        /// Call once the animator is active again. The pending state is replayed with the call
+        /// that matches its parameter type.
         /// </summary>
         public void TrySetDelayedTriggerIfNeeded()
         {
@@ -259,7 +258,7 @@ namespace PC.TerrainGrid
             if (!SkinnedMeshAnimator.gameObject.activeInHierarchy || !SkinnedMeshAnimator.enabled)
                 return;
             
-            SkinnedMeshAnimator.SetTrigger(DelayedAnimatorState);
+            SetAnimatorParameter(GetParameterType(DelayedAnimatorState), DelayedAnimatorState);
             DelayedAnimatorState = "";
         }
 
@@ -285,6 +284,14 @@ namespace PC.TerrainGrid
             {
                 SkinnedMeshAnimator.ResetTrigger(parameterName);
             }
+        }
+
+        private AnimatorControllerParameterType GetParameterType(string parameterName)
+        {
+            return CitizenVisualInstance.AnimatorParametersHelper.TryGetValue(parameterName,
+                out AnimatorControllerParameter parameter)
+                ? parameter.type
+                : AnimatorControllerParameterType.Trigger;
         }
 
         protected virtual PCResource GetCurrentResourceToHeld() => null;
