@@ -506,6 +506,10 @@ namespace PC.TerrainGrid
             IncreaseOffset = false;
             Citizen.PositionManager.IncreaseOffsetForGroup = false;
             CapsuleSpawner.WorldViewController.HeatmapController.EventSelectionChanged -= RefreshIssuesBillboards;
+            if (Executor)
+            {
+                Executor.EventRequestCompleted -= OnReachedAnimatedRequestPoint;
+            }
             base.Dispose();
         }
     }
