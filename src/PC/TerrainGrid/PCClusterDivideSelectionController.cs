@@ -623,7 +623,7 @@ namespace PC.TerrainGrid
                 CanCancelByMouse = true;
             }
 
-            if (!UpdateWithSelection)
+            if (!UpdateWithSelection && !InputManager.IsLeftControl)
             {
                 if (InputManager.IsMouseLeftButtonDown || InputManager.IsMouseLeftButtonUp)
                 {
