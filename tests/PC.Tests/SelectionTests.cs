@@ -258,6 +258,14 @@ namespace PC.Tests
             var groups = host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups;
             Assert.Equal(2, groups.Count);
             Assert.Contains(Tile(9, 11).Content.GetResource(), ((PC.Buildings.PCDepositGroup)groups[1]).DepositInstances);
+            host.Execute("key PauseMenu");
+            host.Execute("click UIRoot/PasueMenuController/Buttons/QuickSave");
+            host.Execute("frames 2");
+            host.Execute("click UIRoot/PasueMenuController/Buttons/QuickLoad");
+            var deposits = Object.FindObjectOfType<PCDepositGroupSelectionController>();
+            deposits.StartScavenge();
+            host.Execute("key UICancel");
+            Assert.False(deposits.IsActiveView);
         }
 
         [Fact]

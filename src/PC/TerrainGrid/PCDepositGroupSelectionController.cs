@@ -158,11 +158,9 @@ public class PCDepositGroupSelectionController : SerializedMonoBehaviour
 
 	private void OnGameLoaded()
 	{
-		// These subscriptions are dropped after the first game load. OnDestroy removes them again,
+		// The load subscription is dropped after the first game load. OnDestroy removes it again,
 		// and removing an absent handler from a C# event does nothing.
 		GameManager.EventGameLoaded -= OnGameLoaded;
-		InputManager.UICancelButtonDown -= OnUICancelButtonDown;
-		InputManager.CancelFlagButtonDown -= OnCancelFlagButtonDown;
 		
 
 		// Loaded groups would otherwise not report disposal or building removal to this
@@ -308,7 +306,8 @@ public class PCDepositGroupSelectionController : SerializedMonoBehaviour
 
 			// Keeps CircleItr a valid index into ScavengeRange.
 			CircleItr = Mathf.Clamp(CircleItr, MinCircleItrRange, MaxCircleItrRange);
-			CircleRange = Defaults.Data.ScavengeRange[CircleItr];
+			if (!DepositGroupToMove)
+				CircleRange = Defaults.Data.ScavengeRange[CircleItr];
 
 			if (oldCircleRange != CircleRange)
 			{
