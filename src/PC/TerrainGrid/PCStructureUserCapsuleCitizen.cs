@@ -80,7 +80,7 @@ namespace PC.TerrainGrid
                     // playing state must match too, so a pending transition still blocks movement.
                     if (CurrentAnimatorState != idleAnimatorStateId || (!belongsToMovingBuilding && !SkinnedMeshAnimator.GetCurrentAnimatorStateInfo(0).IsName(idleAnimatorStateId)))
                     {
-                        SetAnimatorState(IdleAnimationName);
+                        SetAnimatorState(idleAnimatorStateId);
 
                         // Returning false after requesting idle makes the caller retry on a later
                         // check, once the transition has been played.
