@@ -105,6 +105,7 @@ namespace PC.TerrainGrid
 				// placed.
 				IBuildableArchetype buildableArchetype = ((count > 0) ? ObjectToBuildList[0].BuildingArchetype : null);
 				List<ObjectToBuildData> buildableObjects = ObjectToBuildList.Where((ObjectToBuildData o) => o.CanBuild).ToList();
+				bool recalculateLocked = false;
 				if (AllowBuildNow)
 				{
 					bool isRoad = GetChosenArchetypeToBuild().GetStructureType() == EStructureType.Road;
@@ -118,6 +119,7 @@ namespace PC.TerrainGrid
 					if (buildableObjects.Count > 1)
 					{
 						LogisticManager.LockRecalculatePahts();
+						recalculateLocked = true;
 					}
 					foreach (ObjectToBuildData objectToBuild in buildableObjects)
 					{
@@ -452,8 +454,10 @@ namespace PC.TerrainGrid
 					{
 						RefreshStructureDetailsView(viewForStructure);
 					}
-					// Unlock happens only when something was created, while the lock was taken for
-					// any queue with more than one buildable entry.
+				}
+				// Unlock matches the lock taken for any queue with more than one buildable entry.
+				if (recalculateLocked)
+				{
 					LogisticManager.UnlockRecalculatePahts();
 				}
 			}
