@@ -167,16 +167,24 @@ namespace PC.TerrainGrid
                 // material flag for the colour.
                 this.TerrainGridController.UpdateInteractionTextureByTiles(data.TilesToOccupy, false, data.HaveMaterials);
                 data.CanBuild = false;
+                PCLogisticRoad roadArchetype = data.BuildingArchetype as PCLogisticRoad;
+                ref int currentBuildTilesToBuild = ref b.overallConnectorTilesToBuild;
+                ref int currentAvailableTilesToBuild = ref b.availableConnectorTilesToBuild;
+                if (roadArchetype != null && !roadArchetype.IsRegionsConnector())
+                {
+                    currentBuildTilesToBuild = ref b.overallRoadTilesToBuild;
+                    currentAvailableTilesToBuild = ref b.availableRoadTilesToBuild;
+                }
+
                 // The available count was only raised for pieces with materials, so it is lowered
                 // only for those, keeping available never above overall.
                 if (data.HaveMaterials)
                 {
-                    // Only the connector counters are rolled back here, whatever kind of road the
-                    // piece is.
-                    b.availableConnectorTilesToBuild--;
+                    // The counters matching the kind of road the piece is are rolled back here.
+                    currentAvailableTilesToBuild--;
                 }
 
-                b.overallConnectorTilesToBuild--;
+                currentBuildTilesToBuild--;
                 this.MarkTileInBuildingPhase(data.TilesToOccupy, data, false);
             }
         }
