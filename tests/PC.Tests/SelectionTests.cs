@@ -162,11 +162,18 @@ namespace PC.Tests
         [Fact]
         public void TwoQuestConditionsOnOneTileShowTwo()
         {
-            GameHost.Boot(TextWriter.Null);
+            var host = GameHost.Build(TextWriter.Null);
+            foreach (var line in new[] { "set Event_Newcomers.Data.TileX 8", "set Event_Newcomers.Data.TileY 9", "set Event_Newcomers.Data.TriggerTick 2", "set Event_Newcomers.Data.TimeoutTicks 5" })
+            {
+                host.Execute(line);
+            }
+            host.GameManager.StartNewGame();
             var controller = Object.FindObjectOfType<PCUIQuestConditionBillboardController>();
             var tiles = (IDictionary)typeof(PCUIQuestConditionBillboardController).GetField("TileBillboardsList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
             var billboard = typeof(PCUITileBillboards).GetField("QuestConditionsBillboardsData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tiles[Tile(8, 9)]);
             Assert.Equal("2", ((PC.WorldView.PCBillboardData)billboard).LabelString);
+            host.RunFrames(300);
+            Assert.True(tiles.Contains(Tile(8, 9)));
         }
 
         [Fact]

@@ -27,6 +27,9 @@ namespace PC.TerrainGrid
         /// </summary>
         private readonly Dictionary<PCTerrainGridTile, PCUITileBillboards> TileBillboardsList =
             new Dictionary<PCTerrainGridTile, PCUITileBillboards>();
+
+        private readonly HashSet<PCTerrainGridTile> TilesWithQuestBillboards = new HashSet<PCTerrainGridTile>();
+        private readonly HashSet<PCTerrainGridTile> TilesWithEventBillboards = new HashSet<PCTerrainGridTile>();
         
         [SerializeField]
         private PCBillboardsIcons BillboardIconsCollection;
@@ -120,6 +123,7 @@ namespace PC.TerrainGrid
                                                                   WorldViewController, GameEventsManager);
             }
 
+            TilesWithQuestBillboards.Add(tile);
             TileBillboardsList[tile].ShowQuestBillboard(questConditionID, markerType, quest);
         }
 
@@ -129,10 +133,13 @@ namespace PC.TerrainGrid
             bool result = TileBillboardsList[tile].HideQuestBillboard(questConditionID, tile);
 
             if (result) return;
+
+            TilesWithQuestBillboards.Remove(tile);
+            if (TilesWithEventBillboards.Contains(tile)) return;
             
-            // Only the quest transform is destroyed here. The event transform of the same entry is
-            // left alive when the entry is removed.
+            // Both transforms of the entry are destroyed once the tile has no quest or event markers.
             Destroy(TileBillboardsList[tile].GameObjectForTransform);
+            Destroy(TileBillboardsList[tile].GameObjectForEventBillboardsTransform);
             TileBillboardsList[tile] = null;
             TileBillboardsList.Remove(tile);
         }
@@ -161,6 +168,7 @@ namespace PC.TerrainGrid
             TileBillboardsList[tile].Tile.EventFocusCameraOnTileBillboardPosition -= FocusOnRequestedTile;
             TileBillboardsList[tile].Tile.EventFocusCameraOnTileBillboardPosition += FocusOnRequestedTile;
             
+            TilesWithEventBillboards.Add(tile);
             TileBillboardsList[tile].ShowEventBillboard(eventInstance);
         }
 
@@ -170,10 +178,13 @@ namespace PC.TerrainGrid
 
             if (result) return;
             
+            TilesWithEventBillboards.Remove(tile);
             TileBillboardsList[tile].Tile.EventFocusCameraOnTileBillboardPosition -= FocusOnRequestedTile;
+            if (TilesWithQuestBillboards.Contains(tile)) return;
 
-            // Mirrors HideQuestBillboard: only the event transform is destroyed before the whole
+            // Mirrors HideQuestBillboard: both transforms are destroyed before the whole
             // tile entry is dropped.
+            Destroy(TileBillboardsList[tile].GameObjectForTransform);
             Destroy(TileBillboardsList[tile].GameObjectForEventBillboardsTransform);
             TileBillboardsList[tile] = null;
             TileBillboardsList.Remove(tile);
