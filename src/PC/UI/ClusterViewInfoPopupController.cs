@@ -21,6 +21,7 @@ namespace PC.UI
         [Inject]
         IInputManager InputManager;
         bool _InfoChanged;
+        bool _WasJoystick;
         
         [SerializeField]
         PCDistrictDivideInfoViewModel DistrictDivideInfoViewModel;
@@ -83,14 +84,15 @@ namespace PC.UI
             // The text is only recomputed while the cluster view is shown.
             if (!_DivideDistrictsModel.ShowInfoWindow)
                 return;
-            // _InfoChanged holds the divide state seen last frame, so the text is rebuilt only
-            // when that state flips, not every frame.
-            if (_InfoChanged != _ClusterDividerActive)
+            // _InfoChanged and _WasJoystick hold the divide state and input device seen last frame,
+            // so the text is rebuilt only when either flips, not every frame.
+            if (_InfoChanged != _ClusterDividerActive || _WasJoystick != InputManager.IsJoystick)
             {
                 _DivideDistrictsModel.InfoContent = GetProperWindowContent();
             }
 
             _InfoChanged = _ClusterDividerActive;
+            _WasJoystick = InputManager.IsJoystick;
         }
     }
 }
