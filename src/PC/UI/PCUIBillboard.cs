@@ -462,9 +462,9 @@ public class PCUIBillboard : SerializedMonoBehaviour, IPointerEnterHandler, IEve
 
     void UpdateMainBackgroundScaleAndHideIfRemoved() {
         Vector3 localScaleVector = Vector3.one;
-        // Any data not in the middle of a removal, including null, disposed or plain visible data,
+        // Any data not in the middle of a removal, including null or plain visible data,
         // keeps the background at full scale.
-        if (BillboardData is not { Disposed: false, DuringRemove: true }) {
+        if (BillboardData is not { DuringRemove: true }) {
             if (MainBackgroundTransform.localScale != localScaleVector) {
                 MainBackgroundTransform.localScale = localScaleVector;
             }
