@@ -470,9 +470,9 @@ namespace PC.UI
                             currentGroup[neighborhood] = existingTargetGroup;
                         }
                     }
-                    // A zero center index is never added here, so a handler in cell (0,0) joins
-                    // the target group without claiming that cell.
-                    if (existingCenterGroup == null && centerClusterIndex.IsNotZero())
+                    // The center cell is claimed for the target group when no group holds it
+                    // yet, including cell (0,0).
+                    if (existingCenterGroup == null)
                     {
                         currentGroup.Add(centerClusterIndex, existingTargetGroup);
                     }
