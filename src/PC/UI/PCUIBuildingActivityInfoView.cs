@@ -258,6 +258,10 @@ namespace PC.UI
                         texts.Add(providesString);
                     }
                 }
+                else
+                {
+                    hasSocialNeed = true;
+                }
             }
 
             ActivitiesFulfillmentContainer.SetIcons(sprites, texts);
