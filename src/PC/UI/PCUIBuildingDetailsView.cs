@@ -200,7 +200,7 @@ namespace PC.UI
         private void RefreshIfDifferentBuilding(PCStructureInstance structureInstance)
         {
             StructureDetailsProvider = structureInstance;
-            InvokeRefresh(null, true);
+            InvokeRefresh(structureInstance, true);
         }
 
         private void Refresh(PCMovingBuildingInstance movingBuildingInstance)
