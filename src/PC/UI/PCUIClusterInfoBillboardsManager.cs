@@ -134,6 +134,12 @@ namespace PC.UI
                 ClusterController.EventClusterRangesActivated -= ShowInfos;
                 ClusterController.EventClusterRangesDeactivated -= HideInfos;
             }
+
+            if (BuildingManager && BuildingManager.GetState())
+            {
+                BuildingManager.GetState().EventNonSerializedConstructionModeOn -= OnConstructionModeOn;
+                BuildingManager.GetState().EventNonSerializedConstructionModeOff -= OnConstructionModeOff;
+            }
         }
     }
 }
