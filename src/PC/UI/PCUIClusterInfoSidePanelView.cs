@@ -52,6 +52,11 @@ namespace PC.UI
             CurrentlySelectedCluster = null;
             ActiveClusters = null;
 
+            if (ClusterManager != null)
+            {
+                UnsubscribeClusterEvents();
+            }
+
             GridSelectionController = null;
             ClusterManager = null;
 
@@ -131,8 +136,9 @@ namespace PC.UI
 
             SetCluster(GetClosestCluster());
 
-            // These are added on each Show and nowhere removed here, so repeated Show calls stack
-            // handlers.
+            // These are removed before being added, and again on hide, so repeated Show calls do
+            // not stack handlers.
+            UnsubscribeClusterEvents();
             ClusterManager.GetState().EventClusterCreated += RefreshActiveClustersAndClusterButtonsState;
             ClusterManager.GetState().EventClusterRemoved += RefreshActiveClustersAndClusterButtonsState;
         }
@@ -165,6 +171,13 @@ namespace PC.UI
             ToggleView?.Invoke(false);
             CurrentlySelectedCluster = null;
             BuildingsToggleGroup.SetAllTogglesOff(true);
+            UnsubscribeClusterEvents();
+        }
+
+        private void UnsubscribeClusterEvents()
+        {
+            ClusterManager.GetState().EventClusterCreated -= RefreshActiveClustersAndClusterButtonsState;
+            ClusterManager.GetState().EventClusterRemoved -= RefreshActiveClustersAndClusterButtonsState;
         }
 
         private void RefreshActiveClustersAndClusterButtonsState(PCCluster a = null)
