@@ -223,6 +223,9 @@ namespace PC.Tests
             float y = cursor.position.y;
             host.Execute("key GamepadCursorVertical");
             Assert.True(cursor.position.y > y);
+            host.Execute("key ToggleGamepadCursor");
+            host.Execute("frames 2");
+            Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
         }
 
         [Fact]

@@ -143,8 +143,13 @@ namespace PC.UI
                         return;
 
                      
+                    if (LastTargetedBillboard != null)
+                    {
+                        LastTargetedBillboard.OnPointerExit(null);
+                        LastTargetedBillboard = null;
+                    }
                     InputManager.SetIsSimulatedCursorOverUIElement(true);
-                    EventSystem.current.SetSelectedGameObject(result.gameObject);
+                    EventSystem.current.SetSelectedGameObject(GetProperSelectableFromRaycastResult(result).gameObject);
                     return;
                 }
             }
@@ -426,6 +431,7 @@ namespace PC.UI
                     InputManager.DisableSecondaryInputContext(EInputContext.AllowSubmit);
                     InputManager.DisableInputContext(gameObject);
                     IsContextActivator = false;
+                    DeactivateCenteredCursor(gameObject);
                 }
                 else
                 {
