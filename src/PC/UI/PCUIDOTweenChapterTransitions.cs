@@ -53,9 +53,9 @@ namespace PC.UI {
         [SerializeField, Range(0f, 1f)] private float HeaderScaleAnimationSize;
         private Vector3 InitialHeaderPosition;
         
-        private void Start() {
-            // Subscribed in Start but removed in OnDisable, so after a disable and re-enable the
-            // object no longer hears save completion until it is recreated.
+        private void OnEnable() {
+            // Subscribed in OnEnable and removed in OnDisable, so the object hears save
+            // completion only while shown, again after each re-enable.
             GameManager.EventAfterGameSaveCompleted += TriggerOnAutosavingEnd;
         }
 
