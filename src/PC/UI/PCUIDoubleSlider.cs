@@ -38,7 +38,7 @@ namespace PC.UI
             float mainSliderValue = 0, float secondarySliderValue = 0,
             float maxValue = 1, float minValue = 0, float bonusValue = 0)
         {
-            // With no brackets, SetupBars only hides the prefab.
+            // With no brackets, SetupBars removes earlier bars and hides the prefab.
             float[] brackets = new float[] {};
             return SetupSliders(
                 brackets, mainSliderValue, 
@@ -151,10 +151,16 @@ namespace PC.UI
         }
 
         /// <summary>
-        /// Bars from earlier calls are never removed here, so calling this again adds more bars.
+        /// Bars from earlier calls are removed here, so calling this again replaces the bars.
         /// </summary>
         public void SetupBars(float[] brackets)
         {
+            foreach (RectTransform oldBar in Bars)
+            {
+                Destroy(oldBar.gameObject);
+            }
+            Bars.Clear();
+
             if (brackets.Length == 0)
             {
                 BarPrefab.gameObject.SetActive(false);
@@ -164,6 +170,7 @@ namespace PC.UI
             for (int i = 0; i < brackets.Length; i++)
             {
                 RectTransform bar = Instantiate(BarPrefab, BarsRoot);
+                bar.gameObject.SetActive(true);
                 Bars.Add(bar);
                 
                 bar.anchorMin = new Vector2(brackets[i], 0);
