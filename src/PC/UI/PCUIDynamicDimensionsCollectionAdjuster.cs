@@ -30,7 +30,7 @@ namespace PC.UI {
         public void CalculateCurrentSize() {
             //using this formula instead of the one from the subscribing canvases because those are not synchronized and give wrong results 90% of the time
             var totalSize = (RightMarginRectTransform.position.x / RightMarginRectTransform.lossyScale.x - RightMarginRectTransform.pivot.x * RightMarginRectTransform.rect.width) -
-                            (LeftMarginRectTransform.position.x / LeftMarginRectTransform.lossyScale.x + LeftMarginRectTransform.pivot.x * LeftMarginRectTransform.rect.width);
+                            (LeftMarginRectTransform.position.x / LeftMarginRectTransform.lossyScale.x + (1f - LeftMarginRectTransform.pivot.x) * LeftMarginRectTransform.rect.width);
             // Raised on every dimension change of any bound listener, so the same size can be sent
             // several times.
             EventCurrentSizeChanged?.Invoke(totalSize + AdditionalOffset);
