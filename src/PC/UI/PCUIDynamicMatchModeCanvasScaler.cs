@@ -33,14 +33,16 @@ namespace PC.UI {
             base.OnEnable();
         }
 
-        private void Update() {
+        protected override void Update() {
             if (ScreenWidthCached == Screen.width && ScreenHeightCached == Screen.height) {
+                base.Update();
                 return;
             }
             
             ScreenWidthCached = Screen.width;
             ScreenHeightCached = Screen.height;
             SetMatchValueBasedOnCurrentRatio();
+            base.Update();
         }
 
         private void SetMatchValueBasedOnCurrentRatio() {
