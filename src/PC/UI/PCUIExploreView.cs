@@ -60,8 +60,9 @@ namespace PC.UI
 
         public override void Show()
         {
-            // Subscribing on every Show relies on Hide removing the handler; a Show without a Hide
-            // in between adds it twice.
+            // Removing before adding keeps a single handler even when Show runs again without a
+            // Hide in between.
+            InputManager.EventUICancelLongPress -= Hide;
             InputManager.EventUICancelLongPress += Hide;
             base.Show();
         }

@@ -71,6 +71,7 @@ namespace PC.UI
         {
             // Paired with the removal in Hide, so a cancel long press closes the panel only while
             // it is shown.
+            InputManager.EventUICancelLongPress -= Hide;
             InputManager.EventUICancelLongPress += Hide;
 
             base.Show();
