@@ -222,6 +222,7 @@ namespace PC.UI
 			BottomToolbarController = null;
 			TechTree.Uninstall();
 			TechTree = null;
+			LawTree.Uninstall();
 			MainTooltip = null;
 			TerrainGridSelectionController = null;
 			DefaultTooltipChangedEvent = null;

@@ -121,8 +121,7 @@ namespace PC.UI
 
         /// <summary>
         /// Zenject calls this at injection time. The five law events are subscribed here and
-        /// nothing in the code shown removes them, so the law state keeps this manager as a
-        /// listener.
+        /// removed again in Uninstall.
         /// </summary>
         [Inject]
         private void Initialize(PCLawManager lawManager)
@@ -141,6 +140,23 @@ namespace PC.UI
             // current localScale, so zoom must not change it.
             ScrollableContentStartPosition = ScrollableContent.anchoredPosition;
             ToggleGroup.SetAllTogglesOff(true);
+        }
+
+        /// <summary>
+        /// The UI root's OnDestroy calls this too, because OnDestroy never runs on a law tree that
+        /// was never shown.
+        /// </summary>
+        public override void Uninstall()
+        {
+            if (LawManager != null)
+            {
+                LawManager.GetState().EventLawEstablished -= Refresh;
+                LawManager.GetState().EventLawSuspension -= Refresh;
+                LawManager.GetState().EventLawRetrieval -= Refresh;
+                LawManager.GetState().EventLawTribeSelectionChanged -= Refresh;
+                LawManager.GetState().EventNonSerializedLawRevoke -= Refresh;
+            }
+            base.Uninstall();
         }
 
         /// <summary>
