@@ -121,6 +121,12 @@ namespace PC.Tests
             host.RunFrames(10);
             Assert.True(Shown(LawTree + "Law_DistrictAdministration/OwnedInactive"));
             Assert.False(node.Law.IsLawInForce);
+            // A law with no parent laws is locked while a law that excludes it is established.
+            host.Execute("set Law_RestDays.Data.ParentLaws []");
+            host.Execute("set Law_RestDays.Data.ExcludingLaws [\"Law_DistrictAdministration\"]");
+            host.Execute($"click {LawTree}Law_DistrictAdministration/OwnedInactive");
+            host.RunFrames(10);
+            Assert.True(Shown(LawTree + "Law_RestDays/Locked"));
         }
 
         /// <summary>

@@ -168,11 +168,11 @@ namespace PC.UI
             {
                 // Unlike the established path, this line has no null check for StainAnimator.
                 this.StainAnimator.gameObject.SetActive(false);
-                // A law with no parent laws is always Available when it is not established, even
-                // if excluding laws are in force.
+                // A law with no parent laws is Available when it is not established, unless an
+                // excluding law is in force or suspended.
                 if (LawViewModel.ParentLaws.IsNullOrEmpty())
                 {
-                    SetState(PCUILawTreeNode.EVisualState.Available);
+                    SetState(Law.ExcludingLaws.Any(law => law.IsLawInForce || law.IsSuspended) ? PCUILawTreeNode.EVisualState.Locked : PCUILawTreeNode.EVisualState.Available);
                 }
                 else if (LawViewModel.Law.ParentLawEstablishedConditionPassed)
                 {
