@@ -69,6 +69,8 @@ namespace PC.UI
                 return;
             }
 
+            BackgroundObjectToPosition.gameObject.SetActive(true);
+
             if (AnimationScript && !forceNoAnimation)
             {
                 AnimationScript.ValueToSet = lowestAnchor.Value;
