@@ -117,7 +117,7 @@ namespace PC.UI
             VMDebug.Try(gameObject, nameof(InputManager), (Action)(() =>
             {
                 // Each handler is removed before it is added, so calling Initialize again does not
-                // subscribe it twice. Setup has no such guard for ToggleBuildingPanel.
+                // subscribe it twice. Setup guards ToggleBuildingPanel the same way.
                 InputManager.UICancelButtonDown -= CancelChosenBuilding;
                 InputManager.UICancelButtonDown += CancelChosenBuilding;
                 // ViewDefault is lazy, so Value here resolves the default view at subscribe time.
@@ -145,6 +145,27 @@ namespace PC.UI
             // and focus run on an active hierarchy, as in Initialize's first pass.
             RootGroup.gameObject.SetActive(true);
 
+            // The previous selectables and groups are removed right away, so the root group does
+            // not find the old root toggles again, and the lookups are cleared before the rebuild.
+            // The scavenge group is the serialized instance and is reused.
+            foreach (var selectable in Selectables)
+            {
+                DestroyImmediate(selectable.gameObject);
+            }
+
+            foreach (var group in Groups.Where(group => group != FunctionGroupPrefab))
+            {
+                DestroyImmediate(group.gameObject);
+            }
+
+            RootGroup.Selectables.Clear();
+            SelectableGroupByBuildingCategory.Clear();
+            SelectableObjectByBuildingCategory.Clear();
+            BuildingBySelectableObject.Clear();
+            RoadBySelectableObject.Clear();
+            TechTreeViewSelectables.Clear();
+            LogisticCategoryGroup = null;
+
             Set();
             CategoryGroup.ParentSelectable.FocusChildGroupOfSelectableTree();
 
@@ -152,8 +173,8 @@ namespace PC.UI
         }
 
         /// <summary>
-        /// This rebuilds Groups and Selectables from scratch. The dictionaries are not cleared, so
-        /// a second call re-adds the same category keys, and Dictionary.Add throws on a duplicate.
+        /// This rebuilds Groups and Selectables from scratch. The dictionaries are not cleared here,
+        /// so Refresh clears them before a second call, since Dictionary.Add throws on a duplicate.
         /// </summary>
         private void Setup()
         {
@@ -215,6 +236,7 @@ namespace PC.UI
             // The separator sits one slot from the end, or two when the arch test spawn watchman
             // button is appended after it.
             CategoryGroup.SeparatorIndexFromEnd = 1 + (PCArchTestController.Instance ? 1 : 0);
+            InputManager.ToggleBuildingPanel -= ToggleRootSelectable;
             InputManager.ToggleBuildingPanel += ToggleRootSelectable;
 
             SetupBuildingCategories();
@@ -283,7 +305,13 @@ namespace PC.UI
         private void SetupRoadDeconstructionButton()
         {
             // This needs LogisticCategoryGroup, which is set only when CreateCategory meets a
-            // logistic category. If no buildable road or building has one, this is null.
+            // logistic category. If no buildable road or building has one, this is null and the
+            // button is not created.
+            if (LogisticCategoryGroup == null)
+            {
+                return;
+            }
+
             var selectable = Factory.Create<PCUISelectableObject>(
                 GroupPrefab.SelectablePrefab,
                 LogisticCategoryGroup.Content);
@@ -563,9 +591,12 @@ namespace PC.UI
                 BuildingManager.GetState().EventBuildingCategoryUnlocked -= OnBuildingCategoryUnlocked;
             }
 
-            // This throws if the unlocked category never got a group, for example when it had no
-            // constructable building or road at setup time.
-            SetupBuildingCategoryGroupVisibility(category, SelectableGroupByBuildingCategory[category]);
+            // A category that never got a group, because it had no constructable building or road
+            // at setup time, has nothing to show.
+            if (SelectableGroupByBuildingCategory.TryGetValue(category, out var categoryGroup))
+            {
+                SetupBuildingCategoryGroupVisibility(category, categoryGroup);
+            }
         }
 
         private void SetupBuilding(PCUISelectableObject selectable, PCBuilding building)
