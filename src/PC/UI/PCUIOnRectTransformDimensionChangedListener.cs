@@ -65,6 +65,8 @@ namespace PC.UI
 
         private void OnDestroy()
         {
+            ClearRecalculatingDimensionsCoroutine();
+
             if (GameManager != null)
             {
                 GameManager.EventGameReadyToPlay -= OnGameReadyToPlay;
