@@ -35,7 +35,10 @@ namespace PC.UI
 			Overlay.raycastTarget = false;
 			if ((bool)PreviousHandler)
 			{
-				PreviousHandler.DecreaseAlphaLevel();
+				for (int i = 0; i < CurrentAlphaLevel; i++)
+				{
+					PreviousHandler.DecreaseAlphaLevel();
+				}
 			}
 		}
 
