@@ -28,6 +28,7 @@ namespace PC.UI
 
         private void SetupBar(PCCitizenWorkforce workforce)
         {
+            ClearCallbacks();
             Workforce = workforce;
             // The prefab itself is used as the first segment, so segment 0 is the scene copy of
             // it.
