@@ -617,7 +617,7 @@ namespace PC.UI
                         if (currentSelectableToggleIndex == 0) // First in the group
                         {
                             navigation.selectOnUp = null;
-                            navigation.selectOnDown = toggleSelectables[currentSelectableToggleIndex + 1];
+                            navigation.selectOnDown = toggleSelectables.Count > 1 ? toggleSelectables[currentSelectableToggleIndex + 1] : null;
                         }
                         else if (currentSelectableToggleIndex == toggleSelectables.Count - 1) // Last in the group
                         {
