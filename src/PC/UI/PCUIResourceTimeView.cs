@@ -91,6 +91,11 @@ namespace PC.UI
             // never became ready.
             GameManager.EventGameReadyToPlay -= OnGameReadyToPlay;
 
+            TimeManager.GetState().EventTimeChanged -= OnEventTimeChanged;
+            InputManager.TogglePauseUnpauseTime -= OnTogglePauseUnpauseTime;
+            TimeManager.GetState().StateTimeMilestoneProgressUpdated -= UpdateMilestoneProgress;
+            TimeManager.GetState().StateTimeMilestoneUpdated -= UpdateMilestone;
+
             ViewClusters.Value.EventHide        -= HandleEventBlockingOverlayHidden;
             ViewClusters.Value.EventShow        -= HandleEventBlockingOverlayShown;
             BlockingOverlay.EventBlockingOverlayShown   -= HandleEventBlockingOverlayShown;
