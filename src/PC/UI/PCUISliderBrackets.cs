@@ -26,7 +26,8 @@ namespace PC.UI
 
 			if (brackets.Length == 0)
 			{
-				BarPrefab.gameObject.SetActive(false);
+				foreach (var existingBar in Bars)
+					existingBar.gameObject.SetActive(false);
 				return;
 			}
 
