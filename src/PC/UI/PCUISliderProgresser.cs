@@ -13,11 +13,13 @@ namespace PC.UI
 		
 		private Slider MySlider;
 		private float TimePassed = 0f;
+		private bool Finished = false;
 		private float CurrentProgressValue => TimePassed / TimeToFinish;
 
 		private void OnEnable()
 		{
 			TimePassed = 0;
+			Finished = false;
 
 			MySlider = GetComponent<Slider>();
 
@@ -40,8 +42,9 @@ namespace PC.UI
 
 				MySlider.value = CurrentProgressValue;
 
-				if (TimePassed >= TimeToFinish)
+				if (!Finished && TimePassed >= TimeToFinish)
 				{
+					Finished = true;
 					OnProgressionFinished.Invoke();
 
 					if (DisableOnFinish)
