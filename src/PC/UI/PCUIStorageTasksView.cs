@@ -289,6 +289,7 @@ namespace PC.UI
                 StorageTasksModel.DepositScavengeRequestsDictionary.Clear();
                 StorageTasksModel.LogisticExploreRequests.Clear();
                 StorageTasksModel.StockpileResourceTransferDictionary.Clear();
+                StorageTasksModel.EventRequests.Clear();
             }
         }
 
