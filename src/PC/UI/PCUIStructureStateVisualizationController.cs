@@ -35,6 +35,7 @@ namespace PC.UI
         private void BeginVisualization()
         {
             CoroutineManager.CancelCoroutine(VisualizationCoroutine);
+            SkippedStatesCount = 0;
             if (StrucureStates.Count <= 0)
                 return;
             
@@ -42,6 +43,7 @@ namespace PC.UI
         }
 
         private Coroutine VisualizationCoroutine;
+        private int SkippedStatesCount;
 
         private void VisualizeNextState()
         {
@@ -54,6 +56,7 @@ namespace PC.UI
             var sprite = stateData.Icon;
             if (sprite || DefaultStateIcon)
             {
+                SkippedStatesCount = 0;
                 StateIcon.sprite = sprite ? sprite : DefaultStateIcon;
                 StateIcon.color = stateData.IconColor;
                 VisualizationCoroutine = CoroutineManager.DelayedCall(TimeForSingleStatusShow, VisualizeNextState);
@@ -61,7 +64,12 @@ namespace PC.UI
             else
             {
                 // A state with no icon and no default icon is skipped right away. If every state
-                // is like that, this recursion never ends.
+                // is like that, the cycle stops after one pass over the list.
+                if (++SkippedStatesCount >= StrucureStates.Count)
+                {
+                    SkippedStatesCount = 0;
+                    return;
+                }
                 VisualizeNextState();
             }
         }
