@@ -201,6 +201,8 @@ namespace PC.UI
                     index++;
                     continue;
                 }
+                label.gameObject.SetActive(true);
+
                 CheckHeapAmount(resourceCapacities[index], amount, resourcesIDs[index], label, ExecutingAmounts[index]);
 
                 label.SetValue(amount.ToCapacityString(resourceCapacities[index]), false);
