@@ -75,13 +75,16 @@ namespace PC.Tests
         [Fact]
         public void TechTreeUnlocksAvailablePerksForTheirResearchCost()
         {
-            var host = GameHost.Boot(TextWriter.Null);
+            var host = GameHost.Build(TextWriter.Null);
+            ((PCTechTreePerkAsset)host.Assets.Find("Perk_ExperienceAcademy")).Data.ParentPerks.Add("ScavengerSwimming_Node");
+            host.GameManager.StartNewGame();
             var techTree = host.Context.Container.Resolve<PCTechTreeManager>();
             host.Execute(Toolbar + "TechTreeViewToggle/MyToggle");
             host.Execute($"click {TechTree}Rubbish_Node/AvailableToUnlock");
             host.RunFrames(10);
             Assert.True(Shown(TechTree + "Sonar_Node/AvailableToUnlock"));
             Assert.True(Shown(TechTree + "ScavengerCampWater_Node/Locked"));
+            Assert.True(Shown(TechTree + "Rubbish_Node->ExperienceAcademy_Node/Unavailable/Line"));
             int points = techTree.GetState().ResearchPoints;
             host.Execute($"click {TechTree}Sonar_Node/AvailableToUnlock");
             host.RunFrames(10);

@@ -181,12 +181,13 @@ namespace PC.UI
             // so every branch under a tech-tree branch's parent must be a PCUITechTreeBranch.
             if (ParentBranch is PCUITechTreeBranch)
             {
-                SetBranchState(ParentBranch as PCUITechTreeBranch);
-
+                var parentNode = ParentBranch.ParentNode as PCUITechTreeNode ?? this;
                 foreach (var sibling in ParentBranch.ParentNode.Branches)
                 {
-                    SetBranchState(sibling as PCUITechTreeBranch);
+                    parentNode.SetBranchState(sibling as PCUITechTreeBranch);
                 }
+
+                SetBranchState(ParentBranch as PCUITechTreeBranch);
             }
         }
 
