@@ -60,6 +60,10 @@ namespace PC.UI
         {
             SetupTextField(Header, string.Empty);
             SetupTextField(Requirement, string.Empty);
+            foreach (TextMeshProUGUI label in RequirementsObjList)
+            {
+                label.gameObject.SetActive(false);
+            }
         }
 
         public void SetupRequirements(Dictionary<string, Color> requirements)
