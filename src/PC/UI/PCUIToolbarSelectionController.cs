@@ -96,30 +96,33 @@ namespace PC.UI
             var closestAngle = float.MaxValue;
             if (InputVector != Vector3.zero)
             {
+                PCUIRegion closestToolbar = null;
                 foreach (var toolbar in Toolbars)
                 {
                     // The sign is dropped, so a toolbar 30 degrees clockwise and one 30 degrees
                     // counter-clockwise of the stick tie, and the earlier one in the list wins.
                     var angleToToolbar = Mathf.Abs(GetAngleToToolbar(toolbar, InputVector));
-                    // Inactive toolbars are skipped, but every closer match along the loop may
-                    // enter its region in turn before the closest one wins.
+                    // Inactive toolbars are skipped; only the closest match is kept here and
+                    // entered after the loop.
                     if (angleToToolbar < closestAngle && toolbar.isActiveAndEnabled)
                 {
-                        // The region is entered only when it changes, so holding the stick on one
-                        // toolbar does not re-enter it every frame.
-                        if (RegionNavigationController.CurrentRegion != toolbar)
-                        {
-                            if (RegionNavigationController)
-                            {
-                                RegionNavigationController.TopLevelRegionExit();
-                            }
-
-                            CurrentlyAimedToolbar = toolbar;
-                            CurrentlyAimedToolbar.EnterRegionInFirstView();
-                            PreviouslyAimedToolbar = CurrentlyAimedToolbar;
-                        }
+                        closestToolbar = toolbar;
                         closestAngle = angleToToolbar;
                     }
+                }
+
+                // The region is entered only when it changes, so holding the stick on one
+                // toolbar does not re-enter it every frame.
+                if (closestToolbar != null && RegionNavigationController.CurrentRegion != closestToolbar)
+                {
+                    if (RegionNavigationController)
+                    {
+                        RegionNavigationController.TopLevelRegionExit();
+                    }
+
+                    CurrentlyAimedToolbar = closestToolbar;
+                    CurrentlyAimedToolbar.EnterRegionInFirstView();
+                    PreviouslyAimedToolbar = CurrentlyAimedToolbar;
                 }
             }
             else
