@@ -70,6 +70,7 @@ namespace PC.UI
 
             Workforce = workforce;
             Model = model;
+            lastProductivity = -1;
 
             // Needs Workforce and Model set first, since it reads both.
             RefreshProductivity();
