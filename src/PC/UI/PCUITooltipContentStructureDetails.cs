@@ -75,6 +75,10 @@ namespace PC.UI
         {
             // Cleared before labels are set up again, so lookups by resource see only the current
             // costs.
+            foreach (var oldRelation in LabelRelations)
+            {
+                oldRelation.Resource.ValueChanged -= SetCostLabelColor;
+            }
             LabelRelations.Clear();
 
             ActionText.gameObject.SetActive(false);
