@@ -134,8 +134,8 @@ namespace PC.UI
             Vector3 endPos;
             // With redirects the end offset follows the last redirect-to-child direction instead,
             // so the line meets the child from the side it actually arrives on; an empty array
-            // gives LastOrDefault zero.
-            if (RedirectPoints != null)
+            // keeps the parent-to-child direction.
+            if (RedirectPoints != null && RedirectPoints.Length > 0)
             {
                 var newEndPos = (ChildNode.transform.position - RedirectPoints.LastOrDefault()).normalized;
                 radialOffset = endXBase * ChildNode.transform.lossyScale.x * RadialOffset * newEndPos;
@@ -197,7 +197,7 @@ namespace PC.UI
                 foreach (var branch in visualBranches)
                 {
                     var (start, end) = branch.GetInitialStartEndPositions();
-                    if (branch.RedirectPoints != null)
+                    if (branch.RedirectPoints != null && branch.RedirectPoints.Length > 0)
                     {
                         var redirects = branch.GetRedirectPositions();
                         (start, end) = (redirects.FirstOrDefault(), end);
@@ -476,7 +476,6 @@ namespace PC.UI
                         i++;
 
                         list.Insert(i, pEnd);
-                        i++;
 
                         // The original corner point is moved 45% toward the chord midpoint so the
                         // arc does not reach the sharp corner.
