@@ -113,6 +113,8 @@ namespace PC.UI
             nodeRect.offsetMin = Vector2.zero;
             nodeRect.offsetMax = Vector2.zero;
             
+            nodeRect.sizeDelta = ((RectTransform) CategoryPrefab.transform).sizeDelta;
+            
             node.Setup(categoryID, categoryID, Color.white, null);
             return node;
         }
