@@ -42,7 +42,7 @@ namespace PC.UI
 
         public void Set(PCCitizenSkillViewModel viewModel)
         {
-            if (!SkillViewModel)
+            if (!viewModel)
             {
                 return;
             }
@@ -54,8 +54,8 @@ namespace PC.UI
                 return;
             }
 
-            SetButton(Skill, Tribe);
             Skill = SkillViewModel.Skill;
+            SetButton(Skill, Tribe);
         }
 
         public void SetButton(PCCitizenSkill skill, PCCitizenTribe tribe, bool withoutRefresh = false)
@@ -153,6 +153,7 @@ namespace PC.UI
             // Only the first click raises FirstClickButtonAction.
             if (!WasFirstClick)
             {
+                WasFirstClick = true;
                 RefreshIcons();
                 FirstClickButtonAction?.Invoke(Skill);
             }
