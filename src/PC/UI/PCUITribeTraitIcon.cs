@@ -33,7 +33,7 @@ namespace PC.UI
                 return;
             }
 
-            TraitInstance = TraitViewModel.GetTrait;
+            TraitInstance = viewModel.GetTrait;
 
             Setup(TraitInstance);
         }
