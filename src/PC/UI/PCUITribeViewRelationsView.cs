@@ -87,9 +87,11 @@ namespace PC.UI
 
         void RefreshTooltip(PCCitizenTribe fromTribe, PCCitizenTribe toTribe, int relationshipValue, PCUICitizenTribeIdeologyEmblem emblemToRefresh)
         {
-	        // The tooltip lookup throws for an emblem that has no entry in EmblemsToTooltips.
+	        // An emblem's own tooltip is stored the first time it is refreshed.
 	        // [XTribe] and [YTribe] are replaced with the two tribe names, [X] with the relation
 	        // value and [Y] with 100.
+	        if (!EmblemsToTooltips.ContainsKey(emblemToRefresh))
+		        EmblemsToTooltips[emblemToRefresh] = emblemToRefresh.Tooltip;
 	        EmblemsToTooltips[emblemToRefresh].Content<VMDescriptiveTooltipContent>().Setup()
                 .SetHeader(TooltipHeader.Replace("[XTribe]", fromTribe.GetName()).Replace("[YTribe]", toTribe.GetName()).Replace("[X]", relationshipValue.ToString()).Replace("[Y]", "100"))
                 .SetDescription(TooltipText.Replace("[XTribe]", fromTribe.GetName()).Replace("[YTribe]", toTribe.GetName()).Replace("[X]", relationshipValue.ToString()).Replace("[Y]", "100"));
