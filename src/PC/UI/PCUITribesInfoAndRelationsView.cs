@@ -451,7 +451,7 @@ namespace PC.UI
             var currentClanIndex = activeTribes.IndexOf(TribeSelected);
             // Wraps around the clan list sorted by arrival. For example, with 4 clans, going back
             // from index 0 shows index 3, and going forward from index 3 shows index 0.
-            if (currentClanIndex == 0)
+            if (currentClanIndex <= 0)
             {
                 clanToShow = activeTribes[activeTribes.Count - 1];
             }
