@@ -276,9 +276,9 @@ namespace PC.UI
 
         private void OnRelationPointerExit(PCUILine line)
         {
-            // Reads Item3 without a null check, so this depends on the relation being selected
-            // before its exit fires.
-            if (this.CurrentlyHoveredRelation.Item3 == line)
+            // Only the currently highlighted relation may clear the highlight, so a late exit
+            // after it was cleared does nothing.
+            if (this.CurrentlyHoveredRelation != null && this.CurrentlyHoveredRelation.Item3 == line)
             {
                 this.UnselectRelation();
             }
