@@ -170,6 +170,12 @@ namespace PC.Tests
             Assert.Equal(134f, Size(0), 2);
             Assert.Equal(166f, Size(1), 2);
             Assert.Equal(70f, Size(2), 2);
+            host.Execute("set Need_Food.Data.Lethal true");
+            host.Execute("set Need_Food.Data.DecayPerTick 1");
+            host.RunFrames(30);
+            host.Execute("click UIRoot/ViewsView/TribesRealtionsViewToggle/MyToggle");
+            host.Execute("click UIRoot/ViewsView/TribesRealtionsViewToggle/MyToggle");
+            Assert.Equal(70f, Size(0), 2);
         }
 
         /// <summary>

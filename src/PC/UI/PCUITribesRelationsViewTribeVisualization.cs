@@ -70,8 +70,8 @@ namespace PC.UI
             int tribeCount = this.Tribe == null ? 0 : tribe.Citizens.Count;
 
             // Linear in the population share: 0 citizens gives 70, a quarter gives 110, all of
-            // them give 230. A totalCitizens of 0 makes the ratio NaN or infinite.
-            float size = Mathf.Lerp(MinSize, MaxSize, (float) tribeCount / totalCitizens);
+            // them give 230. A totalCitizens of 0 gives the minimum size.
+            float size = Mathf.Lerp(MinSize, MaxSize, totalCitizens > 0 ? (float) tribeCount / totalCitizens : 0.0f);
 
             this.CircleRoot.sizeDelta = new Vector2(size, size);
 
