@@ -1042,6 +1042,7 @@ namespace PC.UI
             SetAntiAliasingOption(toggleIndex > 0 ? 3 : 1);
 
             SetVFXQuality(toggleIndex + 1);
+            SetGrassQuality(toggleIndex + 1);
             
             SetWeatherQuality(toggleIndex + 1);
             SetWaterReflectionsQuality(toggleIndex + 1);
@@ -1061,6 +1062,7 @@ namespace PC.UI
             WeatherQualityToggles[toggleIndex + 1].SetIsOnWithoutNotify(true);
 
             VFXQualityToggles[toggleIndex + 1].SetIsOnWithoutNotify(true);
+            GrassQualityToggles[toggleIndex + 1].SetIsOnWithoutNotify(true);
 
             AntiAliasingDropdown.SetValueWithoutNotify(toggleIndex > 0 ? 3 : 1);
             
