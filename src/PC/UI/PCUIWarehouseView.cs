@@ -22,6 +22,7 @@ namespace PC.UI
         [Inject] PCUILabelStatesVisualDefinition LabelStatesVisualDefinition;
 
         List<PCUIWarehouseExecutorLabel> ExecutorLabels = new List<PCUIWarehouseExecutorLabel>();
+        Dictionary<PCUIWarehouseExecutorLabel, PCLogisticRequestExecutor> LabelExecutors = new Dictionary<PCUIWarehouseExecutorLabel, PCLogisticRequestExecutor>();
 
         public Action CleanCallbacksAction;
 
@@ -58,6 +59,10 @@ namespace PC.UI
                 label.gameObject.SetActive(true);
                 // Placed last to keep executor order before sorting reorders it.
                 label.transform.SetAsLastSibling();
+
+                if (LabelExecutors.TryGetValue(label, out var previousExecutor))
+                    previousExecutor.EventRequestAdded -= label.SetupStateLabels;
+                LabelExecutors[label] = executor;
 
                 executor.EventRequestAdded -= label.SetupStateLabels;
                 executor.EventRequestAdded += label.SetupStateLabels;
