@@ -174,6 +174,9 @@ namespace PC.Tests
             var shown = Assert.Single(ores, h => h.MyCanvas.enabled);
             Assert.Equal("2", shown.RootBillboard.LabelStringToOverrideByGroup);
             Assert.True(WidgetOf(ViewAt(10, 8)).MyCanvas.enabled);
+            host.Execute("set ResourceAsset_Scrap.Data.Limit 1");
+            host.RunFrames(1);
+            Assert.True(flag.WarningIcon.activeSelf);
         }
 
         [Fact]

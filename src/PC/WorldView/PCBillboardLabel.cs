@@ -852,12 +852,12 @@ namespace PC.WorldView
                 foreach (var item in DepositGroup.Resources)
                 {
                     // Verificar si el valor del recurso alcanza o supera su límite
-                    if (item.Resource.GetResourceValue() >= item.Resource.ResourceLimit && !WarningIcon.gameObject.activeSelf && alreadyActivated == false)
+                    if (item.Resource.GetResourceValue() >= item.Resource.ResourceLimit)
                     {
                         alreadyActivated = true;
                         WarningIcon.gameObject.SetActive(true);
                     }
-                    else if (item.Resource.GetResourceValue() < item.Resource.ResourceLimit)
+                    else if (item.Resource.GetResourceValue() < item.Resource.ResourceLimit && !alreadyActivated)
                     {
                         WarningIcon.gameObject.SetActive(false);
                         alreadyActivated = false;
