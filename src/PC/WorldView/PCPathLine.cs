@@ -161,6 +161,7 @@ namespace PC.WorldView
             {
                 LineRenderer.positionCount = 0;
                 PathPointsCache = null;
+                UnbindCapsule();
             }
 
             RefreshNeeded = false;
