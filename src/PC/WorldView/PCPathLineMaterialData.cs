@@ -17,7 +17,7 @@ namespace PC.WorldView
         
         public Material Material;
         
-        [SerializeField]
+        [field: SerializeField]
         public Color LongPathColor { get; private set; }
         
         [NonSerialized]
