@@ -128,7 +128,7 @@ namespace PC.UI
                     // of 0.5 the text shows 12.0.
                     foreach (PCCluster cluster in ClusterManager.GetState().Clusters)
                     {
-                        if(cluster.ClusterBuildingManager.BuildingInstances.Any(b => b.ActiveFunction.Function.NeedFulfillment.Any(FulfillsPredictionActivity)))
+                        if(cluster.ClusterBuildingManager.BuildingInstances.Any(b => b.ActiveFunction && b.ActiveFunction.Function.NeedFulfillment.Any(FulfillsPredictionActivity)))
                         {
                             cost += cluster.ClusterCitizenManager.Citizens.Count +
                                     cluster.ClusterCitizenManager.GetTravelersCount();

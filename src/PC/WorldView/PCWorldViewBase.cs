@@ -227,14 +227,14 @@ namespace PC.WorldView
 		{
 			if(SomeObjectIsDirty)
 			{
-				// Goes in reverse order. Each object eases its emission and then clears its own
-				// dirty flag.
+				// Goes in reverse order. Each object eases its emission and clears its own
+				// dirty flag once the target is reached.
 				for (int i = Objects.Count-1; i >= 0; i--)
 				{
 					Objects[i].OnLateUpdate();
 				}
 			    
-			    SomeObjectIsDirty = false;
+			    SomeObjectIsDirty = Objects.Exists(o => o.ShouldUpdateEmissionInRenderers());
 			}
 		}
 
@@ -695,6 +695,7 @@ namespace PC.WorldView
 					
 					objectData = worldViewObjectDataListPool[lastInactiveItemIndex];
 					worldViewObjectDataListPool.RemoveAt(lastInactiveItemIndex);
+					WorldViewController.ObjectsToDeactivate.Remove(objectData.VisualObject);
 				}
 			}
 
@@ -1690,7 +1691,7 @@ namespace PC.WorldView
 			var neededService = (structure.GetBuildableArchetype() as PCBuilding)?.GetServiceNeeded();
 			
 			// attempt 2 - from structure function
-			if (neededService == null && structure.BuildingInstance)
+			if (neededService == null && structure.BuildingInstance && structure.BuildingInstance.ActiveFunction)
 			{
 				neededService = structure.BuildingInstance.ActiveFunction.NeededService;
 			}
@@ -1896,7 +1897,7 @@ namespace PC.WorldView
 						UpdateRenderersEmission();
 					}
 
-					IsDirty = false;
+					IsDirty = ShouldUpdateEmissionInRenderers();
 				}
 			}
 			
