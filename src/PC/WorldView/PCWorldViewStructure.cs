@@ -998,15 +998,17 @@ namespace PC.WorldView
             // This iterates a snapshot because UpdatePrefabModificators can mark or unmark views,
             // which changes the static set during the loop. Views destroyed since they were marked
             // fail the Unity bool check and are skipped.
-            foreach (var view in StructuresMarkedToUpdatePrefabModificators.ToArray())
+            var views = StructuresMarkedToUpdatePrefabModificators.ToArray();
+
+            // The set is emptied in one step before the pass, so views marked again during the
+            // pass stay queued for the next one.
+            StructuresMarkedToUpdatePrefabModificators.Clear();
+
+            foreach (var view in views)
             {
                 if (view && view.MarkedToUpdatePrefabModificators)
                     view.UpdatePrefabModificators();
             }
-
-            // After the pass every pending view has been handled, so the set is emptied in one
-            // step rather than per view.
-            StructuresMarkedToUpdatePrefabModificators.Clear();
         }
         
         private void UpdatePrefabModificators()
