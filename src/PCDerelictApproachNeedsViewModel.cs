@@ -25,15 +25,14 @@ public class PCDerelictApproachNeedsViewModel : MVVMGenericDefaultViewModel<PCBu
     {
         get
         {
-            // One total is shown for every resource key, so each line carries the combined amount,
-            // not that resource's own share.
-            var value = Model.EncounterResourceSet.TotalAmount.ToString();
+            // Each line carries that resource's own required amount.
             var resourceKeys = Model.EncounterResourceSet.ValueByResource.Keys;
             var finalText = "";
             foreach (var resource in resourceKeys)
             {
                 var mapToReplace = new Dictionary<string, string>();
                 var resourceTextIcon = resource.Asset.TextIcon;
+                var value = Model.EncounterResourceSet.ValueByResource[resource].ToString();
 
                 mapToReplace.Add("Value", value);
                 mapToReplace.Add("ResourceIcon", resourceTextIcon);
