@@ -137,13 +137,16 @@ public class PCUIAutoScrollRectOnSelectedItem : MonoBehaviour
         }
         float itemPositionRight = itemPosition + itemRectTransform.pivot.x * itemWidth + (InvertHorizontal ? actualWholeWidth : 0f);
         float itemPositionLeft = itemPositionRight - itemWidth;
+        if (actualWholeWidth <= actualVisibleWidth)
+        {
+            return scrollbarHorizontal.value;
+        }
         
         // OffsetX only widens the test here; unlike the vertical case, it is not added to the
         // returned scroll value.
         if (itemPositionRight + OffsetX > viewportPosition) 
         {
-            // Scrolls so the item's right edge meets the viewport edge; the divisor is zero or
-            // negative when the content fits, giving infinity or NaN.
+            // Scrolls so the item's right edge meets the viewport edge.
             return (itemPositionRight - actualVisibleWidth) / (actualWholeWidth - actualVisibleWidth);
         }
         else if (itemPositionLeft - OffsetX < viewportPositionLeft) 
@@ -174,6 +177,10 @@ public class PCUIAutoScrollRectOnSelectedItem : MonoBehaviour
         }
         float itemPositionTop = itemPosition + itemRectTransform.pivot.y * itemHeight + (InvertVertical ? actualWholeHeight : 0f);
         float itemPositionBot = itemPositionTop - itemHeight;
+        if (actualWholeHeight <= actualVisibleHeight)
+        {
+            return scrollbarVertical.value;
+        }
         
         if (itemPositionTop + OffsetY > viewportPosition)
         {
@@ -183,8 +190,7 @@ public class PCUIAutoScrollRectOnSelectedItem : MonoBehaviour
         }
         else if (itemPositionBot - OffsetY < viewportPositionBot)
         {
-            // Aligns the item's bottom minus OffsetY with the viewport bottom; the same zero
-            // divisor applies when the content is no taller than the viewport.
+            // Aligns the item's bottom minus OffsetY with the viewport bottom.
             return (itemPositionBot - OffsetY) / (actualWholeHeight - actualVisibleHeight);
         }
         else

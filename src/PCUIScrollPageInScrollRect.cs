@@ -53,6 +53,10 @@ public class PCUIScrollPageInScrollRect : MonoBehaviour
         // Get the width of the scrollRect and viewport
         float totalWidth = WholeScrollRect.rect.width;
         float visibleWidth = VisibleRect.rect.width;
+        if (totalWidth <= visibleWidth)
+        {
+            return scrollbarHorizontal.value;
+        }
         // Right edge of the visible window in content space: at value 0 it equals visibleWidth, at
         // value 1 it equals totalWidth.
         float visibleContentSpaceWidth =
