@@ -57,10 +57,12 @@ public class PCUIAutoScrollableHeader : MonoBehaviour
 	{
 		var wholeScrollHeight = WholeScrollRect.rect.height;
         var visibleRectHeight = VisibleRect.rect.height;
+        var wholeScrollWidth = WholeScrollRect.rect.width;
+        var visibleRectWidth = VisibleRect.rect.width;
 
         // When the content fits inside the viewport, no listeners are added and the header stays
         // where it is.
-        if (wholeScrollHeight <= visibleRectHeight)
+        if (wholeScrollHeight <= visibleRectHeight && wholeScrollWidth <= visibleRectWidth)
         {
 	        return;
         }
