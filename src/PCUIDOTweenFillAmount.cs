@@ -15,9 +15,9 @@ public class PCUIDOTweenFillAmount : PCUIDOTweenCustomBase
         get => _FillAmountValue;
         set
         {
-            // This compares against the image's current fill, not the stored value. Setting the
+            // This compares against both the image's current fill and the stored value. Setting the
             // same target again while a tween is running restarts it.
-            if (ImageToAnimateFillAmount.fillAmount.Equals(value)) return;
+            if (ImageToAnimateFillAmount.fillAmount.Equals(value) && _FillAmountValue.Equals(value)) return;
             
             _FillAmountValue = value;
             Animate();

@@ -23,7 +23,7 @@ public class PCUIDOTweenSmoothScroller : PCUIDOTweenCustomBase
         set
         {
             // Exact float comparison: any difference, however small, starts a new tween.
-            if(!ScrollbarToAnimate.value.Equals(value))
+            if(!ScrollbarToAnimate.value.Equals(value) || !_ScrollbarValueToSet.Equals(value))
             {
                 _ScrollbarValueToSet = value;
                 Animate();

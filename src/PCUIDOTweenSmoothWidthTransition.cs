@@ -41,8 +41,8 @@ public class PCUIDOTweenSmoothWidthTransition : PCUIDOTweenCustomBase
         }
         set
         {
-            // Exact float comparison, so only an identical width skips the tween.
-            if (!RectTransformToAnimate.rect.width.Equals(value))
+            // Exact float comparison, so only an identical width and target skip the tween.
+            if (!RectTransformToAnimate.rect.width.Equals(value) || !_ValueToSet.Equals(value))
             {
                 _ValueToSet = value;
                 Animate();

@@ -54,9 +54,9 @@ public class PCUIDOTweenSmoothYTransition : PCUIDOTweenCustomBase
         set
         {
             Vector3 Position = PositionToTransition.localPosition;
-            // Unlike the X version, a target equal to the current Y is skipped even while a tween
-            // is running, and that tween goes on toward its old target.
-            if (!Position.y.Equals(value))
+            // Also restarts while a tween is playing, even for the same target, so a moving panel
+            // can be retargeted.
+            if (!Position.y.Equals(value) || (TransitionTween != null && TransitionTween.IsPlaying()))
             {
                 _YPositionToSet = value;
                 Animate();
