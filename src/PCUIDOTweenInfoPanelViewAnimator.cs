@@ -9,6 +9,7 @@ public class PCUIDOTweenInfoPanelViewAnimator : PCUIDOTweenAnimatedPanelViewBase
     [SerializeField] private int ActivePanelPosition = -600;
     [SerializeField] private PCUIDOTweenSmoothXTransition PositionAnimator = null;
     [SerializeField] private int DisabledPanelPosition = 0;
+    private bool IsHideTween = false;
     
     public override void BeginPanelShowAnimation()
     {
@@ -19,10 +20,14 @@ public class PCUIDOTweenInfoPanelViewAnimator : PCUIDOTweenAnimatedPanelViewBase
         if (existingTween != null && existingTween.IsActive() && existingTween.IsPlaying())
         {
             existingTween.Kill();
-            InvokeEventHideSequenceFinished();
+            if (IsHideTween)
+            {
+                InvokeEventHideSequenceFinished();
+            }
         }
         
         // Clears any OnComplete on the show tween, so hide callbacks never fire after a show.
+        IsHideTween = false;
         PositionAnimator.StartAnimationAndGetTween(ActivePanelPosition).OnComplete(null);
     }
     public override void BeginPanelHideAnimation()
@@ -34,6 +39,7 @@ public class PCUIDOTweenInfoPanelViewAnimator : PCUIDOTweenAnimatedPanelViewBase
             existingTween.Kill();
         }
         
+        IsHideTween = true;
         PositionAnimator.StartAnimationAndGetTween(DisabledPanelPosition).OnComplete(InvokeEventHideSequenceFinished);
     }
     
