@@ -43,6 +43,8 @@ public class PCUIDOTweenSlideAndFadeAnimation : PCUIDOTweenCustomBase
             float y = trans.z;
             
             Tween?.Kill();
+            CanvasGroupToFade.DOKill();
+            AdditionalObjectToFade.DOKill();
             // AnimationStartDelay is cleared, so slide-in starts at once even after a delayed
             // slide-out.
             AnimationStartDelay = 0;

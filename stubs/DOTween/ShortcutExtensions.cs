@@ -29,6 +29,11 @@ namespace DG.Tweening
         public static TweenerCore<Vector3, Vector3, VectorOptions> DOScale(this Transform target, float endValue, float duration) =>
             Shortcut(target, () => target.localScale, v => target.localScale = v, new Vector3(endValue, endValue, endValue), duration);
 
+        /// <summary>
+        /// Kills every tween whose target is this component, without their complete callbacks.
+        /// </summary>
+        public static int DOKill(this Component target) => TweenManager.KillByTarget(target);
+
         private static TweenerCore<Vector3, Vector3, VectorOptions> Shortcut(Transform target, DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
         {
             var tween = new TweenerCore<Vector3, Vector3, VectorOptions>(getter, setter, endValue, duration, TweenPlugins.VectorValue);

@@ -82,6 +82,14 @@ namespace PC.Tests
             host.RunFrames(1);
             Assert.Equal(new[] { "Newcomers", "Rubbish", "Sonar", "Experience Academy", "First Steps", "District Promise" },
                 GameHost.Find("UIRoot/TasksAndIssuesView").GetComponentsInChildren<TMP_Text>().Select(t => t.text));
+
+            host.RunFrames(180);
+            var notifications = Resolve<PC.Notifications.PCNotificationManager>(host);
+            notifications.Dismiss(notifications.Notifications.Last());
+            Resolve<PCTechTreeManager>(host).GetPerkById("ScavengerSwimming_Node").Unlock();
+            host.RunFrames(90);
+            var reused = GameHost.Find("UIRoot/NotificationContainer").GetComponentsInChildren<TMP_Text>().Single(t => t.text == "Scavenger Swimming");
+            Assert.Equal(1f, reused.GetComponent<CanvasGroup>().alpha);
         }
 
         [Fact]

@@ -28,6 +28,13 @@ namespace DG.Tweening.Core
 
         internal static void Remove(Tween tween) => Tweens.Remove(tween);
 
+        internal static int KillByTarget(object target)
+        {
+            var killed = Tweens.FindAll(t => t.Active && t.Parent == null && Equals(t.Target, target));
+            killed.ForEach(t => t.Terminate());
+            return killed.Count;
+        }
+
         private static void Step(float deltaTime, float unscaledDeltaTime)
         {
             foreach (var tween in Tweens.ToArray())
