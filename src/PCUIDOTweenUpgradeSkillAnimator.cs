@@ -48,6 +48,7 @@ public class PCUIDOTweenUpgradeSkillAnimator : PCUIDOTweenCustomBase
                 TryKillFadeTween();
                 SetEnabledState();
                 CoroutineManager.CancelCoroutine(StartFadeCoroutine);  
+                IsDuringFadeOutAnimation = false;
             }
             else
             {
