@@ -29,7 +29,7 @@ public class PCUIImageRotator : MonoBehaviour
     {
         if (IsRotated)
         {
-            RectTransform.rotation = new Quaternion(0, 0, 0, 0);
+            RectTransform.rotation = Quaternion.identity;
             IsRotated = false;
         }
         else
@@ -46,7 +46,8 @@ public class PCUIImageRotator : MonoBehaviour
         // the component is enabled.
         if (ResetOnDisable)
         {
-            RectTransform.rotation = new Quaternion(0, 0, 0, 0); 
+            RectTransform.rotation = Quaternion.identity;
+            IsRotated = false;
             if (Toggle)
             {
                 Toggle.isOn = ToggleOnAfterReset;
