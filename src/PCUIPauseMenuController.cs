@@ -80,7 +80,13 @@ public class PCUIPauseMenuController : PCUIViewExpanded
         }
         else
         {
+            var shouldRestore = IsShown && !UIController.WasAnySettingsWindowActiveThisFrame;
             Hide();
+            if (shouldRestore)
+            {
+                CoreEventAudioSnapshotChanged.Invoke("Default");
+                ToggleBlur(false);
+            }
         }
     }
     

@@ -62,6 +62,11 @@ namespace PC.Tests
             Assert.Null(EventSystem.current.currentSelectedGameObject);
             host.Execute($"click {PauseMenu}Resume");
             Assert.DoesNotContain("BlurCamera", host.Dump("PCUIBackgroundBlurController"));
+            host.Execute("key PauseMenu");
+            host.Execute("frames 1");
+            host.Execute("key PauseMenu");
+            Assert.False(menu.IsShown);
+            Assert.Equal("Default", Object.FindObjectOfType<PC.Audio.PCAudioManager>().CurrentSnapshotName);
             Object.FindObjectOfType<PCSaveSlotsManager>().SaveQuickSave();
             host.Execute("key PauseMenu");
             Assert.False(menu.IsShown);
