@@ -97,14 +97,15 @@ public class PCUIRadialMenu : MonoBehaviour
 	
 
 	/// <summary>
-	/// This destroys only the direct children of this object, not those under ContainerTransform,
+	/// This destroys the direct children of the piece parent (ContainerTransform when set, else this object),
 	/// and it destroys them immediately so they are gone before new pieces are created.
 	/// </summary>
 	public virtual void Clear()
 	{
 		RadialMenuPieces.Clear();
 		var menuPieces = new List<Transform>();
-		foreach (Transform menuPieceTransform in transform)
+		var pieceParent = ContainerTransform ? ContainerTransform.transform : transform;
+		foreach (Transform menuPieceTransform in pieceParent)
 		{
 			// Iterating a transform yields only its children, so this check never excludes
 			// anything.
