@@ -213,7 +213,7 @@ public class PCWorldViewConstructor : SerializedMonoBehaviour
     /// </summary>
     private void LazyBindStructureView(PCStructureInstance structureInstance)
     {
-        structureInstance.EventLazyInitizalization -= BindStructureView;
+        structureInstance.EventLazyInitizalization -= LazyBindStructureView;
         BindStructureView(structureInstance);
         DepositGroupSelectionController.MarkToRefreshVisuals();
         PC.UI.PCBillboardsClusterManager.MarkToRefresh();
