@@ -62,6 +62,11 @@ namespace PC.Tests
             Assert.Null(EventSystem.current.currentSelectedGameObject);
             host.Execute($"click {PauseMenu}Resume");
             Assert.DoesNotContain("BlurCamera", host.Dump("PCUIBackgroundBlurController"));
+            host.Execute("key PauseMenu");
+            host.Execute("frames 1");
+            host.Execute("key PauseMenu");
+            Assert.False(menu.IsShown);
+            Assert.Equal("Default", Object.FindObjectOfType<PC.Audio.PCAudioManager>().CurrentSnapshotName);
             Object.FindObjectOfType<PCSaveSlotsManager>().SaveQuickSave();
             host.Execute("key PauseMenu");
             Assert.False(menu.IsShown);
@@ -223,6 +228,9 @@ namespace PC.Tests
             float y = cursor.position.y;
             host.Execute("key GamepadCursorVertical");
             Assert.True(cursor.position.y > y);
+            host.Execute("key ToggleGamepadCursor");
+            host.Execute("frames 2");
+            Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
         }
 
         [Fact]

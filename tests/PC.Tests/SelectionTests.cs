@@ -162,11 +162,18 @@ namespace PC.Tests
         [Fact]
         public void TwoQuestConditionsOnOneTileShowTwo()
         {
-            GameHost.Boot(TextWriter.Null);
+            var host = GameHost.Build(TextWriter.Null);
+            foreach (var line in new[] { "set Event_Newcomers.Data.TileX 8", "set Event_Newcomers.Data.TileY 9", "set Event_Newcomers.Data.TriggerTick 2", "set Event_Newcomers.Data.TimeoutTicks 5" })
+            {
+                host.Execute(line);
+            }
+            host.GameManager.StartNewGame();
             var controller = Object.FindObjectOfType<PCUIQuestConditionBillboardController>();
             var tiles = (IDictionary)typeof(PCUIQuestConditionBillboardController).GetField("TileBillboardsList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(controller);
             var billboard = typeof(PCUITileBillboards).GetField("QuestConditionsBillboardsData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tiles[Tile(8, 9)]);
             Assert.Equal("2", ((PC.WorldView.PCBillboardData)billboard).LabelString);
+            host.RunFrames(300);
+            Assert.True(tiles.Contains(Tile(8, 9)));
         }
 
         [Fact]
@@ -258,6 +265,14 @@ namespace PC.Tests
             var groups = host.Context.Container.Resolve<PC.Buildings.PCDepositGroupManager>().Groups;
             Assert.Equal(2, groups.Count);
             Assert.Contains(Tile(9, 11).Content.GetResource(), ((PC.Buildings.PCDepositGroup)groups[1]).DepositInstances);
+            host.Execute("key PauseMenu");
+            host.Execute("click UIRoot/PasueMenuController/Buttons/QuickSave");
+            host.Execute("frames 2");
+            host.Execute("click UIRoot/PasueMenuController/Buttons/QuickLoad");
+            var deposits = Object.FindObjectOfType<PCDepositGroupSelectionController>();
+            deposits.StartScavenge();
+            host.Execute("key UICancel");
+            Assert.False(deposits.IsActiveView);
         }
 
         [Fact]

@@ -75,13 +75,16 @@ namespace PC.Tests
         [Fact]
         public void TechTreeUnlocksAvailablePerksForTheirResearchCost()
         {
-            var host = GameHost.Boot(TextWriter.Null);
+            var host = GameHost.Build(TextWriter.Null);
+            ((PCTechTreePerkAsset)host.Assets.Find("Perk_ExperienceAcademy")).Data.ParentPerks.Add("ScavengerSwimming_Node");
+            host.GameManager.StartNewGame();
             var techTree = host.Context.Container.Resolve<PCTechTreeManager>();
             host.Execute(Toolbar + "TechTreeViewToggle/MyToggle");
             host.Execute($"click {TechTree}Rubbish_Node/AvailableToUnlock");
             host.RunFrames(10);
             Assert.True(Shown(TechTree + "Sonar_Node/AvailableToUnlock"));
             Assert.True(Shown(TechTree + "ScavengerCampWater_Node/Locked"));
+            Assert.True(Shown(TechTree + "Rubbish_Node->ExperienceAcademy_Node/Unavailable/Line"));
             int points = techTree.GetState().ResearchPoints;
             host.Execute($"click {TechTree}Sonar_Node/AvailableToUnlock");
             host.RunFrames(10);
@@ -121,6 +124,12 @@ namespace PC.Tests
             host.RunFrames(10);
             Assert.True(Shown(LawTree + "Law_DistrictAdministration/OwnedInactive"));
             Assert.False(node.Law.IsLawInForce);
+            // A law with no parent laws is locked while a law that excludes it is established.
+            host.Execute("set Law_RestDays.Data.ParentLaws []");
+            host.Execute("set Law_RestDays.Data.ExcludingLaws [\"Law_DistrictAdministration\"]");
+            host.Execute($"click {LawTree}Law_DistrictAdministration/OwnedInactive");
+            host.RunFrames(10);
+            Assert.True(Shown(LawTree + "Law_RestDays/Locked"));
         }
 
         /// <summary>
@@ -161,6 +170,12 @@ namespace PC.Tests
             Assert.Equal(134f, Size(0), 2);
             Assert.Equal(166f, Size(1), 2);
             Assert.Equal(70f, Size(2), 2);
+            host.Execute("set Need_Food.Data.Lethal true");
+            host.Execute("set Need_Food.Data.DecayPerTick 1");
+            host.RunFrames(30);
+            host.Execute("click UIRoot/ViewsView/TribesRealtionsViewToggle/MyToggle");
+            host.Execute("click UIRoot/ViewsView/TribesRealtionsViewToggle/MyToggle");
+            Assert.Equal(70f, Size(0), 2);
         }
 
         /// <summary>
