@@ -211,7 +211,7 @@ namespace PC.TerrainGrid
                 // work out which pieces connect to ground or to another platform.
                 if (selection.chosenArchetypeToBuildIsPlatform)
                 {
-                    ml platformData = default;
+                    PlatformState platformData = default;
                     platformData.objectsThatCanBeBuild = new HashSet<ObjectToBuildData>();
                     platformData.objectsToBuildWithGroundOrPlatformNeighbor = new HashSet<ObjectToBuildData>();
                     CollectPlatformsWithGroundOrPlatformNeighbor(ref selection, ref listData, ref platformData);
@@ -833,7 +833,7 @@ namespace PC.TerrainGrid
             }
         }
 
-        private void CollectPlatformsWithGroundOrPlatformNeighbor(ref SelectionState selection, ref ObjectListState listData, ref ml platformData)
+        private void CollectPlatformsWithGroundOrPlatformNeighbor(ref SelectionState selection, ref ObjectListState listData, ref PlatformState platformData)
         {
             for (var i = 0; i < listData.objectToBuildListCount; i++)
             {
@@ -858,7 +858,7 @@ namespace PC.TerrainGrid
         /// <summary>
         /// Each seeded piece is expanded through CollectConnectedObjectsToBuild to collect the pieces connected to it.
         /// </summary>
-        private static void CollectPlatformsConnectedToGroundOrPlatformNeighbor(ref ml platformData)
+        private static void CollectPlatformsConnectedToGroundOrPlatformNeighbor(ref PlatformState platformData)
         {
             foreach (var objectToBuildData in platformData.objectsToBuildWithGroundOrPlatformNeighbor)
             {

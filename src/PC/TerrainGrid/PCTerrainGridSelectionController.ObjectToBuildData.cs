@@ -100,18 +100,18 @@ namespace PC.TerrainGrid
         /// neighbour reachable through the four orthogonal directions, sharing one result set
         /// across calls.
         /// </summary>
-        private static void CollectConnectedObjectsToBuild(ObjectToBuildData objectToCheck, ref ml a)
+        private static void CollectConnectedObjectsToBuild(ObjectToBuildData objectToCheck, ref PlatformState platformData)
         {
             // The membership check doubles as the visited set; without it two adjacent pieces
             // would recurse into each other without end.
-            if (a.objectsToBuildConnectedToGroundOrPlatformNeighbor.Contains(objectToCheck))
+            if (platformData.objectsToBuildConnectedToGroundOrPlatformNeighbor.Contains(objectToCheck))
             {
                 return;
             }
 
             // Added before visiting neighbours so that a cycle of adjacent pieces stops at the
             // first repeat.
-            a.objectsToBuildConnectedToGroundOrPlatformNeighbor.Add(objectToCheck);
+            platformData.objectsToBuildConnectedToGroundOrPlatformNeighbor.Add(objectToCheck);
 
             foreach (PCTerrainGridTile tileToOccupy in objectToCheck.TilesToOccupy)
             {
@@ -145,7 +145,7 @@ namespace PC.TerrainGrid
                         continue;
                     }
 
-                    CollectConnectedObjectsToBuild(neighborData, ref a);
+                    CollectConnectedObjectsToBuild(neighborData, ref platformData);
                 }
             }
         }
@@ -154,11 +154,11 @@ namespace PC.TerrainGrid
         /// Every buildable piece that the flood did not reach is turned off, its counters rolled
         /// back and its tiles unmarked.
         /// </summary>
-        private void DisableObjectsNotConnectedToGroundOrPlatform(ref SelectionState a, ref BuildCountersState b, ref ml c)
+        private void DisableObjectsNotConnectedToGroundOrPlatform(ref SelectionState selection, ref BuildCountersState buildData, ref PlatformState platformData)
         {
-            foreach (ObjectToBuildData data in c.objectsThatCanBeBuild)
+            foreach (ObjectToBuildData data in platformData.objectsThatCanBeBuild)
             {
-                if (c.objectsToBuildConnectedToGroundOrPlatformNeighbor.Contains(data))
+                if (platformData.objectsToBuildConnectedToGroundOrPlatformNeighbor.Contains(data))
                 {
                     continue;
                 }
@@ -168,12 +168,12 @@ namespace PC.TerrainGrid
                 this.TerrainGridController.UpdateInteractionTextureByTiles(data.TilesToOccupy, false, data.HaveMaterials);
                 data.CanBuild = false;
                 PCLogisticRoad roadArchetype = data.BuildingArchetype as PCLogisticRoad;
-                ref int currentBuildTilesToBuild = ref b.overallConnectorTilesToBuild;
-                ref int currentAvailableTilesToBuild = ref b.availableConnectorTilesToBuild;
+                ref int currentBuildTilesToBuild = ref buildData.overallConnectorTilesToBuild;
+                ref int currentAvailableTilesToBuild = ref buildData.availableConnectorTilesToBuild;
                 if (roadArchetype != null && !roadArchetype.IsRegionsConnector())
                 {
-                    currentBuildTilesToBuild = ref b.overallRoadTilesToBuild;
-                    currentAvailableTilesToBuild = ref b.availableRoadTilesToBuild;
+                    currentBuildTilesToBuild = ref buildData.overallRoadTilesToBuild;
+                    currentAvailableTilesToBuild = ref buildData.availableRoadTilesToBuild;
                 }
 
                 // The available count was only raised for pieces with materials, so it is lowered
@@ -193,9 +193,9 @@ namespace PC.TerrainGrid
         /// Raises the district merge warning when the buildable platform pieces would touch more
         /// than one district and district administration is not supported.
         /// </summary>
-        private void CheckDistrictMergeWarning(ref SelectionState a, ref ml b)
+        private void CheckDistrictMergeWarning(ref SelectionState selection, ref PlatformState platformData)
         {
-            if (!a.chosenArchetypeToBuildIsPlatform)
+            if (!selection.chosenArchetypeToBuildIsPlatform)
             {
                 return;
             }
@@ -217,7 +217,7 @@ namespace PC.TerrainGrid
             int xMax = int.MinValue;
             int yMax = int.MinValue;
 
-            foreach (ObjectToBuildData data in b.objectsThatCanBeBuild)
+            foreach (ObjectToBuildData data in platformData.objectsThatCanBeBuild)
             {
                 if (!data.CanBuild)
                 {
@@ -334,7 +334,7 @@ namespace PC.TerrainGrid
                 // The translated message is built but not kept; only the flag below reaches the
                 // caller.
                 var _ = LocalizationStaticKeys.NOTIFICATIONS_ScreenInfo_DistrictMerge.GetTranslationFromId(new Dictionary<string, string> {{"DistrictNames", names}});
-                a.shouldShowDistrictMergeWarning = true;
+                selection.shouldShowDistrictMergeWarning = true;
             }
 
             // Looks for the tile in fills stored under clusters other than the tile's own; true
@@ -379,14 +379,14 @@ namespace PC.TerrainGrid
         /// Clears the running material total, then goes through connected pieces in set order; each
         /// one's material check sees the costs of the pieces before it.
         /// </summary>
-        private void UpdateMaterialsForObjectsToBuild(ref SelectionState a, ref ObjectListState b, ref BuildCountersState c, ref ml d)
+        private void UpdateMaterialsForObjectsToBuild(ref SelectionState selection, ref ObjectListState listData, ref BuildCountersState buildData, ref PlatformState platformData)
         {
             this.MaterialsForNewBuilds.ClearSet();
 
-            foreach (ObjectToBuildData data in d.objectsToBuildConnectedToGroundOrPlatformNeighbor)
+            foreach (ObjectToBuildData data in platformData.objectsToBuildConnectedToGroundOrPlatformNeighbor)
             {
-                ValueByResourceData alreadyNeededMaterials = this.UpdateHaveMaterialsForObjectToBuild(data, ref a, ref b, ref c);
-                this.AddObjectToBuildToCounters(data, alreadyNeededMaterials, ref a, ref c);
+                ValueByResourceData alreadyNeededMaterials = this.UpdateHaveMaterialsForObjectToBuild(data, ref selection, ref listData, ref buildData);
+                this.AddObjectToBuildToCounters(data, alreadyNeededMaterials, ref selection, ref buildData);
             }
         }
 
@@ -394,14 +394,14 @@ namespace PC.TerrainGrid
         /// Decides whether a piece's materials can be paid for, given what earlier pieces in this
         /// pass already need.
         /// </summary>
-        private ValueByResourceData UpdateHaveMaterialsForObjectToBuild(ObjectToBuildData objectToBuildData, ref SelectionState a, ref ObjectListState b, ref BuildCountersState c)
+        private ValueByResourceData UpdateHaveMaterialsForObjectToBuild(ObjectToBuildData objectToBuildData, ref SelectionState selection, ref ObjectListState listData, ref BuildCountersState buildData)
         {
             Vector3 position = objectToBuildData.ObjectTransform.position;
             bool haveMaterials = true;
             // Default to the plain road counters; regions connectors swap to the connector
             // counters below.
-            ref int currentBuildTilesToBuild = ref c.overallRoadTilesToBuild;
-            ref int currentAvailableTilesToBuild = ref c.availableRoadTilesToBuild;
+            ref int currentBuildTilesToBuild = ref buildData.overallRoadTilesToBuild;
+            ref int currentAvailableTilesToBuild = ref buildData.availableRoadTilesToBuild;
 
             ValueByResourceData alreadyNeededMaterials = null;
             if (this.MaterialsForNewBuilds != null)
@@ -412,7 +412,7 @@ namespace PC.TerrainGrid
                 alreadyNeededMaterials.AddFromAnother(this.MaterialsForNewBuilds.GetValueByResourceData());
             }
 
-            if (c.isRoad)
+            if (buildData.isRoad)
             {
                 // Once set, the hover UI refresh request stays set for this pass.
                 if (!this.DoRefreshHoverUI)
@@ -425,19 +425,19 @@ namespace PC.TerrainGrid
                 PCLogisticRoad logisticRoad = objectToBuildData.BuildingArchetype as PCLogisticRoad;
                 if (logisticRoad.IsRegionsConnector())
                 {
-                    currentAvailableTilesToBuild = ref c.availableConnectorTilesToBuild;
-                    currentBuildTilesToBuild = ref c.overallConnectorTilesToBuild;
+                    currentAvailableTilesToBuild = ref buildData.availableConnectorTilesToBuild;
+                    currentBuildTilesToBuild = ref buildData.overallConnectorTilesToBuild;
                 }
                 // Materials are checked only when the price counter plus available tiles is a
                 // multiple of RoadTilesPerPrice; between those points a tile counts as paid.
                 // Example: with 5 tiles per price, a counter of 2 and 3 available gives 5 % 5 = 0,
                 // so this tile needs a check.
                 haveMaterials = (this.LogisticManager.GetState().GetRoadPriceCounter(logisticRoad) + currentAvailableTilesToBuild) % this.Defaults.RoadTilesPerPrice != 0 ||
-                                this.HaveMaterialsToBuildObjectAtPosition(objectToBuildData.BuildingArchetype, position, b.selectionStatusCollection, alreadyNeededMaterials, currentBuildTilesToBuild);
+                                this.HaveMaterialsToBuildObjectAtPosition(objectToBuildData.BuildingArchetype, position, listData.selectionStatusCollection, alreadyNeededMaterials, currentBuildTilesToBuild);
             }
             else
             {
-                haveMaterials = this.HaveMaterialsToBuildObjectAtPosition(objectToBuildData.BuildingArchetype, position, b.selectionStatusCollection, alreadyNeededMaterials);
+                haveMaterials = this.HaveMaterialsToBuildObjectAtPosition(objectToBuildData.BuildingArchetype, position, listData.selectionStatusCollection, alreadyNeededMaterials);
                 haveMaterials = true;
             }
 
@@ -456,7 +456,7 @@ namespace PC.TerrainGrid
         /// Adds a buildable road piece to its road or connector counters and copies the running
         /// material total into MaterialsForNewBuilds.
         /// </summary>
-        private void AddObjectToBuildToCounters(ObjectToBuildData objectToBuildData, ValueByResourceData alreadyNeededMaterials, ref SelectionState a, ref BuildCountersState c)
+        private void AddObjectToBuildToCounters(ObjectToBuildData objectToBuildData, ValueByResourceData alreadyNeededMaterials, ref SelectionState selection, ref BuildCountersState buildData)
         {
             if (!objectToBuildData.CanBuild)
             {
@@ -474,12 +474,12 @@ namespace PC.TerrainGrid
             PCLogisticRoad roadArchetype = objectToBuildData.BuildingArchetype as PCLogisticRoad;
             if (roadArchetype != null)
             {
-                ref int currentBuildTilesToBuild = ref c.overallRoadTilesToBuild;
-                ref int currentAvailableTilesToBuild = ref c.availableRoadTilesToBuild;
+                ref int currentBuildTilesToBuild = ref buildData.overallRoadTilesToBuild;
+                ref int currentAvailableTilesToBuild = ref buildData.availableRoadTilesToBuild;
                 if (roadArchetype.IsRegionsConnector())
                 {
-                    currentAvailableTilesToBuild = ref c.availableConnectorTilesToBuild;
-                    currentBuildTilesToBuild = ref c.overallConnectorTilesToBuild;
+                    currentAvailableTilesToBuild = ref buildData.availableConnectorTilesToBuild;
+                    currentBuildTilesToBuild = ref buildData.overallConnectorTilesToBuild;
                 }
 
                 if (objectToBuildData.HaveMaterials)
@@ -497,9 +497,9 @@ namespace PC.TerrainGrid
         /// Shows or hides preview renderers and swaps each material for a per-colour instance with
         /// 0.75 alpha.
         /// </summary>
-        private void UpdateObjectsToBuildMaterials(ref SelectionState a, ref ObjectListState b, ref BuildCountersState c)
+        private void UpdateObjectsToBuildMaterials(ref SelectionState selection, ref ObjectListState listData, ref BuildCountersState buildData)
         {
-            for (int i = 0; i < b.objectToBuildListCount; i++)
+            for (int i = 0; i < listData.objectToBuildListCount; i++)
             {
                 ObjectToBuildData objectToBuildData = this.ObjectToBuildList[i];
 
@@ -512,7 +512,7 @@ namespace PC.TerrainGrid
                             continue;
                         }
 
-                        renderer.enabled = c.canBuildNowBecauseOfInteraction;
+                        renderer.enabled = buildData.canBuildNowBecauseOfInteraction;
                         // sharedMaterials gives an array copy, so changes apply only when it is
                         // assigned back.
                         Material[] sharedMaterials = renderer.sharedMaterials;
@@ -549,12 +549,12 @@ namespace PC.TerrainGrid
         /// Rotates modular pieces in steps of 90 degrees and updates bridge visuals for each
         /// planned piece.
         /// </summary>
-        private void UpdateObjectsToBuildRotationAndBridges(ref SelectionState a, ref ObjectListState b, ref BuildCountersState c)
+        private void UpdateObjectsToBuildRotationAndBridges(ref SelectionState selection, ref ObjectListState listData, ref BuildCountersState buildData)
         {
-            c.prevObjectToBuildData = null;
-            c.nextObjectToBuildData = null;
+            buildData.prevObjectToBuildData = null;
+            buildData.nextObjectToBuildData = null;
 
-            for (int i = 0; i < b.objectToBuildListCount; i++)
+            for (int i = 0; i < listData.objectToBuildListCount; i++)
             {
                 ObjectToBuildData objectToBuildData = this.ObjectToBuildList[i];
                 
@@ -571,15 +571,15 @@ namespace PC.TerrainGrid
                     // step.
                     if (i - 1 >= 0)
                     {
-                        c.prevObjectToBuildData = this.ObjectToBuildList[i - 1];
+                        buildData.prevObjectToBuildData = this.ObjectToBuildList[i - 1];
                     }
 
-                    if (i + 1 < b.objectToBuildListCount)
+                    if (i + 1 < listData.objectToBuildListCount)
                     {
-                        c.nextObjectToBuildData = this.ObjectToBuildList[i + 1];
+                        buildData.nextObjectToBuildData = this.ObjectToBuildList[i + 1];
                     }
 
-                    objectToBuildDataToIgnore = new ObjectToBuildData[] { c.prevObjectToBuildData, c.nextObjectToBuildData};
+                    objectToBuildDataToIgnore = new ObjectToBuildData[] { buildData.prevObjectToBuildData, buildData.nextObjectToBuildData};
                 }
 
                 if (this.TryUpdatePrefabModificatorInObjectToBuild(objectToBuildData, objectToBuildDataToIgnore, out int count))
@@ -611,10 +611,10 @@ namespace PC.TerrainGrid
         /// Marks the end tile as unreachable before searching, then finds a path checking obstacles
         /// and ground.
         /// </summary>
-        private void FindPathWithGroundCheck(ref mp a, ref mq b)
+        private void FindPathWithGroundCheck(ref PathSearchState search, ref PathResultState result)
         {
-            this.UnreachableTilesForCurrentPathFindWithTileGroundCheck.Add(a.endTile);
-            b.path = this.PathFinding.FindAPath(a.startTile, a.endTile, a.requiredTileTypes, VM.Pathfinding.EPathCheckType.TileObstacleCheck | VM.Pathfinding.EPathCheckType.TileGroundCheck, out PCPathFindingData data, a.chosenArchetypeAsRoad);
+            this.UnreachableTilesForCurrentPathFindWithTileGroundCheck.Add(search.endTile);
+            result.path = this.PathFinding.FindAPath(search.startTile, search.endTile, search.requiredTileTypes, VM.Pathfinding.EPathCheckType.TileObstacleCheck | VM.Pathfinding.EPathCheckType.TileGroundCheck, out PCPathFindingData data, search.chosenArchetypeAsRoad);
             // The path data object is destroyed right after the path is taken, so it is never kept
             // past this call.
             DestroyImmediate(data);

@@ -10,7 +10,7 @@ namespace PC.TerrainGrid
         /// The platform pass of one building-phase update: the pieces that can be built, those
         /// touching ground or a platform, and those reached from them.
         /// </summary>
-        private struct ml
+        private struct PlatformState
         {
             public HashSet<ObjectToBuildData> objectsThatCanBeBuild;
             public HashSet<ObjectToBuildData> objectsToBuildWithGroundOrPlatformNeighbor;
@@ -20,7 +20,7 @@ namespace PC.TerrainGrid
         /// <summary>
         /// What a path search with the ground check asks for.
         /// </summary>
-        private struct mp
+        private struct PathSearchState
         {
             public PCTerrainGridTile startTile;
             public PCTerrainGridTile endTile;
@@ -31,7 +31,7 @@ namespace PC.TerrainGrid
         /// <summary>
         /// The path that search found.
         /// </summary>
-        private struct mq
+        private struct PathResultState
         {
             public List<PCPathFinding.Node> path;
         }
