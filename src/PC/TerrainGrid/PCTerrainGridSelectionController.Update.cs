@@ -141,8 +141,8 @@ namespace PC.TerrainGrid
             {
                 if (!IsStructureHighlightOrSelectionBlocked())
                 {
-                    var isPointerOverUi = EventSystem.current.isFocused;
-                    if (isPointerOverUi)
+                    var isApplicationFocused = EventSystem.current.isFocused;
+                    if (isApplicationFocused)
                     {
                         var currentHighlightedStructureView = WorldViewConstructor.GetViewForStructure(structureOnTile);
                         // Using Raycast to detect mouse position:
