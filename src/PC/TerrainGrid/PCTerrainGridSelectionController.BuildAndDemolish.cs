@@ -26,23 +26,23 @@ namespace PC.TerrainGrid
 			// only when no view is found above the transform.
 			PCStructureInstance relatedStructureInstance = null;
 			PCWorldViewBase worldView = transform.GetComponentInParent<PCWorldViewBase>();
-			if ((bool)worldView)
+			if (worldView)
 			{
 				relatedStructureInstance = worldView.GetAsStructureInstance();
 			}
 			else
 			{
 				StructureBlockComponent structureBlock = transform.GetComponentInParent<StructureBlockComponent>();
-				if ((bool)structureBlock)
+				if (structureBlock)
 				{
 					relatedStructureInstance = structureBlock.GetRelatedStructureInstance();
 				}
 			}
-			if ((bool)relatedStructureInstance)
+			if (relatedStructureInstance)
 			{
-				bool hasBuilding = (bool)relatedStructureInstance.BuildingInstance;
+				bool hasBuilding = relatedStructureInstance.BuildingInstance;
 				bool isRoad = relatedStructureInstance.GetBuildableArchetype() is PCLogisticRoad;
-				bool hasResourceDeposit = (bool)relatedStructureInstance.GetResourceDepositInstance();
+				bool hasResourceDeposit = relatedStructureInstance.GetResourceDepositInstance();
 				if (!hasBuilding && hasResourceDeposit)
 				{
 					return 1;
@@ -62,7 +62,7 @@ namespace PC.TerrainGrid
 					return 2;
 				}
 			}
-			else if ((bool)transform.GetComponentInParent<PCBaseCapsule>())
+			else if (transform.GetComponentInParent<PCBaseCapsule>())
 			{
 				return 3;
 			}
@@ -142,7 +142,7 @@ namespace PC.TerrainGrid
 								rotationIndex = Mathf.RoundToInt(objectToBuild.ObjectTransform.localRotation.eulerAngles.y / 90f);
 							}
 							bool instantConstruction = BuildingManager.GetState().InstantConstruction;
-							if (!instantConstruction && (bool)PCArchTestController.Instance && PCArchTestController.Instance.InstantBuilding)
+							if (!instantConstruction && PCArchTestController.Instance && PCArchTestController.Instance.InstantBuilding)
 							{
 								instantConstruction = true;
 							}
@@ -179,7 +179,7 @@ namespace PC.TerrainGrid
 							// The moved building is transferred onto the new structure here, and
 							// an open details view is hidden because it still shows the old
 							// placement.
-							if ((bool)movingBuildingInstance)
+							if (movingBuildingInstance)
 							{
 								movingBuildingInstance.Move(structureContent);
 								if (UIController.StructureDetailsView4K.IsShown)
@@ -252,7 +252,7 @@ namespace PC.TerrainGrid
 								// in from the nearest valid source before being grouped.
 								ClusterManager.IfNeededTryFixClosestClusterAndRegion(platformTiles, neighborTile, ref neighborCluster, ref neighborRegionID);
 								bool hasNeighborRegion = neighborRegionID > 0;
-								if ((bool)neighborCluster)
+								if (neighborCluster)
 								{
 									if (!clusterNeighborTiles.TryGetValue(neighborCluster, out var clusterTiles))
 									{
@@ -308,7 +308,7 @@ namespace PC.TerrainGrid
 										PCClusterWall[] walls = outerTile.ClusterWalls.ToArray();
 										foreach (PCClusterWall wall in walls)
 										{
-											if ((bool)wall && wall.CreatedByPlatform && wall.IsWallBetween(borderTile, outerTile))
+											if (wall && wall.CreatedByPlatform && wall.IsWallBetween(borderTile, outerTile))
 											{
 												platformWallsToRemove.Add(wall);
 											}
@@ -348,7 +348,7 @@ namespace PC.TerrainGrid
 										}
 										hasOuterRegion = outerRegionID > 0;
 									}
-									if ((bool)borderCluster && (bool)outerCluster)
+									if (borderCluster && outerCluster)
 									{
 										if (!outerCluster.Equals(borderCluster))
 										{
@@ -364,7 +364,7 @@ namespace PC.TerrainGrid
 									}
 									else
 									{
-										if ((bool)outerCluster && (bool)mainCluster && !outerCluster.Equals(mainCluster))
+										if (outerCluster && mainCluster && !outerCluster.Equals(mainCluster))
 										{
 											needsWall = true;
 										}
@@ -417,7 +417,7 @@ namespace PC.TerrainGrid
 						// happens in the same pass.
 						foreach (PCClusterWall wallToRemove in platformWallsToRemove)
 						{
-							if ((bool)wallToRemove)
+							if (wallToRemove)
 							{
 								wallToRemove.Dispose();
 							}
@@ -450,7 +450,7 @@ namespace PC.TerrainGrid
 				if (createdStructures.Count > 0)
 				{
 					PCWorldViewStructure viewForStructure = WorldViewConstructor.GetViewForStructure(createdStructures.Last()?.GetStructureInstance());
-					if ((bool)viewForStructure)
+					if (viewForStructure)
 					{
 						RefreshStructureDetailsView(viewForStructure);
 					}
@@ -507,7 +507,7 @@ namespace PC.TerrainGrid
 					return chosenRoad;
 				}
 				PCLogisticRoad relatedConnector = chosenRoad.GetRelatedConnector;
-				if ((bool)relatedConnector && !chosenArchetypeToBuild.GetFirstTilesGroup().ContainsTileDefinition(tile.DefinitionAsset) && relatedConnector.GetFirstTilesGroup().ContainsTileDefinition(tile.DefinitionAsset))
+				if (relatedConnector && !chosenArchetypeToBuild.GetFirstTilesGroup().ContainsTileDefinition(tile.DefinitionAsset) && relatedConnector.GetFirstTilesGroup().ContainsTileDefinition(tile.DefinitionAsset))
 				{
 					return relatedConnector;
 				}
@@ -604,7 +604,7 @@ namespace PC.TerrainGrid
 			{
 				dataColor = TerrainGridManager.NoRoadToDeconstructTile.GetColorForShader();
 			}
-			else if ((bool)structure && structure.GetBuildableArchetype() is PCLogisticRoad road && !road.IsPlatform())
+			else if (structure && structure.GetBuildableArchetype() is PCLogisticRoad road && !road.IsPlatform())
 			{
 				dataColor = TerrainGridManager.RoadAvailableToDeconstructTile.GetColorForShader();
 			}

@@ -59,7 +59,7 @@ namespace PC.UI
 		{
 			// Without a prefab nothing can be created, so the update is skipped and the maps are
 			// left as they were.
-			if (!(bool)NotificationObject)
+			if (!NotificationObject)
 			{
 				return;
 			}

@@ -114,7 +114,7 @@ namespace PC.UI
 			// Refreshes the buttons once when the tribe relations lock is lifted; the handler then
 			// unsubscribes itself.
 			PCUISelectableContentLock component = TribeRelationsViewToggle.GetComponent<PCUISelectableContentLock>();
-			if ((bool)component)
+			if (component)
 			{
 				component.EventSelectableUnlocked -= ForceRefreshButtonsViewModel;
 				component.EventSelectableUnlocked += ForceRefreshButtonsViewModel;
@@ -129,7 +129,7 @@ namespace PC.UI
 
 		private void ForceRefreshButtonsViewModel()
 		{
-			if ((bool)ButtonsViewModel)
+			if (ButtonsViewModel)
 			{
 				ButtonsViewModel.Refresh();
 			}
@@ -139,7 +139,7 @@ namespace PC.UI
 		private void UnbindFromContentLockButtons()
 		{
 			PCUISelectableContentLock component = TribeRelationsViewToggle.GetComponent<PCUISelectableContentLock>();
-			if ((bool)component)
+			if (component)
 			{
 				component.EventSelectableUnlocked -= ForceRefreshButtonsViewModel;
 			}

@@ -49,7 +49,7 @@ namespace PC.UI
 			}
 			// Tribes that are missing or inactive are silently skipped, so the window is not
 			// opened.
-			if ((bool)tribe && tribe.IsActive())
+			if (tribe && tribe.IsActive())
 			{
 				TribeWindow.ShowTribeInfoWindowWithTribeSelected(tribe);
 			}

@@ -185,7 +185,7 @@ namespace PC.UI
             
             PCUIToggleLabel toggle;
 
-            if ((bool)category)
+            if (category)
             {
                 ActiveCategory = category;
                 toggle = GetToggleByCategory(ActiveCategory);

@@ -14,7 +14,7 @@ namespace PC.UI
 		{
 			// Each enabled activator raises its overlay one level, and disabling it lowers it
 			// again, so the overlay stacks with nested views.
-			if ((bool)Overlay)
+			if (Overlay)
 			{
 				Overlay.IncreaseAlphaLevel(this);
 			}
@@ -22,7 +22,7 @@ namespace PC.UI
 
 		private void OnDisable()
 		{
-			if ((bool)Overlay)
+			if (Overlay)
 			{
 				Overlay.DecreaseAlphaLevel();
 			}

@@ -33,7 +33,7 @@ namespace PC.UI
 		{
 			SetOverlayAlpha(0f);
 			Overlay.raycastTarget = false;
-			if ((bool)PreviousHandler)
+			if (PreviousHandler)
 			{
 				for (int i = 0; i < CurrentAlphaLevel; i++)
 				{
@@ -46,7 +46,7 @@ namespace PC.UI
 		{
 			Overlay.raycastTarget = true;
 			Button button = GetComponent<Button>();
-			if ((bool)button)
+			if (button)
 			{
 				button.interactable = true;
 			}
@@ -60,7 +60,7 @@ namespace PC.UI
 				}
 				CurrentAlphaLevel++;
 				SetOverlayAlpha(AlphaLevels[CurrentAlphaLevel]);
-				if ((bool)PreviousHandler)
+				if (PreviousHandler)
 				{
 					// Raising this overlay also raises the previous handler, and decreases walk
 					// back down the same chain.
@@ -80,12 +80,12 @@ namespace PC.UI
 				{
 					Overlay.raycastTarget = false;
 					Button button = GetComponent<Button>();
-					if ((bool)button)
+					if (button)
 					{
 						button.interactable = false;
 					}
 				}
-				if ((bool)PreviousHandler)
+				if (PreviousHandler)
 				{
 					PreviousHandler.DecreaseAlphaLevel();
 				}

@@ -561,7 +561,7 @@ namespace Assets.Scripts.UI
                         if (currentTile.Content.IsSomeContent())
                         {
                             PCWorldViewBase viewForStructure = WorldViewConstructor.GetViewForStructure(currentTile.Content.GetStructure());
-                            if ((bool)viewForStructure)
+                            if (viewForStructure)
                             {
                                 highlightedArea = viewForStructure.CenterPosition;
                                 if (viewForStructure.ShouldSwapSlotSizeBecauseOfRotation())
