@@ -270,20 +270,20 @@ namespace PC.TerrainGrid
 					return false;
 				}
 			}
-			bool flag = true;
+			bool canExploreTile = true;
 			if (tile == null)
 			{
-				flag = false;
+				canExploreTile = false;
 			}
 			else if (tile.DefinitionAsset == TilesDefinitionsManager.GetState().BuildingWallTileDefinition.Asset && !tile.IsOnAvailableRegion(false))
 			{
-				flag = false;
+				canExploreTile = false;
 			}
 			else if (tile.DefinitionAsset.Data.Type == PCDataTilesTuple.EType.TilingMap)
 			{
-				flag = false;
+				canExploreTile = false;
 			}
-			if (!flag)
+			if (!canExploreTile)
 			{
 				if (logWarnings)
 				{
@@ -312,9 +312,9 @@ namespace PC.TerrainGrid
 					}
 					return false;
 				}
-				flag = false;
+				canExploreTile = false;
 			}
-			if (flag)
+			if (canExploreTile)
 			{
 				return true;
 			}

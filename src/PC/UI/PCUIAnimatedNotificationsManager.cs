@@ -72,21 +72,21 @@ namespace PC.UI
 		private void InstantiateNotificationLogs()
 		{
 			// Sibling index of the current log; starts at -1 so the first log gets index 0.
-			int num = -1;
+			int siblingIndex = -1;
 			// Running height of the stack above the current entry, including spacing.
-			float num2 = 0f;
+			float heightSoFar = 0f;
 			using (List<NotificationsLogModel>.Enumerator enumerator = ActiveNotificationLogs.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
 					NotificationsLogModel current = enumerator.Current;
-					num++;
+					siblingIndex++;
 					// Views already shown only move and refresh; they do not replay the appear
 					// animation.
 					if (NotificationLogToGameObjectDictionary.ContainsKey(current))
 					{
-						SetSiblingIndexAndRefreshViewModel(NotificationLogToGameObjectDictionary[current], num);
-						num2 = SetPositionInHierarchy(NotificationLogToGameObjectDictionary[current], num2);
+						SetSiblingIndexAndRefreshViewModel(NotificationLogToGameObjectDictionary[current], siblingIndex);
+						heightSoFar = SetPositionInHierarchy(NotificationLogToGameObjectDictionary[current], heightSoFar);
 						continue;
 					}
 					NotificationsLogViewModel notificationsLogViewModel;
@@ -99,8 +99,8 @@ namespace PC.UI
 						notificationsLogViewModel = UnusedNotificationsPool[0];
 						UnusedNotificationsPool.RemoveAt(0);
 					}
-					SetSiblingIndexAndSetViewModel(notificationsLogViewModel, current, num);
-					num2 = SetPositionInHierarchy(notificationsLogViewModel, num2, isFirstAppear: true);
+					SetSiblingIndexAndSetViewModel(notificationsLogViewModel, current, siblingIndex);
+					heightSoFar = SetPositionInHierarchy(notificationsLogViewModel, heightSoFar, isFirstAppear: true);
 					notificationsLogViewModel.InvokeEventBeginAppearAnimation();
 					NotificationLogToGameObjectDictionary.Add(current, notificationsLogViewModel);
 				}

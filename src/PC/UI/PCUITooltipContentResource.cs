@@ -158,18 +158,18 @@ namespace PC.UI
             string info = "";
             if (BuildingManager.IsResourceProduced(Resource))
             {
-                float num = BuildingManager.GetDailyResourceProduction(Resource.GetId());
+                float dailyProduction = BuildingManager.GetDailyResourceProduction(Resource.GetId());
                 // Zero or negative values print nothing, so a resource that is produced but idle
                 // shows no production line.
-                if (num > 0f)
+                if (dailyProduction > 0f)
                 {
-                    info = info + "Daily production: " + num.ToString("F1");
+                    info = info + "Daily production: " + dailyProduction.ToString("F1");
                 }
             }
             if (BuildingManager.IsDemandingResource(Resource))
             {
-                float num2 = BuildingManager.GetDailyProductionDemandForResource(Resource.GetId());
-                if (num2 > 0f)
+                float dailyDemand = BuildingManager.GetDailyProductionDemandForResource(Resource.GetId());
+                if (dailyDemand > 0f)
                 {
                     // The newline is added only when a production line came before, so neither
                     // line is left with a stray break.
@@ -177,7 +177,7 @@ namespace PC.UI
                     {
                         info += "\n";
                     }
-                    info = info + "Daily demand (production): " + num2.ToString("F1");
+                    info = info + "Daily demand (production): " + dailyDemand.ToString("F1");
                 }
             }
             // The description is left as it was when there is no production or demand text.

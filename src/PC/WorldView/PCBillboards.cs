@@ -512,8 +512,8 @@ namespace PC.WorldView
         public void RefreshTooltipsOnStructureStateBillboards()
         {
             var billboards = Billboards;
-            int num = billboards.Count;
-            for (int index = 0; index < num; ++index)
+            int billboardsCount = billboards.Count;
+            for (int index = 0; index < billboardsCount; ++index)
             {
                 PCBillboardData billboard = billboards[index];
                 PCInformationBillboardData informationBillboardData = billboard as PCInformationBillboardData;
