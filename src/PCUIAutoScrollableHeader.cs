@@ -142,8 +142,8 @@ public class PCUIAutoScrollableHeader : MonoBehaviour
 
         // Subtracting visibleRectWidth makes the result 0 at value 0 and (content width - viewport
         // width) at value 1.
-        var lerpedRectHeight = (wholeScrollWidth * scrollValue) + ((1f - scrollValue) * visibleRectWidth) - visibleRectWidth;
-        ItemToSet.anchoredPosition = new Vector2(lerpedRectHeight + (LeftOffset / WholeScrollRect.localScale.x) - offsetMinX, ItemToSet.anchoredPosition.y);
+        var lerpedRectWidth = (wholeScrollWidth * scrollValue) + ((1f - scrollValue) * visibleRectWidth) - visibleRectWidth;
+        ItemToSet.anchoredPosition = new Vector2(lerpedRectWidth + (LeftOffset / WholeScrollRect.localScale.x) - offsetMinX, ItemToSet.anchoredPosition.y);
 
         if (ResizeParentObjectOnly)
         {

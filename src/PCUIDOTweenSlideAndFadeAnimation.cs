@@ -39,8 +39,7 @@ public class PCUIDOTweenSlideAndFadeAnimation : PCUIDOTweenCustomBase
         {   
             Vector3 trans = ObjectToMove.transform.position;
             float x = trans.x;
-            // This holds the world z coordinate despite its name; only y is animated.
-            float y = trans.z;
+            float z = trans.z;
             
             Tween?.Kill();
             CanvasGroupToFade.DOKill();
@@ -49,7 +48,7 @@ public class PCUIDOTweenSlideAndFadeAnimation : PCUIDOTweenCustomBase
             // slide-out.
             AnimationStartDelay = 0;
 
-            Tween = ObjectToMove.DOMove(new Vector3(x, AnchorPositionToMove.position.y, y),AnimationTime).
+            Tween = ObjectToMove.DOMove(new Vector3(x, AnchorPositionToMove.position.y, z),AnimationTime).
                 SetUpdate(IgnoreTimeScale);
             // The fades are not kept in Tween, so Tween?.Kill() does not stop them and they can
             // overlap the fades from the next call.
@@ -65,12 +64,12 @@ public class PCUIDOTweenSlideAndFadeAnimation : PCUIDOTweenCustomBase
         {
             Vector3 trans = ObjectToMove.transform.position;
             float x = trans.x;
-            float y = trans.z;
+            float z = trans.z;
             
             Tween?.Kill();
             AnimationStartDelay = 0;
             
-            Tween = ObjectToMove.DOMove(new Vector3(x, AnchorPositionToMove.position.y - MoveOffset, y), AnimationTime).SetUpdate(IgnoreTimeScale).OnComplete(() =>
+            Tween = ObjectToMove.DOMove(new Vector3(x, AnchorPositionToMove.position.y - MoveOffset, z), AnimationTime).SetUpdate(IgnoreTimeScale).OnComplete(() =>
             {
                 // The object is deactivated only after the slide-out finishes.
                 GameObjectToDeactivate.SetActive(false);
@@ -89,14 +88,14 @@ public class PCUIDOTweenSlideAndFadeAnimation : PCUIDOTweenCustomBase
         {
             Vector3 trans = ObjectToMove.transform.position;
             float x = trans.x;
-            float y = trans.z;
+            float z = trans.z;
             
             Tween?.Kill();
             // The 3-second delay is set just for the StartAnimationWithNoEvents call and cleared
             // afterwards. The fades use their own SetDelay(3) to stay in step with the move.
             AnimationStartDelay = 3f;
             
-            Tween = ObjectToMove.DOMove(new Vector3(x, AnchorPositionToMove.position.y - MoveOffset, y), AnimationTime).
+            Tween = ObjectToMove.DOMove(new Vector3(x, AnchorPositionToMove.position.y - MoveOffset, z), AnimationTime).
                 SetUpdate(IgnoreTimeScale);
             CanvasGroupToFade.DOFade(0, AnimationTime).SetDelay(3).
                 SetUpdate(IgnoreTimeScale);

@@ -329,10 +329,10 @@ namespace PC.TerrainGrid
             nextPathNormal = Vector3.Slerp(currentPathNormal, nextPathNormal, isMovingTroughLadder ? 0.01f : 0.5f);
 
             Vector3 startPosNormal = startTile.GroundNormalVector;
-            Vector3 currentPathNormalTileDifference = (startTile.GroundNormalVector + nextTile.GroundNormalVector) * 0.5f;
+            Vector3 averageGroundNormal = (startTile.GroundNormalVector + nextTile.GroundNormalVector) * 0.5f;
 
             // Two near-flat tiles get one sample and no raycasts.
-            bool shouldCheckSlope = Vector3.Dot(Vector3.up, currentPathNormalTileDifference) < 0.9f;
+            bool shouldCheckSlope = Vector3.Dot(Vector3.up, averageGroundNormal) < 0.9f;
             if (!shouldCheckSlope)
             {
                 subdivisions = 1;
@@ -369,10 +369,10 @@ namespace PC.TerrainGrid
 
                 // The starting point is lifted to the stand level so the sample is not placed
                 // under water.
-                Vector3 pathNormalUsedForGroundHits = position;
-                if (pathNormalUsedForGroundHits.y < minimumStandWaterLevel)
+                Vector3 groundHitPosition = position;
+                if (groundHitPosition.y < minimumStandWaterLevel)
                 {
-                    pathNormalUsedForGroundHits.y = minimumStandWaterLevel;
+                    groundHitPosition.y = minimumStandWaterLevel;
                 }
                 Vector3 pathNormalToUse = Vector3.up;
 
@@ -392,13 +392,13 @@ namespace PC.TerrainGrid
                     if (rayCastLocalVariables.hitResult.point.y > minimumStandWaterLevel)
                     {
                         pathNormalToUse = rayCastLocalVariables.hitResult.normal;
-                        pathNormalUsedForGroundHits = rayCastLocalVariables.hitResult.point;
+                        groundHitPosition = rayCastLocalVariables.hitResult.point;
                         interpolatedPointData.FoundByRaycast = true;
                     }
                 }
                 else
                 {
-                    if (pathNormalUsedForGroundHits.y > minimumStandWaterLevel)
+                    if (groundHitPosition.y > minimumStandWaterLevel)
                     {
                         pathNormalToUse = startPosNormal;
                     }
@@ -413,7 +413,7 @@ namespace PC.TerrainGrid
                     pathNormalToUse = Vector3.Slerp(pathNormalToUse, nextTile.GroundNormalVector, 0.5f);
                 }
 
-                interpolatedPointData.Position = pathNormalUsedForGroundHits;
+                interpolatedPointData.Position = groundHitPosition;
                 interpolatedPointData.Normal = pathNormalToUse;
 
                 _TempInterpolatedPoints.Add(interpolatedPointData);
@@ -436,7 +436,7 @@ namespace PC.TerrainGrid
 
                             float tempT = (float)(tempPointsDataIndex) / (tempPointsDataCount + 1);
                             float tempTt = Mathf.Lerp(tempT, tempT * tempT, 0.5f);
-                            float newY = Mathf.Lerp(tempPointData.Position.y, pathNormalUsedForGroundHits.y, tempTt);
+                            float newY = Mathf.Lerp(tempPointData.Position.y, groundHitPosition.y, tempTt);
                             tempPointData.Position = new Vector3(tempPointData.Position.x, newY, tempPointData.Position.z);
 
                             // Each eased sample's normal is rebuilt from the sample before it,

@@ -151,7 +151,7 @@ namespace PC.UI
         /// While construction mode is on, the raycaster is off so clicks pass through the label to
         /// the placement under it.
         /// </summary>
-        private void OnConstructionModeOn(PCBuilding arg1, PCBuildingInstance arg2)
+        private void OnConstructionModeOn(PCBuilding building, PCBuildingInstance buildingInstance)
         {
             if (BillboardRaycastTarget)
             {

@@ -27,12 +27,12 @@ namespace PC.UI
                     case PCUITreeBranch.EVisualState.Active:
                         // A ChildNode that is not a law node gives null here, which fails every
                         // check and ends as Available.
-                        PCUILawTreeNode parentLawNode = b.ChildNode as PCUILawTreeNode;
-                        if (parentLawNode && parentLawNode.Law.Established)
+                        PCUILawTreeNode childLawNode = b.ChildNode as PCUILawTreeNode;
+                        if (childLawNode && childLawNode.Law.Established)
                         {
                             tempState = PCUITreeBranch.EVisualState.Active;
                         }
-                        else if (parentLawNode && !parentLawNode.Law.LawExclusionConditionPassed)
+                        else if (childLawNode && !childLawNode.Law.LawExclusionConditionPassed)
                         {
                             tempState = PCUITreeBranch.EVisualState.Unavailable;
                         }
@@ -45,10 +45,10 @@ namespace PC.UI
 
                         break;
                     case PCUITreeBranch.EVisualState.Available:
-                        PCUILawTreeNode parentNode = b.ChildNode as PCUILawTreeNode;
+                        PCUILawTreeNode childNode = b.ChildNode as PCUILawTreeNode;
                         // This also checks Law itself, because a node whose law is missing from
                         // the manager state has a null Law.
-                        if (parentNode && parentNode.Law && !parentNode.Law.LawExclusionConditionPassed)
+                        if (childNode && childNode.Law && !childNode.Law.LawExclusionConditionPassed)
                         {
                             tempState = PCUITreeBranch.EVisualState.Unavailable;
                         }

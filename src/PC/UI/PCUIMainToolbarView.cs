@@ -812,18 +812,17 @@ namespace PC.UI
             }
         }
 
-        private void InputManagerOnNonZeroUiVertical(float horizontal)
+        private void InputManagerOnNonZeroUiVertical(float vertical)
         {
             if (IsToggled)
             {
-                // Despite its name, the parameter holds the vertical input value. Positive input
-                // reselects the focused toolbar item, and negative input cancels any active
-                // placement or scavenge.
-                if (horizontal > 0)
+                // Positive input reselects the focused toolbar item, and negative input cancels
+                // any active placement or scavenge.
+                if (vertical > 0)
                 {
                     EventSystem.current.currentSelectedGameObject?.GetComponent<PCUISelectableObject>()?.Select();
                 }
-                else if (horizontal < 0)
+                else if (vertical < 0)
                 {
                     if (BuildingManager.ChosenBuildingToBuild)
                     {

@@ -233,14 +233,14 @@ namespace PC.UI
                     line.Value.gameObject.TrySetActive(hasUnavailableTribe);
 
                     // Both dictionaries share the same keys, so the indexer cannot miss here.
-                    PCUITribesRelationLine horizontalLine = this.RelationsLines[line.Key];
-                    horizontalLine.gameObject.TrySetActive(!hasUnavailableTribe);
+                    PCUITribesRelationLine relationLine = this.RelationsLines[line.Key];
+                    relationLine.gameObject.TrySetActive(!hasUnavailableTribe);
 
                     if (!hasUnavailableTribe)
                     {
                         // The relation is read from Item1's side toward Item2. The reversed
                         // direction is never queried for the same line.
-                        horizontalLine.SetupRelation(line.Key.Item1.Tribe.GetRelations()[line.Key.Item2.Tribe], withDifferenceInfo, this);
+                        relationLine.SetupRelation(line.Key.Item1.Tribe.GetRelations()[line.Key.Item2.Tribe], withDifferenceInfo, this);
                     }
                 }
             }

@@ -358,13 +358,13 @@ namespace Assets.Scripts.UI
                             }
                             else
                             {
-                                PCStructureContent selectedBuildingWithElectricityNeedStructure = structureInstance.GetStructureContent();
-                                PCBuildingInstance selectedBuildingWithElectricityNeed = selectedBuildingWithElectricityNeedStructure as PCBuildingInstance;
-                                if (selectedBuildingWithElectricityNeed != null)
+                                PCStructureContent selectedBuildingStructure = structureInstance.GetStructureContent();
+                                PCBuildingInstance selectedBuilding = selectedBuildingStructure as PCBuildingInstance;
+                                if (selectedBuilding != null)
                                 {
                                     Color lineColor = ShelterToWorkplaceLineColor;
-                                    Vector2Int sourceSize = selectedBuildingWithElectricityNeed.GetSize(), destSize = Vector2Int.one;
-                                    Vector3 sourcePositionVector = selectedBuildingWithElectricityNeed.VisualPosition, destinationPositionVector = Vector3.zero;
+                                    Vector2Int sourceSize = selectedBuilding.GetSize(), destSize = Vector2Int.one;
+                                    Vector3 sourcePositionVector = selectedBuilding.VisualPosition, destinationPositionVector = Vector3.zero;
 
                                     // Local helpers write into the captured sourcePositionVector,
                                     // destinationPositionVector and destSize.
@@ -378,7 +378,7 @@ namespace Assets.Scripts.UI
                                             return false;
                                         }
 
-                                        sourcePositionVector = selectedBuildingWithElectricityNeed.VisualPosition;
+                                        sourcePositionVector = selectedBuilding.VisualPosition;
                                         destinationPositionVector = Vector3.zero;
                                         if (workforce.CurrentFunction && workforce.CurrentFunction.BuildingInstance)
                                         {
@@ -409,7 +409,7 @@ namespace Assets.Scripts.UI
                                         {
                                             return false;
                                         }
-                                        sourcePositionVector = selectedBuildingWithElectricityNeed.VisualPosition;
+                                        sourcePositionVector = selectedBuilding.VisualPosition;
                                         destinationPositionVector = Vector3.zero;
                                         if (residence.RootFunction && residence.RootFunction.BuildingInstance)
                                         {
@@ -443,7 +443,7 @@ namespace Assets.Scripts.UI
                                         // If the selected building is this citizen's home, the
                                         // line goes to the workplace; otherwise it goes back to
                                         // the residence.
-                                        if (citizenOfCurrentlySelectedStructure.Residence.RootFunction && citizenOfCurrentlySelectedStructure.Residence.RootFunction.BuildingInstance == selectedBuildingWithElectricityNeed)
+                                        if (citizenOfCurrentlySelectedStructure.Residence.RootFunction && citizenOfCurrentlySelectedStructure.Residence.RootFunction.BuildingInstance == selectedBuilding)
                                         {
                                             isConnectedToSelectedBuilding = TrySetDestinationByWorkforce(citizenOfCurrentlySelectedStructure.Workplace);
                                         }
@@ -463,11 +463,11 @@ namespace Assets.Scripts.UI
                                     }
 
                                     PCBuildingFunctionModuleCitizensHolder citizensHolderModule = null;
-                                    if (selectedBuildingWithElectricityNeed.ActiveFunction is PCBuildingFunctionCitizenShelter citizenShelterFunction)
+                                    if (selectedBuilding.ActiveFunction is PCBuildingFunctionCitizenShelter citizenShelterFunction)
                                     {
                                         citizensHolderModule = citizenShelterFunction.CitizensHolderModule;
                                     }
-                                    else if (selectedBuildingWithElectricityNeed.ActiveFunction is PCBuildingFunctionCitizenShack citizenShackFunction)
+                                    else if (selectedBuilding.ActiveFunction is PCBuildingFunctionCitizenShack citizenShackFunction)
                                     {
                                         citizensHolderModule = citizenShackFunction.CitizensHolderModule;
                                     }
@@ -492,7 +492,7 @@ namespace Assets.Scripts.UI
                                     }
                                     else
                                     {
-                                        var primaryWorkforce = selectedBuildingWithElectricityNeed.GetPrimaryWorkforce();
+                                        var primaryWorkforce = selectedBuilding.GetPrimaryWorkforce();
                                         if (primaryWorkforce && primaryWorkforce.IsMainCitizenWorkplaceAssigment)
                                         {
                                             foreach (var workingCitizen in primaryWorkforce.WorkingCitizens)
@@ -523,7 +523,7 @@ namespace Assets.Scripts.UI
                                         objectRange = WorldObjectController.GetRangeRadiusForBuilding(building, clusterOnTile);
                                     }
                                 }
-                                else if (selectedBuildingWithElectricityNeedStructure is PCBuildingInstance)
+                                else if (selectedBuildingStructure is PCBuildingInstance)
                                 {
                                     colorIndex = TerrainGridManager.BuildingServiceSelected.ColorIndex;
                                 }
