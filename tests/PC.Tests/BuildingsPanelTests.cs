@@ -84,10 +84,20 @@ namespace PC.Tests
         [Fact]
         public void ToolbarOpensOnACategoryWhoseBuildingStartsPlacementRoadsStartARoadAndWithoutStorageItIsLocked()
         {
-            var host = GameHost.Boot(TextWriter.Null);
+            var host = GameHost.Build(TextWriter.Null);
+            host.Execute("set BuildingAsset_House.Data.LockingPerk \"Rubbish_Node\"");
+            host.GameManager.StartNewGame();
             var buildings = host.Context.Container.Resolve<PCBuildingManager>();
+            host.Execute("click UIRoot/BottomToolbarController/GameFunctionsToolbar/TechTreeViewToggle/MyToggle");
+            host.Execute("click UIRoot/PCUITechTreeManager/ToggleGroup/Rubbish_Node/AvailableToUnlock");
+            host.RunFrames(10);
+            host.Execute("click UIRoot/BottomToolbarController/GameFunctionsToolbar/TechTreeViewToggle/MyToggle");
             host.Execute($"click {Toolbar}/BuildingCategoryToggle");
             Assert.Contains("ElementPrefab(Clone) | toggle on | text \"Storage\"", host.Dump(Toolbar + "/CategoriesListViewModel"));
+            // The house, a perk-locked upgrade of the shack, stays inside the shack's item.
+            host.Execute($"click {Toolbar}/CategoriesListViewModel/ElementPrefab(Clone)[1]");
+            Assert.Equal(new[] { "Shack", "Radio Station", "Watch Post" },
+                GameHost.Find(Toolbar + "/ToolbarViewModel").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));
             host.Execute($"click {Toolbar}/CategoriesListViewModel/ElementPrefab(Clone)[2]");
             Assert.Equal(new[] { "Gatherers Hut", "Workshop", "Mine", "Scavenger Camp", "Sawmill" },
                 GameHost.Find(Toolbar + "/ToolbarViewModel").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text));

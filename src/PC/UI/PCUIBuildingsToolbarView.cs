@@ -871,7 +871,9 @@ namespace PC.UI
                     CategoryDescriptionKey = category.Data.Description,
                     IsUnlocked = false
                 };
-                var buildingsInCategory = buildings.Where(b => b != null && b.Category != null && b.Category.Id == category.Id).ToList();
+                // Upgrades come after their bases, so their ids are listed before they are reached.
+                var buildingsInCategory = buildings.Where(b => b != null && b.Category != null && b.Category.Id == category.Id)
+                    .OrderBy(b => buildings.Any(o => o != null && o.Asset.Data.NextLevelBuildings.Contains(b.GetId()))).ToList();
                 var toolbarItems = new List<PCBuldingToolbarItemModel>();
                 // Ids of buildings that appear as upgrades are collected here. A building whose id
                 // is already listed is folded into its base item and gets no item of its own.

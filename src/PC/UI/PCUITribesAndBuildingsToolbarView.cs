@@ -466,7 +466,8 @@ namespace PC.UI
                 };
 
                 var buildingsInCategory = buildings
-                    .Where(b =>  b != null && b.Category != null && b.Category.Id == category.Id).ToList();
+                    .Where(b =>  b != null && b.Category != null && b.Category.Id == category.Id)
+                    .OrderBy(b => buildings.Any(o => o != null && o.Asset.Data.NextLevelBuildings.Contains(b.GetId()))).ToList();
                 var buldingsInCategoryModelsList = new List<PCBuldingToolbarItemModel>();
                 List<string> buildingsToIgnore = new List<string>();
 
@@ -496,9 +497,8 @@ namespace PC.UI
                             }
                         }
 
-                        // The ignore list is filled only from buildings handled earlier in this
-                        // category, so a higher level is skipped only if its base came before it
-                        // in the list.
+                        // The ignore list is filled from buildings handled earlier in this
+                        // category; upgrades are ordered after their bases, so they are skipped.
                         if (buildingsToIgnore.Contains(building.GetId()))
                         {
                             continue;
