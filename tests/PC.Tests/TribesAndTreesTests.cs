@@ -180,8 +180,8 @@ namespace PC.Tests
 
         /// <summary>
         /// LINK: a link runs the executor of its destination: the tech tree opens on the perk and
-        /// stays open, the law tree, the tribe window and the needs filter open on theirs, and the
-        /// toolbar link switches the buildings toolbar on.
+        /// stays open, the law tree, the tribe window and the needs filter open on theirs, the
+        /// toolbar link switches the buildings toolbar on, and a link with no id takes its asset's.
         /// </summary>
         [Fact]
         public void HyperlinksOpenTheWindowsOfTheirDestinations()
@@ -216,6 +216,9 @@ namespace PC.Tests
             Assert.True(Shown("UIRoot/NeedFilterView"));
             Follow("Hyperlink_Toolbar", "Storage");
             Assert.True(GameHost.Find("UIRoot/BottomToolbarController/BuildingsToolbarView/BuildingCategoryToggle").GetComponent<UnityEngine.UI.Toggle>().isOn);
+            // A link with no id of its own goes to its asset's target.
+            Follow("Hyperlink_TechTreePerk", null);
+            Assert.True(techTree.IsShown);
         }
 
         /// <summary>

@@ -153,13 +153,13 @@ namespace PC.UI
 
         private void Execute()
         {
-            // Priority: several ids, then one id, then custom destination data; with none set,
-            // selecting does nothing.
+            // Priority: several ids, then the asset with one id or its own, then custom
+            // destination data; with none set, selecting does nothing.
             if (!ContextChildIDs.IsNullOrEmpty())
             {
                 HyperlinkExecutor.TryExecuteHyperlinkByAsset(Hyperlink, ContextChildIDs);
             }
-            else if (!ContextChildID.IsNullOrEmpty())
+            else if (Hyperlink && CustomHyperlinkData == null)
             {
                 HyperlinkExecutor.TryExecuteHyperlinkByAsset(Hyperlink, ContextChildID);
             }
