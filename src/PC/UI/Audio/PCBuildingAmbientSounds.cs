@@ -214,11 +214,10 @@ namespace PC.UI.Audio
 					this);
 			}
 
-			PlayAmbientOnInitialize();
-
 			// Unbind before bind so that repeated reinitialization never stacks duplicate
-			// handlers.
+			// handlers; before playing, so the phase subscription that playing makes stays.
 			UnbindEvents();
+			PlayAmbientOnInitialize();
 			BindEvents();
 		}
 
