@@ -84,7 +84,7 @@ namespace PC.UI
             var useGroupForDepositProduction = buildingInstance.Building.Asset.Data.UseGroupForDepositProduction;
             var isDepositEmptyOrHasEmptyResources = buildingInstance.GetStructureInstance().GetResourceDepositInstance()?.ResourceDepositsCollection.IsEmptyOrHasEmptyResources();
 
-            bool isDepositNotEmpty = useGroupForDepositProduction && isDepositEmptyOrHasEmptyResources.HasValue && !isDepositEmptyOrHasEmptyResources.Value;
+            bool isDepositEmpty = useGroupForDepositProduction && isDepositEmptyOrHasEmptyResources.HasValue && isDepositEmptyOrHasEmptyResources.Value;
 
             int buttonIndex = 0;
 
@@ -100,7 +100,7 @@ namespace PC.UI
                 // A button is enabled only when every check passes: the structure is interactable,
                 // the deposit condition holds, the upgrade can start, the upgrade area is cohesive
                 // for this target, and a storage building is within range.
-                Buttons[buttonIndex].SetInteractable(buildingInstance.IsStructureInteractable && !isDepositNotEmpty && buildingInstance.CanStartUpgrade() && buildingInstance.CheckUpgradeAreaCohesion(nextLevelBuilding) && buildingInstance.IsInRangeOfAnyStorageBuilding());
+                Buttons[buttonIndex].SetInteractable(buildingInstance.IsStructureInteractable && !isDepositEmpty && buildingInstance.CanStartUpgrade() && buildingInstance.CheckUpgradeAreaCohesion(nextLevelBuilding) && buildingInstance.IsInRangeOfAnyStorageBuilding());
 
                 buttonIndex++;
             }
@@ -118,7 +118,7 @@ namespace PC.UI
             var useGroupForDepositProduction = buildingInstance.Building.Asset.Data.UseGroupForDepositProduction;
             var isDepositEmptyOrHasEmptyResources = buildingInstance.GetStructureInstance().GetResourceDepositInstance()?.ResourceDepositsCollection.IsEmptyOrHasEmptyResources();
 
-            bool isDepositNotEmpty = useGroupForDepositProduction && isDepositEmptyOrHasEmptyResources.HasValue && !isDepositEmptyOrHasEmptyResources.Value;
+            bool isDepositEmpty = useGroupForDepositProduction && isDepositEmptyOrHasEmptyResources.HasValue && isDepositEmptyOrHasEmptyResources.Value;
 
             foreach(PCBuilding nextLevelBuilding in buildingInstance.Building.GetUnlockedNextLevelBuildings())
             {
@@ -138,7 +138,7 @@ namespace PC.UI
                 pcUIBuildingUpgradeButton.gameObject.SetActive(true);
                 // Passing this view lets the button hide it after an upgrade.
                 pcUIBuildingUpgradeButton.Setup(buildingInstance, nextLevelBuilding, this);
-                pcUIBuildingUpgradeButton.SetInteractable(buildingInstance.IsStructureInteractable && !isDepositNotEmpty && buildingInstance.CanStartUpgrade() && buildingInstance.CheckUpgradeAreaCohesion(nextLevelBuilding) && buildingInstance.IsInRangeOfAnyStorageBuilding());
+                pcUIBuildingUpgradeButton.SetInteractable(buildingInstance.IsStructureInteractable && !isDepositEmpty && buildingInstance.CanStartUpgrade() && buildingInstance.CheckUpgradeAreaCohesion(nextLevelBuilding) && buildingInstance.IsInRangeOfAnyStorageBuilding());
 
                 buttonIndex++;
             }
