@@ -66,8 +66,7 @@ namespace PC.UI
 
         public virtual void Show()
         {
-            // Reset on every Show, so it is false right after each show until other code sets it.
-            WasShowAtLeastOnce = false;
+            WasShowAtLeastOnce = true;
 
             // Activate the object before raising EventViewShown so listeners see an active
             // hierarchy.
