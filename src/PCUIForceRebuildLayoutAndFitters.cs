@@ -49,12 +49,12 @@ public class PCUIForceRebuildLayoutAndFitters : MonoBehaviour
 			foreach (HorizontalOrVerticalLayoutGroup layoutGroupToRefresh in LayoutGroupsToRefresh)
 			{
 				// Layout input (the preferred sizes) must be calculated before SetLayout uses it,
-				// and horizontal comes before vertical because vertical sizes can depend on
-				// widths.
+				// and the horizontal layout is set before the vertical input is calculated because
+				// vertical sizes can depend on widths.
 				layoutGroupToRefresh.CalculateLayoutInputHorizontal();
-				layoutGroupToRefresh.CalculateLayoutInputVertical();
-
 				layoutGroupToRefresh.SetLayoutHorizontal();
+
+				layoutGroupToRefresh.CalculateLayoutInputVertical();
 				layoutGroupToRefresh.SetLayoutVertical();
 			}
 		}
