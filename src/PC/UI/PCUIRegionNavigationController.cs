@@ -451,10 +451,15 @@ namespace PC.UI
 			else if (InputManager.InputMode == EInputMode.UIRegion)
 			{
 				// Cancels one level at a time until a top-level region is reached, then exits
-				// that. Each pass must change CurrentRegion or the mode, or the loop never ends.
+				// that, or until a deep cancel keeps the region, as it does without a joystick.
 				while (InputManager.InputMode == EInputMode.UIRegion && CurrentRegion.IsTopLevelRegion() == false)
 				{
+					var region = CurrentRegion;
 					OnEventUIDeepCancel();
+					if (CurrentRegion == region)
+					{
+						break;
+					}
 				}
 				OnUICancelButtonDown();
 			}
